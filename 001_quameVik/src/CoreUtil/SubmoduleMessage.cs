@@ -1,0 +1,12 @@
+namespace CoreUtil
+{
+    /// <summary>
+    /// Base type for module messages. Handlers are matched by runtime type.
+    /// </summary>
+    public class SubmoduleMessage
+    {
+        public SubmoduleMessage()
+        {
+        }
+    }
+}

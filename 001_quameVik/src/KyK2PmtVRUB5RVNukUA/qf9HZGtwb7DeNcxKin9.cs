@@ -1,0 +1,32 @@
+using SharePodLib;
+using System.IO;
+using V7la2nto7qYgwHDRpH5;
+namespace KyK2PmtVRUB5RVNukUA
+{
+internal class qf9HZGtwb7DeNcxKin9 : Ph63fKtZYCbW3Gkjylh
+{
+private byte[] _data;
+public qf9HZGtwb7DeNcxKin9() : base()
+{
+vC3qha5YTu9Ab9dyKav.ekWYxy5eXUebC424HxW.fT8dVTDziXosj();
+mXBHrvc4oCI280jUsby.VmBLB4c3XN8pKUlKIUF.O7EOnOQ57QW();
+IHywONWvLNQix5EeWal.WZWrIaWa9wjxQvDnrSw.SA0Y0lZYCy();
+}
+internal override void Read(SharePodLib.IPod a, BinaryReader b)
+{
+// Keeps everything after the header as raw bytes, so Write and the size below reproduce this
+// record unchanged.
+_data = b.ReadBytes(_sectionSize - _headerSize);
+}
+internal override void Write(BinaryWriter a)
+{
+base.Write(a);
+a.Write(_data);
+}
+internal override int A3Lb7YHy7Qq()
+{
+int size = _headerSize + _data.Length;
+return size;
+}
+}
+}

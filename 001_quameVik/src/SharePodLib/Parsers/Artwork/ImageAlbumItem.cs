@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using System.IO;
+using SharePodLib.Parsers.iTunesDB;
+
+namespace SharePodLib.Parsers.Artwork
+{
+    /// <summary>
+    /// One entry of an album, pointing to an image by its stored id.
+    /// </summary>
+    public class ImageAlbumItem : BaseDatabaseElement
+    {
+        private int unkn1 = 0;
+
+        private List<MhodBase> stringMhods = new List<MhodBase>();
+
+        private List<ImageAlbum> albumInfos = new List<ImageAlbum>();
+
+
+        private uint dbId;
+        private IPodImage img = null;
+
+        internal ImageAlbumItem()
+        {
+            // Identifier 4 + header size 4 + section size 4 + unkn1 4 + id 4 = 20 bytes.
+            _requiredHeaderSize = 20;
+        }
+
+        internal uint GetIrivaId()
+        {
+            return dbId;
+        }
+
+        internal void SetImage(IPodImage value)
+        {
+            img = value;
+        }
+
+        internal override void Read(IPod iPod, BinaryReader reader)
+        {
+            base.Read(iPod, reader);
+
+            _identifier = reader.ReadChars(4);
+            _headerSize = reader.ReadInt32();
+            ValidateHeader("mhia");
+            _sectionSize = reader.ReadInt32();
+            unkn1 = reader.ReadInt32();
+            dbId = reader.ReadUInt32();
+
+            ReadToHeaderEnd(reader);
+        }
+
+        internal override void Write(BinaryWriter writer)
+        {
+            _sectionSize = GetSectionSize();
+            writer.Write(_identifier);
+            writer.Write(_headerSize);
+            writer.Write(_sectionSize);
+            writer.Write(unkn1);
+            writer.Write(dbId);
+            writer.Write(_unusedHeader);
+        }
+
+        /// <summary>
+        /// Returns the stored size as it is, so Write emits that same value back.
+        /// </summary>
+        internal override int GetSectionSize()
+        {
+            return _sectionSize;
+        }
+    }
+}

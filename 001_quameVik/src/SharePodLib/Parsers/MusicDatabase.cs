@@ -1,0 +1,365 @@
+using System;
+using System.IO;
+
+using quameVik.Device;
+using quameVik.CoreFoundation;
+
+using SharePodLib.Parsers.iTunesDB;
+using SharePodLib.Parsers.iTunesCDB;
+using SharePodLib.Ipod;
+
+namespace SharePodLib.Parsers
+{
+	/// <summary>
+	/// Handles loading of iTunesDB.
+	/// </summary>
+    public class MusicDatabase : BaseDatabase
+    {
+        /// <summary>
+        /// Only stored and returned here; nothing in this class reads or derives it.
+        /// </summary>
+        protected long _primary_container_pid = 0;
+
+        /// <summary>
+        /// Parse replaces this with an iTunesCDBRoot or an iTunesDBRoot. The empty instance from
+        /// the constructor keeps Version and the exported properties usable before Parse.
+        /// </summary>
+        internal iTunesDBRoot iTunesDBRoot = null;
+        internal TrackList TrackList = null;
+        internal PlaylistList PlaylistList = null;
+        internal AlbumList AlbumList = null;
+        internal ArtistList ArtistList = null;
+
+        public override int Version
+        {
+            get
+            {
+                return iTunesDBRoot.VersionNumber;
+            }
+        }
+
+        #region Property Exporter
+        internal int ChildCount
+        {
+            get
+            {
+                return iTunesDBRoot.ChildCount;
+            }
+        }
+
+        internal long DatabaseId
+        {
+            get
+            {
+                return iTunesDBRoot.DatabaseId;
+            }
+            set
+            {
+                iTunesDBRoot.DatabaseId = value;
+            }
+        }
+
+        internal short Platform
+        {
+            get
+            {
+                return iTunesDBRoot.Platform;
+            }
+            set
+            {
+                iTunesDBRoot.Platform = value;
+            }
+        }
+
+        internal short Language
+        {
+            get
+            {
+                return iTunesDBRoot.Language;
+            }
+            set
+            {
+                iTunesDBRoot.Language = value;
+            }
+        }
+
+        internal long PrimaryContainerPid
+        {
+            get
+            {
+                return _primary_container_pid;
+            }
+            set
+            {
+                _primary_container_pid = value;
+            }
+        }
+#endregion
+
+        #region Methods
+        /// <summary>
+        /// MusicDatabase Constructor
+        /// </summary>
+        public MusicDatabase(IPod iPod)
+        {
+			this.iTunesDBRoot = new iTunesDBRoot();
+			this.TrackList = new TrackList();
+			this.PlaylistList = new PlaylistList();
+			this.AlbumList = new AlbumList();
+			this.ArtistList = new ArtistList();
+
+			this.IPod = iPod;
+
+            iPhoneDevice driveUtil = this.IPod.FileSystem;
+
+            // FileSystem.VersionNumber 300 and up uses the iTunesCDB path. Parse picks the root
+            // class from a ".cdb" ending, so the path and the root type must agree.
+            if (this.IPod.FileSystem.VersionNumber >= 300)
+            {
+                this._databasePathOnPhone = driveUtil.iPath.iTunesCDB;
+            }
+            else
+            {
+                this._databasePathOnPhone = driveUtil.iPath.iTunesDB;
+            }
+
+            // The .bak and .SharePod names are built from the chosen path, so they follow the same
+            // database kind.
+            this._databaseBakPathOnPhone = this._databasePathOnPhone + ".bak";
+            this._databaseSrcPathOnPhone = this._databasePathOnPhone + ".SharePod";
+        }
+
+        /// <summary>
+        /// Read database from FileStream.
+        /// </summary>
+        public override void Parse()
+        {
+
+            string taglib_file_path = string.Empty;
+
+            bool error_flag = false;
+
+
+            // The first pass reads the device database. When the file is missing, empty or failed,
+            // error_flag is set and the next pass logs it. On 400 and up, that pass also reads the
+            // built-in template instead.
+            while (true)
+            {
+                //check if file exist, and filesize must > 0
+                if (!this.IPod.FileSystem.ExistsByAFC(this._databasePathOnPhone) || this.IPod.FileSystem.FileSize(this.IPod.MobileAfcHandle, this._databasePathOnPhone) == 0 || error_flag)
+                {
+                    Common.Log("Failed to parse iPod DB file : " + this._databasePathOnPhone);
+
+                    if (this.IPod.FileSystem.VersionNumber >= 400)
+                    {
+
+                        // From here on taglib_file_path is non-empty. It is passed to ReadDatabase
+                        // and later makes Parse_ArtworkDB receive true.
+                        taglib_file_path = Folder.GetTempFilePath();
+
+                        // first we must write the template database into temp
+                        using (FileStream outputStream = new FileStream(taglib_file_path, FileMode.Create))
+                        {
+                            byte[] array = iPodDB.Properties.Resources.iTunesCDB;
+                            outputStream.Write(array, 0, array.Length);
+                        }
+
+                    }
+
+                    
+
+                }
+
+
+                if (this._databasePathOnPhone.EndsWith(".cdb"))
+                {
+                    iTunesDBRoot = new iTunesCDBRoot();
+                }
+                else
+                {
+                    iTunesDBRoot = new iTunesDBRoot();
+                }
+
+                //read iTunesDBRoot
+                this.ReadDatabase(iTunesDBRoot, taglib_file_path);
+
+                
+
+                // An incompatible database gets exactly one retry. On the retry error_flag is
+                // already set, so a second incompatible result is accepted and parsing carries on.
+                if (this._compatibility != CompatibilityType.Compatible && ! error_flag)
+                {
+                    error_flag = true;
+                }
+                else
+                {
+                    //make a backup file if not exists (otherwise we'll lose the real iTunesDB on buggy firmware)
+                    if (!this.IPod.FileSystem.Exists(this.IPod.MobileAfcHandle, this._databaseSrcPathOnPhone))
+                    {
+                        this.IPod.FileSystem.CopyToPhone(this.IPod.MobileAfcHandle, this._databasePathOnPC, this._databaseSrcPathOnPhone);
+                    }
+
+                    Common.Log("CompatibilityType = " + this._compatibility + ", iTunesDBRoot.VersionNumber = " + iTunesDBRoot.VersionNumber);
+
+                    //TrackList
+                    if (iTunesDBRoot.GetDataSet(DataSetType.Tracks) != null)
+                    {
+                        TrackListContainer trackListContainer = (TrackListContainer)iTunesDBRoot.GetDataSet(DataSetType.Tracks).GetChild();
+
+                        TrackList = trackListContainer.GetTrackList();
+
+
+                        // A null list sends the loop round again with error_flag set.
+                        if (TrackList == null)
+                        {
+                            error_flag = true;
+
+                            continue;
+                        }
+
+                        //PlaylistList
+                        PlaylistList = iTunesDBRoot.GetPlaylistList();
+
+                        if (PlaylistList == null)
+                        {
+                            error_flag = true;
+
+                            continue;
+                        }
+
+                        AlbumList = iTunesDBRoot.GetAlbumList();
+
+                        ArtistList = iTunesDBRoot.GetArtistList();
+
+                        Parse_ArtworkDB(!string.IsNullOrEmpty(taglib_file_path));
+
+                        PlaylistList.RestoreChanges();
+
+                        break;
+                    }
+                    else if ( PlaylistList != null)
+                    {
+                        // The constructor makes PlaylistList non-null, so without a track data set
+                        // the loop normally stops here with the lists it already holds.
+                        break;
+                    }
+                    else
+                    {
+                        error_flag = true;
+
+                        continue;
+                    }
+
+                    
+
+                }
+            }
+
+            
+        }
+
+        private void Parse_ArtworkDB(bool IsTaggingLibSharp)
+        {
+            // Below 400 there is no SQLite media library to reload.
+            if ( this.IPod.FileSystem.VersionNumber < 400)
+            {
+                return;
+            }
+
+            if (this.IPod.FileSystem.VersionNumber < 500)
+            {
+                // The 4.x range builds a fresh SqliteMedia on every parse instead of keeping it on
+                // the IPod.
+                SqliteMedia sm = new SqliteMedia(this.IPod);
+
+                sm.Reload(IsTaggingLibSharp);
+            }
+            else if (this.IPod.FileSystem.VersionNumber < 700)
+            {
+                
+                // An existing MediaLibrary is reused whatever class created it. Only a null one is
+                // replaced by the class for this version range.
+                if (this.IPod.MediaLibrary == null)
+                {
+                    this.IPod.MediaLibrary = new SqliteMediaLibrary(this.IPod);
+                }
+
+                this.IPod.MediaLibrary.Reload(IsTaggingLibSharp);
+            }
+            else if ( this.IPod.FileSystem.VersionNumber < 800)
+            {
+                if (this.IPod.MediaLibrary == null)
+                {
+                    this.IPod.MediaLibrary = new SqliteMediaLibrary_7x(this.IPod);
+                }
+
+                this.IPod.MediaLibrary.Reload(IsTaggingLibSharp);
+            }
+            else if (this.IPod.FileSystem.VersionNumber < 1000)
+            {
+                if (this.IPod.MediaLibrary == null)
+                {
+                    this.IPod.MediaLibrary = new SqliteMediaLibrary_10x(this.IPod);
+                }
+
+                this.IPod.MediaLibrary.Reload(IsTaggingLibSharp);
+            }
+            else 
+            {
+                if (this.IPod.MediaLibrary == null)
+                {
+                    // 1000 and up reuse the 10.x library class.
+                    this.IPod.MediaLibrary = new SqliteMediaLibrary_10x(this.IPod);
+                }
+
+                this.IPod.MediaLibrary.Reload(IsTaggingLibSharp);
+            }
+
+        }
+
+        /// <summary>
+        /// Saves database.
+        /// </summary>
+        public override void Save()
+        {
+            try
+            {
+                this.AssertIsWritable();
+
+                // The backup is taken before the playlists are merged and the database is written.
+                IPodBackup.Backup(this.IPod);
+
+                Master_PlaylistUC mpl = null;
+
+                if (this.iTunesDBRoot.GetDataSet(DataSetType.Playlists) != null)
+                {
+                    mpl = (Master_PlaylistUC)this.iTunesDBRoot.GetDataSet(DataSetType.Playlists).GetChild();
+                    PlaylistList playlistlist = mpl.GetPlaylistList();
+
+                    // Copy only when the master playlist holds a different list instance, so a
+                    // list is never copied into itself.
+                    if (PlaylistList != playlistlist)
+                    {
+                        playlistlist.CopyFrom(PlaylistList);
+                    }
+                }
+
+                // With an empty PlaylistList this throws and is caught below, so nothing is
+                // written.
+                PlaylistList[0].PrepareForSave();
+
+                WriteDatabase(this.iTunesDBRoot);
+
+
+            }
+            catch (Exception ex)
+            {
+                // Every exception is logged and swallowed, so callers get no sign that the save
+                // failed.
+                Common.LogException(ex.ToString(), "MusicDatabase->Save");
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,185 @@
+using System;
+using System.Data;
+using System.Data.Common;
+using Mono.Data.Sqlite;
+
+namespace quameVik.CoreFoundation
+{
+	public class SqlClass
+	{
+		/// <summary>
+		/// Doubles each single quote so the text can sit inside a '...' SQL literal, e.g. it's
+		/// becomes it''s. Null and empty both give an empty string.
+		/// </summary>
+		public static string ReplaceSqlStr(string sql)
+		{
+			string result;
+			if (string.IsNullOrEmpty(sql))
+			{
+				result = string.Empty;
+			}
+			else
+			{
+				result = sql.Replace("'", "''");
+			}
+			return result;
+		}
+
+		public static SqliteConnection CreateConnectionFromFile(string dbFile)
+		{
+			// Returns null if the connection cannot be opened.
+			return SqlClass.CreateConnection(string.Format("Data Source={0};New=True", dbFile));
+		}
+
+		/// <summary>
+		/// Behaves exactly like ReplaceSqlStr.
+		/// </summary>
+		public static string FormateSqlString(string sql)
+		{
+			string result;
+			if (string.IsNullOrEmpty(sql))
+			{
+				result = string.Empty;
+			}
+			else
+			{
+				result = sql.Replace("'", "''");
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Returns true only if the query ran and returned at least one row. A failing query gives
+		/// false and sets errMsg.
+		/// </summary>
+		public static bool CheckExistData(string sql, SqliteConnection conn, ref string errMsg)
+		{
+			DataTable dataTable = SqlClass.ExecuteSQL(sql, conn, ref errMsg);
+			return dataTable != null && dataTable.Rows.Count > 0;
+		}
+
+		public static DataTable ExecuteSQL(string sql, SqliteConnection conn)
+		{
+			string empty = string.Empty;
+			return SqlClass.ExecuteSQL(sql, conn, ref empty);
+		}
+
+		/// <summary>
+		/// Returns null on failure and sets errMsg. On success errMsg is left unchanged.
+		/// </summary>
+		public static DataTable ExecuteSQL(string sql, SqliteConnection conn, ref string errMsg)
+		{
+			Console.WriteLine(sql);
+			SqliteDataAdapter sqliteDataAdapter = null;
+			DataTable dataTable = new DataTable();
+			DataTable result;
+			try
+			{
+				// Only the exact lowercase "commit;" is removed. Other casings are passed through
+				// as written.
+				sql = sql.Replace("commit;", string.Empty);
+				sqliteDataAdapter = new SqliteDataAdapter(sql, conn);
+				sqliteDataAdapter.Fill(dataTable);
+			}
+			catch (Exception ex)
+			{
+				errMsg = ex.Message;
+				dataTable = null;
+				result = dataTable;
+				return result;
+			}
+			finally
+			{
+				if (sqliteDataAdapter != null)
+				{
+					sqliteDataAdapter.Dispose();
+				}
+			}
+			result = dataTable;
+			return result;
+		}
+
+		/// <summary>
+		/// Returns an open connection or null, and never throws. The caller owns the connection and
+		/// must close it.
+		/// </summary>
+		public static SqliteConnection CreateConnection(string connectionString)
+		{
+			SqliteConnection sqliteConnection = null;
+			try
+			{
+				sqliteConnection = new SqliteConnection(connectionString);
+				sqliteConnection.Open();
+			}
+			catch
+			{
+				try
+				{
+					if (sqliteConnection != null && sqliteConnection.State == ConnectionState.Open)
+					{
+						sqliteConnection.Close();
+					}
+				}
+				catch
+				{
+				}
+				sqliteConnection = null;
+			}
+			return sqliteConnection;
+		}
+
+		/// <summary>
+		/// The error text is discarded; failure shows only as -1.
+		/// </summary>
+		public static int ExecuteNoneQuery(string sql, SqliteConnection conn)
+		{
+			string empty = string.Empty;
+			return SqlClass.ExecuteNoneQuery(sql, conn, null, null, ref empty);
+		}
+
+		/// <summary>
+		/// Returns the number of rows affected, or -1 with errMsg set.
+		/// </summary>
+		public static int ExecuteNoneQuery(string sql, SqliteConnection conn, SqliteParameter[] paras, SqliteTransaction transaction, ref string errMsg)
+		{
+			Console.WriteLine("execute ExecuteNonequery: sql: {0}", sql);
+			int num = 0;
+			SqliteCommand sqliteCommand = null;
+			int result;
+			try
+			{
+				sql = sql.Replace("commit;", string.Empty);
+				sqliteCommand = conn.CreateCommand();
+				sqliteCommand.CommandText = sql;
+				if (paras != null && paras.Length > 0)
+				{
+					foreach (SqliteParameter parameter in paras)
+					{
+						sqliteCommand.Parameters.Add(parameter);
+					}
+				}
+				if (transaction != null)
+				{
+					sqliteCommand.Transaction = transaction;
+				}
+				num = sqliteCommand.ExecuteNonQuery();
+			}
+			catch (Exception ex)
+			{
+				num = -1;
+				errMsg = ex.Message;
+				result = num;
+				return result;
+			}
+			finally
+			{
+				if (sqliteCommand != null)
+				{
+					sqliteCommand.Dispose();
+				}
+			}
+			result = num;
+			return result;
+		}
+	}
+}

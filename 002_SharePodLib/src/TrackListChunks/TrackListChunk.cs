@@ -1,0 +1,43 @@
+using System.IO;
+using SharePodLib.Parsers.iTunesDB;
+using SharePodLib;
+
+namespace TrackListChunks
+{
+    /// <summary>
+    /// Wraps a TrackList. Write emits only the list, while ComputeSize also adds the value returned
+    /// by the parent's V6i0kXp42p.
+    /// </summary>
+    internal class TrackListChunk : BaseDatabaseElement
+    {
+        private ParentChunk _parent;
+        private TrackList _trackList;
+
+        public TrackListChunk(ParentChunk parent)
+		{
+			_parent = parent;
+		}
+
+		internal override void Read(SharePodLib.IPod ipod, BinaryReader reader)
+		{
+			base.Read(ipod, reader);
+			_trackList = new TrackList();
+			_trackList.Read(ipod, reader);
+		}
+
+		internal override void Write(BinaryWriter writer)
+		{
+			_trackList.Write(writer);
+		}
+
+        internal override int ComputeSize()
+        {
+            return _parent.V6i0kXp42p() + _trackList.ComputeSize();
+        }
+
+		internal TrackList GetTracks()
+		{
+			return _trackList;
+		}
+	}
+}
