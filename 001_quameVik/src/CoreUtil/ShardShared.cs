@@ -1,5 +1,3 @@
-using CoreUtil.ShardEngineMath;
-
 namespace CoreUtil
 {
     public static class ShardShared

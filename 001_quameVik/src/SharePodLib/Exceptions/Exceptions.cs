@@ -1,4 +1,5 @@
 using System;
+using Mono.Unix;
 
 namespace SharePodLib.Exceptions {
 
