@@ -21,6 +21,11 @@ namespace quameVik.CoreFoundation
         /// </summary>
         private static Dictionary<String, String> languages;
 
+        public Language(String languageID)
+        {
+            this.languageID = languageID;
+        }
+
         /// <summary>
         /// Returns the stored code unchanged, with the case it was given. It is not checked and not
         /// normalised.
