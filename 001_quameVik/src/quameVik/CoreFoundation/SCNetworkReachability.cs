@@ -1,10 +1,7 @@
 using System;
 using System.Net.Sockets;
-using MonoMac.CoreFoundation;
 using MonoMac.Foundation;
-using MonoMac.ObjCRuntime;
 using MonoMac.SystemConfiguration;
-using MonoMac.Security;
 using System.Security.Cryptography.X509Certificates;
 namespace quameVik.CoreFoundation
 {

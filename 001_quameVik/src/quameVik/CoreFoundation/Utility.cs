@@ -10,10 +10,8 @@ using System.Windows.Forms;
 using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 
-using quameVik.Device;
 using Mono.Data.Sqlite;
 using MonoMac.AppKit;
-using MonoMac.CoreGraphics;
 using MonoMac.Foundation;
 using System.Drawing;
 using System.Drawing.Drawing2D;
@@ -633,8 +631,7 @@ namespace quameVik.CoreFoundation
             {
                 FastZip fz = new FastZip();
                 fz.CreateEmptyDirectories = true;
-                fz.CreateZip(zipfile, sourceDirectory, true, string.Empty, bufferSize);
-                fz.Dispose();
+                fz.CreateZip(zipfile, sourceDirectory, true, string.Empty);
                 fz = null;
                 return true;
             }
@@ -676,7 +673,7 @@ namespace quameVik.CoreFoundation
             try
             {
                 FileStream zfsi = File.OpenRead(zipfile);
-                ICSharpCode.SharpZipLib.Zip.ZipInputStream zis = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(zfsi);
+                ICSharpCode.SharpZipLib.Zip.ZipInputStream zis = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(zfsi, StringCodec.FromEncoding(Encoding.UTF8));
                 ICSharpCode.SharpZipLib.Zip.ZipEntry ze;
                 List<string> indexFilterUnzipExists = new List<string>();
 
@@ -697,7 +694,7 @@ namespace quameVik.CoreFoundation
                 {
                     unzipTo = unzipTo.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 
-                    while ((ze = zis.GetNextEntry(true)) != null)
+                    while ((ze = zis.GetNextEntry()) != null)
                     {
                         string zeName = ze.Name.ToLower();
                         bool mustUnzip = false;
@@ -857,19 +854,19 @@ namespace quameVik.CoreFoundation
             return unzip(zipfile, unzipTo, listInfoFilters, lstFolders, quitByAllFilterHasDecompressed, keepExistingPath, overWrite, AddressofUnzipEvent);
 
         }
-        public static int unzip(string zipfile, string unzipTo, List<UnzipInfo> listInfoFilters, List<string> lstFolders, bool quitByAllFilterHasDecompressed, bool keepExistingPath, bool overWrite, UnZipEventHandler AddressofUnzipEvent)
+        public static int unzip(string zipfile, string unzipTo, List<UnzipInfo> listInfoFilters, List<string> lstFolders, bool quitByAllFilterHasDecompressed, bool keepExistingPath, bool overWrite, UnZipEventHandler AddressofUnzipEvent = null)
         {
             ICSharpCode.SharpZipLib.Zip.ZipFile zzf = null;
             try
             {
-                zzf = new ICSharpCode.SharpZipLib.Zip.ZipFile(zipfile, true);
+                zzf = new ICSharpCode.SharpZipLib.Zip.ZipFile(zipfile, StringCodec.FromEncoding(Encoding.UTF8));
             }
             catch (Exception ex)
             {
                 LogException(zipfile + "\r\n" + ex.ToString(), "quameVikUtil.Utility.unzip");
             }
 
-            if (zzf == null || zzf.Entrys == null || zzf.Entrys.Length == 0)
+            if (zzf == null || zzf.Count == 0)
             {
                 if (zzf != null)
                 {
@@ -899,7 +896,7 @@ namespace quameVik.CoreFoundation
                 lstFolders[i] = lstFolders[i].ToLower();
             }
 
-            foreach (ZipEntry ze in zzf.Entrys)
+            foreach (ZipEntry ze in zzf)
             {
                 string zeName = ze.Name;
                 string zeLowerName = zeName.ToLower();
@@ -981,7 +978,7 @@ namespace quameVik.CoreFoundation
             {
 
                 FileStream zfsi = File.OpenRead(zipfile);
-                ICSharpCode.SharpZipLib.Zip.ZipInputStream zis = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(zfsi);
+                ICSharpCode.SharpZipLib.Zip.ZipInputStream zis = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(zfsi, StringCodec.FromEncoding(Encoding.UTF8));
                 ICSharpCode.SharpZipLib.Zip.ZipEntry ze;
 
                 byte[] buffer = new byte[4096];
@@ -997,8 +994,8 @@ namespace quameVik.CoreFoundation
                         {
                             continue;
                         }
-                        zis.SetStartPosition(filter.Offset);
-                        ze = zis.GetNextEntry(true);
+                        zfsi.Seek(filter.Offset, SeekOrigin.Begin); zis = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(zfsi, StringCodec.FromEncoding(Encoding.UTF8));
+                        ze = zis.GetNextEntry();
 
                         if (ze == null)
                         {
@@ -1113,7 +1110,7 @@ namespace quameVik.CoreFoundation
         }
         public static int unzip(string zipfile, string unzipTo, bool isUtf8Encoding, int bufferSize)
         {
-            ICSharpCode.SharpZipLib.Zip.ZipInputStream zis = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(File.OpenRead(zipfile));
+            ICSharpCode.SharpZipLib.Zip.ZipInputStream zis = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(File.OpenRead(zipfile), StringCodec.FromEncoding(Encoding.UTF8));
             ICSharpCode.SharpZipLib.Zip.ZipEntry ze;
             int cntOfUnzipSuccess = 0;
 
@@ -1128,7 +1125,7 @@ namespace quameVik.CoreFoundation
                 bool isFixEncode = false;
                 do
                 {
-                    ze = zis.GetNextEntry(true);
+                    ze = zis.GetNextEntry();
                     if (ze != null)
                     {
                         string zipFilePath;
@@ -1227,11 +1224,11 @@ namespace quameVik.CoreFoundation
                     listSearch.Add(rd.ToLower());
                 }
 
-                ICSharpCode.SharpZipLib.Zip.ZipFile zf = new ZipFile(zipfile, true);
-                if (zf.Entrys != null && zf.Entrys.Length > 0)
+                ICSharpCode.SharpZipLib.Zip.ZipFile zf = new ZipFile(zipfile, StringCodec.FromEncoding(Encoding.UTF8));
+                if (zf.Count > 0)
                 {
 
-                    foreach (ZipEntry entry in zf.Entrys)
+                    foreach (ZipEntry entry in zf)
                     {
                         string entryLowerName = entry.Name.ToLower();
 
@@ -1273,7 +1270,7 @@ namespace quameVik.CoreFoundation
 
         private static bool ZipStreamContains(string zipfile, List<string> list, bool isEncodingUTF8)
         {
-            ICSharpCode.SharpZipLib.Zip.ZipInputStream zis = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(File.OpenRead(zipfile));
+            ICSharpCode.SharpZipLib.Zip.ZipInputStream zis = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(File.OpenRead(zipfile), isEncodingUTF8 ? StringCodec.FromEncoding(Encoding.UTF8) : StringCodec.Default);
             ICSharpCode.SharpZipLib.Zip.ZipEntry ze;
             bool flFind = false;
 
@@ -1282,7 +1279,7 @@ namespace quameVik.CoreFoundation
                 do
                 {
 
-                    ze = zis.GetNextEntry(isEncodingUTF8);
+                    ze = zis.GetNextEntry();
                     if (ze != null)
                     {
                         string zeNameLower = ze.Name.ToLower();

@@ -1,0 +1,9 @@
+namespace quameVik.CoreFoundation
+{
+	public enum PackageType
+	{
+		UnKnown = 0,
+		iPA = 1,
+		PXL = 2,
+	}
+}

@@ -1,0 +1,7 @@
+namespace quameVik.CoreFoundation
+{
+	public enum SoftUpdateSource
+	{
+		None = 0,
+	}
+}

@@ -1,0 +1,11 @@
+namespace quameVik.CoreFoundation
+{
+	public enum tbTuiType
+	{
+		None = 0,
+		Tui,
+		TuiHD,
+		TuiStore,
+		TuiStoreHD,
+	}
+}

@@ -1,0 +1,20 @@
+// Stand-in for MonoMac's NSError (MonoMac.Foundation): an error domain and code.
+namespace MonoMac.Foundation
+{
+	public class NSError : NSObject
+	{
+		private readonly NSString domain;
+		private readonly int code;
+
+		public NSError(NSString domain, int code)
+		{
+			this.domain = domain;
+			this.code = code;
+		}
+
+		public override string ToString()
+		{
+			return string.Format("{0} ({1})", domain, code);
+		}
+	}
+}
