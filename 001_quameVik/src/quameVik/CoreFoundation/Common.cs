@@ -871,15 +871,9 @@ namespace quameVik.CoreFoundation
 
 			try
 			{
-				byte[] buf;
-                using (FileStream fs = new FileStream(imgFile, FileMode.Open, FileAccess.Read))
-				{
-					buf = new byte[fs.Length];
-					fs.Read(buf, 0, (int)fs.Length);
-					fs.Flush();
-				}
-				//声明无须关闭流
-				return Image.FromStream(new MemoryStream(buf));
+				// From the file, not a stream: libgdiplus reads EXIF properties (GPS) only from a file,
+				// and it keeps no handle open once loaded.
+				return Image.FromFile(imgFile);
 			}
 			catch
 			{
