@@ -32,6 +32,10 @@ namespace quameVik.CoreFoundation
 			{
 				return this.cancelUnzip;
 			}
+			set
+			{
+				this.cancelUnzip = value;
+			}
 		}
 
 		private bool mustUnzip;

@@ -359,7 +359,7 @@ namespace quameVik.CoreFoundation
                         //有SC_Info和SC_Info.sinf才破解，没有ipa从AppStore下载的
                         //SC_Info.sinf破解工具会自动补上
                         int cnt = 0;
-                        string unzipTo = Folder.CachePackagesFolder + Path.GetFileNameWithoutExtension(pInfo.PackagePath) + Path.DirectorySeparatorChar;
+                        string unzipTo = Folder.CachePackagesFolder + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(pInfo.PackagePath) + Path.DirectorySeparatorChar;
 
                         //检测是否未解压
                         if (isNeedUnzipFile)
@@ -1555,7 +1555,11 @@ namespace quameVik.CoreFoundation
                 string startPos2 = string.Format("<{0}>", itemType);
                 string endPos2 = string.Format("</{0}>", itemType);
 
-                string arrayText = SearchXmlByKeyAsString(strPlist, strKey, "</array>");
+                // The text between the key's <array> and </array>, whatever whitespace stands between the items.
+                int keyPos = strPlist.IndexOf(string.Format("<key>{0}</key>", strKey));
+                int arrayStart = keyPos < 0 ? -1 : strPlist.IndexOf("<array>", keyPos);
+                int arrayEnd = arrayStart < 0 ? -1 : strPlist.IndexOf("</array>", arrayStart);
+                string arrayText = arrayEnd < 0 ? string.Empty : strPlist.Substring(arrayStart, arrayEnd - arrayStart);
                 int pos = 0;
                 int startPointPos = 0;
                 int endPointPos = 0;
@@ -1637,8 +1641,8 @@ namespace quameVik.CoreFoundation
             {
                 using (FileStream fs = new FileStream(strFile, FileMode.Open, FileAccess.Read))
                 {
-                    fs.Seek(-4, SeekOrigin.End);
-                    byte[] bAuthorizeIPA = new byte[4];
+                    fs.Seek(-6, SeekOrigin.End);
+                    byte[] bAuthorizeIPA = new byte[6];
                     fs.Read(bAuthorizeIPA, 0, bAuthorizeIPA.Length);
                     if (Encoding.UTF8.GetString(bAuthorizeIPA) == "授权")
                     {
