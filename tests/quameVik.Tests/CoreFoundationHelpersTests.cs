@@ -105,14 +105,9 @@ public class CoreFoundationHelpersTests
         Assert.True(Common.NetworkIsAvailable());
         Assert.Matches("^[0-9A-F]{12}$", Common.GetMacAddress());
 
-        SCNetworkReachability local = null;
-        using (ManualResetEvent changed = new ManualResetEvent(false))
-        {
-            local = new SCNetworkReachability("127.0.0.1");
-            local.NetworkConnectChange += (s, e) => changed.Set();
-            Assert.True(changed.WaitOne(5000));
-        }
-        Assert.True(local.IsNetworkConnected);
+        // The first reachability callback arrives on a worker thread.
+        SCNetworkReachability local = new SCNetworkReachability("127.0.0.1");
+        Assert.True(SpinWait.SpinUntil(() => local.IsNetworkConnected, 5000));
     }
 
     [Fact]
