@@ -62,13 +62,13 @@ public class CoreFoundationBasicsTests
     [Fact]
     public void FoldersLieUnderHomeDocumentsAndAreCreated()
     {
-        string documents = Path.Combine(TestHome.Home, "Documents");
+        string documents = Path.Combine(TestHome.Ensure(), "Documents");
         Assert.StartsWith(documents, Folder.DocumentFolder.Replace("//", "/"));
         Assert.True(Directory.Exists(Folder.CacheFolder));
         Assert.True(Folder.CheckDefaultFolder());
         Assert.True(Directory.Exists(Folder.DownloadFolder));
 
-        string nested = Path.Combine(TestHome.NewFolder(), "a", "b");
+        string nested = Path.Combine(TestHome.NewTempFolder(), "a", "b");
         Assert.True(Folder.CheckFolder(nested));
         Assert.StartsWith(Folder.TempFolder, Folder.GetTempFilePath());
     }

@@ -102,7 +102,7 @@ public class CoreUtilTests
     [Fact]
     public void TraceLoggingWritesOnlyInsideARegisteredScope()
     {
-        string file = Path.Combine(TestHome.NewFolder(), "trace.log");
+        string file = Path.Combine(TestHome.NewTempFolder(), "trace.log");
         var module = new TraceModule("coreutil-test").AddDebugLogFileListener(file, SourceLevels.Information);
         ShardEngineDebug.AddTraceModule("scope-a", module);
 
@@ -153,7 +153,7 @@ public class CoreUtilTests
     public void SaveBackupsRollAndTheLatestUsableIsFound()
     {
         string old = Directory.GetCurrentDirectory();
-        Directory.SetCurrentDirectory(TestHome.NewFolder());
+        Directory.SetCurrentDirectory(TestHome.NewTempFolder());
         try
         {
             Directory.CreateDirectory(SQLiteStorageHelpers.c_BACKUP_PATH);
@@ -180,7 +180,7 @@ public class CoreUtilTests
     [Fact]
     public void FileHelpersAndVersionNumbers()
     {
-        string dir = TestHome.NewFolder();
+        string dir = TestHome.NewTempFolder();
         string file = Path.Combine(dir, "a.txt");
         File.WriteAllText(file, "x");
         file.DeleteFile();
