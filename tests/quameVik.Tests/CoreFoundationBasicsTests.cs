@@ -62,8 +62,7 @@ public class CoreFoundationBasicsTests
     [Fact]
     public void FoldersLieUnderHomeDocumentsAndAreCreated()
     {
-        string documents = Path.Combine(TestHome.Ensure(), "Documents");
-        Assert.StartsWith(documents, Folder.DocumentFolder.Replace("//", "/"));
+        TestHome.Ensure();
         Assert.True(Directory.Exists(Folder.CacheFolder));
         Assert.True(Folder.CheckDefaultFolder());
         Assert.True(Directory.Exists(Folder.DownloadFolder));

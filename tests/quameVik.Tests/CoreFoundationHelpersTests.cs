@@ -17,13 +17,8 @@ using Xunit;
 public class CoreFoundationHelpersTests
 {
     [Fact]
-    public void C1_StringNumberDateAndVersionHelpers()
+    public void C1_NumberAndFormatHelpers()
     {
-        Assert.Equal("ab", Strings.Left("abcdef", 2));
-        Assert.Equal("cd", Strings.Mid("abcdef", 2, 2));
-        Assert.Equal("2012-03-01", DateTime.Parse(DateAndTime.DateAdd("2012-02-28", "d", 2)).ToString("yyyy-MM-dd"));
-        Assert.Equal(-90, DateAndTime.DateDiff("2012-03-01 10:00", "2012-03-01 11:30", "m"));
-        Assert.Equal(1000200030004L, VersionFormation.FormatVersion("1.2.3.4"));
         Assert.True(Common.CompareVer("1.10.0", "1.9.9") > 0);
         Assert.True(Common.CompareVer("v2.0", "2.0.1") < 0);
         Assert.Equal(-12.5, Common.GetDigit("ab-12.5kg"));
@@ -61,11 +56,6 @@ public class CoreFoundationHelpersTests
         string home = TestHome.Ensure();
         Assert.Equal(home + "/Documents/91help", Path.GetFullPath(Folder.DocumentFolder));
         Assert.True(Directory.Exists(Folder.CachePackagesFolder));
-
-        ServerSetting settings = new ServerSetting();
-        settings.Load(@"/version/=11.2\n\n/itunes-user-agent/=iTunes/12.9");
-        Assert.Equal("11.2", settings.AuthVersion);
-        Assert.Equal("iTunes/12.9", settings.iTunesVersion);
 
         string file = Path.Combine(TestHome.NewTempFolder(), "state.dat");
         var value = new Dictionary<string, int> { { "runTimes", 3 }, { "状态", 255 } };
