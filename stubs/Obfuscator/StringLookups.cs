@@ -80,3 +80,15 @@ namespace IHywONWvLNQix5EeWal
         }
     }
 }
+
+/// <summary>
+/// A disguised lookup of the same kind (iPhoneFileInfo's attribute names): returns a token made of its
+/// encoded arguments, never the hidden text.
+/// </summary>
+public static class Locales
+{
+    public static string GetString(string data, string key, string mode = null)
+    {
+        return "#" + data + "|" + key;
+    }
+}

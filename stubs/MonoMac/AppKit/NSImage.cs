@@ -56,6 +56,21 @@ namespace MonoMac.AppKit
 			}
 		}
 
+		/// <summary>Bytes that are no image give an image that is not valid, as in Cocoa.</summary>
+		public NSImage(MonoMac.Foundation.NSData data)
+		{
+			try
+			{
+				using (System.IO.MemoryStream stream = new System.IO.MemoryStream(data.bytes))
+				using (Image picture = Image.FromStream(stream))
+					bitmap = new Bitmap(picture);
+			}
+			catch (Exception)
+			{
+				bitmap = null;
+			}
+		}
+
 		public NSImage(SizeF size)
 		{
 			bitmap = NewBitmap(size);

@@ -10,7 +10,7 @@ namespace MonoMac.Foundation
 {
 	public class NSDictionary : NSObject
 	{
-		private readonly Dictionary<NSObject, NSObject> items = new Dictionary<NSObject, NSObject>();
+		internal readonly Dictionary<NSObject, NSObject> items = new Dictionary<NSObject, NSObject>();
 
 		/// <summary>Null when the file is missing or holds no dictionary, as Foundation gives nil.</summary>
 		public static NSDictionary FromFile(string path)
@@ -44,6 +44,21 @@ namespace MonoMac.Foundation
 			if (value is Claunia.PropertyList.NSDictionary)
 				return FromPlist((Claunia.PropertyList.NSDictionary)value);
 			return new PlistValue(value);
+		}
+
+		public int Count
+		{
+			get { return items.Count; }
+		}
+
+		public NSObject[] Keys
+		{
+			get { return new List<NSObject>(items.Keys).ToArray(); }
+		}
+
+		public NSObject ValueForKey(NSString key)
+		{
+			return this[key];
 		}
 
 		public bool ContainsKey(NSObject key)

@@ -94,6 +94,16 @@ namespace quameVik.CoreFoundation
         /// <param name="matchString">匹配的字符串</param>
         /// <param name="startIndex">要搜索的字符的位置，从右边算起。否则为相对左边的位置数</param>
         /// <returns>返回最后一出现的位置</returns>
+        /// <summary>
+        /// One-based position of the last match, as InStr counts; 0 when there is none.
+        /// </summary>
+        public static int InStrRev(string checkString, string matchString)
+        {
+            if (String.IsNullOrEmpty(checkString) || String.IsNullOrEmpty(matchString))
+                return 0;
+            return checkString.LastIndexOf(matchString, StringComparison.InvariantCultureIgnoreCase) + 1;
+        }
+
         public static int InStrRev(string checkString, string matchString, int startIndex)
         {
             if (String.IsNullOrEmpty(checkString) || String.IsNullOrEmpty(matchString))

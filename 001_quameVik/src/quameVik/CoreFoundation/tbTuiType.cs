@@ -7,5 +7,6 @@ namespace quameVik.CoreFoundation
 		TuiHD,
 		TuiStore,
 		TuiStoreHD,
+		Redirect,
 	}
 }

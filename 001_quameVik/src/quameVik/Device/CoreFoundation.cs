@@ -10,12 +10,13 @@ using System.Collections.Generic;
 using MonoMac.ObjCRuntime;
 using MonoMac.Foundation;
 using MonoMac.AppKit;
+using MonoMac.CoreFoundation;
 
 using quameVik.CoreFoundation;
 
 namespace quameVik.Device
 {
-    public static class CoreFoundation
+    public static partial class CoreFoundation
     {
         /// <summary>
         /// Zero as an allocator selects the default CF allocator.
@@ -657,7 +658,7 @@ namespace quameVik.Device
             if (ptr == System.IntPtr.Zero)
                 return null;
 
-            return DLKI3bNFqUIEncH4gq.vfsMLL1GelqJYksx6e.XKNxDATAra(ptr);
+            return CFStringGetValue(ptr);
         }
         /// <summary>
         /// Returns DateTime.MinValue for a Zero handle. Otherwise it adds the absolute time to
@@ -694,7 +695,7 @@ namespace quameVik.Device
             // need 32 bytes per buffer.
             System.IntPtr keys = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(count * System.Runtime.InteropServices.Marshal.SizeOf(typeof(System.IntPtr)));
             System.IntPtr vals = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(count * System.Runtime.InteropServices.Marshal.SizeOf(typeof(System.IntPtr)));
-            K4lMR0TRM40YBoRMZ5.VPIPdHEZmyZY9AgIGk.gjixIfKXxC(ptr, keys, ref vals);
+            CFDictionaryGetKeysAndValues(ptr, keys, vals);
 
             Dictionary<object, object> retDict = new Dictionary<object, object>();
             for (int i = 0; i < count; i++)
@@ -1279,7 +1280,7 @@ namespace quameVik.Device
         {
             get
             {
-                return UGG8GIzis5Hf3sif1N.n2KGcH9LfsVcanFc2n.Pk3az6lvxH();
+                return AirTrafficHost.FrameworkPath;
             }
         }
     }

@@ -130,6 +130,9 @@ namespace quameVik.Device
 			this.fileOnPhone = strFileOnPhone;
 			this.fileOnPc = strFileOnPC;
 		}
+		public DataTransferEventArgs(string strFileOnPC) : this(string.Empty, strFileOnPC)
+		{
+		}
 		/// <summary>
 		/// Chains to the two-path constructor for the defaults, then sets sizes and speed. File
 		/// sizes are long, but lastTransSize and speed are int.

@@ -29,7 +29,7 @@ namespace quameVik.Device
                         break;
                     }
 
-                    Dictionary<object, object> dict = quameVik.CoreFoundation.CoreFoundation.CFTypeRefToNSObject(ref data) as Dictionary<object, object>;
+                    Dictionary<object, object> dict = CoreFoundation.ManagedTypeFromCFType(ref data) as Dictionary<object, object>;
 
                     Dictionary<object, object> mpayload = null;
                     string messgeType = Convert.ToString(dict["Command"]);
@@ -40,7 +40,7 @@ namespace quameVik.Device
                         // The command table is built once on first use and then shared through the
                         // static field. Several commands map to 5, which means they are recognised
                         // but ignored. A command missing from the table is skipped without error.
-                        if (iPhoneDevice.dBq3GFg6KL == null)
+                        if (iPhoneDevice.sMessageKeywords == null)
                         {
                             keywords = new Dictionary<string, int>(12);
                             keywords.Add("CurrentIndex", 0);
@@ -55,10 +55,10 @@ namespace quameVik.Device
                             keywords.Add("TXRetransmit", 5);
                             keywords.Add("TXStart", 5);
                             keywords.Add("$set", 5);
-                            iPhoneDevice.dBq3GFg6KL = keywords;
+                            iPhoneDevice.sMessageKeywords = keywords;
                         }
                         int value;
-                        if (iPhoneDevice.dBq3GFg6KL.TryGetValue(messgeType, out value))
+                        if (iPhoneDevice.sMessageKeywords.TryGetValue(messgeType, out value))
                         {
                             switch (value)
                             {
@@ -127,7 +127,7 @@ namespace quameVik.Device
                                         Console.WriteLine("CurrentIndex");
                                         // SyncAllowed is set for every CurrentIndex message,
                                         // whether or not a processID was present or parsed.
-                                        PR8hL2Fjh1.SyncAllowed = true;
+                                        mATHostMessage.SyncAllowed = true;
                                         mpayload = null;
                                         break;
                                     }
@@ -136,33 +136,33 @@ namespace quameVik.Device
                                         // ReadyForSync is set before the payload is read. If a
                                         // lookup below throws, the flag stays true, and the outer
                                         // catch ends the message loop.
-                                        PR8hL2Fjh1.ReadyForSync = true;
+                                        mATHostMessage.ReadyForSync = true;
                                         mpayload = dict["MessagePayload"] as Dictionary<object, object>;
                                         Dictionary<object, object> backup = mpayload["SyncBackupKeyBagInfo"] as Dictionary<object, object>;
                                         if (backup != null && backup.ContainsKey("data"))
-                                            PR8hL2Fjh1.GrappaData = backup["data"] as byte[];
+                                            mATHostMessage.GrappaData = backup["data"] as byte[];
 
                                         Dictionary<object, object> mediaSync = mpayload["SyncMediaSyncStateInfo"] as Dictionary<object, object>;
                                         if (mediaSync != null)
                                         {
                                             if (mediaSync.ContainsKey("Media"))
                                             {
-                                                PR8hL2Fjh1.Media = Convert.ToInt32(mediaSync["Media"]);
+                                                mATHostMessage.Media = Convert.ToInt32(mediaSync["Media"]);
                                             }
 
                                             if (mediaSync.ContainsKey("Ringtone"))
                                             {
-                                                PR8hL2Fjh1.Ringtone = Convert.ToInt32(mediaSync["Ringtone"]);
+                                                mATHostMessage.Ringtone = Convert.ToInt32(mediaSync["Ringtone"]);
                                             }
 
                                             if (mediaSync.ContainsKey("VoiceMemo"))
                                             {
-                                                PR8hL2Fjh1.VoiceMemo = Convert.ToInt32(mediaSync["VoiceMemo"]);
+                                                mATHostMessage.VoiceMemo = Convert.ToInt32(mediaSync["VoiceMemo"]);
                                             }
 
                                             if (mediaSync.ContainsKey("Photo"))
                                             {
-                                                PR8hL2Fjh1.Photo = Convert.ToInt32(mediaSync["Photo"]);
+                                                mATHostMessage.Photo = Convert.ToInt32(mediaSync["Photo"]);
                                             }
                                         }
                                         break;
@@ -173,7 +173,7 @@ namespace quameVik.Device
                                         Dictionary<object, object> asserts = mpayload["GetAppBackupAssetsMessage"] as Dictionary<object, object>;
                                         // The previous asset map is cleared first, so it only ever
                                         // reflects the latest manifest.
-                                        PR8hL2Fjh1.DictAssetID.Clear();
+                                        mATHostMessage.DictAssetID.Clear();
                                         try
                                         {
                                             if (asserts != null)
@@ -187,7 +187,7 @@ namespace quameVik.Device
                                                             // The map is keyed by the ApplicationSINF string and
                                                             // holds the app key. A repeated SINF value
                                                             // overwrites the earlier app.
-                                                            PR8hL2Fjh1.DictAssetID[Convert.ToString(dc["ApplicationSINF"])] = kv.Key.ToString();
+                                                            mATHostMessage.DictAssetID[Convert.ToString(dc["ApplicationSINF"])] = kv.Key.ToString();
                                                         }
                                                     }
                                                 }
@@ -200,7 +200,7 @@ namespace quameVik.Device
                                         // because the empty catch swallows the error. Anyone
                                         // waiting on this flag may therefore see an incomplete
                                         // asset map.
-                                        PR8hL2Fjh1.AssetManifest = true;
+                                        mATHostMessage.AssetManifest = true;
                                         break;
                                     }
                                 case 3:
@@ -213,7 +213,7 @@ namespace quameVik.Device
                                     }
                                 case 4:
                                     {
-                                        PR8hL2Fjh1.SyncFailed = true;
+                                        mATHostMessage.SyncFailed = true;
                                         break;
                                     }
                                 case 5:
@@ -223,7 +223,7 @@ namespace quameVik.Device
                     }
                     // Each message is released only after its dictionary has been fully read in
                     // this pass.
-                    quameVik.CoreFoundation.CoreFoundation.CFRelease(data);
+                    CoreFoundation.CFRelease(data);
                 }
 
 
@@ -246,7 +246,7 @@ namespace quameVik.Device
         /// </summary>
         private bool InstallAppCallbackHandler(string pkgPath)
         {
-            if (hSJhwqFRuq == null)
+            if (mInstalledApps == null)
             {
                 return false;
             }
@@ -261,10 +261,10 @@ namespace quameVik.Device
                 sPkgInfo.ContainerPath = GetAppContainerPath(sPkgInfo.Identifier);
             }
 
-            hSJhwqFRuq[sPkgInfo.Identifier] = sPkgInfo;
+            mInstalledApps[sPkgInfo.Identifier] = sPkgInfo;
 
-            if (Rw33NtkpCW != null)
-                Rw33NtkpCW(this, new InstallApplicationCompletedEventArgs(true, Identifier, sPkgInfo));
+            if (InstallApplicationCompleted != null)
+                InstallApplicationCompleted(this, new InstallApplicationCompletedEventArgs(true, Identifier, sPkgInfo));
             
             return true;
         }
@@ -491,7 +491,7 @@ namespace quameVik.Device
             try
             {
                 int s = 0;
-                bool success = StartInstallationProxyService("Lookup", ref s, false);
+                bool success = TryStartServiceAndGetHandle(Resources.Resources.instproxyService, ref s, false);
                 if (!success)
                 {
                     Console.WriteLine("[LookupApplications]errno:{0},success:{1}", s, success);
@@ -585,7 +585,7 @@ namespace quameVik.Device
                 }
                 // The service is stopped on the normal path after the request finishes, whether or
                 // not the send succeeded.
-                StopInstallationProxyService(ref s);
+                CloseServiceConnectionFromSearchResult(ref s);
             }
             catch (Exception e)
             {

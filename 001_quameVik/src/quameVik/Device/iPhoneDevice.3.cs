@@ -312,7 +312,7 @@ namespace quameVik.Device
 
                 // A failed connect jumps past the status mapping, so StartServerFail is returned
                 // as is.
-                if (!Connect (Resources.Resources.instproxyService, ref conn)) {
+                if (!TryStartServiceAndGetHandle (Resources.Resources.instproxyService, ref conn)) {
                     ret = InstallFailureType.StartServerFail;
                     ApplicationCacheClear ();
                     goto Fail;
@@ -346,7 +346,7 @@ namespace quameVik.Device
                 }              
                 // Runs even when the proxy call throws, because that exception is caught just
                 // above.
-                Disconnect (ref conn);
+                CloseServiceConnectionFromSearchResult (ref conn);
             } catch {
             }
             Install:
@@ -455,12 +455,12 @@ namespace quameVik.Device
                 status = InstallFailureType.BackupFail;
                 goto Fail;
             }
-            // Precedence makes this (package set and Personal or Enterprise and aPL3Cn6LHH at
+            // Precedence makes this (package set and Personal or Enterprise and mVersionNumber at
             // least 930) OR VersionNumber at least 1000, so on VersionNumber 1000 and up the
             // direct path is taken even when package is null.
-            bool installdirect=package != null && ((package.CrackedInfo== CrakedInfo.Personal||package.CrackedInfo== CrakedInfo.Enterprise) && aPL3Cn6LHH >= 930)||VersionNumber>=1000;
+            bool installdirect=package != null && ((package.CrackedInfo== CrakedInfo.Personal||package.CrackedInfo== CrakedInfo.Enterprise) && mVersionNumber >= 930)||VersionNumber>=1000;
             if (installdirect) {
-                status = InstallApplicationDirect (inPackagePath, installCallback, transferCallback, statusCallback);
+                status = InstallApplication (inPackagePath, installCallback, transferCallback, statusCallback);
             } else {
                 status = InstallApplication (inPackagePath, tmpPackageFile, installCallback, transferCallback, statusCallback, blnGenuine, true, blnOnlyInstallRecord);
             }
@@ -513,31 +513,31 @@ namespace quameVik.Device
 
         public Dictionary<string, FileSharingPackageInfo> InstalledApplications {
             get {
-                return hSJhwqFRuq;
+                return mInstalledApps;
             }
         }
 
         public Dictionary<string, FileSharingPackageInfo> GetInstalledApplications (quameVik.CoreFoundation.ApplicationType appType, bool isRefresh = false)
         {
             Dictionary<string, FileSharingPackageInfo> ret = new Dictionary<string, FileSharingPackageInfo> ();
-            // The cache is built once and rebuilt only on request; resetting EQPhtjMNw0 makes the
+            // The cache is built once and rebuilt only on request; resetting mAppDetailsLoaded makes the
             // next detail call fetch metadata and artwork again.
-            lock (nWD3DIPyb5) {
+            lock (mAppListLock) {
                 try {
-                    if (hSJhwqFRuq == null || isRefresh) {
-                        if (hSJhwqFRuq != null) {
-                            hSJhwqFRuq.Clear ();
+                    if (mInstalledApps == null || isRefresh) {
+                        if (mInstalledApps != null) {
+                            mInstalledApps.Clear ();
                         }                      
                         Dictionary<object, object> applications = LookupApplications (false, false, false, false);	
-                        hSJhwqFRuq = ConvertFileSharingApplicationDictionary (applications);
-                        EQPhtjMNw0 = false;
+                        mInstalledApps = ToDictionaryPackageInfo (applications);
+                        mAppDetailsLoaded = false;
                     }
-                    if (hSJhwqFRuq != null) {
+                    if (mInstalledApps != null) {
                     
                         switch (appType) {
                         case quameVik.CoreFoundation.ApplicationType.System:
                         case quameVik.CoreFoundation.ApplicationType.User:
-                            foreach (var d in hSJhwqFRuq) {
+                            foreach (var d in mInstalledApps) {
                                 if (d.Value.ApplicationType == appType) {
                                     // Index is the position within this filtered result, so it
                                     // changes with the filter used.
@@ -549,7 +549,7 @@ namespace quameVik.Device
                         case quameVik.CoreFoundation.ApplicationType.Any:
                             // Any returns the shared cache itself, so a caller changing it changes
                             // the cache.
-                            ret = hSJhwqFRuq;
+                            ret = mInstalledApps;
                             break;
                         }
                     }
@@ -566,27 +566,27 @@ namespace quameVik.Device
             try {    
                 // Locks a different object than GetInstalledApplications, so this can run during a
                 // cache rebuild.
-                lock (vH23Hu50X7) {
-                    if (!EQPhtjMNw0) {
+                lock (mAppDetailLock) {
+                    if (!mAppDetailsLoaded) {
                         // Set before the lookup, so a failed lookup is not retried until the cache
                         // is refreshed.
-                        EQPhtjMNw0 = true;
+                        mAppDetailsLoaded = true;
                         Dictionary<object, object> applications = LookupApplications (true, false, false, false);
-                        AddiTunesMetadata (applications, hSJhwqFRuq);
-                        AddiTunesArtwork (applications, hSJhwqFRuq);
+                        LoadMetadataDetails (applications, mInstalledApps);
+                        AddiTunesArtwork (applications, mInstalledApps);
                     }
-                    if (hSJhwqFRuq != null) {                    
+                    if (mInstalledApps != null) {                    
                         switch (appType) {
                         case quameVik.CoreFoundation.ApplicationType.System:
                         case quameVik.CoreFoundation.ApplicationType.User:
-                            foreach (var d in hSJhwqFRuq) {
+                            foreach (var d in mInstalledApps) {
                                 if (d.Value.ApplicationType == appType) {
                                     ret [d.Key] = d.Value;
                                 }
                             }
                             break;
                         case quameVik.CoreFoundation.ApplicationType.Any:
-                            ret = hSJhwqFRuq;
+                            ret = mInstalledApps;
                             break;
                         }
                     }
@@ -599,7 +599,7 @@ namespace quameVik.Device
 
         public bool RenameByAFC (string sourceName, string destName)
         {
-            if (GJY35YPy2e) {
+            if (mInstallProxyAfcOpen) {
                 return Rename (DefaultAfcHandle, strPathMainLink (sourceName), strPathMainLink (destName)); 
             } else {
                 return Rename (MobileAfcHandle, sourceName, destName); 
@@ -611,7 +611,7 @@ namespace quameVik.Device
             IntPtr strPtr1 = CoreFoundation.StringToHeap (sourceName, System.Text.Encoding.UTF8);
             IntPtr strPtr2 = CoreFoundation.StringToHeap (destName, System.Text.Encoding.UTF8);
             kAMDError status = kAMDError.kAMDSuccess;
-            status = AMDServiceConnection.AFCFileRefRename (afcHandle, strPtr1, strPtr2);
+            status = MobileDevice.AFCRenamePath (afcHandle, strPtr1, strPtr2);
             // The UTF-8 copies are freed only after the rename call has returned.
             CoreFoundation.FreeCoTaskMem (strPtr1);
             CoreFoundation.FreeCoTaskMem (strPtr2);
@@ -622,14 +622,14 @@ namespace quameVik.Device
         {
             // Returns false only when the cache was never loaded; the completion event is raised
             // even for an identifier the cache does not hold.
-            if (hSJhwqFRuq == null) {
+            if (mInstalledApps == null) {
                 return false;
             }
-            if (hSJhwqFRuq.ContainsKey (appIdentify)) {
-                hSJhwqFRuq.Remove (appIdentify);
+            if (mInstalledApps.ContainsKey (appIdentify)) {
+                mInstalledApps.Remove (appIdentify);
             }
-            if (ad23FrCVc3 != null) {
-                ad23FrCVc3 (this, new UninstallApplicationCompletedEventArgs (appIdentify));
+            if (UninstallApplicationCompleted != null) {
+                UninstallApplicationCompleted (this, new UninstallApplicationCompletedEventArgs (appIdentify));
             }
             return true;
         }
@@ -638,13 +638,13 @@ namespace quameVik.Device
         {
             bool ret = false;
             int conn = 0;
-            if (Connect (Resources.Resources.instproxyService, ref conn)) {
+            if (TryStartServiceAndGetHandle (Resources.Resources.instproxyService, ref conn)) {
                 kAMDError status = kAMDError.kAMDSuccess;
                 try {
-                    status = AMDServiceConnection.instproxy_Uninstall (conn, CoreFoundation.StringToCFString (inBundleIdentifier), IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
+                    status = MobileDevice.AMDeviceUninstallApplication (conn, CoreFoundation.StringToCFString (inBundleIdentifier), IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
                 } catch {
                 }
-                Disconnect (ref conn);
+                CloseServiceConnectionFromSearchResult (ref conn);
                 // The cache entry is removed and the event raised only on a successful uninstall;
                 // a failed connect returns false with LastErrMsg unchanged.
                 if (status == kAMDError.kAMDSuccess) {

@@ -1,7 +1,6 @@
 #region NameSpace, Using
 
 using quameVik.CoreFoundation;
-using quameVik.Device.Afc;
 using MonoMac.AppKit;
 using MonoMac.Foundation;
 using System;
@@ -9,9 +8,6 @@ using System.Collections.Generic;
 
 using boolean = System.Boolean;
 using MonoMac.CoreFoundation;
-using MobileDevice = UGG8GIzis5Hf3sif1N.n2KGcH9LfsVcanFc2n;
-using HouseArrestInfo = o2xWaIwaQrp6XUkKFU.EiLAnFsaEgMflKjd5h;
-using ServiceConnectionPort = gsued0F3XWRwRQ0jRq.e4wVcVUrJ9MOAWo1dS;
 
 #endregion
 
@@ -31,7 +27,7 @@ namespace quameVik.Device
 
             // Serialises service starts so concurrent callers don't interleave Connect,
             // StartSession and their teardown on the shared device handle.
-            lock (h5v3dkloWa)
+            lock (mServiceLock)
             {
                 // A positive port means the service was already started, so it is reused as it is.
                 // Callers must zero the port (CloseServiceConnectionFromSearchResult does) to
@@ -51,7 +47,7 @@ namespace quameVik.Device
                 // blnSessionReady false.
                 while (true)
                 {
-                    if (!FxWhTMwwaC)
+                    if (!mIsLinked)
                     {
                         if (this.Connect() == kAMDError.kAMDSuccess)
                         {
@@ -64,9 +60,9 @@ namespace quameVik.Device
                         }
                     }
 
-                    // With INphzKXOAk already set, the existing session is used and, since
+                    // With mSessionStarted already set, the existing session is used and, since
                     // blnSessioned stays false, it is not stopped here.
-                    if (INphzKXOAk)
+                    if (mSessionStarted)
                     {
                         blnSessionReady = true;
                         break;
@@ -96,28 +92,28 @@ namespace quameVik.Device
                 {
                     IntPtr handleOutput = IntPtr.Zero;
 
-                    // When GLaEG2pRWl fails, this condition is false, so the ju5EmjcuHI route
+                    // When AMDeviceSecureStartService fails, this condition is false, so the AMDeviceStartService route
                     // below is tried as well and the service still gets a second way to start.
-                    if (I9y3Igid0r && (kAMDError)MobileDevice.GLaEG2pRWl(G4hha3tSTM, CoreFoundation.StringToCFString(strServiceName),
+                    if (mSecureStartService && (kAMDError)MobileDevice.AMDeviceSecureStartService(mDeviceRef, CoreFoundation.StringToCFString(strServiceName),
                         IntPtr.Zero, ref handleOutput) == kAMDError.kAMDSuccess)
                     {
-                        intPort = MobileDevice.UieMShO5Ef(handleOutput);
+                        intPort = MobileDevice.AMDServiceConnectionGetSocket(handleOutput);
 
                         if (intPort > 0)
                         {
-                            // Only non-session starts are recorded in lpWhZ5NANx, keyed by port,
+                            // Only non-session starts are recorded in mSocketInfos, keyed by port,
                             // so CloseServiceConnectionFromSearchResult can drop the entry later.
                             if (!isSession)
                             {
                                 ServiceConnectionPort scPort = new ServiceConnectionPort();
-                                scPort.wu7xESBXe0 = handleOutput;
-                                scPort.DGCxMsZsV8 = MobileDevice.SGWMXLijmd(handleOutput);
-                                lpWhZ5NANx[intPort] = scPort;
+                                scPort.Connection = handleOutput;
+                                scPort.SslContext = MobileDevice.AMDServiceConnectionGetSecureIOContext(handleOutput);
+                                mSocketInfos[intPort] = scPort;
                             }
                             result = true;
                         }
                     }
-                    else if ((kAMDError)MobileDevice.ju5EmjcuHI(G4hha3tSTM, CoreFoundation.StringToCFString(strServiceName), ref intPort, IntPtr.Zero) == kAMDError.kAMDSuccess)
+                    else if ((kAMDError)MobileDevice.AMDeviceStartService(mDeviceRef, CoreFoundation.StringToCFString(strServiceName), ref intPort, IntPtr.Zero) == kAMDError.kAMDSuccess)
                     {
                         result = true;
                     }
@@ -151,10 +147,10 @@ namespace quameVik.Device
             {
                 try
                 {
-                    result = (kAMDError)MobileDevice.CME2D3x4wX(intPort, 2);
-                    if (lpWhZ5NANx.ContainsKey(intPort))
+                    result = (kAMDError)NativeMethods.Shutdown(intPort, 2);
+                    if (mSocketInfos.ContainsKey(intPort))
                     {
-                        lpWhZ5NANx.Remove(intPort);
+                        mSocketInfos.Remove(intPort);
                     }
                 }
                 catch (Exception ex)
@@ -191,21 +187,21 @@ namespace quameVik.Device
 
         public Boolean StartScreenshot()
         {
-            // D813v6r7a6 stays open across screenshots; only a positive value skips the start.
-            if (this.D813v6r7a6 > 0)
+            // mScreenshotSocket stays open across screenshots; only a positive value skips the start.
+            if (this.mScreenshotSocket > 0)
             {
                 return true;
             }
 
-            Boolean result = TryStartServiceAndGetHandle("com.apple.mobile.screenshotrd", ref D813v6r7a6);
+            Boolean result = TryStartServiceAndGetHandle("com.apple.mobile.screenshotrd", ref mScreenshotSocket);
 
             if (result)
             {
                 // The first message on the new connection is read and discarded before any
                 // request, then the timeout command is exchanged. Neither reply is checked.
-                this.receive_message(D813v6r7a6);
+                this.receive_message(mScreenshotSocket);
 
-                this.ReceiveMessageWithTimeout(D813v6r7a6, 100);
+                this.ReceiveMessageWithTimeout(mScreenshotSocket, 100);
             }
 
             return result;
@@ -216,9 +212,9 @@ namespace quameVik.Device
         {
             NSImage image = null;
 
-            // Both screenshot methods take Y4U3iVlGYj, so requests and replies on the shared
-            // D813v6r7a6 connection never interleave.
-            lock (Y4U3iVlGYj)
+            // Both screenshot methods take mScreenshotLock, so requests and replies on the shared
+            // mScreenshotSocket connection never interleave.
+            lock (mScreenshotLock)
             {
                 try
                 {
@@ -231,9 +227,9 @@ namespace quameVik.Device
                         lstSend.Add("GenerealAVCommand");
                         lstSend.Add(dictMsg);
 
-                        if (this.send_message_managed(D813v6r7a6, lstSend))
+                        if (this.send_message_managed(mScreenshotSocket, lstSend))
                         {
-                            Object resultGet = this.receive_message(D813v6r7a6);
+                            Object resultGet = this.receive_message(mScreenshotSocket);
 
                             if (resultGet != null)
                             {
@@ -282,7 +278,7 @@ namespace quameVik.Device
         public NSData GetScreenshotImageOfNSData()
         {
             NSData image = null;
-            lock (Y4U3iVlGYj)
+            lock (mScreenshotLock)
             {
                 try
                 {
@@ -295,9 +291,9 @@ namespace quameVik.Device
                         lstSend.Add("GenerealAVCommand");
                         lstSend.Add(dictMsg);
 
-                        if (this.send_message_managed(D813v6r7a6, lstSend))
+                        if (this.send_message_managed(mScreenshotSocket, lstSend))
                         {
-                            Object resultGet = this.receive_message(D813v6r7a6);
+                            Object resultGet = this.receive_message(mScreenshotSocket);
 
                             if (resultGet != null)
                             {
@@ -332,7 +328,7 @@ namespace quameVik.Device
             // Closing first also zeroes handleHouseArrest. TryStartServiceAndGetHandle returns
             // early on any positive port, so without this an old house-arrest port would be reused
             // instead of a new one being started. The AFC handle is closed with blnInclude false,
-            // so pawhU0AHDc is not searched.
+            // so mAfcConnections is not searched.
             this.CloseServiceConnectionFromSearchResult(ref handleHouseArrest);
 
             if (!this.TryStartServiceAndGetHandle("com.apple.mobile.house_arrest", ref handleHouseArrest))
@@ -346,17 +342,17 @@ namespace quameVik.Device
             {
                 Dictionary<Object, Object> dictMsg = new Dictionary<object, object>();
 
-                // An Enterprise entry with aPL3Cn6LHH at 1000 or more gets VendDocuments, even
+                // An Enterprise entry with mVersionNumber at 1000 or more gets VendDocuments, even
                 // though the next branch would also match it. Below that, Enterprise or Personal
                 // entries, or any app when VersionNumber is under 830, get VendContainer.
                 // Everything else gets VendDocuments.
-                if (this.aPL3Cn6LHH >= 1000 && hSJhwqFRuq != null && hSJhwqFRuq.ContainsKey(strBundleId) && hSJhwqFRuq[strBundleId].CrackedInfo == CrakedInfo.Enterprise)
+                if (this.mVersionNumber >= 1000 && mInstalledApps != null && mInstalledApps.ContainsKey(strBundleId) && mInstalledApps[strBundleId].CrackedInfo == CrakedInfo.Enterprise)
                 {
                     dictMsg.Add("Command", "VendDocuments");
 
                 }
-                else if (this.VersionNumber < 830 || (hSJhwqFRuq != null && hSJhwqFRuq.ContainsKey(strBundleId)
-                    && (hSJhwqFRuq[strBundleId].CrackedInfo == CrakedInfo.Enterprise || hSJhwqFRuq[strBundleId].CrackedInfo == CrakedInfo.Personal)))
+                else if (this.VersionNumber < 830 || (mInstalledApps != null && mInstalledApps.ContainsKey(strBundleId)
+                    && (mInstalledApps[strBundleId].CrackedInfo == CrakedInfo.Enterprise || mInstalledApps[strBundleId].CrackedInfo == CrakedInfo.Personal)))
                 {
                     dictMsg.Add("Command", "VendContainer");
                 }
@@ -422,24 +418,24 @@ namespace quameVik.Device
         {
             HouseArrestInfo info = null;
 
-            if (o4gh4IO9NV.ContainsKey(type))
+            if (mServiceConnections.ContainsKey(type))
             {
-                info = o4gh4IO9NV[type];
-                if (info.EgIx2rMZWo != bundleId || info.uT6x8rJRj1 == IntPtr.Zero || blnRefresh)
+                info = mServiceConnections[type];
+                if (info.BundleId != bundleId || info.AfcHandle == IntPtr.Zero || blnRefresh)
                 {
-                    info.EgIx2rMZWo = bundleId;
-                    HouseArrestPtConnect(bundleId, ref info.XD6xh3VLxv, ref info.uT6x8rJRj1);
+                    info.BundleId = bundleId;
+                    HouseArrestPtConnect(bundleId, ref info.Socket, ref info.AfcHandle);
                 }
             }
             else
             {
                 info = new HouseArrestInfo();
-                info.EgIx2rMZWo = bundleId;
-                o4gh4IO9NV[type] = info;
+                info.BundleId = bundleId;
+                mServiceConnections[type] = info;
 
-                HouseArrestPtConnect(bundleId, ref info.XD6xh3VLxv, ref info.uT6x8rJRj1);
+                HouseArrestPtConnect(bundleId, ref info.Socket, ref info.AfcHandle);
             }
-            return info.uT6x8rJRj1;
+            return info.AfcHandle;
         }
 
         /// <summary>
@@ -660,16 +656,16 @@ namespace quameVik.Device
 
         public Boolean StartSpringboardservices()
         {
-            if (this.dVN37iTkR9 > 0)
+            if (this.mSpringboardSocket > 0)
             {
                 return true;
             }
-            return this.TryStartServiceAndGetHandle("com.apple.springboardservices", ref dVN37iTkR9);
+            return this.TryStartServiceAndGetHandle("com.apple.springboardservices", ref mSpringboardSocket);
         }
 
         public void CloseSpringboardservices()
         {
-            this.CloseServiceConnectionFromSearchResult(ref dVN37iTkR9);
+            this.CloseServiceConnectionFromSearchResult(ref mSpringboardSocket);
         }
 
         public NSData GetIconPNGImageData(String bundleId)
@@ -680,7 +676,7 @@ namespace quameVik.Device
                 Boolean blnTryOpen = false;
                 // Reuses the port kept open by StartSpringboardservices. Otherwise a temporary
                 // port is started and then closed after the request.
-                Int32 intPort = this.dVN37iTkR9;
+                Int32 intPort = this.mSpringboardSocket;
 
                 if (intPort <= 0)
                 {
@@ -730,7 +726,7 @@ namespace quameVik.Device
             // -1 means a failed start, no reply or no usable value.
             Int32 result = -1;
             Boolean blnTryOpen = false;
-            Int32 intPort = this.dVN37iTkR9;
+            Int32 intPort = this.mSpringboardSocket;
 
             if (intPort <= 0)
             {
@@ -779,24 +775,24 @@ namespace quameVik.Device
         {
             get
             {
-                // Computed once; Cbq3rAfKhg marks qn63bh6B6l as settled for later reads.
-                if (!this.Cbq3rAfKhg)
+                // Computed once; mLivePhotoChecked marks mLivePhoto as settled for later reads.
+                if (!this.mLivePhotoChecked)
                 {
                     // Index 6 is the first character after "iPhone", so "iPhone8,1" gives 8, which
                     // is over 7. Failing that, a VersionNumber of 910 or higher also sets it.
                     if (ProductType.Contains("iPhone") && Convert.ToInt32(ProductType.Substring(6, 1)) > 7)
                     {
-                        qn63bh6B6l = true;
+                        mLivePhoto = true;
                     }
                     else if (this.VersionNumber >= 910)
                     {
-                        qn63bh6B6l = true;
+                        mLivePhoto = true;
                     }
 
-                    this.Cbq3rAfKhg = true;
+                    this.mLivePhotoChecked = true;
                 }
 
-                return qn63bh6B6l;
+                return mLivePhoto;
             }
         }
 
@@ -824,7 +820,7 @@ namespace quameVik.Device
                 Boolean blnTryConnect = false;
                 Boolean blnTrySession = false;
                 Boolean blnSessionReady = true;
-                if (!this.FxWhTMwwaC)
+                if (!this.mIsLinked)
                 {
                     if (this.Connect() == kAMDError.kAMDSuccess)
                     {
@@ -836,7 +832,7 @@ namespace quameVik.Device
                     }
                 }
 
-                if (!this.INphzKXOAk)
+                if (!this.mSessionStarted)
                 {
                     if (this.StartSession(false) == kAMDError.kAMDSuccess)
                     {
@@ -850,7 +846,7 @@ namespace quameVik.Device
 
                 if (blnSessionReady)
                 {
-                    result = MobileDevice.P4bMnFUCrL(G4hha3tSTM, domain, key);
+                    result = MobileDevice.AMDeviceCopyValue(mDeviceRef, domain, key);
 
 
                     if (blnTrySession)
@@ -885,7 +881,7 @@ namespace quameVik.Device
                 Boolean blnTryConnect = false;
                 Boolean blnTrySession = false;
                 Boolean blnSessionReady = true;
-                if (!this.FxWhTMwwaC)
+                if (!this.mIsLinked)
                 {
                     if (this.Connect() == kAMDError.kAMDSuccess)
                     {
@@ -897,7 +893,7 @@ namespace quameVik.Device
                     }
                 }
 
-                if (!this.INphzKXOAk)
+                if (!this.mSessionStarted)
                 {
                     if (this.StartSession(false) == kAMDError.kAMDSuccess)
                     {
@@ -911,7 +907,7 @@ namespace quameVik.Device
 
                 if (blnSessionReady)
                 {
-                    result = MobileDevice.OCKMFiEPwF(this.G4hha3tSTM, strDomain, strKey, objValue);
+                    result = MobileDevice.AMDeviceSetValue(this.mDeviceRef, strDomain, strKey, objValue);
 
 
                     if (blnTrySession)
@@ -936,55 +932,55 @@ namespace quameVik.Device
 
         private void TryMobileBackupOpen()
         {
-            // Opens com.apple.mobilebackup and its AFC connection together; a positive vgr3XDwpVR
+            // Opens com.apple.mobilebackup and its AFC connection together; a positive mBackupSocket
             // skips both.
-            if (vgr3XDwpVR <= 0)
+            if (mBackupSocket <= 0)
             {
-                if (TryStartServiceAndGetHandle("com.apple.mobilebackup", ref vgr3XDwpVR))
+                if (TryStartServiceAndGetHandle("com.apple.mobilebackup", ref mBackupSocket))
                 {
-                    IDMhpWTKN1 = OpenAFCConnection(vgr3XDwpVR, true);
+                    mBackupAfcHandle = OpenAFCConnection(mBackupSocket, true);
                 }
             }
         }
 
         private void TryInstallationProxyOpen()
         {
-            if (i0Q3SDcLmT > 0)
+            if (mInstallProxySocket > 0)
             {
                 return;
             }
 
-            // Leaves springboardservices open in dVN37iTkR9. vqZ3334n2i is filled from vAU8KiYoQF
+            // Leaves springboardservices open in mSpringboardSocket. mDeviceKeys is filled from vAU8KiYoQF
             // only when that returns a value.
             if (this.StartSpringboardservices())
             {
-                Object deviceKeys = this.vAU8KiYoQF();
+                Object deviceKeys = this.GetDeviceValue((string)null, (string)null);
                 if (deviceKeys != null)
                 {
-                    vqZ3334n2i = CoreFoundation.CreatePlistString(deviceKeys);
+                    mDeviceKeys = CoreFoundation.CreatePlistString(deviceKeys);
                 }
             }
 
-            if (TryStartServiceAndGetHandle("com.apple.mobile.installation_proxy", ref i0Q3SDcLmT))
+            if (TryStartServiceAndGetHandle("com.apple.mobile.installation_proxy", ref mInstallProxySocket))
             {
-                GJY35YPy2e = true;
-                sTshyDTmU5 = 1;
-                GAphYa4cWX = OpenAFCConnection(i0Q3SDcLmT, true);
+                mInstallProxyAfcOpen = true;
+                mRestoreMode = 1;
+                mInstallProxyAfcHandle = OpenAFCConnection(mInstallProxySocket, true);
 
             }
             else
             {
-                // On failure, sTshyDTmU5 depends on whether the vqZ3334n2i text contains
+                // On failure, mRestoreMode depends on whether the mDeviceKeys text contains
                 // "iPhone3,1"; on success it is always 1.
-                GJY35YPy2e = false;
+                mInstallProxyAfcOpen = false;
 
-                if (this.vqZ3334n2i.Contains("iPhone3,1"))
+                if (this.mDeviceKeys.Contains("iPhone3,1"))
                 {
-                    sTshyDTmU5 = 1;
+                    mRestoreMode = 1;
                 }
                 else
                 {
-                    sTshyDTmU5 = 0;
+                    mRestoreMode = 0;
                 }
             }
         }
@@ -995,14 +991,14 @@ namespace quameVik.Device
             {
                 try
                 {
-                    MobileDevice.taJEooDh7g(afcHandle);
+                    MobileDevice.AFCConnectionClose(afcHandle);
 
-                    // With blnInclude false the handle is closed but its pawhU0AHDc entry, if any,
+                    // With blnInclude false the handle is closed but its mAfcConnections entry, if any,
                     // is kept. Only an entry with a positive key is removed.
                     if (blnInclude)
                     {
                         Int32 key = 0;
-                        foreach (KeyValuePair<Int32, IntPtr> item in pawhU0AHDc)
+                        foreach (KeyValuePair<Int32, IntPtr> item in mAfcConnections)
                         {
                             if (item.Value == afcHandle)
                             {
@@ -1013,7 +1009,7 @@ namespace quameVik.Device
 
                         if (key > 0)
                         {
-                            pawhU0AHDc.Remove(key);
+                            mAfcConnections.Remove(key);
                         }
                     }
                 }
@@ -1033,15 +1029,15 @@ namespace quameVik.Device
             kAMDError result = kAMDError.kAMDSuccess;
             try
             {
-                // When already connected, returns kAMDSuccess without calling K48EnHVl36.
-                // FxWhTMwwaC is set only on success.
-                if (!FxWhTMwwaC)
+                // When already connected, returns kAMDSuccess without calling AMDeviceConnect.
+                // mIsLinked is set only on success.
+                if (!mIsLinked)
                 {
-                    result = MobileDevice.K48EnHVl36(G4hha3tSTM);
+                    result = MobileDevice.AMDeviceConnect(mDeviceRef);
 
                     if (result == kAMDError.kAMDSuccess)
                     {
-                        FxWhTMwwaC = true;
+                        mIsLinked = true;
                     }
                 }
             }
@@ -1055,18 +1051,18 @@ namespace quameVik.Device
 
         internal void SetDevice(IntPtr deviceHandle, Boolean isUDID, Boolean supportStartService, ConnectMode cMode, Boolean supportIconPNGData)
         {
-            this.G4hha3tSTM = deviceHandle;
-            // Cleared so that a newly set device handle does not carry over INphzKXOAk from the
+            this.mDeviceRef = deviceHandle;
+            // Cleared so that a newly set device handle does not carry over mSessionStarted from the
             // previous one.
-            this.INphzKXOAk = false;
-            this.Bbe30tm1d6 = isUDID;
-            this.I9y3Igid0r = supportStartService;
-            this.Yj73OWVG2O = supportIconPNGData;
-            this.Uf9hN4xjiy = cMode;
+            this.mSessionStarted = false;
+            this.mHasFileInfoOpen = isUDID;
+            this.mSecureStartService = supportStartService;
+            this.mSupportIconPNGData = supportIconPNGData;
+            this.mConnectMode = cMode;
 
-            MobileDevice.XfjEta7gH4(this.G4hha3tSTM);
+            MobileDevice.AMDeviceRetain(this.mDeviceRef);
 
-            this.PPbhCpbF56();
+            this.connectiPhone();
         }
 
         private Boolean SupportScreenshot()

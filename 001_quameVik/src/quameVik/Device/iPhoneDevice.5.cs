@@ -15,11 +15,11 @@ namespace quameVik.Device
 			{
 				// An empty result is not treated as cached, so the device is queried again on the
 				// next access.
-				if (string.IsNullOrEmpty(Ts03sbLoOU))
+				if (string.IsNullOrEmpty(mProductType))
 				{
-					Ts03sbLoOU = Convert.ToString(GetDeviceValue(DeviceInfoKey.ProductType)) + string.Empty;
+					mProductType = Convert.ToString(GetDeviceValue(DeviceInfoKey.ProductType)) + string.Empty;
 				}
-				return Ts03sbLoOU;
+				return mProductType;
 			}
 		}
 
@@ -27,11 +27,11 @@ namespace quameVik.Device
 		{
 			get
 			{
-				if (string.IsNullOrEmpty(Ex83uR600K))
+				if (string.IsNullOrEmpty(mProductVersion))
 				{
-					Ex83uR600K = Convert.ToString(GetDeviceValue(DeviceInfoKey.ProductVersion)) + string.Empty;
+					mProductVersion = Convert.ToString(GetDeviceValue(DeviceInfoKey.ProductVersion)) + string.Empty;
 				}
-				return Ex83uR600K;
+				return mProductVersion;
 			}
 		}
 
@@ -39,11 +39,11 @@ namespace quameVik.Device
 		{
 			get
 			{
-				if (string.IsNullOrEmpty(pAp36LtIDb))
+				if (string.IsNullOrEmpty(mSerialNumber))
 				{
-					pAp36LtIDb = Convert.ToString(GetDeviceValue(DeviceInfoKey.SerialNumber));
+					mSerialNumber = Convert.ToString(GetDeviceValue(DeviceInfoKey.SerialNumber));
 				}
-				return pAp36LtIDb;
+				return mSerialNumber;
 			}
 		}
 
@@ -53,11 +53,11 @@ namespace quameVik.Device
 			{
 				// The cached number is built from the field behind ProductVersion, so it stays 0
 				// until ProductVersion has been read. A cached 0 is recomputed on each access.
-				if (aPL3Cn6LHH == 0 && !string.IsNullOrEmpty(Ex83uR600K))
+				if (mVersionNumber == 0 && !string.IsNullOrEmpty(mProductVersion))
 				{
-					aPL3Cn6LHH = Ex83uR600K.VersionToNumber();
+					mVersionNumber = mProductVersion.VersionToNumber();
 				}
-				return aPL3Cn6LHH;
+				return mVersionNumber;
 			}
 		}
 
@@ -65,15 +65,15 @@ namespace quameVik.Device
 		{
 			try
 			{
-				if (plist != IntPtr.Zero && context != IntPtr.Zero && jj63YAv7ca.ContainsKey(context))
+				if (plist != IntPtr.Zero && context != IntPtr.Zero && mTransferEvents.ContainsKey(context))
 				{
-					DataTransferEventArgs eventArgs = jj63YAv7ca[context];
+					DataTransferEventArgs eventArgs = mTransferEvents[context];
 					// The context pointer is the function pointer of the caller's delegate. It
-					// also serves as the key that InstallApplication stores in jj63YAv7ca.
+					// also serves as the key that InstallApplication stores in mTransferEvents.
 					DataTransferEventHandler dataTransferEventHandler = Marshal.GetDelegateForFunctionPointer(context,
 						typeof(DataTransferEventHandler)) as DataTransferEventHandler;
 
-					Dictionary<object,object> plistDic = CoreFoundation.w0ucX62Kpq(ref plist) as Dictionary<object,object>;
+					Dictionary<object,object> plistDic = CoreFoundation.ManagedTypeFromCFType(ref plist) as Dictionary<object,object>;
 					if (plistDic != null && plistDic.ContainsKey("PercentComplete"))
 					{
 						int percent = Convert.ToInt32(plistDic["PercentComplete"]);
@@ -105,7 +105,7 @@ namespace quameVik.Device
 				{
 					TalkingStatusEventHandler talkingStatusEventHandler = Marshal.GetDelegateForFunctionPointer(context,
 						typeof(TalkingStatusEventHandler)) as TalkingStatusEventHandler;
-					Dictionary<object,object> plistDic = CoreFoundation.w0ucX62Kpq(ref plist) as Dictionary<object,object>;
+					Dictionary<object,object> plistDic = CoreFoundation.ManagedTypeFromCFType(ref plist) as Dictionary<object,object>;
 					if (plistDic != null && plistDic.ContainsKey("PercentComplete"))
 					{
 						if (plistDic.ContainsKey("Status"))
@@ -174,8 +174,8 @@ namespace quameVik.Device
 			IntPtr pTransFileFun = IntPtr.Zero;
 			IntPtr pTalkingStatusFun = IntPtr.Zero;
 
-			Lu8KndiMOuANwGe8jOY.uFcOpXiciGmdChHDffS callbackFun = null;
-			Lu8KndiMOuANwGe8jOY.uFcOpXiciGmdChHDffS talkingFun = null;
+			DeviceIntallApplicationCallBack callbackFun = null;
+			DeviceIntallApplicationCallBack talkingFun = null;
 
 			int iSocket = 0;
 			int ret = 0;
@@ -189,7 +189,7 @@ namespace quameVik.Device
 				}
 
 				pPath = CoreFoundation.StringToCFString(path);
-				pURL = CoreFoundation.ra9J4sfSWu(IntPtr.Zero, pPath, F0VbfIkEUWKALdsFtv.Ya2FM9xkTiFgOCw4Si.kCFURLPOSIXPathStyle, true);
+				pURL = CoreFoundation.CFURLCreateWithFileSystemPath(IntPtr.Zero, pPath, CoreFoundation.CFURLPathStyle.kCFURLPOSIXPathStyle, true);
 				if (pURL == IntPtr.Zero)
 				{
 					result = InstallFailureType.PathIllegal;
@@ -197,9 +197,9 @@ namespace quameVik.Device
 				}
 				pImagePath = CoreFoundation.CFURLGetString(pURL);
 
-				pRelativeURL = CoreFoundation.qo2JwkWK7P(IntPtr.Zero, pImagePath, IntPtr.Zero);
+				pRelativeURL = CoreFoundation.CFURLCreateWithString(IntPtr.Zero, pImagePath, IntPtr.Zero);
 
-				pUrlDic = CoreFoundation.MUCJif1bLk(IntPtr.Zero, 2, CoreFoundation.kCFTypeDictionaryKeyCallBacks,
+				pUrlDic = CoreFoundation.CFDictionaryCreateMutable(IntPtr.Zero, 2, CoreFoundation.kCFTypeDictionaryKeyCallBacks,
 					CoreFoundation.kCFTypeDictionaryValueCallBacks);
 
 				// Devices at version number 1030 or above get "PackagePath" as PackageType. All
@@ -210,7 +210,7 @@ namespace quameVik.Device
 					pkgKey = "PackagePath";
 				}
 
-				CoreFoundation.MfAJ9ZFHaL(pUrlDic, CoreFoundation.StringToCFString("PackageType"),
+				CoreFoundation.CFDictionaryAddValue(pUrlDic, CoreFoundation.StringToCFString("PackageType"),
 					CoreFoundation.StringToCFString(pkgKey));
 
 				DataTransferEventArgs tEventArgs;
@@ -224,7 +224,7 @@ namespace quameVik.Device
 					pTransFileFun = Marshal.GetFunctionPointerForDelegate(transFile);
 
 					callbackFun = OnTransferProgress;
-					jj63YAv7ca[pTransFileFun] = tEventArgs;
+					mTransferEvents[pTransFileFun] = tEventArgs;
 				}
 
 				// The staging name uses only the file name, so packages with the same name share
@@ -252,7 +252,7 @@ namespace quameVik.Device
                     else
                     {
                         AppByEvents = true;
-                        ret = UGG8GIzis5Hf3sif1N.n2KGcH9LfsVcanFc2n.nKqMAVQxKS(IDMhpWTKN1, G4hha3tSTM, pURL, pUrlDic, callbackFun, pTransFileFun);
+                        ret = MobileDevice.AMDeviceSecureTransferPath(mBackupAfcHandle, mDeviceRef, pURL, pUrlDic, callbackFun, pTransFileFun);
                         if (ret != 0)
                         {
                             continue;
@@ -265,13 +265,13 @@ namespace quameVik.Device
                         return result;
                     }
 
-                    if (!Br0hIgEV8y(cbpg0kWoWsqTC7ElVkJ.jYWIqoWZxFPvVqRKML6.aQFpr6X529(182760), ref iSocket, false))
+                    if (!TryStartServiceAndGetHandle(cbpg0kWoWsqTC7ElVkJ.jYWIqoWZxFPvVqRKML6.aQFpr6X529(182760), ref iSocket, false))
                     {
                         result = InstallFailureType.StartServerFail;
                         return result;
                     }
 
-                    IntPtr pInstallURL = lpWhZ5NANx[iSocket].wu7xESBXe0;
+                    IntPtr pInstallURL = mSocketInfos[iSocket].Connection;
                     if (talkingStatus != null)
                     {
                         pTalkingStatusFun = Marshal.GetFunctionPointerForDelegate(talkingStatus);
@@ -283,11 +283,11 @@ namespace quameVik.Device
                         installApplication(this, new InstallApplicationEventArgs(InstallapplicationProgress.OnInstall));
                     }
 
-                    ret = UGG8GIzis5Hf3sif1N.n2KGcH9LfsVcanFc2n.SmUMV4U9yd(pInstallURL, G4hha3tSTM, pRelativeURL, pUrlDic, talkingFun, pTalkingStatusFun);
+                    ret = MobileDevice.AMDeviceSecureInstallApplication(pInstallURL, mDeviceRef, pRelativeURL, pUrlDic, talkingFun, pTalkingStatusFun);
 
                     if (ret == 0)
                     {
-                        B1U8qSI3By(path);
+                        InstallImageMounter(path);
                         return result;
                     }
                     // A failed install after the AFC copy ends the loop. After a native upload, it
@@ -331,31 +331,31 @@ namespace quameVik.Device
 				// An iSocket of 0 means no connection was opened, so there is nothing to close.
 				if (iSocket > 0)
 				{
-					eJKhOjICHp(ref iSocket);
+					CloseServiceConnectionFromSearchResult(ref iSocket);
 				}
 
 				// The staging folder is removed after both success and failure.
 				DeleteDirectoryByAFC(remoteAppPath);
-				if (jj63YAv7ca.ContainsKey(pTransFileFun))
+				if (mTransferEvents.ContainsKey(pTransFileFun))
 				{
-					jj63YAv7ca.Remove(pTransFileFun);
+					mTransferEvents.Remove(pTransFileFun);
 				}
 				if (pUrlDic != IntPtr.Zero)
 				{
-					CoreFoundation.JywJcOIx2s(pUrlDic);
+					CoreFoundation.CFRelease(pUrlDic);
 				}
 				// pImagePath comes from a Get call and is not owned here, so it is not released.
 				if (pRelativeURL != IntPtr.Zero)
 				{
-					CoreFoundation.JywJcOIx2s(pRelativeURL);
+					CoreFoundation.CFRelease(pRelativeURL);
 				}
 				if (pURL != IntPtr.Zero)
 				{
-					CoreFoundation.JywJcOIx2s(pURL);
+					CoreFoundation.CFRelease(pURL);
 				}
 				if (pPath != IntPtr.Zero)
 				{
-					CoreFoundation.JywJcOIx2s(pPath);
+					CoreFoundation.CFRelease(pPath);
 				}
 			}
 			return result;

@@ -42,15 +42,15 @@ namespace quameVik.Device
 										mSessionStarted = true;
 										LoadDeviceValues();
 										blnFileSharing = CheckFileSharing ();
-										error = MobileDeviceLib.Api.AMDeviceValidatePairing (mDeviceRef);
+										error = MobileDevice.AMDeviceValidatePairing (mDeviceRef);
 										if (error != kAMDError.kAMDSuccess) {
 												if (mPairWithOptions) {
 														Dictionary<object, object> dic = new Dictionary<object, object> ();
 														dic.Add ("WaitForDebugger", true);
 														IntPtr valueRef = CoreFoundation.CFTypeFromManagedType (dic);
-														error = MobileDeviceLib.Api.AMDevicePairWithOptions (mDeviceRef, valueRef);
+														error = MobileDevice.AMDevicePairWithOptions (mDeviceRef, valueRef);
 												} else {
-														error = MobileDeviceLib.Api.AMDevicePair (mDeviceRef);
+														error = MobileDevice.AMDevicePair (mDeviceRef);
 												}
 
 												if (error != kAMDError.kAMDSuccess) {
@@ -98,9 +98,9 @@ namespace quameVik.Device
 								}
 
 								if (error == kAMDError.kAMDSuccess) {
-										if (StartService ("com.apple.file_system", ref mNotifySocket, false)) {
+										if (TryStartServiceAndGetHandle ("com.apple.file_system", ref mNotifySocket, false)) {
 												// 监听同步消息
-												MobileDeviceLib.Api.AMDObserveNotification (mNotifySocket, CoreFoundation.StringToCFString ("PostRestoreAction"));
+												MobileDevice.AMDObserveNotification (mNotifySocket, CoreFoundation.StringToCFString ("PostRestoreAction"));
 
 												// The delegate is kept in a field so the garbage
 												// collector cannot reclaim it while native code
@@ -108,7 +108,7 @@ namespace quameVik.Device
 												mNotifyCallback = new ATHostConnectionAlert (ATHostConnectionCallBack);
 
 												// 注册设备事件回调
-												MobileDeviceLib.Api.AMDListenForNotifications (mNotifySocket, mNotifyCallback, IntPtr.Zero);
+												MobileDevice.AMDListenForNotifications (mNotifySocket, mNotifyCallback, IntPtr.Zero);
 										}
 										mConnected = true;
 										blnResult = true;
@@ -139,7 +139,7 @@ namespace quameVik.Device
 						mIsLinked = false;
 
 						try {
-								result = MobileDeviceLib.Api.AMDeviceDisconnect (mDeviceRef);
+								result = MobileDevice.AMDeviceDisconnect (mDeviceRef);
 						} catch (Exception ex) {
 								Console.WriteLine (ex.ToString ());
 						}
@@ -169,21 +169,21 @@ namespace quameVik.Device
 												// intPtr and key are copies, so the ref calls do not
 												// reset the dictionary entries.
 												CloseAFCConnection (ref intPtr, false);
-												CloseService (ref key);
+												CloseServiceConnectionFromSearchResult (ref key);
 										}
 										foreach (ServiceConnectionInfo value in mServiceConnections.Values) {
 												CloseAFCConnection (ref value.AfcHandle, false);
-												CloseService (ref value.Socket);
+												CloseServiceConnectionFromSearchResult (ref value.Socket);
 										}
 										if (mInstalledApps != null) {
 												mInstalledApps.Clear ();
 												mInstalledApps = null;
 										}
-										CloseService (ref mLockdownSocket);
-										CloseService (ref mNotifySocket);
-										CloseService (ref mSessionSocket);
-										CloseService (ref mSecureSocket);
-										CloseService (ref mExtraSocket);
+										CloseServiceConnectionFromSearchResult (ref mLockdownSocket);
+										CloseServiceConnectionFromSearchResult (ref mNotifySocket);
+										CloseServiceConnectionFromSearchResult (ref mSessionSocket);
+										CloseServiceConnectionFromSearchResult (ref mSecureSocket);
+										CloseServiceConnectionFromSearchResult (ref mExtraSocket);
 										StopSession ();
 										Disconnect ();
 
@@ -207,12 +207,12 @@ namespace quameVik.Device
 										}
 										foreach (var key in list) {
 												int key1 = key;
-												CloseService (ref key1);
+												CloseServiceConnectionFromSearchResult (ref key1);
 										}
 										// The device reference is released last, after every
 										// service, the session and the connection are closed.
 										if (mDeviceRef != IntPtr.Zero) {
-												MobileDeviceLib.Api.AMDeviceRelease (mDeviceRef);
+												MobileDevice.AMDeviceRelease (mDeviceRef);
 										}
 										mConnected = false;
 								}
@@ -233,7 +233,7 @@ namespace quameVik.Device
 				{
 						IntPtr handle = IntPtr.Zero;
 						try {
-								kAMDError error = MobileDeviceLib.Api.AFCConnectionOpen (inSocket, 0, ref handle);
+								kAMDError error = MobileDevice.AFCConnectionOpen (inSocket, 0, ref handle);
 
 								if (error == kAMDError.kAMDSuccess) {
 										// 在Wi fi 模式下需要调用该函数，否则 Mobile Device 通讯库会出现内部错误
@@ -242,7 +242,7 @@ namespace quameVik.Device
 												// mSocketInfos. A missing key throws, the exception
 												// is swallowed, and the opened handle is returned
 												// without being registered.
-												MobileDeviceLib.Api.AFCConnectionSetSecureContext (handle, (System.IntPtr)mSocketInfos [inSocket].SslContext);
+												MobileDevice.AFCConnectionSetSecureContext (handle, (System.IntPtr)mSocketInfos [inSocket].SslContext);
 										}
 										if (blnInclude) {
 												// 添加到 handle 列表，以后统一释放连接
@@ -264,14 +264,14 @@ namespace quameVik.Device
 								if (this.mSessionStarted) {
 										return result;
 								}
-								result = MobileDeviceLib.Api.AMDeviceStartSession (mDeviceRef);
+								result = MobileDevice.AMDeviceStartSession (mDeviceRef);
 								// A rejected host ID leads to an unpair and a fresh pair, then one
 								// more start attempt.
 								if (result == kAMDError.kAMDInvalidHostIDError) {
-										if(MobileDeviceLib.Api.AMDeviceUnpair (mDeviceRef) == kAMDError.kAMDSuccess &&
-											MobileDeviceLib.Api.AMDevicePair(mDeviceRef) == kAMDError.kAMDSuccess)
+										if(MobileDevice.AMDeviceUnpair (mDeviceRef) == kAMDError.kAMDSuccess &&
+											MobileDevice.AMDevicePair(mDeviceRef) == kAMDError.kAMDSuccess)
 										{
-												result = MobileDeviceLib.Api.AMDeviceStartSession (mDeviceRef);
+												result = MobileDevice.AMDeviceStartSession (mDeviceRef);
 										} 
 								} else {
 										if (result == kAMDError.kAMDSuccess) {
@@ -292,7 +292,7 @@ namespace quameVik.Device
 						// StartSession try again.
 						mSessionStarted = false;
 						try {
-								result = MobileDeviceLib.Api.AMDeviceStopSession (mDeviceRef);
+								result = MobileDevice.AMDeviceStopSession (mDeviceRef);
 						} catch {
 								result = kAMDError.kAMDUndefinedError;
 						}
@@ -314,12 +314,12 @@ namespace quameVik.Device
 						// pauses space the notifications from the file operations.
 						try {
 								IntPtr key = CoreFoundation.StringToCFString (cbpg0kWoWsqTC7ElVkJ.jYWIqoWZxFPvVqRKML6.aQFpr6X529 (195032));
-								MobileDeviceLib.Api.AMDPostNotification (mNotifySocket, key, 0);
+								MobileDevice.AMDPostNotification (mNotifySocket, key, 0);
 								Thread.Sleep (200);
 								mSyncLockFile = iPhoneFile.OpenWrite (this, cbpg0kWoWsqTC7ElVkJ.jYWIqoWZxFPvVqRKML6.aQFpr6X529 (195110));
 								Thread.Sleep (50);
 								key = CoreFoundation.StringToCFString (cbpg0kWoWsqTC7ElVkJ.jYWIqoWZxFPvVqRKML6.aQFpr6X529 (195168));
-								MobileDeviceLib.Api.AMDPostNotification (mNotifySocket, key, 0);
+								MobileDevice.AMDPostNotification (mNotifySocket, key, 0);
 								Thread.Sleep (200);
 								mSyncLockFile.Lock (40);
 						} catch {
@@ -341,7 +341,7 @@ namespace quameVik.Device
 								}
 								mSyncLockFile = null;
 								IntPtr key = CoreFoundation.StringToCFString ("PostRestoreAction");
-								MobileDeviceLib.Api.AMDPostNotification (mNotifySocket, key, 0);
+								MobileDevice.AMDPostNotification (mNotifySocket, key, 0);
 
 								System.Threading.Thread.Sleep (200);
 						} catch {
@@ -462,7 +462,7 @@ namespace quameVik.Device
 								List<string> list = new List<string> ();
 								foreach (var pkg in mInstalledApps) {
 										string pkgKey = pkg.Key;
-										if (pkg.Value.TuiType != TUI_TYPE.Redirect || pkgKey.StartsWith (FILE_SHARING_TUI_PRIFILE)) {
+										if (pkg.Value.TuiType != tbTuiType.Redirect || pkgKey.StartsWith (FILE_SHARING_TUI_PRIFILE)) {
 												// The given sku itself is never uninstalled.
 												if (pkgKey.CompareTo (sku) != 0) {
 														list.Add (pkg.Key);
@@ -510,7 +510,7 @@ namespace quameVik.Device
 				/// </summary>
 				private void ATHostConnectionCallBack(IntPtr ptrNotificationtype, IntPtr ptrMessage)
 				{
-						string notificationType = CoreFoundation.ManagedStringFromCFString (ptrNotificationtype);
+						string notificationType = CoreFoundation.CFStringToManagedString (ptrNotificationtype);
 						// The match ignores case. Without a SyncEnded subscriber the notification
 						// is ignored and the sync lock is not released. EndSync runs before the
 						// event so handlers see the lock already released.
@@ -529,8 +529,8 @@ namespace quameVik.Device
 										// Every 3 s a lockdown service is opened and closed. The
 										// loop ends only when the thread is aborted, and the abort
 										// is caught here.
-										if (StartService ("com.apple.mobile.lockdown", ref intSocket, true)) {
-												CloseService (ref intSocket);
+										if (TryStartServiceAndGetHandle ("com.apple.mobile.lockdown", ref intSocket, true)) {
+												CloseServiceConnectionFromSearchResult (ref intSocket);
 										}
 										Thread.Sleep (3000);
 								}
@@ -550,7 +550,7 @@ namespace quameVik.Device
 								Dictionary<object, object> dict = new Dictionary<object, object> ();
 								dict.Add ("Command", "Goodbye");
 								send_message_managed (mImageMounterSocket, dict);
-								CloseService (ref mImageMounterSocket);
+								CloseServiceConnectionFromSearchResult (ref mImageMounterSocket);
 						}
 						mImageMounterSocket = 0;
 						return true;
@@ -561,7 +561,7 @@ namespace quameVik.Device
 						// An open mounter socket is reused.
 						bool blnResult = (mImageMounterSocket > 0);
 						if (!blnResult) {
-								blnResult = StartService ("com.apple.mobilebackup2", ref mImageMounterSocket, false);
+								blnResult = TryStartServiceAndGetHandle ("com.apple.mobilebackup2", ref mImageMounterSocket, false);
 						}
 						return blnResult;
 				}
@@ -718,7 +718,7 @@ namespace quameVik.Device
 					// one call counts as success, and a partial send is a failure.
 					IntPtr intPtr = Marshal.AllocHGlobal (intLength);
 					Marshal.Copy (buffer, 0, intPtr, intLength);
-					intSent = MobileDeviceLib.Api.SocketSend (intSocket, intPtr, intLength, 0);
+					intSent = NativeMethods.UsbSendData (intSocket, intPtr, intLength, 0);
 					Marshal.FreeHGlobal (intPtr);
 					return intSent == intLength;
 				}
@@ -753,7 +753,7 @@ namespace quameVik.Device
 										// Not cached: every read queries the device, and an empty
 										// string means failure. The CF value is released after
 										// conversion.
-										ptrIdentifier = MobileDeviceLib.Api.AMDeviceCopyDeviceIdentifier (mDeviceRef);
+										ptrIdentifier = MobileDevice.AMDeviceCopyDeviceIdentifier (mDeviceRef);
 								} catch (Exception ex) {
 										Console.WriteLine (ex.ToString ());
 								} finally {

@@ -73,14 +73,14 @@ namespace quameVik.Device
             // array.
             if (!this.IsConnected)
             {
-                throw new Exception(Resources.DeviceNotConnected);
+                throw new Exception(Resources.Resources.DeviceNotConnected);
             }
 
             IntPtr directory_handle = new IntPtr();
             kAMDError error = kAMDError.kAMDSuccess;
 
             System.IntPtr dirname = UnixMarshal.StringToHeap(path, System.Text.Encoding.UTF8);
-            error = AMDeviceInterop.AFCDirectoryOpen(afcHandle, dirname, ref directory_handle);
+            error = MobileDevice.AFCDirectoryOpen(afcHandle, dirname, ref directory_handle);
             UnixMarshal.FreeHeap(dirname);
 
             if (error != kAMDError.kAMDSuccess)
@@ -95,7 +95,7 @@ namespace quameVik.Device
             {
                 // Reading stops at the first empty name. The "." and ".." entries are never
                 // returned.
-                AMDeviceInterop.AFCDirectoryRead(afcHandle, directory_handle, ref filename);
+                MobileDevice.AFCDirectoryRead(afcHandle, directory_handle, ref filename);
 
                 if (!string.IsNullOrEmpty(filename) && filename != "." && filename != "..")
                 {
@@ -123,7 +123,7 @@ namespace quameVik.Device
                     }
                 }
             } while (!(string.IsNullOrEmpty(filename)));
-            AMDeviceInterop.AFCDirectoryClose(afcHandle, directory_handle);
+            MobileDevice.AFCDirectoryClose(afcHandle, directory_handle);
 
             return (string[])myfiles.ToArray(typeof(string));
         }
@@ -144,7 +144,7 @@ namespace quameVik.Device
             IntPtr directory_handle = new IntPtr();
 
             IntPtr dirname = UnixMarshal.StringToHeap(path, System.Text.Encoding.UTF8);
-            kAMDError error = AMDeviceInterop.AFCDirectoryOpen(fh, dirname, ref directory_handle);
+            kAMDError error = MobileDevice.AFCDirectoryOpen(fh, dirname, ref directory_handle);
             UnixMarshal.FreeHeap(dirname);
 
             if (error != kAMDError.kAMDSuccess)
@@ -165,7 +165,7 @@ namespace quameVik.Device
                 // A lost connection mid-listing returns false without closing the open directory
                 // handle.
                 if (!this.IsConnected) return false;
-                AMDeviceInterop.AFCDirectoryRead(fh, directory_handle, ref strDir);
+                MobileDevice.AFCDirectoryRead(fh, directory_handle, ref strDir);
                 if ((strDir != null) && strDir != "." && strDir != "..")
                 {
                     string strFilePath = string.Empty;
@@ -190,7 +190,7 @@ namespace quameVik.Device
                     }
                 }
             } while (strDir != null);
-            AMDeviceInterop.AFCDirectoryClose(fh, directory_handle);
+            MobileDevice.AFCDirectoryClose(fh, directory_handle);
 
             foreach (var strDir2 in alDirs)
             {
@@ -269,18 +269,18 @@ namespace quameVik.Device
 
             IntPtr pPath = UnixMarshal.StringToHeap(path, System.Text.Encoding.UTF8);
             kAMDError err = kAMDError.kAMDUndefinedError;
-            // Bbe30tm1d6 selects between two ways of reading file info: a key-value iterator, or a
+            // mHasFileInfoOpen selects between two ways of reading file info: a key-value iterator, or a
             // flat buffer of NUL-terminated key and value strings that is iCount bytes long.
-            if (this.Bbe30tm1d6)
+            if (this.mHasFileInfoOpen)
             {
                 kvDicts = IntPtr.Zero;
-                err = AMDeviceInterop.AFCFileInfoOpen(afcHandle, pPath, ref kvDicts);
+                err = MobileDevice.AFCFileInfoOpen(afcHandle, pPath, ref kvDicts);
 
                 // When the info cannot be read, the method returns false and fileInfo is left
                 // unchanged.
                 if (err != kAMDError.kAMDSuccess)
                 {
-                    Console.WriteLine(Resources.AfcLockFailedError, err.ToString(), path);
+                    Console.WriteLine(Resources.Resources.AfcLockFailedError, err.ToString(), path);
                     UnixMarshal.FreeHeap(pPath);
                     return ret;
                 }
@@ -289,7 +289,7 @@ namespace quameVik.Device
                 {
                     IntPtr pKey = IntPtr.Zero;
                     IntPtr pValue = IntPtr.Zero;
-                    AMDeviceInterop.AFCKeyValueRead(kvDicts, ref pKey, ref pValue);
+                    MobileDevice.AFCKeyValueRead(kvDicts, ref pKey, ref pValue);
                     key = Marshal.PtrToStringAnsi(pKey);
                     lockdownCertificate = Marshal.PtrToStringAnsi(pValue);
                     if (string.IsNullOrEmpty(key)) break;
@@ -305,11 +305,11 @@ namespace quameVik.Device
                         else if (lockdownCertificate == "S_IFLNK")
                         {
                             IntPtr dictDT = IntPtr.Zero;
-                            err = AMDeviceInterop.AFCDirectoryOpen(afcHandle, pPath, ref dictDT);
+                            err = MobileDevice.AFCDirectoryOpen(afcHandle, pPath, ref dictDT);
                             if (err == kAMDError.kAMDSuccess)
                             {
                                 ret = true;
-                                AMDeviceInterop.AFCDirectoryClose(afcHandle, dictDT);
+                                MobileDevice.AFCDirectoryClose(afcHandle, dictDT);
                             }
                             else
                             {
@@ -323,14 +323,14 @@ namespace quameVik.Device
                     }
                 }
 
-                AMDeviceInterop.AFCKeyValueClose(kvDicts);
+                MobileDevice.AFCKeyValueClose(kvDicts);
             }
             else
             {
                 IntPtr pArray = IntPtr.Zero;
                 uint iCount = 0;
                 uint index = 0;
-                err = AMDeviceInterop.AFCGetFileInfo(afcHandle, pPath, ref kvDicts, ref iCount);
+                err = MobileDevice.AFCGetFileInfo(afcHandle, pPath, ref kvDicts, ref iCount);
                 if (err != kAMDError.kAMDSuccess)
                 {
                     UnixMarshal.FreeHeap(pPath);
@@ -357,10 +357,10 @@ namespace quameVik.Device
                         else if (lockdownCertificate == "S_IFLNK")
                         {
                             IntPtr dictDT = IntPtr.Zero;
-                            if (AMDeviceInterop.AFCDirectoryOpen(afcHandle, pPath, ref dictDT) == kAMDError.kAMDSuccess)
+                            if (MobileDevice.AFCDirectoryOpen(afcHandle, pPath, ref dictDT) == kAMDError.kAMDSuccess)
                             {
                                 ret = true;
-                                AMDeviceInterop.AFCDirectoryClose(afcHandle, dictDT);
+                                MobileDevice.AFCDirectoryClose(afcHandle, dictDT);
                             }
                             else
                             {
@@ -536,7 +536,7 @@ namespace quameVik.Device
                 s = new ZipInputStream(fs);
                 System.DateTime dtSend = DateTime.Now;
 
-                byte[] buffer = new byte[uFdhkrmv7J];
+                byte[] buffer = new byte[mBufferSize];
 
                 if (quameVik.CoreFoundation.Common.CheckIPAIsEncrypted(fs))
                 {
@@ -558,7 +558,7 @@ namespace quameVik.Device
 
                 while (true)
                 {
-                    theEntry = s.GetNextEntry(true);
+                    theEntry = s.GetNextEntry();
                     if (theEntry == null) break;
 
                     string entryName = theEntry.Name.ToLower();
@@ -731,12 +731,12 @@ namespace quameVik.Device
             int ret = 0;
 
             // Any result other than 1, including a cancel (-2), falls through to the second handle
-            // when GJY35YPy2e is set. The retry targets the same folder under "iTunesRestore/".
-            ret = this.UnzipFileToPhone(this.IDMhpWTKN1, fileOnPC, folderOnPhone, progressCallback, blnChangeByte);
+            // when mInstallProxyAfcOpen is set. The retry targets the same folder under "iTunesRestore/".
+            ret = this.UnzipFileToPhone(this.mBackupAfcHandle, fileOnPC, folderOnPhone, progressCallback, blnChangeByte);
 
-            if (ret != 1 && this.GJY35YPy2e)
+            if (ret != 1 && this.mInstallProxyAfcOpen)
             {
-                ret = this.UnzipFileToPhone(this.GAphYa4cWX, fileOnPC, "iTunesRestore/" + folderOnPhone, progressCallback, blnChangeByte);
+                ret = this.UnzipFileToPhone(this.mInstallProxyAfcHandle, fileOnPC, "iTunesRestore/" + folderOnPhone, progressCallback, blnChangeByte);
             }
             return ret;
         }
@@ -757,7 +757,7 @@ namespace quameVik.Device
                 s = new ZipInputStream(fs);
                 System.DateTime dtSend = DateTime.Now;
 
-                byte[] buffer = new byte[uFdhkrmv7J + 1];
+                byte[] buffer = new byte[mBufferSize + 1];
 
                 byte[] bytesTail = new byte[4];
 
@@ -782,7 +782,7 @@ namespace quameVik.Device
 
                 do
                 {
-                    theEntry = s.GetNextEntry(true);
+                    theEntry = s.GetNextEntry();
 
                     if (theEntry != null)
                     {
@@ -979,7 +979,7 @@ namespace quameVik.Device
             }
 
             var dicResult = new Dictionary<object, object>();
-            dicResult.Add("HostID", this.A3r3BJVmor);
+            dicResult.Add("HostID", this.mHostID);
             dicResult.Add("HostName", System.Environment.MachineName);
             dicResult.Add("dataclasses", arrData);
 
@@ -1008,7 +1008,7 @@ namespace quameVik.Device
                 dataClasses.Add("DataClassContacts");
             }
             Dictionary<object, object> dicResult = new Dictionary<object, object>();
-            dicResult.Add("HostID", this.A3r3BJVmor);
+            dicResult.Add("HostID", this.mHostID);
             dicResult.Add("HostName", System.Environment.MachineName);
             dicResult.Add("dataclasses", dataClasses);
             dicResult.Add("Version", CoreFoundation.iTunesVersionString);

@@ -6,8 +6,6 @@ using System.Text;
 
 using quameVik.CoreFoundation;
 using quameVik.Device;
-using quameVik.Native;
-using plist.xpi.magic;
 using CoreUtil;
 
 namespace quameVik.Device
@@ -64,9 +62,9 @@ namespace quameVik.Device
                 }
 
                 IntPtr errMsg = IntPtr.Zero;
-                if (CoreFoundation.CFPropertyListIsValid(message, xmlData, CFPropertyListFormat.kCFPropertyListBinaryFormat_v1_0, ref errMsg) > 0)
+                if (CoreFoundation.CFPropertyListIsValid(message, xmlData, CoreFoundation.CFPropertyListFormat.kCFPropertyListBinaryFormat_v1_0, ref errMsg) > 0)
                 {
-                    IntPtr writeStream = CoreFoundation.CFWriteStreamCreateWithAllocatedBuffers();
+                    IntPtr writeStream = CoreFoundation.CFWriteStreamCreateWithAllocatedBuffers(CoreFoundation.kCFAllocatorDefault, CoreFoundation.kCFAllocatorDefault);
                     IntPtr memoryStream = CoreFoundation.CFWriteStreamReferenceMemoryStream(xmlData, writeStream);
                     IntPtr pDataPointer = CoreFoundation.GetMutableFooterDataReturndPointer(memoryStream);
                     int plistSize = CoreFoundation.GetFooterDataSize(memoryStream);
@@ -74,7 +72,7 @@ namespace quameVik.Device
                     uint plistSizeLit = NativeMethods.Htonl((uint)plistSize);
                     int plistSizeLitSize = System.Runtime.InteropServices.Marshal.SizeOf(plistSizeLit);
 
-                    if (Uf9hN4xjiy == ConnectMode.USB)
+                    if (mConnectMode == ConnectMode.USB)
                     {
                         if (NativeMethods.UsbSend(sock, ref plistSizeLit, plistSizeLitSize, 0) != plistSizeLitSize)
                         {
@@ -92,12 +90,12 @@ namespace quameVik.Device
                     }
                     else
                     {
-                        if (NativeMethods.WifiSend(lpWhZ5NANx[sock].Handle.ToInt32(), ref plistSizeLit, plistSizeLitSize) != plistSizeLitSize)
+                        if (NativeMethods.WifiSend(mSocketInfos[sock].SslContext.ToInt32(), ref plistSizeLit, plistSizeLitSize) != plistSizeLitSize)
                         {
                             Console.WriteLine("Could not send size information");
                         }
                         // 实际消息
-                        else if (NativeMethods.WifiSendData(lpWhZ5NANx[sock].Handle.ToInt32(), pDataPointer, plistSize) != plistSize)
+                        else if (NativeMethods.WifiSendData(mSocketInfos[sock].SslContext.ToInt32(), pDataPointer, plistSize) != plistSize)
                         {
                             Console.WriteLine("Could not send xml information");
                         }
@@ -108,7 +106,7 @@ namespace quameVik.Device
                     }
 
                     // 释放
-                    CoreFoundation.CFReleaseobjc(memoryStream);
+                    CoreFoundation.CFRelease(memoryStream);
                 }
 
                 CoreFoundation.CFRelease(xmlData);
@@ -136,7 +134,7 @@ namespace quameVik.Device
             uint piSize = 0;
             IntPtr pyMemLocation = IntPtr.Zero;
 
-            if (Uf9hN4xjiy == ConnectMode.USB)
+            if (mConnectMode == ConnectMode.USB)
             {
                 do
                 {
@@ -184,7 +182,7 @@ namespace quameVik.Device
             else
             {
                 // 先接收消息内容的长度
-                if (NativeMethods.WifiRecv(lpWhZ5NANx[sock].Handle.ToInt32(), ref piSize, 4) != 4)
+                if (NativeMethods.WifiRecv(mSocketInfos[sock].SslContext.ToInt32(), ref piSize, 4) != 4)
                 {
                     return null;
                 }
@@ -207,7 +205,7 @@ namespace quameVik.Device
 
                 while (pos < bytes)
                 {
-                    nRet = NativeMethods.WifiRecvData(lpWhZ5NANx[sock].Handle.ToInt32(), currentPtr, (int)(bytes - pos));
+                    nRet = NativeMethods.WifiRecvData(mSocketInfos[sock].SslContext.ToInt32(), currentPtr, (int)(bytes - pos));
                     if (nRet <= -1)
                     {
                         Console.WriteLine("could not receive plist: error number = {0}", nRet);
@@ -235,10 +233,10 @@ namespace quameVik.Device
                 else
                 {
                     IntPtr outRef = IntPtr.Zero;
-                    message = CoreFoundation.CFPropertyListCreateWithData(CoreFoundation.kCFAllocatorDefault, xmlData, CFPropertyListMutabilityOptions.kCFPropertyListImmutable, ref outRef);
+                    message = CoreFoundation.CFPropertyListCreateFromXMLData(CoreFoundation.kCFAllocatorDefault, xmlData, CoreFoundation.CFPropertyListMutabilityOptions.kCFPropertyListImmutable, ref outRef);
                     if (message == IntPtr.Zero)
                     {
-                        Console.WriteLine("ERROR: could not create new plist from data" + System.Convert.ToString(CoreFoundation.CFTypeToManagedType(ref outRef)));
+                        Console.WriteLine("ERROR: could not create new plist from data" + System.Convert.ToString(CoreFoundation.ManagedTypeFromCFType(ref outRef)));
                         return null;
                     }
                 }
@@ -248,7 +246,7 @@ namespace quameVik.Device
             {
                 try
                 {
-                    CoreFoundation.CFReleaseobjc(xmlData);
+                    CoreFoundation.CFRelease(xmlData);
                 }
                 catch
                 {
@@ -261,11 +259,11 @@ namespace quameVik.Device
                 Marshal.FreeCoTaskMem(pyMemLocation);
             }
 
-            object resp = CoreFoundation.CFTypeToManagedType(ref message);
+            object resp = CoreFoundation.ManagedTypeFromCFType(ref message);
 
             if(message != IntPtr.Zero)
             {
-                CoreFoundation.CFReleaseobjc(message);
+                CoreFoundation.CFRelease(message);
             }
 
             return resp;
@@ -432,9 +430,9 @@ namespace quameVik.Device
             if (VersionNumber >= 600)
             {
                 GetInstalledApplicationsDetail(ApplicationType.User);
-                if (hSJhwqFRuq.ContainsKey(info.Identifier))
+                if (mInstalledApps.ContainsKey(info.Identifier))
                 {
-                    FileSharingPackageInfo info2 = hSJhwqFRuq[info.Identifier];
+                    FileSharingPackageInfo info2 = mInstalledApps[info.Identifier];
                     if (!string.IsNullOrEmpty(info2.ItemId))
                     {
                         info.ItemId = info2.ItemId;
@@ -616,7 +614,7 @@ namespace quameVik.Device
             try
             {
                 // 启动服务
-                if (!StartService(CoreFoundation.AFC_INSTALLATION_PROXY, ref npService, false))
+                if (!TryStartServiceAndGetHandle(CoreFoundation.AFC_INSTALLATION_PROXY, ref npService, false))
                 {
                     ApplicationCacheClear();
                     return isOk;
@@ -712,7 +710,7 @@ namespace quameVik.Device
                     } while (dict != null);
                 }
 
-                StopService(ref npService);
+                CloseServiceConnectionFromSearchResult(ref npService);
             }
             catch (Exception ex)
             {

@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using Mono.Unix;
 using quameVik.Device;
+using FileMode = quameVik.Device.AfcFileMode;
 
 namespace quameVik.Device
 {

@@ -45,7 +45,7 @@ namespace quameVik.Device
 					{
 						if(cfnumber != IntPtr.Zero)
 						{
-							m_guid = Convert.ToString(CoreFoundation.CFStringGetStringPtr(ref cfnumber));
+							m_guid = Convert.ToString(CoreFoundation.CFStringToManagedString(cfnumber));
 						}
 						else
 						{
