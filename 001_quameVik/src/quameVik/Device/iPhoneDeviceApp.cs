@@ -23,7 +23,7 @@ namespace quameVik.Device
         /// <returns></returns>
         public bool InstProxy_Uninstall(string itemId, string appName, TalkingStatusEventHandler statusCallback)
         {
-            return RunInstallationProxyCommand(CoreFoundation.AFC_APPLICATION_UNINSTALL, itemId, appName, string.Empty, statusCallback);
+            return RunInstallationProxyCommand(CoreFoundation.AFC_APPLICATION_UNINSTALL, string.Empty, appName, itemId, statusCallback);
         }
 
         /// <summary>
