@@ -208,7 +208,14 @@ CF_EXPORT void *CFPropertyListCreateFromXMLData(const void *allocator, const voi
         set_error(errorString, "no property list data");
         return NULL;
     }
-    plist_from_memory((const char *)d->bytes, (uint32_t)d->length, &root);
+    const char *bytes = (const char *)d->bytes;
+    uint32_t length = (uint32_t)d->length;
+    /* XML text may start with a UTF-8 byte order mark, which libplist does not skip. */
+    if (length > 3 && memcmp(bytes, "\xEF\xBB\xBF", 3) == 0) {
+        bytes += 3;
+        length -= 3;
+    }
+    plist_from_memory(bytes, length, &root);
     if (!root) {
         set_error(errorString, "the data is no XML or binary property list");
         return NULL;

@@ -1,9 +1,11 @@
 // Stand-in for MonoMac's NSMutableDictionary (MonoMac.Foundation): entries added in memory, written to
 // an XML plist file with plist-cil. Values the stand-ins hold as text (NSString), bytes (NSData) or
-// dictionaries are written; an NSObject made from a native CoreFoundation handle cannot be read here.
+// dictionaries are written, and so is an NSObject made from a CoreFoundation handle of the native
+// stand-in (stubs/device), which serialises it; a bare NSObject with no handle is refused.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.InteropServices;
 
 namespace MonoMac.Foundation
 {
@@ -51,7 +53,52 @@ namespace MonoMac.Foundation
 				return new Claunia.PropertyList.NSData(((NSData)value).bytes);
 			if (value is NSDictionary)
 				return ToPlist((NSDictionary)value);
-			throw new NotSupportedException("A value held only as a native handle cannot be written.");
+			if (value.Handle != IntPtr.Zero)
+				return FromNativeHandle(value.Handle);
+			throw new NotSupportedException("An object with no plist value cannot be written.");
+		}
+
+		private const string Library = "libcfstandin.so";
+		private const int BinaryFormat = 200;
+
+		[DllImport(Library)]
+		private static extern IntPtr CFWriteStreamCreateWithAllocatedBuffers(IntPtr allocator, IntPtr bufferAllocator);
+		[DllImport(Library)]
+		private static extern bool CFWriteStreamOpen(IntPtr stream);
+		[DllImport(Library)]
+		private static extern int CFPropertyListWriteToStream(IntPtr plist, IntPtr stream, int format, ref IntPtr errorString);
+		[DllImport(Library)]
+		private static extern IntPtr CFWriteStreamCopyProperty(IntPtr stream, IntPtr key);
+		[DllImport(Library)]
+		private static extern bool CFWriteStreamClose(IntPtr stream);
+		[DllImport(Library)]
+		private static extern int CFDataGetLength(IntPtr data);
+		[DllImport(Library)]
+		private static extern IntPtr CFDataGetBytePtr(IntPtr data);
+		[DllImport(Library)]
+		private static extern void CFRelease(IntPtr cf);
+
+		/// <summary>A CoreFoundation value, written by the native stand-in as a binary plist and read back here.</summary>
+		private static Claunia.PropertyList.NSObject FromNativeHandle(IntPtr handle)
+		{
+			IntPtr stream = CFWriteStreamCreateWithAllocatedBuffers(IntPtr.Zero, IntPtr.Zero);
+			try
+			{
+				IntPtr error = IntPtr.Zero;
+				CFWriteStreamOpen(stream);
+				if (CFPropertyListWriteToStream(handle, stream, BinaryFormat, ref error) <= 0)
+					throw new NotSupportedException("The native value is no plist value.");
+				IntPtr data = CFWriteStreamCopyProperty(stream, IntPtr.Zero);
+				byte[] bytes = new byte[CFDataGetLength(data)];
+				Marshal.Copy(CFDataGetBytePtr(data), bytes, 0, bytes.Length);
+				CFRelease(data);
+				return Claunia.PropertyList.PropertyListParser.Parse(bytes);
+			}
+			finally
+			{
+				CFWriteStreamClose(stream);
+				CFRelease(stream);
+			}
 		}
 	}
 }
