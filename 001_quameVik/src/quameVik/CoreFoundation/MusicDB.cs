@@ -138,8 +138,8 @@ namespace quameVik.CoreFoundation
         private bool CreateTable_MusicInfo(SqliteConnection conn)
         {
             // file_path is the primary key. INSERT OR REPLACE in Insert_MusicInfo therefore swaps
-            // out the whole row for a path, and columns that insert doesn't list (music_state,
-            // file_exist, play_count, lrc_path, music_wave and others) go back to their defaults.
+            // out the whole row for a path, and columns that insert doesn't list (file_exist,
+            // play_count, lrc_path, music_wave and others) go back to their defaults.
             // Under SQLite affinity rules a declared type of String gets NUMERIC affinity, so text
             // that looks like a number is stored as a number. The columns read in GetAll_MusicInfo
             // must exist here.
@@ -205,7 +205,7 @@ namespace quameVik.CoreFoundation
             // One image row per (file_path, title) pair.
             string sql = @"CREATE TABLE IF NOT EXISTS [AlbumImage]([file_path] String NOT NULL,
                 [title] String DEFAULT '' NOT NULL,
-                [image_raw] BLOB CONSTRAINT[AlbumImage_0] PRIMARY KEY ([file_path],[title]))";
+                [image_raw] BLOB, CONSTRAINT[AlbumImage_0] PRIMARY KEY ([file_path],[title]))";
             try
             {
                 string error = string.Empty;
@@ -562,7 +562,7 @@ namespace quameVik.CoreFoundation
             SqliteTransaction tran = null;
 
             int count = 0;
-            string strSQL = @"INSERT OR REPLACE INTO [MusicInfo_Audio]({0}) VALUES({1})";
+            string strSQL = @"INSERT OR REPLACE INTO [MusicInfo_Audio]({0}) VALUES({1});";
 
             StringBuilder strFeild = new StringBuilder(1024);
             StringBuilder strInsert = new StringBuilder(1024);
@@ -610,6 +610,9 @@ namespace quameVik.CoreFoundation
 
                     strFeild.Append(",[music_folder]");
                     strInsert.Append(",'" + SqlClass.ReplaceSqlStr(item.MusicFolder) + "'");
+
+                    strFeild.Append(",[music_state]");
+                    strInsert.Append("," + (int)item.MusicState);
 
                     strFeild.Append(",[title]");
                     strInsert.Append(",'" + SqlClass.ReplaceSqlStr(item.Title) + "'");
@@ -904,7 +907,7 @@ namespace quameVik.CoreFoundation
                 // 用于搜索新增加音乐  可以根据时间来进行搜索
                 if (lastInsert != DateTime.MinValue)
                 {
-                    strWhereB.Append(string.Format(@"modify_date >= '{0}' and ", lastInsert));
+                    strWhereB.Append(string.Format(@"modify_date >= '{0}' and ", lastInsert.ToString("yyyy-MM-dd HH:mm:ss")));
                 }
                 // The clause is added when either term is non-empty, and the two terms are joined
                 // with or.
@@ -980,7 +983,7 @@ namespace quameVik.CoreFoundation
                     {
                         feilds += string.Format(@"music_folder='{0}' or ", SqlClass.ReplaceSqlStr(item));
                     }
-                    feilds = feilds.Substring(0, feilds.Length - 2);
+                    feilds = feilds.Substring(0, feilds.Length - 3);
                     strWhereB.Append(string.Format(@"({0}) and ", feilds));
                 }
 

@@ -109,6 +109,10 @@ namespace quameVik.CoreFoundation
 
 		public MusicState MusicState
 		{
+			get
+			{
+				return this.musicState;
+			}
 			set
 			{
 				this.musicState = value;

@@ -320,11 +320,11 @@ namespace quameVik.CoreFoundation
 
         /// <summary>
         /// This form issues an INSERT and is meant for a freshly created file with no key_Version
-        /// row. Only major.minor is written, so 2.8.1 is stored as "2.8".
+        /// row. The full version is written, so it compares equal to DBVersion on the next start.
         /// </summary>
         private bool Set_DBVersion(Version version, SqliteConnection newConn)
         {
-            return Set_DBInfo(DBInfoKey.key_Version, version.ToString(2), newConn);
+            return Set_DBInfo(DBInfoKey.key_Version, version.ToString(), newConn);
         }
 
         private bool Set_DBInfo(DBInfoKey key, string strValue, SqliteConnection newConn)
@@ -350,7 +350,7 @@ namespace quameVik.CoreFoundation
         /// </summary>
         private bool Set_DBVersion(Version version)
         {
-            return Set_DBInfo(DBInfoKey.key_Version, version.ToString(2));
+            return Set_DBInfo(DBInfoKey.key_Version, version.ToString());
         }
 
 
