@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using Mono.Data.Sqlite;
 using quameVik.CoreFoundation;
 using Xunit;
 
@@ -71,10 +74,29 @@ public class LocalStoresTests
     }
 
     [Fact]
-    public void C5_FreshDatabaseIsStampedWithItsFullVersion()
+    public void C5_VersionStampAndBackgroundRecheckOfCrackedPackages()
     {
-        // A stamp short of the code's version makes every start re-open each stored cracked package.
-        Assert.Equal("2.8.1", SoftDB.Value.Get_DBInfo(DBInfoKey.key_Version));
+        // A new file, and an older one once re-checked, carry the code's full version; a shorter
+        // stamp would make every start re-open each stored cracked package.
+        SoftManageDB db = SoftDB.Value;
+        Assert.Equal("2.8.1", db.Get_DBInfo(DBInfoKey.key_Version));
+        string ipa = Path.Combine(TestHome.NewTempFolder(), "Store" + Guid.NewGuid().ToString("N") + ".ipa");
+        using (ZipArchive zip = ZipFile.Open(ipa, ZipArchiveMode.Create))
+            foreach (string entry in new[] { "Payload/A.app/SC_Info/", "Payload/A.app/SC_Info.sinf", "iTunesMetadata.plist" })
+                zip.CreateEntry(entry);
+        PackageInfo package = Package(ipa, "com.example.store", UIDeviceFamily.iPhone);
+        package.AppleId = "someone@example.com";
+        package.CrackedInfo = CrakedInfo.Craked;
+        package.SoftWatchState = SoftWatchState.FolderWatch;
+        Assert.True(db.Insert_soft_info(package));
+        using (SqliteConnection conn = SqlClass.CreateConnectionFromFile(Path.Combine(Folder.DocumentFolder, "quameVik_soft_info.db")))
+            SqlClass.ExecuteNoneQuery("UPDATE quameVik_info SET Value = '2.8' WHERE key = 0", conn);
+
+        Assert.True(db.Reload());
+        for (int i = 0; i < 100 && db.Get_DBInfo(DBInfoKey.key_Version) != "2.8.1"; i++)
+            Thread.Sleep(100);
+        Assert.Equal("2.8.1", db.Get_DBInfo(DBInfoKey.key_Version));
+        Assert.Equal(CrakedInfo.UnCraked, db.Get_AllSoft_info(SoftWatchState.FolderWatch, false)[ipa.ToLower()].CrackedInfo);
     }
 
     /// <summary>A small valid MP3: MPEG-1 Layer III frames (128 kbit/s, 44.1 kHz, stereo), then tags.</summary>
