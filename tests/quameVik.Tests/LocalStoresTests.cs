@@ -92,11 +92,14 @@ public class LocalStoresTests
         using (SqliteConnection conn = SqlClass.CreateConnectionFromFile(Path.Combine(Folder.DocumentFolder, "quameVik_soft_info.db")))
             SqlClass.ExecuteNoneQuery("UPDATE quameVik_info SET Value = '2.8' WHERE key = 0", conn);
 
+        List<string> updated = new List<string>();
+        db.UpdatedCrack += (sender, e) => updated.Add(e.Package.PackagePath);
         Assert.True(db.Reload());
         for (int i = 0; i < 100 && db.Get_DBInfo(DBInfoKey.key_Version) != "2.8.1"; i++)
             Thread.Sleep(100);
         Assert.Equal("2.8.1", db.Get_DBInfo(DBInfoKey.key_Version));
         Assert.Equal(CrakedInfo.UnCraked, db.Get_AllSoft_info(SoftWatchState.FolderWatch, false)[ipa.ToLower()].CrackedInfo);
+        Assert.Equal(new[] { ipa }, updated);
     }
 
     /// <summary>A small valid MP3: MPEG-1 Layer III frames (128 kbit/s, 44.1 kHz, stereo), then tags.</summary>

@@ -34,6 +34,15 @@ namespace quameVik.CoreFoundation
 
         #endregion
 
+        /// <summary>
+        /// A stored package whose crack state the background re-check changed.
+        /// </summary>
+        public event EventHandler<PackageUpdatedArgs> UpdatedCrack
+        {
+            add { m_UpdatedCrackHandler += value; }
+            remove { m_UpdatedCrackHandler -= value; }
+        }
+
         #region CTOR
 
         /// <summary>
