@@ -34,6 +34,15 @@ namespace quameVik.CoreFoundation
 
         #endregion
 
+        /// <summary>
+        /// A stored package whose crack state the background re-check changed.
+        /// </summary>
+        public event EventHandler<PackageUpdatedArgs> UpdatedCrack
+        {
+            add { m_UpdatedCrackHandler += value; }
+            remove { m_UpdatedCrackHandler -= value; }
+        }
+
         #region CTOR
 
         /// <summary>
@@ -320,11 +329,11 @@ namespace quameVik.CoreFoundation
 
         /// <summary>
         /// This form issues an INSERT and is meant for a freshly created file with no key_Version
-        /// row. Only major.minor is written, so 2.8.1 is stored as "2.8".
+        /// row. The full version is written, so it compares equal to DBVersion on the next start.
         /// </summary>
         private bool Set_DBVersion(Version version, SqliteConnection newConn)
         {
-            return Set_DBInfo(DBInfoKey.key_Version, version.ToString(2), newConn);
+            return Set_DBInfo(DBInfoKey.key_Version, version.ToString(), newConn);
         }
 
         private bool Set_DBInfo(DBInfoKey key, string strValue, SqliteConnection newConn)
@@ -350,7 +359,7 @@ namespace quameVik.CoreFoundation
         /// </summary>
         private bool Set_DBVersion(Version version)
         {
-            return Set_DBInfo(DBInfoKey.key_Version, version.ToString(2));
+            return Set_DBInfo(DBInfoKey.key_Version, version.ToString());
         }
 
 
