@@ -10,7 +10,7 @@ namespace MonoMac.Foundation
 {
 	public class NSDictionary : NSObject
 	{
-		private readonly Dictionary<NSObject, NSObject> items = new Dictionary<NSObject, NSObject>();
+		internal readonly Dictionary<NSObject, NSObject> items = new Dictionary<NSObject, NSObject>();
 
 		/// <summary>Null when the file is missing or holds no dictionary, as Foundation gives nil.</summary>
 		public static NSDictionary FromFile(string path)
@@ -46,6 +46,21 @@ namespace MonoMac.Foundation
 			return new PlistValue(value);
 		}
 
+		public int Count
+		{
+			get { return items.Count; }
+		}
+
+		public NSObject[] Keys
+		{
+			get { return new List<NSObject>(items.Keys).ToArray(); }
+		}
+
+		public NSObject ValueForKey(NSString key)
+		{
+			return this[key];
+		}
+
 		public bool ContainsKey(NSObject key)
 		{
 			return items.ContainsKey(key);
@@ -58,6 +73,18 @@ namespace MonoMac.Foundation
 				NSObject value;
 				return items.TryGetValue(key, out value) ? value : null;
 			}
+		}
+
+		public NSObject this[string key]
+		{
+			get { return this[new NSString(key)]; }
+		}
+
+		public static NSDictionary FromObjectAndKey(NSObject obj, NSObject key)
+		{
+			NSDictionary dict = new NSDictionary();
+			dict.items[key] = obj;
+			return dict;
 		}
 
 		private class PlistValue : NSObject

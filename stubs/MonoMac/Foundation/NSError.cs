@@ -6,10 +6,19 @@ namespace MonoMac.Foundation
 		private readonly NSString domain;
 		private readonly int code;
 
+		public NSError()
+		{
+		}
+
 		public NSError(NSString domain, int code)
 		{
 			this.domain = domain;
 			this.code = code;
+		}
+
+		/// <summary>The user-info dictionary is not kept: nothing here reads it back.</summary>
+		public NSError(NSString domain, int code, NSDictionary userInfo) : this(domain, code)
+		{
 		}
 
 		public override string ToString()

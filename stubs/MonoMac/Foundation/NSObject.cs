@@ -1,5 +1,6 @@
 // Stand-in for MonoMac's NSObject (MonoMac.Foundation): the base of the Foundation stand-ins.
 // Handle is the native object pointer on macOS; here it is whatever the creator gave (zero by default).
+// There is no Cocoa main thread here: a call meant for it runs at once on the calling thread.
 using System;
 
 namespace MonoMac.Foundation
@@ -16,6 +17,11 @@ namespace MonoMac.Foundation
 		}
 
 		public IntPtr Handle { get; protected set; }
+
+		public void BeginInvokeOnMainThread(NSAction action)
+		{
+			action();
+		}
 
 		public void Dispose()
 		{

@@ -19,6 +19,17 @@ namespace MonoMac.Foundation
 			return url != null && Uri.TryCreate(url, UriKind.Absolute, out uri) ? new NSUrl(uri) : null;
 		}
 
+		/// <summary>The path, percent escapes decoded.</summary>
+		public string Path
+		{
+			get { return Uri.UnescapeDataString(uri.AbsolutePath); }
+		}
+
+		public NSUrl AbsoluteUrl
+		{
+			get { return this; }
+		}
+
 		public override string ToString()
 		{
 			return uri.AbsoluteUri;

@@ -93,7 +93,7 @@ namespace quameVik.CoreFoundation
 									// the download has begun.
 									BeginInvokeOnMainThread(delegate 
 									{
-										dowItem.Download(dowItem.ItemInfo);
+										dowItem.beginOrResumeDownloadTask(dowItem.ItemInfo);
 									});
 									DoDownloadStart(dowItem);
 									break;
@@ -131,14 +131,14 @@ namespace quameVik.CoreFoundation
 		{
 			MultiThreadDownloadItem item = new MultiThreadDownloadItem(itemInfo);
 			// Removing a handler before adding it means each handler is attached at most once.
-			item.Failure -= new FailerrorEventHandler(dowItem_Failure);
-			item.Failure += new FailerrorEventHandler(dowItem_Failure);
-			item.Finished -= new FinishedloadingEventHandler(Item_Finished);
-			item.Finished += new FinishedloadingEventHandler(Item_Finished);
-			item.StatusChanged -= new ProgressChangedEventHandler(Item_StatusChanged);
-			item.StatusChanged += new ProgressChangedEventHandler(Item_StatusChanged);
-			item.UpdateItemInfo -= new MultiThreadDownloadItem.UpdateItemHandler(dowItem_UpdateItemInfo);
-			item.UpdateItemInfo += new MultiThreadDownloadItem.UpdateItemHandler(dowItem_UpdateItemInfo);
+			item.Failerror -= new FailerrorEventHandler(dowItem_Failure);
+			item.Failerror += new FailerrorEventHandler(dowItem_Failure);
+			item.Finishedloading -= new FinishedloadingEventHandler(Item_Finished);
+			item.Finishedloading += new FinishedloadingEventHandler(Item_Finished);
+			item.ProgressChanged -= new ProgressChangedEventHandler(Item_StatusChanged);
+			item.ProgressChanged += new ProgressChangedEventHandler(Item_StatusChanged);
+			item.DownloadCompletedEvent -= new DownloadCompletedEventHandler(dowItem_UpdateItemInfo);
+			item.DownloadCompletedEvent += new DownloadCompletedEventHandler(dowItem_UpdateItemInfo);
 			item.ItemInfo = itemInfo;
 			return item;
 		}
@@ -383,8 +383,8 @@ namespace quameVik.CoreFoundation
 			}
 			else if (action == DownloadingAction.kReloading)
 			{
-				dowItem.Copy(dowItem.ItemInfo);
-				dowItem.CopyFrom(itemInfo);
+				dowItem.updateCurrentDownloadTask(dowItem.ItemInfo);
+				dowItem.updateCurrentDownloadTask(itemInfo);
 				// As in NewTask, this check runs before Start, so TaskAdd fires only when the task
 				// was in neither list.
 				if (GetTaskInfo(itemInfo) == null)
@@ -517,8 +517,8 @@ namespace quameVik.CoreFoundation
 				}
 				else
 				{
-					dowItem.Copy(dowItem.ItemInfo);
-					dowItem.CopyFrom(itemInfo);
+					dowItem.updateCurrentDownloadTask(dowItem.ItemInfo);
+					dowItem.updateCurrentDownloadTask(itemInfo);
 					// This check has to come before Start, because Start adds the item to m_queued
 					// and GetTaskInfo would then always find it. TaskAdd fires only for an item in
 					// neither list.
@@ -549,7 +549,7 @@ namespace quameVik.CoreFoundation
 		{
 			if (this.m_queued.Contains(item))
 			{
-				item.Cancel(item.ItemInfo);
+				item.pauseDownloadTask(item.ItemInfo);
 			}
 			DoStopDownTask(item);
 		}
@@ -586,7 +586,7 @@ namespace quameVik.CoreFoundation
 			{
 				this.m_paused.Remove(item);
 			}
-			item.Delete(item.ItemInfo);
+			item.deleteDownloadTask(item.ItemInfo);
 			DoTaskDeleteEvent(item);
 		}
 

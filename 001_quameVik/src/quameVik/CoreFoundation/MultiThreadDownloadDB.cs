@@ -711,7 +711,10 @@ namespace quameVik.CoreFoundation
                 task.TaskId = Get_Task_NewID();
                 task.Sort = task.TaskId * 1000;
 
-                sbInsertSql.Append(",TotalBytes ");
+                sbInsertSql.Append(",TaskId ");
+                sbSql_parameter.AppendFormat(", {0} ", task.TaskId);
+
+                sbInsertSql.Append(" ,TotalBytes ");
                 sbSql_parameter.AppendFormat(", {0} ", task.TotalBytes);
 
                 sbInsertSql.Append(" ,ReceivingBytes ");

@@ -6,8 +6,6 @@ using System.Threading;
 using System.Timers;
 using System.Text;
 using MonoMac.Foundation;
-using MonoMac.Security;
-using quameVik.Android;
 
 
 namespace quameVik.CoreFoundation
@@ -70,8 +68,8 @@ namespace quameVik.CoreFoundation
 			this.iteminfo = iteminfo;
 			this.syncRoot = new object();
 			this.delegater = new MultiThreadDownloadDelegate();
-			this.delegater.nsdownloadingobjEventHandler += this.loadingEventHandler;
-			this.delegater.DownloadCompletedEvent += new EventHandler(mDownloadCompletedEventHandler);
+			this.delegater.commonHandler += this.loadingEventHandler;
+			this.delegater.connectionHandler += new EventHandler(mDownloadCompletedEventHandler);
 		}
 
 		/// <summary>
@@ -125,6 +123,14 @@ namespace quameVik.CoreFoundation
 		{
 			closeConfigstream();
 			closeDestinationStream();
+		}
+
+		/// <summary>
+		/// Releases the task's temp and config files (MultiThreadDownload calls it for a failed task).
+		/// </summary>
+		internal void DoUnlockFileSystem(MultiThreadDownloadItemInfo info)
+		{
+			closeFileStream();
 		}
 
 		private void closeDestinationStream()

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using MonoMac.Foundation;
 using System.Web.Script.Serialization;
-using quameVik.Device.DB;
 namespace quameVik.CoreFoundation
 {
     /// <summary>

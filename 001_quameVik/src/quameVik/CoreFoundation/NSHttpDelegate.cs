@@ -2,7 +2,6 @@ using System;
 using MonoMac.Foundation;
 using System.Threading;
 using System.IO;
-using MonoMac.ObjCRuntime;
 
 namespace quameVik.CoreFoundation
 {

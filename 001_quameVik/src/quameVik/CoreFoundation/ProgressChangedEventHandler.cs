@@ -1,0 +1,7 @@
+namespace quameVik.CoreFoundation
+{
+	/// <summary>
+	/// Progress of a download task (MultiThreadDownloadItem, MultiThreadDownload).
+	/// </summary>
+	public delegate void ProgressChangedEventHandler(MultiThreadDownloadItemInfo item);
+}
