@@ -149,7 +149,7 @@ public class HttpAndDownloadTests : IDisposable
         MultiThreadDownloadItemInfo info = Task(server.Add("big.ipa", binary, 65536), "big.ipa");
         MultiThreadDownload first = new MultiThreadDownload();
         ManualResetEventSlim receiving = new ManualResetEventSlim();
-        first.ProgressChanged += item => receiving.Set();
+        first.ProgressChanged += item => { if (item.ReceivingBytes == 65536) receiving.Set(); };
         MultiThreadDownloadItem task = first.NewTask(info);
         Assert.True(receiving.Wait(TimeSpan.FromSeconds(15)));
         first.Stop(task);
