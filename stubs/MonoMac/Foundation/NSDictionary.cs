@@ -75,6 +75,18 @@ namespace MonoMac.Foundation
 			}
 		}
 
+		public NSObject this[string key]
+		{
+			get { return this[new NSString(key)]; }
+		}
+
+		public static NSDictionary FromObjectAndKey(NSObject obj, NSObject key)
+		{
+			NSDictionary dict = new NSDictionary();
+			dict.items[key] = obj;
+			return dict;
+		}
+
 		private class PlistValue : NSObject
 		{
 			private readonly Claunia.PropertyList.NSObject value;
