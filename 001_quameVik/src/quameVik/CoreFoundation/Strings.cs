@@ -88,13 +88,6 @@ namespace quameVik.CoreFoundation
             return checkString.IndexOf(matchString, StringComparison.InvariantCultureIgnoreCase)+1;
         }
         /// <summary>
-        /// InStr 返回一字符串在另一字符串中最后出现的位置。
-        /// </summary>
-        /// <param name="checkString">被检查的字符串</param>
-        /// <param name="matchString">匹配的字符串</param>
-        /// <param name="startIndex">要搜索的字符的位置，从右边算起。否则为相对左边的位置数</param>
-        /// <returns>返回最后一出现的位置</returns>
-        /// <summary>
         /// One-based position of the last match, as InStr counts; 0 when there is none.
         /// </summary>
         public static int InStrRev(string checkString, string matchString)
@@ -104,6 +97,13 @@ namespace quameVik.CoreFoundation
             return checkString.LastIndexOf(matchString, StringComparison.InvariantCultureIgnoreCase) + 1;
         }
 
+        /// <summary>
+        /// InStr 返回一字符串在另一字符串中最后出现的位置。
+        /// </summary>
+        /// <param name="checkString">被检查的字符串</param>
+        /// <param name="matchString">匹配的字符串</param>
+        /// <param name="startIndex">要搜索的字符的位置，从右边算起。否则为相对左边的位置数</param>
+        /// <returns>返回最后一出现的位置</returns>
         public static int InStrRev(string checkString, string matchString, int startIndex)
         {
             if (String.IsNullOrEmpty(checkString) || String.IsNullOrEmpty(matchString))
