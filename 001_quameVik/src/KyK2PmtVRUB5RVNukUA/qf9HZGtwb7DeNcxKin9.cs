@@ -1,9 +1,9 @@
 using SharePodLib;
 using System.IO;
-using V7la2nto7qYgwHDRpH5;
+using BaseRecords;
 namespace KyK2PmtVRUB5RVNukUA
 {
-internal class qf9HZGtwb7DeNcxKin9 : Ph63fKtZYCbW3Gkjylh
+internal class qf9HZGtwb7DeNcxKin9 : BaseRecord
 {
 private byte[] _data;
 public qf9HZGtwb7DeNcxKin9() : base()
@@ -23,7 +23,7 @@ internal override void Write(BinaryWriter a)
 base.Write(a);
 a.Write(_data);
 }
-internal override int A3Lb7YHy7Qq()
+internal override int ComputeSize()
 {
 int size = _headerSize + _data.Length;
 return size;

@@ -21,7 +21,7 @@ namespace SharePodLib
 		static DebugLogger()
 		{
 			_lockObj = new object();
-			_traceListener = new DebugTraceListener(_lockObj);
+			_traceListener = new Logging.LogTraceListener(_lockObj);
 			System.Diagnostics.Trace.Listeners.Add((System.Diagnostics.TraceListener)_traceListener);
 		}
 		

@@ -1,16 +1,15 @@
 using ResourceText;
-using HeaderModels;
-using BodyModels;
+using SharePodLib.Parsers.iTunesDB;
 using SharePodLib;
 using SharePodLib.Parsers;
 using System.IO;
 
 namespace DatabaseElements {
   internal class TrackRecordElement : BaseDatabaseElement {
-    private RecordHeader _header;
-    private RecordBody _body;
+    private ParentChunk _header;
+    private PlaylistList _body;
 
-    public TrackRecordElement(RecordHeader header) : base() {
+    public TrackRecordElement(ParentChunk header) : base() {
       _header = header;
     }
 
@@ -20,7 +19,7 @@ namespace DatabaseElements {
     /// </summary>
     internal override void Read(IPod iPod, BinaryReader reader) {
       base.Read(iPod, reader);
-      _body = new RecordBody();
+      _body = new PlaylistList();
       _body.Read(iPod, reader);
     }
 
@@ -32,7 +31,7 @@ namespace DatabaseElements {
       return _header.GetHeaderSize() + _body.ComputeSize();
     }
 
-    internal RecordBody GetBody() {
+    internal PlaylistList GetBody() {
       return _body;
     }
   }

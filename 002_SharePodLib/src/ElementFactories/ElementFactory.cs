@@ -22,7 +22,7 @@ namespace ElementFactories
 				case 15:
 				case 16:
 					{
-						element = new GenericElement();
+						element = new KyK2PmtVRUB5RVNukUA.qf9HZGtwb7DeNcxKin9();
 						break;
 					}
 				case 0:
@@ -63,17 +63,17 @@ namespace ElementFactories
 						{
 							case 52:
 								{
-									element = new PlaylistElement();
+									element = new KyK2PmtVRUB5RVNukUA.qf9HZGtwb7DeNcxKin9();
 									break;
 								}
 							case 100:
 								{
-									element = new ArtworkElement();
+									element = new KyK2PmtVRUB5RVNukUA.qf9HZGtwb7DeNcxKin9();
 									break;
 								}
 							default:
 								{
-									element = new GenericElement();
+									element = new KyK2PmtVRUB5RVNukUA.qf9HZGtwb7DeNcxKin9();
 									break;
 								}
 						}

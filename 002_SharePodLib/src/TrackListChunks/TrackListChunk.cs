@@ -1,6 +1,7 @@
 using System.IO;
 using SharePodLib.Parsers.iTunesDB;
 using SharePodLib;
+using SharePodLib.Parsers;
 
 namespace TrackListChunks
 {
@@ -32,7 +33,7 @@ namespace TrackListChunks
 
         internal override int ComputeSize()
         {
-            return _parent.V6i0kXp42p() + _trackList.ComputeSize();
+            return _parent.GetHeaderSize() + _trackList.ComputeSize();
         }
 
 		internal TrackList GetTracks()

@@ -111,7 +111,7 @@ namespace SharePodLib.Parsers
             }
             else if (ext == ".bmp")
             {
-                return "PNG Image";
+                return "BMP Image";
             }
             else if (ext == ".jpg")
             {
@@ -132,6 +132,28 @@ namespace SharePodLib.Parsers
             else
             {
                 return string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// The kind of a media file as the device lists it, from its extension.
+        /// </summary>
+        internal static string GetMediaFileType(FileInfo info)
+        {
+            switch (info.Extension.ToLower())
+            {
+                case ".mp3": return "MPEG audio file";
+                case ".m4a": return "AAC audio file";
+                case ".m4b": return "AAC audio book file";
+                case ".m4r": return "Ringtone";
+                case ".aa": return "Audible file";
+                case ".wav": return "WAV audio file";
+                case ".mp4":
+                case ".m4v": return "MPEG-4 video file";
+                case ".mov": return "QuickTime movie file";
+                case ".epub": return "Book";
+                case ".pdf": return "PDF document";
+                default: return info.Extension.TrimStart('.').ToUpper() + " file";
             }
         }
 

@@ -7,13 +7,15 @@ using quameVik.CoreFoundation;
 using SharePodLib.Parsers.iTunesDB;
 using SharePodLib.Parsers.iTunesCDB;
 using SharePodLib.Ipod;
+using TrackListChunks;
+using DatabaseElements;
 
 namespace SharePodLib.Parsers
 {
 	/// <summary>
 	/// Handles loading of iTunesDB.
 	/// </summary>
-    public class MusicDatabase : BaseDatabase
+    public partial class MusicDatabase : BaseDatabase
     {
         /// <summary>
         /// Only stored and returned here; nothing in this class reads or derives it.
@@ -204,9 +206,9 @@ namespace SharePodLib.Parsers
                     //TrackList
                     if (iTunesDBRoot.GetDataSet(DataSetType.Tracks) != null)
                     {
-                        TrackListContainer trackListContainer = (TrackListContainer)iTunesDBRoot.GetDataSet(DataSetType.Tracks).GetChild();
+                        TrackListChunk trackListContainer = (TrackListChunk)iTunesDBRoot.GetDataSet(DataSetType.Tracks).GetChild();
 
-                        TrackList = trackListContainer.GetTrackList();
+                        TrackList = trackListContainer.GetTracks();
 
 
                         // A null list sends the loop round again with error_flag set.
@@ -329,12 +331,12 @@ namespace SharePodLib.Parsers
                 // The backup is taken before the playlists are merged and the database is written.
                 IPodBackup.Backup(this.IPod);
 
-                Master_PlaylistUC mpl = null;
+                TrackRecordElement mpl = null;
 
                 if (this.iTunesDBRoot.GetDataSet(DataSetType.Playlists) != null)
                 {
-                    mpl = (Master_PlaylistUC)this.iTunesDBRoot.GetDataSet(DataSetType.Playlists).GetChild();
-                    PlaylistList playlistlist = mpl.GetPlaylistList();
+                    mpl = (TrackRecordElement)this.iTunesDBRoot.GetDataSet(DataSetType.Playlists).GetChild();
+                    PlaylistList playlistlist = mpl.GetBody();
 
                     // Copy only when the master playlist holds a different list instance, so a
                     // list is never copied into itself.

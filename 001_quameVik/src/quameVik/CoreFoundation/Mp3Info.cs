@@ -195,6 +195,11 @@ namespace quameVik.CoreFoundation
 
 		public string Lyrics { get; set; } = string.Empty;
 
+		public bool HasLyrics
+		{
+			get { return this.Lyrics.Length > 0; }
+		}
+
 		/// <summary>The embedded pictures' bytes.</summary>
 		public List<byte[]> AlbumImage { get; } = new List<byte[]>();
 

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using SharePodLib.Parsers.Artwork;
+using BaseRecords;
+using ElementFactories;
 
 
 namespace SharePodLib.Parsers.iTunesDB
@@ -88,7 +90,7 @@ namespace SharePodLib.Parsers.iTunesDB
             }
         }
 
-        internal override int CalculatedTotalSize()
+        internal override int ComputeSize()
         {
             return 0;
         }
@@ -182,7 +184,7 @@ namespace SharePodLib.Parsers.iTunesDB
 
         #endregion
 
-        private List<UnknownChunk> children = new List<UnknownChunk>();
+        private List<BaseRecord> children = new List<BaseRecord>();
 
        
 
@@ -256,14 +258,14 @@ namespace SharePodLib.Parsers.iTunesDB
             set
             {
                 // Child type 200 holds the album name, 201 the artist and 202 the album artist.
-                DefinedChunk_200 child = FindChild(200);
+                DataElement child = FindChild(200);
                 if (child != null)
                     child.Data = value;
                 else
                 {
-                    child = new DefinedChunk_200(200);
+                    child = new DataElement(200);
                     child.Data = value;
-                    child.SetOperation(OperationType.Add);
+                    child.Operation = OperationType.Add;
                     children.Add(child);
                 }
 
@@ -281,14 +283,14 @@ namespace SharePodLib.Parsers.iTunesDB
             get { return FindStringChild(children, 201); }
             set
             {
-                DefinedChunk_200 child = FindChild(201);
+                DataElement child = FindChild(201);
                 if (child != null)
                     child.Data = value;
                 else
                 {
-                    child = new DefinedChunk_200(201);
+                    child = new DataElement(201);
                     child.Data = value;
-                    child.SetOperation(OperationType.Add);
+                    child.Operation = OperationType.Add;
                     children.Add(child);
                 }
 
@@ -303,14 +305,14 @@ namespace SharePodLib.Parsers.iTunesDB
         {
             set
             {
-                DefinedChunk_200 child = FindChild(202);
+                DataElement child = FindChild(202);
                 if (child != null)
                     child.Data = value;
                 else
                 {
-                    child = new DefinedChunk_200(202);
+                    child = new DataElement(202);
                     child.Data = value;
-                    child.SetOperation(OperationType.Add);
+                    child.Operation = OperationType.Add;
                     children.Add(child);
                 }
 
@@ -320,14 +322,14 @@ namespace SharePodLib.Parsers.iTunesDB
             }
         }
 
-        private DefinedChunk_200 FindChild(int type)
+        private DataElement FindChild(int type)
         {
             for (int pos = 0; pos < children.Count; pos++)
             {
-                // Only DefinedChunk_200 children are matched, and the first match wins. Other
+                // Only DataElement children are matched, and the first match wins. Other
                 // chunk kinds with the same type are ignored.
-                if (children[pos] is DefinedChunk_200 && (children[pos]).Type == type)
-                    return (DefinedChunk_200)children[pos];
+                if (children[pos] is DataElement && (children[pos]).GetElementKind() == type)
+                    return (DataElement)children[pos];
             }
             return null;
         }
@@ -360,7 +362,7 @@ namespace SharePodLib.Parsers.iTunesDB
 
             for (int pos = 0; pos < dataCount;pos++ )
             {
-                UnknownChunk obj = ChunkFactory.ReadChunk(iPod, reader);
+                BaseRecord obj = ElementFactory.Create(iPod, reader);
                 children.Add(obj);
             }
         }
@@ -369,7 +371,7 @@ namespace SharePodLib.Parsers.iTunesDB
         {
             // Recomputed so it covers the header and every child, e.g. an 88-byte header with
             // children of 30 and 40 bytes gives 158.
-            _sectionSize = CalculatedTotalSize();
+            _sectionSize = ComputeSize();
 
             writer.Write(_identifier);
             writer.Write(_headerSize);
@@ -390,11 +392,11 @@ namespace SharePodLib.Parsers.iTunesDB
             }
         }
 
-        internal override int CalculatedTotalSize()
+        internal override int ComputeSize()
         {
             int calculatedTotalSize = _headerSize;
-            foreach (UnknownChunk child in children)
-               calculatedTotalSize += child.CalculatedTotalSize();
+            foreach (BaseRecord child in children)
+               calculatedTotalSize += child.ComputeSize();
             return calculatedTotalSize;
         }
 

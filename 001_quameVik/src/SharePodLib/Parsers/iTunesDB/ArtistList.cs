@@ -5,6 +5,8 @@ using System.Reflection;
 using System.Security.Cryptography;
 using SharePodLib.Parsers.Artwork;
 using SharePodLib.Parsers;
+using BaseRecords;
+using ElementFactories;
 
 namespace SharePodLib.Parsers.iTunesDB
 {
@@ -71,7 +73,7 @@ namespace SharePodLib.Parsers.iTunesDB
 
         #endregion
 
-        internal override int CalcLength()
+        internal override int ComputeSize()
         {
             //nothing to do - ignore
             return 0;
@@ -138,7 +140,7 @@ namespace SharePodLib.Parsers.iTunesDB
         protected int _type;
         protected long _defaultTrackPid;
         protected bool _isDirty;
-        private List<DatabaseObjectType> _childrenElements;
+        private List<BaseRecord> _childrenElements;
 
         internal ArtistListItem(IPod iPod)
             : this()
@@ -150,7 +152,7 @@ namespace SharePodLib.Parsers.iTunesDB
             : base()
         {
             //new entry -> set default values
-            this._childrenElements = new List<DatabaseObjectType>();
+            this._childrenElements = new List<BaseRecord>();
             this._identifier = "mhia".ToCharArray();
             this._headerSize = 0x50;
             // 0x28 = 40 bytes of fields read and written explicitly: 4+4+4+4+4+8+4+8. The
@@ -180,18 +182,18 @@ namespace SharePodLib.Parsers.iTunesDB
         {
             get
             {
-                return GetStringItem(_childrenElements, 300);
+                return FindStringChild(_childrenElements, 300);
             }
             set
             {
                 // The name is the type 300 string child. An existing one is reused, so there is
                 // never more than one per item.
-                DatabaseObjectString so = GetStringObject(300);
+                DataElement so = GetStringObject(300);
                 if (so != null)
                     so.Data = value;
                 else
                 {
-                    so = new DatabaseObjectString(300);
+                    so = new DataElement(300);
                     so.Data = value;
                     // Only a newly created string gets encoding 1. A string read from the file
                     // keeps its own encoding.
@@ -207,11 +209,23 @@ namespace SharePodLib.Parsers.iTunesDB
             }
         }
 
-        private DatabaseObjectString GetStringObject(int type)
+        /// <summary>
+        /// True when an album of the IPod's album list is by this artist.
+        /// </summary>
+        internal bool HasAlbums()
+        {
+            foreach (AlbumListItem album in _iPod.AlbumList)
+                if (album.ArtistName == ArtistName)
+                    return true;
+
+            return false;
+        }
+
+        private DataElement GetStringObject(int type)
         {
             for (int i = 0; i < _childrenElements.Count; i++)
-                if ((_childrenElements[i] is DatabaseObjectString) && (_childrenElements[i].Type == type))
-                    return (DatabaseObjectString)_childrenElements[i];
+                if ((_childrenElements[i] is DataElement) && (_childrenElements[i].GetElementKind() == type))
+                    return (DataElement)_childrenElements[i];
 
             return null;
         }
@@ -239,7 +253,7 @@ namespace SharePodLib.Parsers.iTunesDB
 
             for (int i = 0; i < childrenPlaylist; i++)
             {
-                DatabaseObjectType x = DatabaseObject.ReadField(iPod, reader);
+                BaseRecord x = ElementFactory.Create(iPod, reader);
                 _childrenElements.Add(x);
             }
         }
@@ -248,7 +262,7 @@ namespace SharePodLib.Parsers.iTunesDB
         {
             // Recomputed on every write so the stored size covers children added or renamed since
             // reading.
-            this._sectionSize = CalcLength();
+            this._sectionSize = ComputeSize();
 
             writer.Write(this._identifier);
             writer.Write(this._headerSize);
@@ -266,13 +280,13 @@ namespace SharePodLib.Parsers.iTunesDB
 
         #endregion
 
-        internal override int CalcLength()
+        internal override int ComputeSize()
         {
             // Section size is the full header plus every child field. It does not depend on how
             // many header bytes are parsed.
             int result = _headerSize;
-            foreach (DatabaseObjectType child in this._childrenElements)
-                result += child.CalcLength();
+            foreach (BaseRecord child in this._childrenElements)
+                result += child.ComputeSize();
 
             return result;
         }

@@ -1,10 +1,10 @@
-using SharePodLib.Parsers.iTunesDB.MhsdElements;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using V7la2nto7qYgwHDRpH5;
+using BaseRecords;
+using ElementFactories;
 namespace SharePodLib.Parsers.iTunesDB
 {
 /// <summary>
@@ -23,7 +23,7 @@ private short _unknown3;
 private short _podcastFlag;
 private int _unknown4;
 
-private List<Ph63fKtZYCbW3Gkjylh> _dataObjects;
+private List<BaseRecord> _dataObjects;
 protected List<PlaylistItem> _playlistItems;
 
 private bool _hasSortMhod;
@@ -33,6 +33,8 @@ private string _totalSize;
 protected bool _isDirty;
 
 private bool _isSourceRemote = false;
+
+private SharePodLib.Databinding.DataBoundList<Track> MiHU3Cf2yl;
 
 #endregion
 
@@ -61,7 +63,7 @@ _requiredHeaderSize = 48;
 _identifier = cbpg0kWoWsqTC7ElVkJ.jYWIqoWZxFPvVqRKML6.aQFpr6X529(254504).ToCharArray();
 _unknownBytes = new byte[3];
 _unknown3 = 1;
-_dataObjects = new List<Ph63fKtZYCbW3Gkjylh>();
+_dataObjects = new List<BaseRecord>();
 _playlistItems = new List<PlaylistItem>();
 // With the defaults this is 108 - 48 = 60 bytes. IsHide writes index 28 and Kind writes index 34,
 // so both need at least 35 bytes here.
@@ -99,7 +101,7 @@ _unknown4 = reader.ReadInt32();
 // already read at this point, so this call must stay after the id field.
 if (_masterFlag != 0)
 {
-_iPod.ITunesDB.k6DMGFaLnw(Id);
+_iPod.ITunesDB.PrimaryContainerPid = Id;
 }
 
 // Skip to the end of the header
@@ -108,10 +110,10 @@ ReadToHeaderEnd(reader);
 // Mhods //
 for (int i = 0; i < numberOfMhods; i++)
 {
-Ph63fKtZYCbW3Gkjylh element = T03g6dteo59bFvUA27d.yTEsZjtTWAWF75UC7ct.d2WaTEKTbQ(iPod, reader);
+BaseRecord element = ElementFactory.Create(iPod, reader);
 
 // Types 50 and 51 mark the list as sorted, and PvPUlmDEIs then refuses to add or remove tracks.
-if (element.Type == 51 || element.Type == 50) // Sort order mhod
+if (element.GetElementKind() == 51 || element.GetElementKind() == 50) // Sort order mhod
 {
 _hasSortMhod = true;
 }
@@ -136,15 +138,15 @@ _playlistItems.Add(playlistItem);
 internal override void Write(BinaryWriter writer)
 {
 // The size is computed before the header is written, because the header carries it.
-_sectionSize = A3Lb7YHy7Qq();
+_sectionSize = ComputeSize();
 
-// Only items whose track is null or passes ViSnxSbMbC are counted. This count, the items written
-// below and the size from A3Lb7YHy7Qq must all use the same filter, or the stored sizes and counts
+// Only items whose track is null or passes ShouldWrite are counted. This count, the items written
+// below and the size from ComputeSize must all use the same filter, or the stored sizes and counts
 // will not match the bytes.
 int realNumberOfMhips = 0;
 foreach (PlaylistItem playlistItem in _playlistItems)
 {
-if (playlistItem.Track == null || playlistItem.Track.ViSnxSbMbC())
+if (playlistItem.Track == null || playlistItem.Track.ShouldWrite())
 {
 realNumberOfMhips++;
 }
@@ -181,7 +183,7 @@ for (int i = 0; i < _playlistItems.Count; i++)
 {
 // don't write playlistitems that are marked for deletion
 // (currently that only happens with tracks marked as deleted)
-if (_playlistItems[i].Track == null || _playlistItems[i].Track.ViSnxSbMbC()) {
+if (_playlistItems[i].Track == null || _playlistItems[i].Track.ShouldWrite()) {
 _playlistItems[i].Write(writer);
 }
 }
@@ -195,21 +197,21 @@ _isDirty = false;
 /// <summary>
 /// Gets the size of the header, which slightly differs for every playlist
 /// </summary>
-internal override int A3Lb7YHy7Qq()
+internal override int ComputeSize()
 {
 int size = _headerSize;
 
 for (int i = 0; i < _dataObjects.Count; i++)
 {
-size += _dataObjects[i].A3Lb7YHy7Qq();
+size += _dataObjects[i].ComputeSize();
 }
 
 for (int i = 0; i < _playlistItems.Count; i++)
 {
 // don't sizeof list items that are marked for deletion
 // (which currently only happens with tracks marked as deleted)
-if (_playlistItems[i].Track == null || _playlistItems[i].Track.ViSnxSbMbC()) {
-size += _playlistItems[i].A3Lb7YHy7Qq();
+if (_playlistItems[i].Track == null || _playlistItems[i].Track.ShouldWrite()) {
+size += _playlistItems[i].ComputeSize();
 }
 }
 
@@ -228,7 +230,7 @@ get
 {
 // The title is the string record of type 1. Without one, master and ordinary lists fall back to
 // different default names.
-fyOV8FtU23ND2yU1sDi.jrnVyFtNewP3cRbeTxR mhod = FindStringMhod(1);
+DataElement mhod = FindStringMhod(1);
 if (mhod != null)
 {
 return mhod.Data;
@@ -254,7 +256,7 @@ throw new SharePodLib.Exceptions.OperationNotAllowedException(cbpg0kWoWsqTC7ElVk
 
 // there is only one playlist title entry (type 1) so we can look it up by
 // type rather than by ID
-C0qdOttswgwiLRn8Idi.rWDICQtFmEmxbrHGmD8 mhod = (C0qdOttswgwiLRn8Idi.rWDICQtFmEmxbrHGmD8)(object)FindStringMhod(1);
+DataElement mhod = FindStringMhod(1);
 if (mhod != null)
 {
 // modify the current string to the new value
@@ -263,10 +265,10 @@ mhod.Data = value;
 else
 {
 // add the new valued as a new mhod, as no old mhod layout was found
-mhod = new C0qdOttswgwiLRn8Idi.rWDICQtFmEmxbrHGmD8(1);
+mhod = new DataElement(1);
 mhod.Data = value;
-mhod.B2g2twFuyD(1);
-_dataObjects.Add((Ph63fKtZYCbW3Gkjylh)mhod);
+mhod.SetStringEncoding(1);
+_dataObjects.Add(mhod);
 }
 
 // A playlist still pending Add keeps that state, so a rename does not turn it into a modification.
@@ -419,13 +421,13 @@ this._totalSize = Helpers.GetFileSizeString((long)byteCount, 0);
 }
 
 /// <exclude />
-private fyOV8FtU23ND2yU1sDi.jrnVyFtNewP3cRbeTxR FindStringMhod(int a)
+private DataElement FindStringMhod(int a)
 {
 for (int i = 0; i < _dataObjects.Count; i++)
 {
-if ((object)_dataObjects[i] is fyOV8FtU23ND2yU1sDi.jrnVyFtNewP3cRbeTxR && _dataObjects[i].Type == a)
+if ((object)_dataObjects[i] is DataElement && _dataObjects[i].GetElementKind() == a)
 {
-return (fyOV8FtU23ND2yU1sDi.jrnVyFtNewP3cRbeTxR)(object)_dataObjects[i];
+return (DataElement)(object)_dataObjects[i];
 }
 }
 
@@ -472,7 +474,7 @@ internal void rxPUvssk0J(PlaylistItem _playlistItem, int position)
 {
 if (position < 0)
 {
-// Same numbering as lVbb7oTYDej: Count + 1 on append, the raw index on insert.
+// Same numbering as Add: Count + 1 on append, the raw index on insert.
 _playlistItem.PlaylistPosition = _playlistItems.Count + 1;
 _playlistItems.Add(_playlistItem);
 }
@@ -499,10 +501,10 @@ Operation = OperationType.Mod;
 public void AddTrack(Track track)
 {
 _iPod.AssertIsWritable();
-lVbb7oTYDej(track, -1, false);
+Add(track, -1, false);
 }
 
-internal virtual void lVbb7oTYDej(Track track, int position, bool skipChecks)
+internal virtual void Add(Track track, int position, bool skipChecks)
 {
 if (!skipChecks)
 {
@@ -555,7 +557,7 @@ Operation = OperationType.Mod;
 }
 }
 
-internal void QAXU7Zc0UO(Track _track, bool skipChecks)
+internal void RemoveTrack(Track _track, bool skipChecks)
 {
 if (!skipChecks)
 {
@@ -611,14 +613,14 @@ throw new SharePodLib.Exceptions.OperationNotAllowedException(cbpg0kWoWsqTC7ElVk
 }
 
 /// <exclude />
-internal void FRyU1ILaNo()
+internal void PrepareForSave()
 {
 if (IsMaster)
 {
 // remove all sortorder mhods (type 52..53)
 for (int i = _dataObjects.Count - 1; i >= 0; i--)
 {
-if (_dataObjects[i].Type == 52 || _dataObjects[i].Type == 53)
+if (_dataObjects[i].GetElementKind() == 52 || _dataObjects[i].GetElementKind() == 53)
 {
 _dataObjects.RemoveAt(i);
 }
@@ -629,7 +631,7 @@ _dataObjects.RemoveAt(i);
 List<Track> allTracks = new List<Track>(_iPod.Tracks.BindingList);
 foreach (Track track in allTracks)
 {
-track.YnNj7IPbwc();
+track.UpdateTrackCache();
 }
 }
 }

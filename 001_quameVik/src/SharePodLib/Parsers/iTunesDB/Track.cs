@@ -4,6 +4,8 @@ using System.IO;
 using SharePodLib.Parsers.Artwork;
 using SharePodLib.DataTypes;
 using SharePodLib.Exceptions;
+using BaseRecords;
+using ElementFactories;
 
 namespace SharePodLib.Parsers.iTunesDB
 {
@@ -76,7 +78,7 @@ namespace SharePodLib.Parsers.iTunesDB
         #endregion
 
         #region Video Specific Values
-        private List<BaseDatabaseElement> childList;
+        private List<BaseRecord> childList;
         #endregion
 
         #region iPod Specific Values
@@ -180,7 +182,7 @@ namespace SharePodLib.Parsers.iTunesDB
             lastPlayed = new IPodDateTime(0);
             dateAdded = new IPodDateTime(DateTime.Now);
 
-            childList = new List<BaseDatabaseElement>();
+            childList = new List<BaseRecord>();
         }
         #endregion
 
@@ -287,7 +289,7 @@ namespace SharePodLib.Parsers.iTunesDB
             // Read all MHODs
             for (int j = 0; j < elementCount; j++)
             {
-                BaseDatabaseElement element = BaseDatabaseHelpers.GetNextDatabaseElement(iPod, reader);
+                BaseRecord element = ElementFactory.Create(iPod, reader);
                 childList.Add(element);
             }
         }
@@ -297,7 +299,7 @@ namespace SharePodLib.Parsers.iTunesDB
             long pos = writer.BaseStream.Position;
 
             // Write headers
-            _sectionSize = CalculateLength();
+            _sectionSize = ComputeSize();
             writer.Write(_identifier);
             writer.Write(_headerSize);
             writer.Write(_sectionSize);
@@ -309,7 +311,7 @@ namespace SharePodLib.Parsers.iTunesDB
             writer.Write(extension);
             writer.Write(unknown1);
             writer.Write(trackVp);
-            writer.Write(rating.GetRawValue());
+            writer.Write(rating.ITunesRating);
             writer.Write(dateLastModified.TimeStamp);
             writer.Write(fileSize.ByteCount);
             writer.Write(length.MilliSeconds);
@@ -376,12 +378,12 @@ namespace SharePodLib.Parsers.iTunesDB
         /// Header plus all children. Write stores this as the section size, and the elementCount
         /// read earlier plays no part.
         /// </summary>
-        internal override int CalculateLength()
+        internal override int ComputeSize()
         {
             int length = _headerSize;
 
             for (int j = 0; j < childList.Count; ++j)
-                length += childList[j].CalculateLength();
+                length += childList[j].ComputeSize();
 
             return length;
         }
@@ -543,10 +545,10 @@ namespace SharePodLib.Parsers.iTunesDB
                 SetNullableString(2, temp);
 
                 // Update AudioVideo File
-                Mhod02 filetype = (Mhod02)GetChildNodeByType(2);
+                DataElement filetype = GetChildNodeByType(2);
                 // Because temp always gets a leading ":", it is never empty, so the type-2 string
                 // set above is present for this lookup.
-                filetype.Update(1);
+                filetype.SetStringEncoding(1);
             }
         }
 
@@ -873,13 +875,13 @@ namespace SharePodLib.Parsers.iTunesDB
         /// </summary>
         /// <param name="type">Type to search for</param>
         /// <returns></returns>
-        internal Mhod GetChildNodeByType(int type)
+        internal DataElement GetChildNodeByType(int type)
         {
             // Returns the first child of that type, or null when there is none.
             for (int i = 0; i < childList.Count; i++)
             {
-                if (childList[i] is Mhod && childList[i].Type == type)
-                    return (Mhod)childList[i];
+                if (childList[i] is DataElement && childList[i].GetElementKind() == type)
+                    return (DataElement)childList[i];
             }
 
             return null;
@@ -894,7 +896,7 @@ namespace SharePodLib.Parsers.iTunesDB
         {
             // An absent string reads as String.Empty, so callers can tell "missing" from "null
             // data" only through GetChildNodeByType.
-            Mhod mhod = GetChildNodeByType(type);
+            DataElement mhod = GetChildNodeByType(type);
             if (mhod != null)
                 return mhod.Data;
             else
@@ -910,7 +912,7 @@ namespace SharePodLib.Parsers.iTunesDB
         {
             // Null or empty data removes an existing string and never creates one. New strings are
             // Mhod02 with the given type.
-            Mhod mhod = GetChildNodeByType(position);
+            DataElement mhod = GetChildNodeByType(position);
             if (mhod != null)
             {
                 if (String.IsNullOrEmpty(data))
@@ -927,7 +929,7 @@ namespace SharePodLib.Parsers.iTunesDB
                 if (String.IsNullOrEmpty(data))
                     return;
 
-                Mhod newMhod = new Mhod02(position);
+                DataElement newMhod = new DataElement(position);
                 newMhod.Data = data;
                 childList.Add(newMhod);
             }
@@ -986,7 +988,7 @@ namespace SharePodLib.Parsers.iTunesDB
             isVideo = track.IsVideo.Value;
             hasLyrics = track.HasLyrics;
             FileTypeDescription = Helpers.GetMediaFileType(fi);
-            this.Extension = Helpers.GetExtensionFieldValue(fi.Extension);
+            this.Extension = Helpers.GetFormatIdFromExtension(fi.Extension);
 
             // This tests the requested type before it is refined below, so a podcast later turned
             // into VideoPodcast is skipped either way.
