@@ -47,6 +47,20 @@ namespace iPodDB.Properties {
             }
         }
         
+        internal static System.Drawing.Bitmap iVideo {
+            get {
+                object obj = ResourceManager.GetObject("iVideo", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap iVideoPlay {
+            get {
+                object obj = ResourceManager.GetObject("iVideoPlay", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
         internal static System.Drawing.Bitmap test1 {
             get {
                 object obj = ResourceManager.GetObject("test1", resourceCulture);
