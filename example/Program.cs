@@ -20,8 +20,11 @@ static class Program
         Console.WriteLine("packed {0}: {1}", zip, Utility.PackFiles(zip, folder));
 
         string target = Path.Combine(Folder.TempFolder, Path.GetFileName(folder) + "-unzipped");
-        int files = Utility.unzip(zip, target, Array.ConvertAll(Directory.GetFiles(folder, "*", SearchOption.AllDirectories), Path.GetFileName), false, true, true,
-            e => Console.Write("."));
+        // Each file by its path in the zip, matched exactly (false), so same-named files in different subfolders all come back.
+        Dictionary<string, bool> filters = new Dictionary<string, bool>();
+        foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
+            filters[file.Substring(folder.Length + 1)] = false;
+        int files = Utility.unzip(zip, target, filters, new List<string>(), false, true, true, e => Console.Write("."));
         Console.WriteLine(" unzipped {0} files to {1}", files, target);
 
         string plist = Path.Combine(Folder.CacheFolder, "example.plist");

@@ -67,6 +67,16 @@ public class CoreFoundationBasicsTests
         Assert.True(Folder.CheckDefaultFolder());
         Assert.True(Directory.Exists(Folder.DownloadFolder));
 
+        // The temp folder's path is absolute: a file at the same path under the current folder stays.
+        string cwd = Directory.GetCurrentDirectory(), here = TestHome.NewTempFolder();
+        string lookalike = Path.Combine(here, Folder.TempFolder.Trim('/'));
+        Directory.CreateDirectory(Path.GetDirectoryName(lookalike));
+        File.WriteAllText(lookalike, "kept");
+        Directory.SetCurrentDirectory(here);
+        try { Assert.True(Folder.CheckDefaultFolder()); }
+        finally { Directory.SetCurrentDirectory(cwd); }
+        Assert.True(File.Exists(lookalike));
+
         string nested = Path.Combine(TestHome.NewTempFolder(), "a", "b");
         Assert.True(Folder.CheckFolder(nested));
         Assert.StartsWith(Folder.TempFolder, Folder.GetTempFilePath());

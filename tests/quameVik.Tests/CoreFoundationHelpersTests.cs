@@ -5,6 +5,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
@@ -66,6 +67,12 @@ public class CoreFoundationHelpersTests
         Common.Log(marker, "C9");
         string log = Path.Combine(Folder.DocumentFolder, "Logs", "Logs" + DateTime.Now.ToString("-yyyy-MM-dd") + ".log");
         Assert.Contains(marker, File.ReadAllText(log));
+
+        // Exceptions go to <AppFolder>/log/log_yyyy_MM_dd.txt, written on a worker thread.
+        Utility.LogException(marker, "C9");
+        string exceptionLog = Path.Combine(Folder.AppFolder, "log", "log_" + DateTime.Now.ToString("yyyy_MM_dd") + ".txt");
+        Func<bool> logged = () => { try { return File.ReadAllText(exceptionLog).Contains(marker); } catch (IOException) { return false; } };
+        Assert.True(SpinWait.SpinUntil(logged, 5000));
     }
 
     [Fact]
@@ -87,6 +94,25 @@ public class CoreFoundationHelpersTests
         Assert.Equal(new SizeF(20, 40), Utility.rotateImage(icon, 90).Size);
         Assert.Equal(new SizeF(40, 20), Utility.rotateImage(icon, 180).Size);
         Assert.Equal(new SizeF(40, 20), Utility.radiusImage(icon, 6, NSColor.FromCalibratedRgba(1, 0, 0, 1)).Size);
+
+        // A white square with its top right quarter red: turned a quarter (counterclockwise), a half, and kept.
+        string png = Path.Combine(Path.GetDirectoryName(jpeg), "mark.png");
+        using (Bitmap bmp = new Bitmap(40, 40))
+        {
+            using (Graphics g = Graphics.FromImage(bmp))
+            {
+                g.Clear(Color.White);
+                g.FillRectangle(Brushes.Red, 20, 0, 20, 20);
+            }
+            bmp.Save(png, ImageFormat.Png);
+        }
+        NSImage mark = new NSImage(png);
+        Func<NSImage, int, int, int> pixel = (image, x, y) => ((Bitmap)typeof(NSImage).GetField("bitmap", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(image)).GetPixel(x, y).ToArgb();
+        Assert.Equal(Color.Red.ToArgb(), pixel(Utility.rotateImage(mark, 90), 10, 10));
+        Assert.Equal(Color.Red.ToArgb(), pixel(Utility.rotateImage(mark, 180), 10, 30));
+        NSImage framed = Utility.radiusImage(mark, 6, NSColor.FromCalibratedRgba(0, 0, 1, 1));
+        Assert.Equal(Color.Red.ToArgb(), pixel(framed, 30, 10));
+        Assert.Equal(Color.White.ToArgb(), pixel(framed, 30, 30));
     }
 
     [Fact]

@@ -98,12 +98,12 @@ public class HttpAndDownloadTests : IDisposable
         Assert.False(File.Exists(file + ".download"));
     }
 
-    private MultiThreadDownloadItemInfo Task(string url, string name)
+    private MultiThreadDownloadItemInfo Task(string url, string name, string source = null)
     {
         return new MultiThreadDownloadItemInfo
         {
             FileUrl = url,
-            SourceUrl = url + "?source=" + Guid.NewGuid().ToString("N"),
+            SourceUrl = source ?? url + "?source=" + Guid.NewGuid().ToString("N"),
             SavePath = dir,
             FileName = name,
             AppName = name,
@@ -142,16 +142,20 @@ public class HttpAndDownloadTests : IDisposable
         }
     }
 
-    [Fact]
-    public void Download_StoppedTaskResumesInANewManagerFromWhereItStopped()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void Download_StoppedTaskResumesInANewManagerFromWhereItStopped(bool addedAgain)
     {
         byte[] binary = Content(200000);
         MultiThreadDownloadItemInfo info = Task(server.Add("big.ipa", binary, 65536), "big.ipa");
         MultiThreadDownload first = new MultiThreadDownload();
         ManualResetEventSlim receiving = new ManualResetEventSlim();
-        first.ProgressChanged += item => { if (item.ReceivingBytes == 65536) receiving.Set(); };
+        // Set once the first part has arrived and the speed timer has ticked: 64 KiB over one or more seconds.
+        first.ProgressChanged += item => { if (item.ReceivingBytes == 65536 && !string.IsNullOrEmpty(item.Speed) && item.Speed[0] != '-') receiving.Set(); };
         MultiThreadDownloadItem task = first.NewTask(info);
         Assert.True(receiving.Wait(TimeSpan.FromSeconds(15)));
+        Assert.Matches(@"^\d+\.\d\d K/s$", task.ItemInfo.Speed);
         first.Stop(task);
         first.StopDownTimer();
         server.Release.Set();
@@ -163,9 +167,12 @@ public class HttpAndDownloadTests : IDisposable
         second.Finishedloading += (sender, item) => finished.Set();
         try
         {
-            MultiThreadDownloadItem stored = second.GetItems(ResourceClass.All, ResourceType.All, NSTaskState.Stop)
-                .Single(item => item.ItemInfo.SourceUrl == info.SourceUrl);
-            second.Start(stored);
+            // Restarted from the stored list, or added again by the caller, which finds the partial file.
+            if (addedAgain)
+                second.NewTask(Task(info.FileUrl, "big.ipa", info.SourceUrl));
+            else
+                second.Start(second.GetItems(ResourceClass.All, ResourceType.All, NSTaskState.Stop)
+                    .Single(item => item.ItemInfo.SourceUrl == info.SourceUrl));
             Assert.True(finished.Wait(TimeSpan.FromSeconds(15)));
         }
         finally

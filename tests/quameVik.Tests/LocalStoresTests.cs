@@ -49,8 +49,8 @@ public class LocalStoresTests
     {
         SoftManageDB db = SoftDB.Value;
         string dir = TestHome.NewTempFolder();
-        string first = Path.Combine(dir, "First.ipa"), second = Path.Combine(dir, "Second.ipa");
-        Assert.True(db.Insert_soft_info(new List<PackageInfo> { Package(first, "com.example.first", UIDeviceFamily.iPad), Package(second, "com.example.second", UIDeviceFamily.iPhone) }));
+        string first = Path.Combine(dir, "First.ipa"), second = Path.Combine(dir, "Second.ipa"), third = Path.Combine(dir, "Third.ipa");
+        Assert.True(db.Insert_soft_info(new List<PackageInfo> { Package(first, "com.example.first", UIDeviceFamily.iPad), Package(second, "com.example.second", UIDeviceFamily.iPhoneAndiPad), Package(third, "com.example.third", UIDeviceFamily.Unknow) }));
 
         Dictionary<string, PackageInfo> added = db.Get_AllSoft_info(SoftWatchState.UserAdd, false);
         PackageInfo found = added[first.ToLower()];
@@ -59,7 +59,9 @@ public class LocalStoresTests
         Assert.Equal(2000100000000L, found.VersionNumber);
         Assert.Equal(new DateTime(2020, 5, 6, 7, 8, 9), found.LastModifyDate);
         Assert.Equal(CrakedInfo.UnCraked, found.CrackedInfo);
-        Assert.True(added.ContainsKey(second.ToLower()));
+        Assert.Equal(UIDeviceFamily.Unknow, added[third.ToLower()].UIDeviceFamily);
+        // iPhone-and-iPad packages (stored code 3) are listed apart, under isApk.
+        Assert.Equal(UIDeviceFamily.iPhoneAndiPad, db.Get_AllSoft_info(SoftWatchState.UserAdd, true)[second.ToLower()].UIDeviceFamily);
         PackageInfo sku = db.Get_SKU_ITEM("com.example.second");
         Assert.Equal("918", sku.ItemId);
         Assert.Equal("Games", sku.Genre);
@@ -68,9 +70,16 @@ public class LocalStoresTests
         Assert.False(db.Get_AllSoft_info(SoftWatchState.UserAdd, false).ContainsKey(first.ToLower()));
         Assert.Equal(SoftWatchState.UserRemove, db.Get_AllSoft_info(SoftWatchState.UserAdd | SoftWatchState.UserRemove, false)[first.ToLower()].SoftWatchState);
 
-        Assert.True(db.Delete_soft_info(new List<string> { first, second }));
+        Assert.True(db.Delete_soft_info(new List<string> { first, second, third }));
         Dictionary<string, PackageInfo> left = db.Get_AllSoft_info(SoftWatchState.UserAdd | SoftWatchState.UserRemove, false);
-        Assert.False(left.ContainsKey(first.ToLower()) || left.ContainsKey(second.ToLower()));
+        Assert.False(left.ContainsKey(first.ToLower()) || left.ContainsKey(third.ToLower()));
+        Assert.False(db.Get_AllSoft_info(SoftWatchState.UserAdd, true).ContainsKey(second.ToLower()));
+
+        // Genre names come from the tables the store ships, in the language asked for.
+        Assert.Equal("游戏", db.Get_GenreText_by_GenreId("6014", "zh_CN"));
+        Assert.Equal("遊戲", db.Get_GenreText_by_GenreId("6014", "zh_tw"));
+        Assert.Equal("Onderwijs", db.Get_GenreText_by_GenreId("6017", "nl"));
+        Assert.Equal(string.Empty, db.Get_GenreText_by_GenreId("1", "en"));
     }
 
     [Fact]

@@ -121,16 +121,18 @@ namespace MonoMac.AppKit
 		public void DrawInRect(RectangleF dstRect, RectangleF srcRect, NSCompositingOperation op, float delta)
 		{
 			Graphics g = NSGraphicsContext.CurrentContext.Graphics;
-			PointF[] corners = {
-				new PointF(dstRect.Left, dstRect.Bottom),
-				new PointF(dstRect.Right, dstRect.Bottom),
-				new PointF(dstRect.Left, dstRect.Top) };
 			RectangleF src = new RectangleF(srcRect.X, bitmap.Height - srcRect.Bottom, srcRect.Width, srcRect.Height);
 			using (ImageAttributes attributes = new ImageAttributes())
+			using (Matrix saved = g.Transform)
 			{
 				attributes.SetColorMatrix(new ColorMatrix { Matrix33 = delta });
 				g.CompositingMode = op == NSCompositingOperation.Copy ? CompositingMode.SourceCopy : CompositingMode.SourceOver;
-				g.DrawImage(bitmap, corners, src, GraphicsUnit.Pixel, attributes);
+				// A unit square mapped onto dstRect with the picture's top row at its top (y up); libgdiplus
+				// applies the context's transform to this form of DrawImage, not to the one taking corners.
+				g.TranslateTransform(dstRect.Left, dstRect.Bottom);
+				g.ScaleTransform(dstRect.Width, -dstRect.Height);
+				g.DrawImage(bitmap, new Rectangle(0, 0, 1, 1), src.X, src.Y, src.Width, src.Height, GraphicsUnit.Pixel, attributes);
+				g.Transform = saved;
 			}
 		}
 

@@ -261,7 +261,7 @@ namespace quameVik.CoreFoundation
             {
                 // A plain file at the temp folder path would block the directory from being
                 // created, so it is removed first.
-                string temp = TempFolder.Trim('/');
+                string temp = TempFolder.TrimEnd('/');
                 if (File.Exists(temp))
                 {
                     try

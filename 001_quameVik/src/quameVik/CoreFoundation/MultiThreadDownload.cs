@@ -477,7 +477,7 @@ namespace quameVik.CoreFoundation
 
 		/// <summary>
 		/// When there is no stored record, the task is inserted and queued. When a record exists,
-		/// the incoming fields are copied onto it. If the target file or its ".saving" partial
+		/// the incoming fields are copied onto it. If the target file or its ".temp" partial
 		/// exists and isUpdate is false, TaskExist decides what happens. Otherwise the task is
 		/// restarted.
 		/// </summary>
@@ -510,7 +510,7 @@ namespace quameVik.CoreFoundation
                 m_itemInfo.Iconfile = itemInfo.Iconfile;
                 m_itemInfo.FileName = itemInfo.FileName;
                 m_itemInfo.AppName = itemInfo.AppName;
-				isExist = File.Exists(m_itemInfo.FilePath) || File.Exists(m_itemInfo.FilePath + ".saving");
+				isExist = File.Exists(m_itemInfo.FilePath) || File.Exists(m_itemInfo.TempPath);
 				if (!isUpdate && isExist != false)//任务已经存在
 				{
 					dowItem = DoApplyNewDownloadAction(dowItem, m_itemInfo);

@@ -346,7 +346,7 @@ namespace quameVik.CoreFoundation
 				// shown is 2.00.
 				int exp = (int)(Math.Log(bytesPerSecond) /
 				Math.Log(factor));
-				return String.Format("{0:F2} {1}/s", (double)bytesPerSecond / Math.Pow(factor, exp), (" KMGTPE") [exp - 1]);
+				return String.Format("{0:F2} {1}/s", (double)bytesPerSecond / Math.Pow(factor, exp), (" KMGTPE") [exp]);
 			}
 		}
 

@@ -121,6 +121,11 @@ namespace quameVik.CoreFoundation
             {
                 Create_SKU_ITEM_table(conn);
             }
+            string strErr = string.Empty;
+            if (!SqlClass.CheckExistData("select * from sqlite_master where type = 'table' and name = 'c_TypeName_NL';", conn, ref strErr))
+            {
+                Create_TypeName_Tables(conn);
+            }
 
             Version version = Get_DBVersion();
 
@@ -261,6 +266,46 @@ namespace quameVik.CoreFoundation
             catch
             {
                 return false;
+            }
+        }
+
+        /// <summary>
+        /// The App Store's genre ids and names read by Get_GenreText_by_GenreId: simplified Chinese
+        /// (c_TypeName), traditional Chinese (c_TypeName_TW) and Dutch (c_TypeName_NL).
+        /// </summary>
+        private static readonly string[][] Genres = {
+            new[] { "6000", "商务", "商業", "Zakelijk" }, new[] { "6001", "天气", "天氣", "Weer" },
+            new[] { "6002", "工具", "工具程式", "Hulpprogramma's" }, new[] { "6003", "旅游", "旅遊", "Reizen" },
+            new[] { "6004", "体育", "運動", "Sport" }, new[] { "6005", "社交", "社交", "Sociale netwerken" },
+            new[] { "6006", "参考", "參考", "Naslag" }, new[] { "6007", "效率", "生產力工具", "Productiviteit" },
+            new[] { "6008", "摄影与录像", "攝影與視訊", "Foto en video" }, new[] { "6009", "新闻", "新聞", "Nieuws" },
+            new[] { "6010", "导航", "導航", "Navigatie" }, new[] { "6011", "音乐", "音樂", "Muziek" },
+            new[] { "6012", "生活", "生活風格", "Lifestyle" }, new[] { "6013", "健康健美", "健康與健身", "Gezondheid en fitness" },
+            new[] { "6014", "游戏", "遊戲", "Games" }, new[] { "6015", "财务", "財經", "Financiën" },
+            new[] { "6016", "娱乐", "娛樂", "Amusement" }, new[] { "6017", "教育", "教育", "Onderwijs" },
+            new[] { "6018", "图书", "書籍", "Boeken" }, new[] { "6020", "医疗", "醫療", "Medisch" },
+            new[] { "6021", "报刊杂志", "報紙與雜誌", "Kranten en tijdschriften" }, new[] { "6022", "商品指南", "型錄", "Catalogi" },
+            new[] { "6023", "美食佳饮", "飲食", "Eten en drinken" }, new[] { "6024", "购物", "購物", "Winkelen" },
+            new[] { "6025", "贴纸", "貼圖", "Stickers" }, new[] { "6026", "开发者工具", "開發者工具", "Ontwikkelaarstools" },
+            new[] { "6027", "图形和设计", "圖形與設計", "Grafisch en ontwerp" },
+        };
+
+        private void Create_TypeName_Tables(SqliteConnection newConn)
+        {
+            string strErr = string.Empty;
+            string[] tables = { "c_TypeName", "c_TypeName_TW", "c_TypeName_NL" };
+            using (SqliteTransaction transaction = newConn.BeginTransaction())
+            {
+                for (int i = 0; i < tables.Length; i++)
+                {
+                    SqlClass.ExecuteNoneQuery(string.Format("CREATE TABLE IF NOT EXISTS {0} (c_TypeId INTEGER PRIMARY KEY NOT NULL, c_TypeName TEXT NOT NULL)", tables[i]), newConn, null, transaction, ref strErr);
+                    foreach (string[] genre in Genres)
+                    {
+                        SqlClass.ExecuteNoneQuery(string.Format("INSERT OR IGNORE INTO {0} (c_TypeId, c_TypeName) VALUES (@id, @name)", tables[i]), newConn,
+                            new SqliteParameter[] { new SqliteParameter("@id", genre[0]), new SqliteParameter("@name", genre[i + 1]) }, transaction, ref strErr);
+                    }
+                }
+                transaction.Commit();
             }
         }
 

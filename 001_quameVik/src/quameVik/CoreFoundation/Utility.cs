@@ -485,7 +485,7 @@ namespace quameVik.CoreFoundation
 
             try
             {
-                string path = Folder.AppFolder + @"log/";
+                string path = Folder.AppFolder + @"/log/";
                 string fileName = Path.Combine(path, string.Format("log_{0}.txt", DateTime.Now.ToString("yyyy_MM_dd")));
                 StringBuilder sb = new StringBuilder();
 
