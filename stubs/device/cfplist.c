@@ -35,7 +35,7 @@ static void set_error(void **errorString, const char *text)
 }
 
 /* Returns NULL for what a property list cannot hold (a non-string key, a URL, a stream). */
-static plist_t to_plist(const void *obj)
+plist_t to_plist(const void *obj)
 {
     const cf_obj *o = obj;
     plist_t node;
@@ -103,7 +103,7 @@ static plist_t to_plist(const void *obj)
 }
 
 /* Integers that fit in 32 bits come back as SInt32 numbers, larger ones as SInt64. */
-static void *from_plist(plist_t node)
+void *from_plist(plist_t node)
 {
     char *text = NULL;
     void *obj = NULL;

@@ -44,6 +44,9 @@ char *cf_string_to_utf8(const cf_string *s); /* malloc'd, NUL-terminated */
 cf_string *cf_string_from_ascii(const char *text);
 void cf_data_append(cf_data *d, const void *bytes, size_t length);
 int cf_is_float(const cf_number *n);
+/* cfplist.c: CF object <-> libplist node (plist_t); NULL for what the other side cannot hold. */
+void *to_plist(const void *obj);
+void *from_plist(void *node);
 
 CF_EXPORT void *CFRetain(const void *obj);
 CF_EXPORT void *CFRelease(const void *obj);

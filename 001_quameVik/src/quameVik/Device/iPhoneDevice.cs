@@ -339,12 +339,12 @@ namespace quameVik.Device
 
                 while (index < iCount)
                 {
-                    pArray = new IntPtr(kvDicts.ToInt32() + index);
+                    pArray = IntPtr.Add(kvDicts, (int)index);
                     key = Marshal.PtrToStringAnsi(pArray);
                     // Each string is followed by one NUL, so the offset moves on by its length
                     // plus one. A key of "st_ifmt" advances the offset by 8.
                     index = (uint)(index + (key.Length + 1));
-                    pArray = new IntPtr(kvDicts.ToInt32() + index);
+                    pArray = IntPtr.Add(kvDicts, (int)index);
                     lockdownCertificate = Marshal.PtrToStringAnsi(pArray);
                     index = (uint)(index + (lockdownCertificate.Length + 1));
                     info = string.Format("{0};{1}-{2}", info, key, lockdownCertificate);
@@ -533,7 +533,7 @@ namespace quameVik.Device
             try
             {
                 var fs = System.IO.File.OpenRead(fileOnPC);
-                s = new ZipInputStream(fs);
+                s = new ZipInputStream(fs, StringCodec.FromEncoding(Encoding.UTF8));
                 System.DateTime dtSend = DateTime.Now;
 
                 byte[] buffer = new byte[mBufferSize];
@@ -754,7 +754,7 @@ namespace quameVik.Device
             try
             {
                 var fs = System.IO.File.OpenRead(fileOnPC);
-                s = new ZipInputStream(fs);
+                s = new ZipInputStream(fs, StringCodec.FromEncoding(Encoding.UTF8));
                 System.DateTime dtSend = DateTime.Now;
 
                 byte[] buffer = new byte[mBufferSize + 1];

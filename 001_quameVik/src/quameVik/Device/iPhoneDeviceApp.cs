@@ -175,7 +175,7 @@ namespace quameVik.Device
                         Console.WriteLine("could not receive plist; 'bytes' is zero");
                         break;
                     }
-                    currentPtr = new IntPtr(currentPtr.ToInt32() + nRet);
+                    currentPtr = IntPtr.Add(currentPtr, nRet);
                     pos += (uint)nRet;
                 }
             }
@@ -216,7 +216,7 @@ namespace quameVik.Device
                         Console.WriteLine("could not receive plist; 'bytes' is zero");
                         break;
                     }
-                    currentPtr = new IntPtr(currentPtr.ToInt32() + nRet);
+                    currentPtr = IntPtr.Add(currentPtr, nRet);
                     pos += (uint)nRet;
                 }
             }

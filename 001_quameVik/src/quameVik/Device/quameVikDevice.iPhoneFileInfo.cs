@@ -50,7 +50,7 @@ namespace quameVik.Device
             {
                 // Nanoseconds become whole seconds after the epoch, with the fraction dropped:
                 // 1500000000123456789 ns gives 1500000000 s. The seconds must fit in an int.
-                return Convert.ToDateTime(DateAndTime.DateAdd("s", "1970-01-01", (int)(this.m_birthtime / 1000000000.0)));
+                return Convert.ToDateTime(DateAndTime.DateAdd("1970-01-01", "s", (int)(this.m_birthtime / 1000000000.0)));
             }
 		}
 
@@ -58,7 +58,7 @@ namespace quameVik.Device
 		{
             get
             {
-                return Convert.ToDateTime(DateAndTime.DateAdd("s", "1970-01-01", (int)(this.m_mtime / 1000000000.0)));
+                return Convert.ToDateTime(DateAndTime.DateAdd("1970-01-01", "s", (int)(this.m_mtime / 1000000000.0)));
             }
 		}
 
