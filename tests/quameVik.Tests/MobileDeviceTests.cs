@@ -196,11 +196,18 @@ public class MobileDeviceTests
             using (ZipArchive archive = ZipFile.Open(zip, ZipArchiveMode.Create))
             {
                 archive.CreateEntry("Fotos/Übersicht/");
-                using (Stream s = archive.CreateEntry("Fotos/Grüße aus Köln.txt").Open())
+                using (Stream s = archive.CreateEntry("Fotos/Grüße aus Köln.txt", CompressionLevel.NoCompression).Open())
                     s.Write(Encoding.UTF8.GetBytes("Hallo"), 0, 5);
-                using (Stream s = archive.CreateEntry("写真/大きい.bin").Open())
+                using (Stream s = archive.CreateEntry("写真/大きい.bin", CompressionLevel.NoCompression).Open())
                     s.Write(big, 0, big.Length);
             }
+            // UTF-8 names without the zip's UTF-8 flag (bit 11 of the local and central headers'
+            // flags), as many archivers write them.
+            byte[] data = File.ReadAllBytes(zip);
+            for (int i = 0; i + 10 < data.Length; i++)
+                if (data[i] == 'P' && data[i + 1] == 'K' && (data[i + 2] == 3 && data[i + 3] == 4 || data[i + 2] == 1 && data[i + 3] == 2))
+                    data[i + (data[i + 2] == 3 ? 7 : 9)] &= 0xF7;
+            File.WriteAllBytes(zip, data);
             var progress = new List<long>();
 
             Assert.Equal(1, device.UnzipFileToPhone(device.MobileAfcHandle, zip, "/Unzipped", e => progress.Add(e.TransSize)));
