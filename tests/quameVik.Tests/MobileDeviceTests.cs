@@ -138,6 +138,9 @@ public class MobileDeviceTests
                 Assert.Equal(new byte[] { 0, 4, 5 }, buffer.Take(3));
                 Assert.Equal(5, file.Position);
             }
+            using (iPhoneFile file = iPhoneFile.Open(device, device.MobileAfcHandle, "/Books/new.bin", FileAccess.ReadWrite))
+                file.SetLength(2);
+            Assert.Equal(new byte[] { 1, 2 }, File.ReadAllBytes(phone.MediaPath("/Books/new.bin")));
             Assert.Throws<IOException>(() => iPhoneFile.OpenByAFC(device, "/Books/missing.bin", FileAccess.Read));
 
             // Copies both ways.
