@@ -112,7 +112,7 @@ public class LocalStoresTests
     }
 
     /// <summary>A small valid MP3: MPEG-1 Layer III frames (128 kbit/s, 44.1 kHz, stereo), then tags.</summary>
-    private static string WriteMp3(string dir, string name, string title, string artist, uint year, uint track)
+    internal static string WriteMp3(string dir, string name, string title, string artist, uint year, uint track)
     {
         string path = Path.Combine(dir, name);
         byte[] frame = new byte[417];

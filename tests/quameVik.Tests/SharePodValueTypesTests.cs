@@ -31,6 +31,8 @@ public class SharePodValueTypesTests
         Assert.Equal(2.0.ToString() + "GB", Helpers.GetFileSizeString(2L * 1073741824, 3));
         Assert.Equal(@"\iPod_Control\Music\F01\a.mp3", Helpers.iPodPathToStandardPath(":iPod_Control:Music:F01:a.mp3"));
         Assert.Equal(":iPod_Control:Music", Helpers.StandardPathToiPodPath(@"\iPod_Control\Music"));
+        Assert.Equal("BMP Image", Helpers.GetFileFormat(new System.IO.FileInfo("cover.BMP")));
+        Assert.Equal("PNG Image", Helpers.GetFileFormat(new System.IO.FileInfo("cover.png")));
     }
 
     [Fact]
