@@ -7,7 +7,7 @@ namespace TrackListChunks
 {
     /// <summary>
     /// Wraps a TrackList. Write emits only the list, while ComputeSize also adds the value returned
-    /// by the parent's V6i0kXp42p.
+    /// by the parent's GetHeaderSize.
     /// </summary>
     internal class TrackListChunk : BaseDatabaseElement
     {

@@ -911,7 +911,7 @@ namespace SharePodLib.Parsers.iTunesDB
         private void SetNullableString(int position, string data)
         {
             // Null or empty data removes an existing string and never creates one. New strings are
-            // Mhod02 with the given type.
+            // DataElement records with the given type.
             DataElement mhod = GetChildNodeByType(position);
             if (mhod != null)
             {
