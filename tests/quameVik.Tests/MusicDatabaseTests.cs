@@ -36,10 +36,11 @@ public class MusicDatabaseTests
         return header;
     }
 
-    /// <summary>A track record (mhit) with the given string records (mhod) after it.</summary>
+    /// <summary>A track record (mhit), rated three stars, with the given string records (mhod) after it.</summary>
     private static byte[] Track(int id, long dbId, uint size, int lengthMs, MediaType type, params byte[][] strings)
     {
         byte[] mhit = Header("mhit", 0x184, 0x184 + strings.Sum(s => s.Length), strings.Length, id);
+        mhit[31] = 60;
         BitConverter.GetBytes(size).CopyTo(mhit, 36);
         BitConverter.GetBytes(lengthMs).CopyTo(mhit, 40);
         BitConverter.GetBytes(dbId).CopyTo(mhit, 112);
@@ -117,6 +118,7 @@ public class MusicDatabaseTests
             Assert.Equal(new[] { 1001L, 1002L }, tracks.Select(t => t.DBId));
             Assert.Equal(new[] { "00:03:35", "00:30:00" }, tracks.Select(t => t.Length.ToString()));
             Assert.Equal(9000000u, tracks[1].FileSize.ByteCount);
+            Assert.Equal(3, tracks[0].Rating.StarRating);
             Assert.Equal(MediaType.Podcast, tracks[1].MediaType);
             Assert.Same(tracks[0], iPod.Tracks.FindByDBId(1001));
             Assert.Equal(tracks, iPod.Tracks.BindingList);
@@ -207,6 +209,7 @@ public class MusicDatabaseTests
             int mhlt = IndexOf(written, "mhlt");
             Assert.Equal(2, BitConverter.ToInt32(written, mhlt + 8));
             Assert.Equal(7, BitConverter.ToInt32(written, mhlt + 0x5C + 16));
+            Assert.Equal(60, written[mhlt + 0x5C + 31]);
 
             // The string and playlist records are written with the hidden ids' tokens where their
             // four-character ids belong, so the saved database reads back only up to them.
