@@ -482,6 +482,11 @@ namespace quameVik.CoreFoundation
 			return arrResult;
 		}
 		
+		public static T GetValue<T>(object dbData)
+		{
+			return GetValue<T>(dbData, default(T));
+		}
+
 		public static T GetValue<T>(object dbData,T defaltValue)
 		{
 			T result = defaltValue;
