@@ -46,7 +46,11 @@ public static class MediaLibraryFixtures
     /// <summary>From 800, a playlist entry (base_container_item) whose pid names no track.</summary>
     public const long NoTrackPid = 1109;
 
-    /// <summary>Writes the library files for this version under mediaFolder; returns their paths.</summary>
+    /// <summary>
+    /// Writes the library files for this version; returns their paths. mediaFolder is the local
+    /// folder that stands for the root of the phone paths iPath builds ("/Media" from firmware 113,
+    /// "/ROOT" below), so the readers' {iTunesControlFolder}/... is mediaFolder/iTunes_Control/...
+    /// </summary>
     public static string[] Build(string mediaFolder, int versionNumber)
     {
         string control = Path.Combine(mediaFolder, "iTunes_Control");
