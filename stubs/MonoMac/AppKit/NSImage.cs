@@ -38,7 +38,7 @@ namespace MonoMac.AppKit
 		}
 	}
 
-	public class NSImage : MonoMac.Foundation.NSObject
+	public partial class NSImage : MonoMac.Foundation.NSObject
 	{
 		private Bitmap bitmap;
 

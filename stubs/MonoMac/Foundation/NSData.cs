@@ -48,6 +48,12 @@ namespace MonoMac.Foundation
 			return new NSData(Encoding.UTF8.GetBytes(s));
 		}
 
+		/// <summary>A copy of the bytes.</summary>
+		public byte[] ToArray()
+		{
+			return (byte[])bytes.Clone();
+		}
+
 		public uint Length
 		{
 			get { return (uint)bytes.Length; }

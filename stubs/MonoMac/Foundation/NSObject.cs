@@ -23,6 +23,11 @@ namespace MonoMac.Foundation
 			action();
 		}
 
+		public void InvokeOnMainThread(NSAction action)
+		{
+			action();
+		}
+
 		public void Dispose()
 		{
 			Dispose(true);

@@ -19,6 +19,12 @@ namespace MonoMac.Foundation
 			return url != null && Uri.TryCreate(url, UriKind.Absolute, out uri) ? new NSUrl(uri) : null;
 		}
 
+		/// <summary>The file URL of a local path.</summary>
+		public static NSUrl FromFilename(string path)
+		{
+			return new NSUrl(new Uri(System.IO.Path.GetFullPath(path)));
+		}
+
 		/// <summary>The path, percent escapes decoded.</summary>
 		public string Path
 		{
