@@ -11,7 +11,8 @@ namespace SharePodLib.Parsers.Artwork
 		protected const string COMMAND_GETALLALBUM = "SELECT A.*, B.Z_12ASSETS FROM GenericAlbum AS A LEFT JOIN _X_Albums_X_Assets AS B ON B.Z_1ALBUM = A.Z_PK ORDER BY A.Z_PK, B.Z_FOK_ASSETS";
 		/// <summary>The albums alone, when the first query gives nothing.</summary>
 		protected const string COMMAND_GETALLALBUM_HIDE = "SELECT A.*, NULL AS Z_12ASSETS FROM GenericAlbum AS A";
-		protected const string COMMAND_GET_PHOTO_ITEM = "SELECT * FROM GenericAsset ORDER BY Z_PK";
+		/// <summary>Every asset with its file size from its attributes row, as SqlitePhotoDB_8X reads them.</summary>
+		protected const string COMMAND_GET_PHOTO_ITEM = "SELECT A.*, B.ZORIGINALFILESIZE FROM GenericAsset AS A LEFT JOIN AdditionalAssetAttributes AS B ON B.Z_PK = A.ZADDITIONALATTRIBUTES ORDER BY A.Z_PK";
 		protected const string COMMAND_MAX_THUMB_INDEX = ConstVal_IOS.SqlMaxThumbIndex;
 		protected const string COMMAND_MAX_GenericAlbum = ConstVal_IOS.SqlMaxGenericAlbumId;
 		protected const string COMMAND_MAX_GenericAsset = ConstVal_IOS.SqlMaxGenericAssetId;
