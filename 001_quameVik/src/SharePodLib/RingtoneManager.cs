@@ -280,7 +280,7 @@ namespace SharePodLib
 
                 string _deviceFilePath = string.Format(@":Ringtones:{0}", ringtone.FileName);
                 iPhoneFileInfo _fileInfo = null;
-                mIPod.FileSystem.IsDirectoryByAFC(_deviceFilePath, out _fileInfo);
+                mIPod.FileSystem.IsDirectoryByAFC(_deviceFilePath, ref _fileInfo);
                 // A ringtone whose file is absent from the device gets no track.
                 if (_fileInfo == null)
                 {
@@ -311,7 +311,7 @@ namespace SharePodLib
                     }
 
                     _fileInfo = null;
-                    mIPod.FileSystem.IsDirectoryByAFC(_deviceFilePath, out _fileInfo);
+                    mIPod.FileSystem.IsDirectoryByAFC(_deviceFilePath, ref _fileInfo);
                     if (_fileInfo == null)
                     {
                         return;

@@ -328,7 +328,7 @@ namespace SharePodLib.Parsers.Artwork
                         if (_item.FileSize < 0)
                         {
                             iPhoneFileInfo _fileInfo = null;
-                            mDevice.IsDirectoryByAFC(_item.FilePathOnPhone, out _fileInfo);
+                            mDevice.IsDirectoryByAFC(_item.FilePathOnPhone, ref _fileInfo);
                             if (_fileInfo != null)
                             {
                                 _item.FileSize = _fileInfo.st_size;
