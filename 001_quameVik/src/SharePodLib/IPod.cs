@@ -4,6 +4,7 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using quameVik.CoreFoundation;
 using quameVik.Device;
+using SharePodLib.IPodDevice.FileSystems;
 using SharePodLib.Parsers;
 using SharePodLib.Parsers.iTunesCDB;
 using SharePodLib.Parsers.iTunesDB;
@@ -31,6 +32,7 @@ namespace SharePodLib
 		private ArtworkDB _artworkDB;
 		private RingtoneManager _ringtonePlist;
 		private BookManager _bookPlist;
+		private IDeviceInfo _deviceInfo;
 
 		private IPod(iPhoneDevice device)
 		{
@@ -120,6 +122,14 @@ namespace SharePodLib
 		internal ArtworkDB ArtworkDB
 		{
 			get { return _artworkDB ?? (_artworkDB = new ArtworkDB(this)); }
+		}
+
+		/// <summary>
+		/// The device's type and the artwork, photo and video formats it takes.
+		/// </summary>
+		public IDeviceInfo DeviceInfo
+		{
+			get { return _deviceInfo ?? (_deviceInfo = new IDeviceInfo(_device)); }
 		}
 
 		internal RingtoneManager RingtonePlist
@@ -232,6 +242,19 @@ namespace SharePodLib
 		internal uint GetNextIrivaId()
 		{
 			return ++_lastIrivaId;
+		}
+
+		internal uint PeekNextIrivaId()
+		{
+			return _lastIrivaId + 1;
+		}
+
+		/// <summary>
+		/// Ids up to this one are in use (read from the ArtworkDB).
+		/// </summary>
+		internal void Reserve(uint id)
+		{
+			_lastIrivaId = Math.Max(_lastIrivaId, id);
 		}
 	}
 }

@@ -5,13 +5,13 @@ using System.IO;
 using BaseRecords;
 
 namespace ArtworkRecords {
-  internal class ArtworkItemHeader : HeaderedRecord {
+  internal class ArtworkItemHeader : BaseRecord {
     private IPodImageFormat _imageFormat;
 
     internal ArtworkItemHeader() : base() {
       _requiredHeaderSize = 16;
       _headerSize = 24;
-      _identifier = ResourceStrings.GetString(2556).ToCharArray();
+      _identifier = ResourceStrings.IM3P3PQFHY(2556).ToCharArray();
       ElementKind = 2;
       _imageFormat = new IPodImageFormat(false);
     }

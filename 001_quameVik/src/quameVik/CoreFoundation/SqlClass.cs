@@ -140,11 +140,11 @@ namespace quameVik.CoreFoundation
 		/// <summary>
 		/// Returns the number of rows affected, or -1 with errMsg set.
 		/// </summary>
-		public static int ExecuteNoneQuery(string sql, SqliteConnection conn, SqliteParameter[] paras, SqliteTransaction transaction, ref string errMsg)
+		public static int ExecuteNoneQuery(string sql, DbConnection conn, DbParameter[] paras, DbTransaction transaction, ref string errMsg)
 		{
 			Console.WriteLine("execute ExecuteNonequery: sql: {0}", sql);
 			int num = 0;
-			SqliteCommand sqliteCommand = null;
+			DbCommand sqliteCommand = null;
 			int result;
 			try
 			{
@@ -153,7 +153,7 @@ namespace quameVik.CoreFoundation
 				sqliteCommand.CommandText = sql;
 				if (paras != null && paras.Length > 0)
 				{
-					foreach (SqliteParameter parameter in paras)
+					foreach (DbParameter parameter in paras)
 					{
 						sqliteCommand.Parameters.Add(parameter);
 					}

@@ -12,10 +12,8 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using quameVik.Device;
 using System.IO;
-using SharePodLib.Converter;
 using SharePodLib.Parsers.iTunesDB;
 
-using Util;
 using Microsoft.Win32.SafeHandles;
 using iPodDB.Properties;
 using SharePodLib.Parsers;

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using SharePodLib.Parsers.iTunesDB;
+using ArtworkRecords;
+using BaseRecords;
 using System.Drawing;
 using quameVik.CoreFoundation;
 
@@ -13,8 +15,8 @@ namespace SharePodLib.Parsers.Artwork
     /// </summary>
     public class IPodImage : BaseDatabaseElement
     {
-        private List<RawArtwork> rawImages;
-        private List<MhodBase> unknownMhods = new List<MhodBase>();
+        private List<ArtworkItemHeader> rawImages;
+        private List<BaseRecord> unknownMhods = new List<BaseRecord>();
 
         private uint id; // the mhii->id
         private long dbDomain = 0;
@@ -35,7 +37,7 @@ namespace SharePodLib.Parsers.Artwork
             // The parsed fields take 64 bytes: 4 ints of 4, an 8-byte domain id, then 9 more
             // 4-byte fields (16 + 4 + 8 + 36).
             _requiredHeaderSize = 64;
-            rawImages = new List<RawArtwork>();
+            rawImages = new List<ArtworkItemHeader>();
         }
 
         internal uint GetReferences()
@@ -78,29 +80,29 @@ namespace SharePodLib.Parsers.Artwork
             // takes those properties and reads the body from the current position.
             for (int i = 0; i < childCount; i++)
             {
-                MhodBase mhod = new MhodBase();
+                BaseRecord mhod = new BaseRecord();
                 mhod.Read(iPod, reader);
 
-                MhodBase finalM = null;
+                BaseRecord finalM = null;
                 // Type 2 children go into both rawImages and unknownMhods as the same object, so
                 // changes made through Formats reach the written bytes.
-                if (mhod.Type == 2)
+                if (mhod.GetElementKind() == 2)
                 {
-                    finalM = new RawArtwork();
-                    rawImages.Add((RawArtwork)finalM);
+                    finalM = new ArtworkItemHeader();
+                    rawImages.Add((ArtworkItemHeader)finalM);
                 }
-                else if (mhod.Type == 6)
+                else if (mhod.GetElementKind() == 6)
                 {
-                    finalM = new MhodCompleteArtwork();
+                    finalM = new KyK2PmtVRUB5RVNukUA.qf9HZGtwb7DeNcxKin9();
                 }
                 else
                 {
-                    // Any other type is kept as an MhodEmpty and still written back, so the child
+                    // Any other type is kept as a raw record and still written back, so the child
                     // count is preserved.
-                    finalM = new MhodEmpty();
+                    finalM = new KyK2PmtVRUB5RVNukUA.qf9HZGtwb7DeNcxKin9();
                 }
 
-                finalM.CopyProperties(mhod);
+                finalM.CopyFrom(mhod);
                 
                 // then read the complete data into.
                 finalM.Read(iPod, reader);
@@ -111,7 +113,7 @@ namespace SharePodLib.Parsers.Artwork
 
         internal override void Write(BinaryWriter writer)
         {
-            _sectionSize = GetSectionSize();
+            _sectionSize = ComputeSize();
 
             writer.Write(_identifier);
             writer.Write(_headerSize);
@@ -140,12 +142,12 @@ namespace SharePodLib.Parsers.Artwork
             }
         }
 
-        internal override int GetSectionSize()
+        internal override int ComputeSize()
         {
             int size = _headerSize;
             for (int i = 0; i < unknownMhods.Count; i++)
             {
-                size += unknownMhods[i].GetSectionSize();
+                size += unknownMhods[i].ComputeSize();
             }
 
             return size;
@@ -165,9 +167,9 @@ namespace SharePodLib.Parsers.Artwork
         {
             get
             {
-                foreach (RawArtwork mhod in rawImages)
+                foreach (ArtworkItemHeader mhod in rawImages)
                 {
-                    yield return mhod.ImageFormat;
+                    yield return mhod.GetImageFormat();
                 }
             }
         }
@@ -176,9 +178,9 @@ namespace SharePodLib.Parsers.Artwork
         {
             set
             {
-                foreach (RawArtwork mhod in rawImages)
+                foreach (ArtworkItemHeader mhod in rawImages)
                 {
-                    mhod.ImageFormat.IsPhoto = value;
+                    mhod.GetImageFormat().IsPhoto = value;
                 }
             }
         }
@@ -214,14 +216,14 @@ namespace SharePodLib.Parsers.Artwork
                     {
                         // Formats for both kinds always apply; the others apply only when they
                         // match whether the track is video.
-                        if (sf.GetFormatType() == FormatType.Both ||
-                            (t.IsVideo && sf.GetFormatType() == FormatType.Vedio ||
-                            !t.IsVideo && sf.GetFormatType() == FormatType.Audio))
+                        if (sf.FormatType == FormatType.Both ||
+                            (t.IsVideo && sf.FormatType == FormatType.Vedio ||
+                            !t.IsVideo && sf.FormatType == FormatType.Audio))
                         {
-                            RawArtwork raw = new RawArtwork();
+                            ArtworkItemHeader raw = new ArtworkItemHeader();
                             Bitmap newImg = ArtworkHelper.GenerateImage(fullImage, sf);
                             byte[] rawData = ArtworkHelper.GetByteData(newImg, sf);
-                            raw.Create(_iPod, sf, rawData, string.Empty, false);
+                            raw.SetImage(_iPod, sf, rawData, string.Empty, false);
                             rawImages.Add(raw);
                             unknownMhods.Add(raw);
                         }
@@ -250,12 +252,12 @@ namespace SharePodLib.Parsers.Artwork
 
                 Image img = Common.ImageFromFile(file);
 
-                foreach (RawArtwork mhod in rawImages)
+                foreach (ArtworkItemHeader mhod in rawImages)
                 {
                     SupportedArtworkFormat format = 
                         _iPod.DeviceInfo.ArtworkFormats.Find(delegate(SupportedArtworkFormat a)
                             {
-                                return a.FormatId == mhod.ImageFormat.FormatId;
+                                return a.FormatId == mhod.GetImageFormat().FormatId;
                             });
 
                     // Sizes whose format the device no longer lists are not re-rendered.
@@ -263,25 +265,25 @@ namespace SharePodLib.Parsers.Artwork
                         continue;
 
                     // Full-resolution sizes keep their current data.
-                    if (mhod.ImageFormat.IsFullResolution)
+                    if (mhod.GetImageFormat().IsFullResolution)
                         continue;
 
                     Bitmap newImg = ArtworkHelper.GenerateImage(img, format);
                     byte[] rawData = ArtworkHelper.GetByteData(newImg, format);
 
-                    mhod.ImageFormat.SetImageData(rawData);
+                    mhod.GetImageFormat().SetImageData(rawData);
                 }
                 img.Dispose();
 
                 // Afterwards, sizes whose format the device does not list are removed from
                 // rawImages and so are no longer yielded by Formats.
                 rawImages.RemoveAll(
-                    delegate(RawArtwork a)
+                    delegate(ArtworkItemHeader a)
                     {
                         SupportedArtworkFormat format =
                             _iPod.DeviceInfo.ArtworkFormats.Find(delegate(SupportedArtworkFormat b)
                             {
-                                return b.FormatId == a.ImageFormat.FormatId;
+                                return b.FormatId == a.GetImageFormat().FormatId;
                             });
 
                         return format == null;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using SharePodLib.Parsers.iTunesDB;
+using BaseRecords;
 
 namespace SharePodLib.Parsers.Artwork
 {
@@ -16,7 +17,7 @@ namespace SharePodLib.Parsers.Artwork
         private short unkn3 = 0;
         private bool isCompilation = false;
 
-        private List<MhodBase> stringMhods = new List<MhodBase>();
+        private List<BaseRecord> stringMhods = new List<BaseRecord>();
         private List<ImageAlbumItem> albumItems = new List<ImageAlbumItem>();
 
         internal ImageAlbum()
@@ -51,9 +52,7 @@ namespace SharePodLib.Parsers.Artwork
 
             for (int i = 0; i < mhodCount; i++)
             {
-                MhodString m = new MhodString();
-                m.Read(iPod, reader);
-                stringMhods.Add(m);
+                stringMhods.Add(ElementFactories.ElementFactory.Create(iPod, reader));
             }
 
             for (int i = 0; i < albumItemCount; i++)
@@ -68,7 +67,7 @@ namespace SharePodLib.Parsers.Artwork
         {
             // Recomputed from the children before writing, so adding or removing mhods or items
             // keeps the size field consistent.
-            _sectionSize = GetSectionSize();
+            _sectionSize = ComputeSize();
 
             writer.Write(_identifier);
             writer.Write(_headerSize);
@@ -96,17 +95,17 @@ namespace SharePodLib.Parsers.Artwork
             }
         }
 
-        internal override int GetSectionSize()
+        internal override int ComputeSize()
         {
             int size = _headerSize;
 
-            foreach (MhodBase mhod in stringMhods)
+            foreach (BaseRecord mhod in stringMhods)
             {
-                size += mhod.GetSectionSize();
+                size += mhod.ComputeSize();
             }
             foreach (ImageAlbumItem album in albumItems)
             {
-                size += album.GetSectionSize();
+                size += album.ComputeSize();
             }
 
             return size;

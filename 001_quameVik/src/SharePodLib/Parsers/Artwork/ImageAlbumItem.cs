@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using SharePodLib.Parsers.iTunesDB;
+using BaseRecords;
 
 namespace SharePodLib.Parsers.Artwork
 {
@@ -11,7 +12,7 @@ namespace SharePodLib.Parsers.Artwork
     {
         private int unkn1 = 0;
 
-        private List<MhodBase> stringMhods = new List<MhodBase>();
+        private List<BaseRecord> stringMhods = new List<BaseRecord>();
 
         private List<ImageAlbum> albumInfos = new List<ImageAlbum>();
 
@@ -51,7 +52,7 @@ namespace SharePodLib.Parsers.Artwork
 
         internal override void Write(BinaryWriter writer)
         {
-            _sectionSize = GetSectionSize();
+            _sectionSize = ComputeSize();
             writer.Write(_identifier);
             writer.Write(_headerSize);
             writer.Write(_sectionSize);
@@ -63,7 +64,7 @@ namespace SharePodLib.Parsers.Artwork
         /// <summary>
         /// Returns the stored size as it is, so Write emits that same value back.
         /// </summary>
-        internal override int GetSectionSize()
+        internal override int ComputeSize()
         {
             return _sectionSize;
         }

@@ -67,7 +67,7 @@ namespace SharePodLib.Parsers.Artwork
         /// <summary>
         /// Uses the same filter as Write, so the size matches the bytes actually written.
         /// </summary>
-        internal override int GetSectionSize()
+        internal override int ComputeSize()
         {
             int size = _headerSize;
             for (int i = 0; i < albums.Count; i++)
@@ -75,7 +75,7 @@ namespace SharePodLib.Parsers.Artwork
                 if (!albums[i].ShouldWrite())
                     continue;
 
-                size += albums[i].GetSectionSize();
+                size += albums[i].ComputeSize();
             }
 
             return size;

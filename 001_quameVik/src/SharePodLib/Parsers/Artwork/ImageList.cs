@@ -66,7 +66,7 @@ namespace SharePodLib.Parsers.Artwork
             }
         }
 
-        internal override int GetSectionSize()
+        internal override int ComputeSize()
         {
             int size = _headerSize;
             for (int i = 0; i < images.Count; i++)
@@ -74,7 +74,7 @@ namespace SharePodLib.Parsers.Artwork
                 if (!images[i].ShouldWrite())
                     continue;
 
-                size += images[i].GetSectionSize();
+                size += images[i].ComputeSize();
             }
 
             return size;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Data;
+using System.Data.SQLite;
 using System.Data.SQLite3;
 using System.IO;
 using System.Drawing;
@@ -13,7 +14,6 @@ using quameVik.CoreFoundation;
 using MonoMac;
 using MonoMac.AppKit;
 using MonoMac.CoreGraphics;
-using MonoMac.CoreImage;
 using MonoMac.ObjCRuntime;
 using SharePodLib.IPodDevice.FileSystems;
 

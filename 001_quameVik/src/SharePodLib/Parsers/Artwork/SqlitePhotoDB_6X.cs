@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Data;
+using System.Data.SQLite;
 using System.Data.SQLite3;
 using System.IO;
 using quameVik.Device;

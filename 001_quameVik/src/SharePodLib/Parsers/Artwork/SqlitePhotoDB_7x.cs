@@ -296,7 +296,7 @@ namespace SharePodLib.Parsers.Artwork
                         _item.AssetType = (pAssetType)quameVik.CoreFoundation.Common.GetValue<int>(row[COLUMN_ZASSETTYPE], 0);
                         _item.ZUUID = quameVik.CoreFoundation.Common.GetValue<byte[]>(row["ZUUID"], null);
                         _item.TypeSub = (pItemTypeSub)quameVik.CoreFoundation.Common.GetValue<int>(row["ZGOOFYSTATE"], 0);
-                        if (_item.TypeSub != pItemTypeSub._Normal)
+                        if (_item.TypeSub != pItemTypeSub.Normal)
                         {
                             AlbumItem _albumItem = null;
                             if (mDictSpecialAlbums.ContainsKey(_item.TypeSub))
