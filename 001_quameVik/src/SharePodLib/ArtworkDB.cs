@@ -21,14 +21,15 @@ namespace SharePodLib
 		private const int DataSetHeaderSize = 0x60;
 
 		private readonly IPod _iPod;
-		private ImageList _imageList = new ImageList();
-		private ImageAlbumList _albumList = new ImageAlbumList();
+		private readonly ImageList _imageList;
+		private readonly ImageAlbumList _albumList = new ImageAlbumList();
 		private bool _loaded;
 		private bool _compatible = true;
 
 		internal ArtworkDB(IPod iPod)
 		{
 			_iPod = iPod;
+			_imageList = new ImageList(iPod);
 		}
 
 		private string Folder
@@ -147,6 +148,7 @@ namespace SharePodLib
 		/// </summary>
 		private Dictionary<int, IPodImageFormat> WriteThumbnails()
 		{
+			_iPod.FileSystem.CheckFolderByAFC(Folder);
 			Dictionary<int, IPodImageFormat> files = new Dictionary<int, IPodImageFormat>();
 			Dictionary<int, string> locals = new Dictionary<int, string>();
 			foreach (IPodImage image in _imageList.Images())

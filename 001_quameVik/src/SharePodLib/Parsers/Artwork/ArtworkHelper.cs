@@ -75,16 +75,27 @@ namespace SharePodLib.Parsers.Artwork
             }
             else
             {
+                // libgdiplus neither draws into nor locks a 16-bit bitmap: the thumbnail is drawn in
+                // 32 bits and its pixels packed here into the format's 16-bit RGB 5-5-5 (little-endian).
                 BitmapData bmd =  bmp.LockBits(
                 new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height),
-                ImageLockMode.ReadOnly, bmp.PixelFormat);
-                // Stride can exceed width * bytes per pixel because GDI+ pads rows to 4 bytes. The
-                // buffer keeps that padding. Example: 75 pixels at 16 bpp is 150 bytes, padded to
-                // 152.
-                byte[] buf = new byte[bmd.Stride * bmd.Height];
-
-                Marshal.Copy(bmd.Scan0, buf, 0, buf.Length);
+                ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+                int[] argb = new int[bmp.Width * bmp.Height];
+                for (int y = 0; y < bmp.Height; y++)
+                    Marshal.Copy(bmd.Scan0 + y * bmd.Stride, argb, y * bmp.Width, bmp.Width);
                 bmp.UnlockBits(bmd);
+                // Rows are padded to 4 bytes, as GDI+ pads them. The buffer keeps that padding.
+                // Example: 75 pixels at 16 bpp is 150 bytes, padded to 152.
+                int stride = (bmp.Width * 2 + 3) & ~3;
+                byte[] buf = new byte[stride * bmp.Height];
+                for (int i = 0; i < argb.Length; i++)
+                {
+                    int c = argb[i];
+                    int rgb555 = ((c >> 9) & 0x7C00) | ((c >> 6) & 0x03E0) | ((c >> 3) & 0x001F);
+                    int at = (i / bmp.Width) * stride + (i % bmp.Width) * 2;
+                    buf[at] = (byte)rgb555;
+                    buf[at + 1] = (byte)(rgb555 >> 8);
+                }
                 buffer = buf;
                 if (format.FormatId == 3001 || format.FormatId == 3002 || format.FormatId == 3003 || format.FormatId == 3101 || format.FormatId == 3102 || format.FormatId == 3103 )
                 {
@@ -240,8 +251,8 @@ namespace SharePodLib.Parsers.Artwork
                     int horizontalPadding = aType.HorizontalPadding;
                     int verticalPadding = aType.VerticalPadding;
                     // The image is not scaled; it is copied 1:1 at the padding offset onto a white
-                    // 555 canvas. A null input returns null.
-                    thumbnail = new System.Drawing.Bitmap(aType.CreateWidth, aType.CreateHeight, System.Drawing.Imaging.PixelFormat.Format16bppRgb555);
+                    // canvas (32 bits: GetByteData packs it into 555). A null input returns null.
+                    thumbnail = new System.Drawing.Bitmap(aType.CreateWidth, aType.CreateHeight, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
                     Graphics graphics = Graphics.FromImage(thumbnail);
                     graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
                     graphics.Clear(Color.White);
@@ -326,7 +337,7 @@ namespace SharePodLib.Parsers.Artwork
                 System.Drawing.Bitmap newThumb = null;
                 if (pixelFormat != PixelFormat.DontCare)
                 {
-                    newThumb = new System.Drawing.Bitmap(size.Width, size.Height, pixelFormat);
+                    newThumb = new System.Drawing.Bitmap(size.Width, size.Height, PixelFormat.Format32bppArgb);
                 }
                 else
                 {

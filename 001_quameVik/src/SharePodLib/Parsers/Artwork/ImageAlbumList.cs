@@ -15,6 +15,10 @@ namespace SharePodLib.Parsers.Artwork
         {
             // Identifier 4 + header size 4 + child count 4 = 12 bytes.
             _requiredHeaderSize = 12;
+            // A new list (a new ArtworkDB) is written with a 92-byte header; Read replaces these.
+            _identifier = "mhla".ToCharArray();
+            _headerSize = 0x5C;
+            _unusedHeader = new byte[_headerSize - _requiredHeaderSize];
             albums = new List<ImageAlbum>();
         }
 

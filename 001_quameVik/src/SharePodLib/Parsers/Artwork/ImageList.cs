@@ -17,7 +17,19 @@ namespace SharePodLib.Parsers.Artwork
         {
             // Identifier 4 + header size 4 + child count 4 = 12 bytes.
             _requiredHeaderSize = 12;
+            // A new list (a new ArtworkDB) is written with a 92-byte header; Read replaces these.
+            _identifier = "mhli".ToCharArray();
+            _headerSize = 0x5C;
+            _unusedHeader = new byte[_headerSize - _requiredHeaderSize];
             images = new List<IPodImage>();
+        }
+
+        /// <summary>
+        /// The list of a new ArtworkDB, whose images are made for this IPod.
+        /// </summary>
+        internal ImageList(IPod iPod) : this()
+        {
+            _iPod = iPod;
         }
 
         internal override void Read(IPod iPod, BinaryReader reader)
