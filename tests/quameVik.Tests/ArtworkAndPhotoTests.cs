@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Data.SQLite;
 using System.Text;
 using quameVik.Device;
 using SharePodLib;
@@ -11,6 +12,7 @@ using SharePodLib.Exceptions;
 using SharePodLib.IPodDevice.FileSystems;
 using SharePodLib.Parsers.Artwork;
 using SharePodLib.Parsers.iTunesDB;
+using MonoMac.AppKit;
 using Xunit;
 
 /// <summary>
@@ -103,6 +105,165 @@ public class ArtworkAndPhotoTests
             Assert.Equal(102u, reread.UniqueDB.PeekNextIrivaId());
             Assert.Throws<UnsupportedITunesVersionException>(() => new Track(reread).SetArtwork(cover));
             Assert.Equal(db, File.ReadAllBytes(Path.Combine(folder, "ArtworkDB")));
+        }
+    }
+
+    private const string AssetColumns = "Z_PK INTEGER PRIMARY KEY, Z_ENT, Z_OPT, ZAUDIOTYPE, ZDEPTHSTATE, ZDISCRETIONARY, ZDURATION, ZFLAGS, ZHEIGHT, " +
+        "ZIMPORTEDBY, ZIMPORTSESSIONID, ZKIND, ZMEDIAGROUPUUID, ZORIENTATION, ZRATING, ZTHUMBNAILGROUP, ZTRASHEDSTATE, ZUNIFORMTYPEIDENTIFIER, " +
+        "ZVIDEODEINTERLACESTATE, ZVIDEOFRAMERATE, ZVIDEOTYPE, ZVISIBILITYSTATE, ZWIDTH, ZADDITIONALATTRIBUTES, ZADDEDDATE, ZMODIFICATIONDATE, " +
+        "ZLASTSHAREDDATE, ZDIRECTORY, ZFILENAME, ZTITLE, ZORIGINALFILENAME, ZPREFERREDASSETVARIANT, ZUTICONFORMATIONIDENTIFIER, ZMEDIALOCATIONDATA, " +
+        "ZUUID, ZDATECREATED, ZSORTTOKEN, ZTHUMBNAILINDEX, ZSAVEDASSETTYPE, ZGOOFYSTATE, ZTRASHEDDATE, ZHIDDEN, ZKINDSUBTYPE, ZAVALANCHEPICKTYPE, " +
+        "ZCAMERACAPTUREDEVICE, ZPLAYBACKVARIATION";
+    private const string AttributeColumns = "Z_PK INTEGER PRIMARY KEY, Z_ENT, Z_OPT, ZMASTERFINGERPRINTSTYLE, ZTRASHEDSTATE, ZALTERNATESTORETOC, " +
+        "ZAVALANCHEHASHONLY, ZHIGHFRAMERATESTORETYPE, ZORIGINATINGASSETSTATE, ZBASEMASTERFINGERPRINT, ZCPLDERIVATIVEOPTIONS, ZCANCELBEHAVIOR, " +
+        "ZDESTROYFLAGS, ZAVALANCHEPICKTYPE, ZINTERNALPLAYBACKVARIATION, ZSTYLETYPE, ZAVALANCHEKIND, ZINTERNALRESOURCEGENERATIONSTATE, " +
+        "ZSUGGESTEDASSETDELETIONTYPE, ZMASTERFINGERPRINTVERSION, ZCURRENTDERIVATIVEOPTIONS, ZFOLLOWUPVARIATION, ZVIDEOCPDURATIONVALUE, " +
+        "ZVIDEOFRAMERATEVALUE, ZCPLMASTERFINGERPRINTVERSIONKEY, ZEXIFTIMESTAMPSTRING, ZLASTINSERTEDSTYLEUUID, ZROLLINGATTRIBUTION, ZBURSTUUID, " +
+        "ZCPLMASTERFINGERPRINTKEY, ZCYAN, ZFLAGS, ZHEIGHT, ZMASTERDATALENGTH, ZMASTERHEIGHT, ZMASTERWIDTH, ZORIENTATION, ZWIDTH, ZASSET, " +
+        "ZEDITINGSTYLE, ZORIGINALASSETONDISKDATELENGTH, ZORIGINALDURATION, ZFILENAME, ZORIGINALDIRECTORY, ZORIGINALFILESIZE, ZORIGINALFILENAME";
+
+    /// <summary>The thumbnail format each phone below reads (PhotoThumbs' default) and its file.</summary>
+    private static SupportedArtworkFormat ThumbFormat(int version, out string file)
+    {
+        SupportedArtworkFormat format = new SupportedArtworkFormat(version < 700 ? 3141u : version < 800 ? 3303u : 3305u);
+        file = version < 700 ? string.Format("Thumbs/JPEGFullSizePhoto[{0}x{1}].ithmb", format.CreateWidth, format.CreateHeight)
+            : string.Format("Thumbs/F4031_1.F{0}.ithmb", format.FormatId);
+        return format;
+    }
+
+    private static byte[] Uuid(int id)
+    {
+        byte[] uuid = new byte[16];
+        uuid[15] = (byte)id;
+        return uuid;
+    }
+
+    /// <summary>
+    /// Photos.sqlite as the readers and Save read and write it: the tables Save writes (GenericAlbum, GenericAsset,
+    /// AdditionalAssetAttributes, the members _X_Albums_X_Assets, the album list rows _X_Albums, Z_PRIMARYKEY), the
+    /// thumbnail index (_X_Files, Z_5ASSET), for 5.x the views _X_Assets and _X_Albums its reader reads, for 8.x the
+    /// album list tables of 8.0. The library (album 1) holds the three photos, "Trip" (album 2) the first two; each
+    /// photo has a thumbnail, record n of the thumbnail file filled with one colour.
+    /// </summary>
+    private static void BuildPhotos(TestPhone phone, int version)
+    {
+        string db = phone.MediaPath("/PhotoData/Photos.sqlite");
+        Directory.CreateDirectory(Path.GetDirectoryName(db));
+        int assetEnt = version < 700 ? 12 : 15;
+        using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + db))
+        {
+            conn.Open();
+            List<string> sql = new List<string>
+            {
+                "CREATE TABLE GenericAlbum (Z_PK INTEGER PRIMARY KEY, Z_ENT, Z_OPT, ZOPT, ZVISIBILITYSTATE, ZCOUNTCONTAINEDASSETS, " +
+                    "ZCOUNTCONTAINEDVIDEOASSETS, ZKIND, Z_REFENDASSETS, Z_" + assetEnt + "ASSETS, ZTITLE, ZUUID, ZCACHEDCOUNT, ZTRASHEDSTATE, ZHIDDEN, ZTRASHEDDATE)",
+                "CREATE TABLE GenericAsset (" + AssetColumns + ")",
+                "CREATE TABLE AdditionalAssetAttributes (" + AttributeColumns + ")",
+                "CREATE TABLE _X_Albums_X_Assets (Z_1ALBUM, Z_12ASSETS, Z_FOK_ASSETS)",
+                "CREATE TABLE _X_Albums_X_Album (Z_FOK_ALBUM)",
+                "INSERT INTO _X_Albums_X_Album VALUES (1)",
+                "CREATE TABLE _X_Files (Z_PK INTEGER PRIMARY KEY, ZDIRECTORY, ZFILENAME)",
+                "CREATE TABLE Z_5ASSET (Z_5THUMBNAILINDEX, Z_5THUMBNAILATFFSETINDEX, Z_5THUMBNAILVARIANT)",
+                "CREATE TABLE Z_PRIMARYKEY (Z_ENT, ZNAME, Z_MAX)",
+                "INSERT INTO Z_PRIMARYKEY VALUES (1, 'AdditionalAssetAttributes', 3), (6, 'GenericAlbum', 2), (12, 'GenericAsset', 3)",
+                "INSERT INTO GenericAlbum (Z_PK, Z_ENT, Z_OPT, ZKIND, ZTITLE, ZUUID, ZCACHEDCOUNT, ZTRASHEDSTATE, ZHIDDEN) VALUES " +
+                    "(1, 5, 1, 5, '', @u1, 3, 0, 0), (2, 6, 1, 2, 'Trip', @u2, 2, 0, 0)",
+                "INSERT INTO _X_Albums_X_Assets VALUES (1, 1, 2048), (1, 2, 3072), (1, 3, 4096), (2, 1, 2048), (2, 2, 3072)",
+            };
+            if (version < 700)
+            {
+                sql.Add("CREATE VIEW _X_Assets AS SELECT A.*, B.ZORIGINALFILESIZE, A.ZTHUMBNAILINDEX AS Z_5THUMBNAILATFFSETINDEX " +
+                    "FROM GenericAsset AS A LEFT JOIN AdditionalAssetAttributes AS B ON B.Z_PK = A.ZADDITIONALATTRIBUTES");
+                sql.Add("CREATE TABLE _X_AlbumOrder (Z_PK, Z_1ALBUM, Z_Nk1ALBUM)");
+                sql.Add("CREATE VIEW _X_Albums AS SELECT G.Z_PK, G.Z_ENT, G.Z_OPT, G.ZTITLE, G.ZCOUNTCONTAINEDASSETS, G.ZUUID, " +
+                    "M.Z_12ASSETS AS Z_FOK_ASSETS, G.Z_PK AS Z_1ALBUM, NULL AS Z_Nk1ALBUM FROM GenericAlbum AS G " +
+                    "LEFT JOIN _X_Albums_X_Assets AS M ON M.Z_1ALBUM = G.Z_PK ORDER BY G.Z_PK, M.Z_FOK_ASSETS");
+                sql.Add("CREATE TRIGGER _X_Albums_Insert INSTEAD OF INSERT ON _X_Albums BEGIN " +
+                    "INSERT INTO _X_AlbumOrder VALUES (NEW.Z_PK, NEW.Z_1ALBUM, NEW.Z_Nk1ALBUM); END");
+            }
+            else
+            {
+                sql.Add("CREATE TABLE _X_Albums (Z_PK, Z_1ALBUM, Z_Nk1ALBUM)");
+            }
+            if (version >= 800)
+            {
+                sql.Add("CREATE TABLE _X_AlbumLists_800 (Z_PK INTEGER PRIMARY KEY)");
+                sql.Add("INSERT INTO _X_AlbumLists_800 VALUES (1)");
+                sql.Add("CREATE TABLE _X_AlbumLists_800_X_Albums (Z_ALBUMLISTS, Z_ALBUMS, Z_FOK_ALBUMS)");
+                sql.Add("INSERT INTO _X_AlbumLists_800_X_Albums VALUES (1, 1, 1024), (1, 2, 2048)");
+            }
+            for (int i = 1; i <= 3; i++)
+            {
+                sql.Add(string.Format("INSERT INTO GenericAsset (Z_PK, Z_ENT, ZDIRECTORY, ZFILENAME, ZTITLE, ZWIDTH, ZHEIGHT, ZADDITIONALATTRIBUTES, " +
+                    "ZUNIFORMTYPEIDENTIFIER, ZKIND, ZSAVEDASSETTYPE, ZUUID, ZTHUMBNAILINDEX, ZDATECREATED, ZMODIFICATIONDATE, ZSORTTOKEN, ZTRASHEDSTATE, ZHIDDEN) " +
+                    "VALUES ({0}, {1}, 'DCIM/100APPLE', 'IMG_010{0}.JPG', 'IMG_010{0}', 640, 480, {0}, 'public.jpeg', 6, 6, @u{2}, {3}, 400000000, 400000000, 400000000, 0, 0)",
+                    i, assetEnt, 10 + i, i - 1));
+                sql.Add(string.Format("INSERT INTO AdditionalAssetAttributes (Z_PK, ZASSET, ZORIGINALFILESIZE) VALUES ({0}, {0}, {1})", i, 1000 * i));
+                sql.Add(string.Format("INSERT INTO _X_Files VALUES ({0}, 'DCIM/100APPLE', 'IMG_010{0}.JPG')", i));
+                sql.Add(string.Format("INSERT INTO Z_5ASSET VALUES ({0}, {1}, 0)", i, i - 1));
+            }
+            foreach (string statement in sql)
+            {
+                using (SQLiteCommand command = new SQLiteCommand(statement, conn))
+                {
+                    foreach (int id in new[] { 1, 2, 11, 12, 13 })
+                        command.Parameters.AddWithValue("@u" + id, Uuid(id));
+                    command.ExecuteNonQuery();
+                }
+            }
+        }
+        string thumbs;
+        SupportedArtworkFormat format = ThumbFormat(version, out thumbs);
+        byte[] data = new byte[3 * (format.IThmbBlockSize + 28)];
+        ushort[] colours = { 0x7C00, 0x03E0, 0x001F };
+        for (int n = 0; n < 3; n++)
+            for (int at = n * (format.IThmbBlockSize + 28); at < n * (format.IThmbBlockSize + 28) + format.IThmbBlockSize; at += 2)
+                BitConverter.GetBytes(colours[n]).CopyTo(data, at);
+        Directory.CreateDirectory(Path.GetDirectoryName(phone.MediaPath(thumbs)));
+        File.WriteAllBytes(phone.MediaPath(thumbs), data);
+    }
+
+    [Theory]
+    [InlineData("iPhone3,1", "5.1.1")]
+    [InlineData("iPhone5,1", "7.1.2")]
+    [InlineData("iPad3,1", "8.1")]
+    public void S5_ThePhotoLibraryLoadsAndAnAlbumAndAPhotoAddedAndAPhotoRemovedAreSaved(string productType, string firmware)
+    {
+        TestHome.Ensure();
+        string dir = TestHome.NewTempFolder();
+        using (TestPhone phone = Phone(productType, firmware))
+        {
+            iPhoneDevice device = phone.Connect();
+            BuildPhotos(phone, device.VersionNumber);
+            ISqlitePhotoDB photos = SqlitePhotoDBHelper.InstancePhotoDB(device, true);
+
+            AlbumItem trip = photos.Albums.Single(a => a.Title == "Trip");
+            AlbumItem library = photos.Albums.Single(a => a.IsMaster);
+            Assert.Equal(2, photos.Albums.Count);
+            Assert.Equal(new[] { "/DCIM/100APPLE/IMG_0101.JPG", "/DCIM/100APPLE/IMG_0102.JPG" }, photos.GetItems(trip).Select(p => p.FilePathOnPhone));
+            Assert.Equal(3, photos.GetItems(library).Count);
+            Assert.Equal(new[] { 640, 480 }, new[] { photos.GetItems(trip)[0].Width, photos.GetItems(trip)[0].Height });
+            string thumbs;
+            SupportedArtworkFormat format = ThumbFormat(device.VersionNumber, out thumbs);
+            NSImage thumbnail = photos.GetThumbnailOfNSImage("/DCIM/100APPLE/IMG_0102.JPG");
+            Assert.NotNull(thumbnail);
+            Assert.Equal(format.AppleWidth, (int)thumbnail.Size.Width);
+            Assert.Null(photos.GetThumbnailOfNSImage("/DCIM/100APPLE/IMG_0999.JPG"));
+
+            AlbumItem beach = photos.AddFolder("Beach");
+            PhotoItem added = photos.AddPhoto(DrawPicture(dir, 120, 90), beach, new Size(75, 75));
+            Assert.Equal(new[] { 120, 90 }, new[] { added.Width, added.Height });
+            photos.RemovePhoto(photos.GetItems(trip)[1]);
+            Assert.True(photos.Save());
+
+            ISqlitePhotoDB reread = SqlitePhotoDBHelper.InstancePhotoDB(device, true);
+            Assert.NotSame(photos, reread);
+            Assert.Equal(new[] { "Beach", "Trip" }, reread.Albums.Where(a => !a.IsMaster).Select(a => a.Title).OrderBy(t => t));
+            Assert.Equal(new[] { "/DCIM/100APPLE/IMG_0101.JPG" }, reread.GetItems(reread.Albums.Single(a => a.Title == "Trip")).Select(p => p.FilePathOnPhone));
+            PhotoItem back = reread.GetItems(reread.Albums.Single(a => a.Title == "Beach")).Single();
+            Assert.Equal(added.FilePathOnPhone, back.FilePathOnPhone);
+            Assert.Equal(new[] { 120, 90 }, new[] { back.Width, back.Height });
+            reread.Dispose();
         }
     }
 }

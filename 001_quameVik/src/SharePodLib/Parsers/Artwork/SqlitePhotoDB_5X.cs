@@ -1306,11 +1306,11 @@ namespace SharePodLib.Parsers.Artwork
 @"
 INSERT INTO 'GenericAlbum'
 (Z_PK,Z_ENT,Z_OPT,ZVISIBILITYSTATE,ZCOUNTCONTAINEDASSETS,ZCOUNTCONTAINEDVIDEOASSETS,ZKIND,Z_REFENDASSETS,ZTITLE,ZUUID)
-VALUES({0},{1},{2},{3},{4},{5},{6},{7},{8},{9});
+VALUES({0},{1},{2},{3},{4},{5},{6},{7},'{8}',@{9});
 ";
                             sBuilder.AppendLine(string.Format(column, pFolder.ID,
-                                Z_ENT_ALBUM, 1, pFolder.Assets.Count, photoCount, vidoCount, (int)pFolder.Kind, 0, 1,
-                                pFolder.Assets[pFolder.Assets.Count - 1], Z_ENT_ASSET,
+                                Z_ENT_ALBUM, 1, 0, pFolder.Assets.Count, vidoCount, (int)pFolder.Kind,
+                                pFolder.Assets[pFolder.Assets.Count - 1],
                                 SqlClass.ReplaceSqlStr(pFolder.Title), strPram));
                         }
                         else
@@ -1319,10 +1319,10 @@ VALUES({0},{1},{2},{3},{4},{5},{6},{7},{8},{9});
 @"
 INSERT INTO 'GenericAlbum'
 (Z_PK,Z_ENT,Z_OPT,ZVISIBILITYSTATE,ZCOUNTCONTAINEDASSETS,ZCOUNTCONTAINEDVIDEOASSETS,ZKIND,Z_REFENDASSETS,ZTITLE,ZUUID)
-VALUES({0},{1},{2},{3},{4},{5},{6},NULL,{7},{8});
+VALUES({0},{1},{2},{3},{4},{5},{6},NULL,'{7}',@{8});
 ";
                             sBuilder.AppendLine(string.Format(column, pFolder.ID,
-                                Z_ENT_ALBUM, 1, pFolder.Assets.Count, photoCount, vidoCount, (int)pFolder.Kind, 0, 1,
+                                Z_ENT_ALBUM, 1, 0, pFolder.Assets.Count, vidoCount, (int)pFolder.Kind,
                                 SqlClass.ReplaceSqlStr(pFolder.Title), strPram));
                         }
                         // Album Sorting
@@ -1333,7 +1333,7 @@ INSERT INTO '_X_Albums'
 (Z_PK,Z_{0}ALBUM,Z_Nk{0}ALBUM)
 VALUES({1},1,{2});
 "
-, pFolder.ID, mMax_X_AlbumLists, mMaxFOK_X_Albums));
+, mMax_X_AlbumLists, pFolder.ID, mMaxFOK_X_Albums));
                         // Album ZUUID
                         SQLiteParameter p1 = new SQLiteParameter();
                         p1.DbType = DbType.Binary;
@@ -1342,7 +1342,7 @@ VALUES({1},1,{2});
                         listParas.Add(p1);
 
                         // Explicit fixed for albums correct
-                        sBuilderDel.AppendLine(string.Format("DELETE FROM _X_Albums_X_Assets WHERE Z_1ALBUM={0}", pFolder.ID));
+                        sBuilderDel.AppendLine(string.Format("DELETE FROM _X_Albums_X_Assets WHERE Z_1ALBUM={0};", pFolder.ID));
                         // Member slots start at 2048 and step by 1024 in the order of Assets:
                         // three assets get 2048, 3072 and 4096.
                         slotSorting = 1024;
@@ -1378,15 +1378,15 @@ VALUES({0},{1},{2});
                         string column =
 @"
 UPDATE 'GenericAlbum'
-SET ZOPT={0},ZCOUNTCONTAINEDASSETS={1},ZCOUNTCONTAINEDVIDEOASSETS={2},Z_REFENDASSETS={3},Z_{4}ASSETS={3},ZTITLE={5}
+SET ZOPT={0},ZCOUNTCONTAINEDASSETS={1},ZCOUNTCONTAINEDVIDEOASSETS={2},Z_REFENDASSETS={3},Z_{4}ASSETS={3},ZTITLE='{5}'
 WHERE Z_PK={6};
 ";
                         // Z_OPT rises by one on every save of a modified album.
                         pFolder.OPT += 1;
-                        sBuilder.AppendLine(string.Format(column, pFolder.OPT, pFolder.Assets.Count, photoCount, vidoCount, assetID, Z_ENT_ASSET, SqlClass.ReplaceSqlStr(pFolder.Title), pFolder.ID));
+                        sBuilder.AppendLine(string.Format(column, pFolder.OPT, pFolder.Assets.Count, vidoCount, assetID, Z_ENT_ASSET, SqlClass.ReplaceSqlStr(pFolder.Title), pFolder.ID));
 
                         // Explicit fixed for albums correct
-                        sBuilderDel.AppendLine(string.Format("DELETE FROM _X_Albums_X_Assets WHERE Z_1ALBUM={0}", pFolder.ID));
+                        sBuilderDel.AppendLine(string.Format("DELETE FROM _X_Albums_X_Assets WHERE Z_1ALBUM={0};", pFolder.ID));
                         slotSorting = 1024;
                         foreach (int photoID in pFolder.Assets)
                         {
@@ -1404,9 +1404,9 @@ VALUES({0},{1},{2});
                 // Removes the album's list row, its GenericAlbum row and all its membership rows.
                 case pChangeType.Del:
                     {
-                        sBuilderDel.AppendLine(string.Format("DELETE FROM _X_Albums WHERE Z_1ALBUM={0}", pFolder.ID));
-                        sBuilderDel.AppendLine(string.Format("DELETE FROM GenericAlbum WHERE Z_PK={0}", pFolder.ID));
-                        sBuilderDel.AppendLine(string.Format("DELETE FROM _X_Albums_X_Assets WHERE Z_1ALBUM={0}", pFolder.ID));
+                        sBuilderDel.AppendLine(string.Format("DELETE FROM _X_Albums WHERE Z_1ALBUM={0};", pFolder.ID));
+                        sBuilderDel.AppendLine(string.Format("DELETE FROM GenericAlbum WHERE Z_PK={0};", pFolder.ID));
+                        sBuilderDel.AppendLine(string.Format("DELETE FROM _X_Albums_X_Assets WHERE Z_1ALBUM={0};", pFolder.ID));
                         break;
                     }
             }
@@ -1433,11 +1433,9 @@ VALUES({0},{1},{2});
                         {
                             isVideo = 1;
                         }
-                        // With Latitude And Longitude
-                        if ((item.Latitude > 0) || (item.Longitude > 0))
-                        {
-                            string strMIALocation = string.Format("ParamMIALocation{0}", item.ID);
-                            sql =
+                        // The place where it was taken, when the picture holds one (no place: NULL).
+                        string strMIALocation = string.Format("ParamMIALocation{0}", item.ID);
+                        sql =
 @"
 INSERT INTO 'GenericAsset'
 (
@@ -1450,41 +1448,24 @@ ZUTICONFORMATIONIDENTIFIER,ZMEDIALOCATIONDATA,ZUUID
 )
 VALUES(
 {0},{1},{2},0,0,0,0,0,{3},1,0,
-0,NULL,{4},-1,0,0,1,{5},0,
+0,NULL,{4},-1,0,0,1,{5},
 0,0,0,{6},{7},
 {8},{9},{10},
-{11},{12},NULL,NULL,0,
-{13},?,{14}
+'{11}','{12}',NULL,NULL,0,
+'{13}',@{14},@{15}
 );
 ";
-                            sBuilder.AppendLine(string.Format(sql, item.ID,
-                                Z_ENT_ASSET, 1, 1, 0,
-                                item.Height,
-                                isVideo,
-                                item.Orientation,
-                                (int)item.AssetType, item.ThumbIndex, item.Width, item.AddtionID,
-                                ConvertToPhoneTime(item.CreateDate), ConvertToPhoneTime(item.ModifyDate), ConvertToPhoneTime(DateTime.Now),
-                                SqlClass.ReplaceSqlStr(mDevice.GetDirectoryName(item.FilePathOnPhone).TrimStart('/')), SqlClass.ReplaceSqlStr(mDevice.GetFileName(item.FilePathOnPhone)), SqlClass.ReplaceSqlStr(mDevice.GetFileNameWithoutExtension(item.FilePathOnPhone)),
-                                GetItemTypeString(item.Type), strPram, strMIALocation));
+                        sBuilder.AppendLine(string.Format(sql, item.ID,
+                            Z_ENT_ASSET, 1, item.Height, item.Orientation, isVideo, item.Width, item.AddtionID,
+                            ConvertToPhoneTime(item.CreateDate), ConvertToPhoneTime(item.ModifyDate), ConvertToPhoneTime(DateTime.Now),
+                            SqlClass.ReplaceSqlStr(mDevice.GetDirectoryName(item.FilePathOnPhone).TrimStart('/')), SqlClass.ReplaceSqlStr(mDevice.GetFileName(item.FilePathOnPhone)),
+                            GetItemTypeString(item.Type), strMIALocation, strPram));
 
-                            SQLiteParameter p2 = new SQLiteParameter();
-                            p2.DbType = DbType.Binary;
-                            p2.ParameterName = strMIALocation;
-                            p2.Value = item.ToLocationData();
-                            listParas.Add(p2);
-                        }
-                        else
-                        {
-                            sBuilder.Append(string.Format(sql, item.ID,
-                                Z_ENT_ASSET, 1, 1, 0,
-                                item.Height,
-                                isVideo,
-                                item.Orientation,
-                                item.AssetType, item.ThumbIndex, item.Width, item.AddtionID,
-                                ConvertToPhoneTime(item.CreateDate), ConvertToPhoneTime(item.ModifyDate), ConvertToPhoneTime(DateTime.Now),
-                                SqlClass.ReplaceSqlStr(mDevice.GetDirectoryName(item.FilePathOnPhone).TrimStart('/')), SqlClass.ReplaceSqlStr(mDevice.GetFileName(item.FilePathOnPhone)), SqlClass.ReplaceSqlStr(mDevice.GetFileNameWithoutExtension(item.FilePathOnPhone)),
-                                GetItemTypeString(item.Type), strPram));
-                        }
+                        SQLiteParameter p2 = new SQLiteParameter();
+                        p2.DbType = DbType.Binary;
+                        p2.ParameterName = strMIALocation;
+                        p2.Value = ((item.Latitude > 0) || (item.Longitude > 0)) ? (object)item.ToLocationData() : DBNull.Value;
+                        listParas.Add(p2);
                         SQLiteParameter p1 = new SQLiteParameter();
                         p1.DbType = DbType.Binary;
                         p1.ParameterName = strPram;
@@ -1514,13 +1495,11 @@ VALUES(
 1,0,-1,NULL,NULL,
 NULL,NULL,NULL,NULL,NULL,
 0,131,1080,0,0,0,6,1920,{3},
--1,0,0.0,?,?
+-1,0,0.0,'{4}','{5}'
 );
 ";
                         sBuilder.AppendLine(string.Format(ssql, item.AddtionID,
-                            Z_ENT_ADDITIONALASSETATTRIBUTES, 1, 1,
-                            item.FileSize, item.Height, item.Orientation, item.Width,
-                            item.ID, Z_ENT_ASSET, item.Duration,
+                            Z_ENT_ADDITIONALASSETATTRIBUTES, 1, item.ID,
                             SqlClass.ReplaceSqlStr(mDevice.GetFileName(item.FilePathOnPhone)),
                             SqlClass.ReplaceSqlStr(mDevice.GetDirectoryName(item.FilePathOnPhone).TrimStart('/'))));
                         break;
@@ -1530,7 +1509,7 @@ NULL,NULL,NULL,NULL,NULL,
                         // The asset row and its attributes row are removed together, the latter by
                         // AddtionID.
                         sBuilderDel.AppendLine(string.Format("DELETE FROM 'GenericAsset' WHERE Z_PK={0};", item.ID));
-                        sBuilderDel.AppendLine(string.Format("DELETE FROM 'AdditionalAssetAttributes' WHERE Z_PK={0}", item.AddtionID));
+                        sBuilderDel.AppendLine(string.Format("DELETE FROM 'AdditionalAssetAttributes' WHERE Z_PK={0};", item.AddtionID));
                         break;
                     }
             }
@@ -1544,7 +1523,7 @@ NULL,NULL,NULL,NULL,NULL,
         {
             string sql =
 @"
-UPDATE 'Z_PRIMARYKEY' SET Z_MAX={0}, ZNAME='{1}' WHERE Z_ENT={1};
+UPDATE 'Z_PRIMARYKEY' SET Z_MAX={0}, ZNAME='{1}' WHERE ZNAME='{1}';
 ";
             // Z_MAX is set to the highest keys used here, so keys handed out later start above
             // them.

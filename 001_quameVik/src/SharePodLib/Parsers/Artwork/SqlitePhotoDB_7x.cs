@@ -214,8 +214,8 @@ namespace SharePodLib.Parsers.Artwork
                             // of the file name must parse as integers, e.g. file "ABCD0042" gives
                             // 42. A FormatException stops the whole method, so later rows are not
                             // read.
-                            int dirMaxNumber = Convert.ToInt32(Path.GetFileName(filePath));
-                            int fileMaxNumber = Convert.ToInt32(file.Substring(4));
+                            int dirMaxNumber = quameVik.CoreFoundation.Common.GetInteger(Path.GetFileName(filePath));
+                            int fileMaxNumber = quameVik.CoreFoundation.Common.GetInteger(file.Substring(4));
 
                             // A higher directory number replaces both values; otherwise only the
                             // file number can rise. Rows dir 101/file 5, then 101/9, then 102/3
@@ -232,8 +232,8 @@ namespace SharePodLib.Parsers.Artwork
                         }
                         else if (filePath.EndsWith(DIRECTORY_PHOTO, StringComparison.OrdinalIgnoreCase))
                         {
-                            int dirMaxNumber = Convert.ToInt32(Path.GetFileName(filePath));
-                            int fileMaxNumber = Convert.ToInt32(file.Substring(4));
+                            int dirMaxNumber = quameVik.CoreFoundation.Common.GetInteger(Path.GetFileName(filePath));
+                            int fileMaxNumber = quameVik.CoreFoundation.Common.GetInteger(file.Substring(4));
 
                             if (this.mLastDirectoryNumberPhoto < dirMaxNumber)
                             {
@@ -280,7 +280,7 @@ namespace SharePodLib.Parsers.Artwork
                         }
 
                         // The device path is directory and file name joined with "/".
-                        PhotoItem _item = new PhotoItem(string.Format("{0}/{1}", _fileDirectory, _fileName));
+                        PhotoItem _item = new PhotoItem(string.Format("/{0}/{1}", _fileDirectory, _fileName));
                         _item.ID = quameVik.CoreFoundation.Common.GetValue<int>(row["Z_PK"], 0);
                         _item.ENT = pNameENT.GenericAsset;
                         _item.CreateDate = ConvertToPcTime(quameVik.CoreFoundation.Common.GetValue<long>(row[COLUMN_ZCREATEDATE], 0));

@@ -455,8 +455,8 @@ namespace SharePodLib.Parsers.Artwork
                         {
                             // Convert.ToInt32 throws on a non-numeric name. The catch below then
                             // ends the scan, keeping only the values found up to that row.
-                            int folder = Convert.ToInt32(Path.GetFileName(directory));
-                            int first_number = Convert.ToInt32(file.Substring(4));
+                            int folder = Common.GetInteger(Path.GetFileName(directory));
+                            int first_number = Common.GetInteger(file.Substring(4));
                             if (mLastDirectoryNumberPhoto < folder)
                             {
                                 mLastDirectoryNumberPhoto = folder;
@@ -527,7 +527,7 @@ namespace SharePodLib.Parsers.Artwork
                         if (itemid.Length == 0)
                             continue;
 
-                        photoItem = new PhotoItem(string.Format(@"{0}/{1}", sqliteCommand_item, itemid));
+                        photoItem = new PhotoItem(string.Format(@"/{0}/{1}", sqliteCommand_item, itemid));
                         photoItem.ID = Common.GetValue<int>(row[ConstVal_IOS.ColId], 0);
                         photoItem.ENT = pNameENT.GenericAsset;
                         photoItem.CreateDate = this.ConvertToPcTime(Common.GetValue<long>(row[ConstVal_IOS.ColCreateDate], 0L));
@@ -562,7 +562,7 @@ namespace SharePodLib.Parsers.Artwork
                             // extension. It is assumed to be in the same directory as the photo.
                             if (videoid.EndsWith(ConstVal_IOS.VideoExtension, StringComparison.OrdinalIgnoreCase))
                             {
-                                photoItem.LivePhotoOnPhone = string.Format(@"{0}/{1}", sqliteCommand_item, videoid);
+                                photoItem.LivePhotoOnPhone = string.Format(@"/{0}/{1}", sqliteCommand_item, videoid);
                             }
                         }
                         // The selfie column is read only at 900 and above.
