@@ -266,4 +266,45 @@ public class ArtworkAndPhotoTests
             reread.Dispose();
         }
     }
+
+    private static int[] Ids(List<SupportedArtworkFormat> formats)
+    {
+        return formats.Select(f => f.FormatId).ToArray();
+    }
+
+    private static IPodImageFormat PhotoFormat(uint id)
+    {
+        IPodImageFormat format = new IPodImageFormat(false);
+        format.SetImage(null, new SupportedArtworkFormat(id), new byte[0], string.Empty);
+        return format;
+    }
+
+    [Fact]
+    public void S9_DeviceInfoNamesTheFormatsOfTheDevicesTypeAndFirmware()
+    {
+        TestHome.Ensure();
+        using (TestPhone phone = Phone("iPhone1,2", "4.0"))
+        {
+            IDeviceInfo info = new IDeviceInfo(phone.Connect());
+            Assert.Equal(IOSDeviceType.iPhone_12_3G, info.DeviceType);
+            Assert.Equal(TestPhone.DefaultValues()["UniqueDeviceID"].ToString().Substring(0, 16), info.FirewireId);
+            Assert.Equal(new[] { 3001, 3002, 3005, 3006, 3007 }, Ids(info.ArtworkFormats));
+            Assert.Equal(new[] { 3004, 3009, 3011, 4010, 4006 }, Ids(info.PhotoFormats));
+            Assert.Empty(info.VideoFormats);
+            Assert.True(info.CheckPhotoSupportFormat(PhotoFormat(3011)));
+            Assert.False(info.CheckPhotoSupportFormat(PhotoFormat(3041)));
+        }
+        using (TestPhone phone = Phone("iPad2,1", "5.0"))
+        {
+            IDeviceInfo info = new IDeviceInfo(phone.Connect());
+            Assert.Equal(IOSDeviceType.iPad_Gen2, info.DeviceType);
+            // The video-only cover 3021 is listed for 4.x only.
+            Assert.Equal(new[] { 3005, 3006, 3007, 3013, 3018, 3019, 3020 }, Ids(info.ArtworkFormats));
+            Assert.Equal(new[] { 4035, 3041, 4040, 4031, 4032 }, Ids(info.PhotoFormats));
+            Assert.Equal(new[] { 4035, 3041, 3141, 4040, 4031, 4032 }, Ids(info.VideoFormats));
+            // A listed format 30 above the one asked for counts: 3041 serves 3011.
+            Assert.True(info.CheckPhotoSupportFormat(PhotoFormat(3011)));
+            Assert.False(info.CheckPhotoSupportFormat(PhotoFormat(3004)));
+        }
+    }
 }
