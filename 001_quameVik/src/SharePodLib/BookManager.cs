@@ -8,11 +8,8 @@ using quameVik.Device;
 using System.IO;
 using quameVik.CoreFoundation;
 using SharePodLib.Parsers.iTunesDB;
-using SharePodLib.Dev.Sony;
 using System.Security.Cryptography;
-using SharePodLib.Parsers.ArtworkDB;
 using System.Runtime.InteropServices;
-using quameVik.iPhoto;
 
 namespace SharePodLib
 {
@@ -136,7 +133,7 @@ namespace SharePodLib
             foreach (Book book in _bookList)
             {
                 // Check if EBook exists on the device
-                string path = (book.Purchased ? quameVik.Device.FileSystem.iPath.PodcastsPath : quameVik.Device.FileSystem.iPath.BooksPath) + book.Path;
+                string path = (book.Purchased ? _iPod.FileSystem.iPath.BooksPurchasesFolder : _iPod.FileSystem.iPath.BooksFolder) + "/" + book.Path;
                 if (_iPod.FileSystem.Exists(_iPod.MobileAfcHandle, path))
                 {
                     Track track = new Track(_iPod);

@@ -86,30 +86,4 @@ namespace SharePodLib
 			throw new NotSupportedException("The ArtworkDB container is not in the build yet");
 		}
 	}
-
-	/// <summary>RingtoneManager.cs.</summary>
-	public class RingtoneManager
-	{
-		public RingtoneManager(IPod ipod)
-		{
-		}
-
-		public void Add(long fingerPrint, string strFileName, string strName, string strArtist, string strAlbum, long lngTotalTime, long pid)
-		{
-			throw new NotSupportedException("RingtoneManager.cs is not in the build yet");
-		}
-	}
-
-	/// <summary>BookManager.cs.</summary>
-	public class BookManager
-	{
-		public BookManager(IPod ipod)
-		{
-		}
-
-		public void Add(Track track)
-		{
-			throw new NotSupportedException("BookManager.cs is not in the build yet");
-		}
-	}
 }

@@ -27,8 +27,8 @@ namespace SharePodLib
 			this._artist = string.Empty;
 			this._album = string.Empty;
 			// Nothing else in this class assigns this field and the property has no setter, so
-			// every instance reports "F".
-			this._purchased = "F";
+			// every instance reports "False" (SaveRingtonePlist reads it with bool.Parse).
+			this._purchased = bool.FalseString;
 		}
 		/// <summary>
 		/// Gets or sets the filename.

@@ -8,21 +8,6 @@ using quameVik.Device;
 namespace SharePodLib
 {
     /// <summary>
-    /// 铃声信息
-    /// </summary>
-    public struct Ringtone
-    {
-        public string GUID;
-        public string FileName;
-        public string Name;
-        public string Artist;
-        public string Album;
-        public long TotalTime;
-        public long PID;
-        public string Purchased;
-    }
-
-    /// <summary>
     /// 铃声管理
     /// </summary>
     public class RingtoneManager
@@ -101,8 +86,6 @@ namespace SharePodLib
                             mRingtoneGUIDList.Remove(r.GUID);
                         }
 
-                        // Ringtone is a struct, so this removes the first element whose fields all
-                        // equal r, which is the one matched above.
                         mRingtoneList.Remove(r);
                         return;
                    
@@ -290,7 +273,7 @@ namespace SharePodLib
                 if (!_exist)
                 {
                     SharePodLib.Parsers.iTunesDB.Track _track = new SharePodLib.Parsers.iTunesDB.Track();
-                    _track.IPod = mIPod;
+                    _track.InitWithoutNewTrackData(mIPod);
                     if (ringtone.PID == 0)
                     {
                         // A PID of 0 means none was stored, so a new one is created.

@@ -171,6 +171,15 @@ namespace SharePodLib.Parsers
             return Convert.ToInt32(toHex, 16);
         }
 
+        /// <summary>
+        /// The kind of a file in a sync change record: its format id, as GetFormatIdFromExtension
+        /// packs it (".m4r" gives "M4R ").
+        /// </summary>
+        internal static int GetBlKind(string extension)
+        {
+            return GetFormatIdFromExtension(extension);
+        }
+
         internal static int GetFormatIdFromFileExtension(string ext)
         {
             var ext0 = ext.ToLower();
