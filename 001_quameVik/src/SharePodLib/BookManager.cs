@@ -88,15 +88,15 @@ namespace SharePodLib
                     string tempExtractDir = Folder.TempFolder + Guid.NewGuid().ToString() + ".epub";
                     // Only these three entries are extracted: the metadata plist and the two cover
                     // locations that ReadPlist checks.
-                    string[] zipPath = new string[]{"OPS\\appledata.xml", "images\\cover.png", "OPS\\images\\cover.jpg"};
-                    Utility.unzip(track.FilePathOnPC, tempExtractDir, zipPath, false, true);
+                    string[] zipPath = new string[]{"OPS/appledata.xml", "images/cover.png", "OPS/images/cover.jpg"};
+                    Utility.unzip(track.FilePathOnPC, tempExtractDir, zipPath, true, true);
 
                     book = ReadAppleData(tempExtractDir, Path.GetFileNameWithoutExtension(track.FilePathOnPC));
                 }
 
                 // Only the file name is stored; ImportEBook adds the device folder chosen by
                 // Purchased.
-                book.Path = Path.GetFileName(track.FilePath);
+                book.Path = Path.GetFileName(track.FilePath.Replace('\\', '/'));
 
                 track.Title = book.Name;
                 track.Artist = book.Artist;
@@ -303,7 +303,7 @@ namespace SharePodLib
         private Book ReadAppleData(string epubTempFolder, string fileName)
         {
             Book book = new Book();
-            string appleDataPath = epubTempFolder.TrimEnd('\\') + "\\OPS\\appledata.xml";
+            string appleDataPath = Path.Combine(epubTempFolder, "OPS/appledata.xml");
 
             try
             {
@@ -377,8 +377,8 @@ namespace SharePodLib
                     book.Name = Path.GetFileNameWithoutExtension(fileName);
 
                 //Cover
-                string coverPath1 = Path.Combine(epubTempFolder, "images\\cover.png");
-                string coverPath2 = Path.Combine(epubTempFolder, "OPS\\images\\cover.jpg");
+                string coverPath1 = Path.Combine(epubTempFolder, "images/cover.png");
+                string coverPath2 = Path.Combine(epubTempFolder, "OPS/images/cover.jpg");
 
                 // The png location is checked before the jpg.
                 if (File.Exists(coverPath1))

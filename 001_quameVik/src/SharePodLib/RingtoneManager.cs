@@ -263,7 +263,7 @@ namespace SharePodLib
 
                 string _deviceFilePath = string.Format(@":Ringtones:{0}", ringtone.FileName);
                 iPhoneFileInfo _fileInfo = null;
-                mIPod.FileSystem.IsDirectoryByAFC(_deviceFilePath, ref _fileInfo);
+                mIPod.FileSystem.IsDirectoryByAFC(_deviceFilePath.Replace(':', '/'), ref _fileInfo);
                 // A ringtone whose file is absent from the device gets no track.
                 if (_fileInfo == null)
                 {
@@ -294,7 +294,7 @@ namespace SharePodLib
                     }
 
                     _fileInfo = null;
-                    mIPod.FileSystem.IsDirectoryByAFC(_deviceFilePath, ref _fileInfo);
+                    mIPod.FileSystem.IsDirectoryByAFC(_deviceFilePath.Replace(':', '/'), ref _fileInfo);
                     if (_fileInfo == null)
                     {
                         return;

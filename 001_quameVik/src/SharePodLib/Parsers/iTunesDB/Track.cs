@@ -1122,9 +1122,9 @@ namespace SharePodLib.Parsers.iTunesDB
             {
                 case SharePodLib.Parsers.iTunesDB.MediaType.Ringtone:
                     if (_iPod.FileSystem.VersionNumber >= 500)
-                        iPod.RingtonePlist.Add(Guid, Path.GetFileName(FilePath), Title, Artist, Album, Length.MilliSeconds, DBId);
+                        iPod.RingtonePlist.Add(Guid, Path.GetFileName(FilePath.Replace('\\', '/')), Title, Artist, Album, Length.MilliSeconds, DBId);
                     else
-                        iPod.RingtonePlist.Add(FingerPrint, Path.GetFileName(FilePath), Title, Artist, Album, Length.MilliSeconds, DBId);
+                        iPod.RingtonePlist.Add(FingerPrint, Path.GetFileName(FilePath.Replace('\\', '/')), Title, Artist, Album, Length.MilliSeconds, DBId);
                     break;
                 case SharePodLib.Parsers.iTunesDB.MediaType.EBook:
                 case SharePodLib.Parsers.iTunesDB.MediaType.PDF:
