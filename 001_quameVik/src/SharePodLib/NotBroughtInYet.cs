@@ -1,51 +1,10 @@
 // Until the issues that bring them in: the classes of files still in the "not brought in yet"
 // group that the music database and its records name. Each stops with NotSupportedException
 // naming the file that holds the real class, except ArtworkHelper.CreatePid, which adding a
-// track needs. The issue that builds a file deletes its class here.
+// track needs, and ArtworkHelper.DownloadFile, which the 4.x media library reader needs. The
+// issue that builds a file deletes its class here.
 using System;
 using SharePodLib.Parsers.iTunesDB;
-
-namespace SharePodLib.Parsers.iTunesCDB
-{
-	/// <summary>SQLite media library readers: Parsers/iTunesCDB/SqliteMedia*.cs.</summary>
-	public class SqliteMedia
-	{
-		public SqliteMedia(IPod iPod)
-		{
-		}
-
-		public bool Reload(bool blnUpdate)
-		{
-			throw new NotSupportedException("Parsers/iTunesCDB/SqliteMedia.cs is not in the build yet");
-		}
-	}
-
-	public class SqliteMediaLibrary
-	{
-		public SqliteMediaLibrary(IPod iPod)
-		{
-		}
-
-		public bool Reload(bool blnUpdate)
-		{
-			throw new NotSupportedException("Parsers/iTunesCDB/SqliteMediaLibrary*.cs are not in the build yet");
-		}
-	}
-
-	public class SqliteMediaLibrary_7x : SqliteMediaLibrary
-	{
-		public SqliteMediaLibrary_7x(IPod iPod) : base(iPod)
-		{
-		}
-	}
-
-	public class SqliteMediaLibrary_10x : SqliteMediaLibrary
-	{
-		public SqliteMediaLibrary_10x(IPod iPod) : base(iPod)
-		{
-		}
-	}
-}
 
 namespace SharePodLib.Parsers.Artwork
 {
@@ -58,6 +17,16 @@ namespace SharePodLib.Parsers.Artwork
 		public static long CreatePid()
 		{
 			return BitConverter.ToInt64(Guid.NewGuid().ToByteArray(), 0);
+		}
+
+		/// <summary>
+		/// Copies a phone file to this machine over AFC, as ArtworkHelper.cs does first; the 4.x
+		/// media library reader downloads its files with it.
+		/// </summary>
+		public static bool DownloadFile(IPod iPod, string strPathOnPhone, string strPathOnPC)
+		{
+			return iPod.FileSystem.Exists(iPod.MobileAfcHandle, strPathOnPhone)
+				&& iPod.FileSystem.DownFromPhone(iPod.MobileAfcHandle, strPathOnPhone, strPathOnPC);
 		}
 
 		public static int GetAlbumKind(MediaType type)

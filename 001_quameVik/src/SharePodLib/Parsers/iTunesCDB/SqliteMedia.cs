@@ -3,7 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 
-using Mono.Data.Sqlite;
+using System.Data.SQLite;
+using System.Data.SQLite3;
 using quameVik.CoreFoundation;
 using SharePodLib;
 using SharePodLib.Parsers;
@@ -21,9 +22,9 @@ namespace SharePodLib.Parsers.iTunesCDB
     {
         private IPod _iPod;
        
-        protected SqliteConnection _libraryConnection;
-        protected SqliteConnection _locationsConnection;
-        protected SqliteConnection _dynamicConnection;
+        protected SQLiteConnection _libraryConnection;
+        protected SQLiteConnection _locationsConnection;
+        protected SQLiteConnection _dynamicConnection;
 
         /// <summary>
         /// Maps item_pid to the tracks created in the current pass only. Tracks the collection
@@ -55,7 +56,7 @@ namespace SharePodLib.Parsers.iTunesCDB
                 string source = string.Format("{0}/iTunesLibrary", _iPod.FileSystem.iPath.iTunesControlFolder);
                 if (ArtworkHelper.DownloadFile(_iPod, source, tmppath))
                 {
-                    _libraryConnection = SqlClass.CreateConnectionFromFile(tmppath);
+                    _libraryConnection = SQLiteClass3.CreateConnectionFromFile(tmppath);
                     r = true;
                 }
             }
@@ -78,7 +79,7 @@ namespace SharePodLib.Parsers.iTunesCDB
                 string source = string.Format("{0}/iTunesLibraryLocations", _iPod.FileSystem.iPath.iTunesControlFolder);
                 if (ArtworkHelper.DownloadFile(_iPod, source, tmppath))
                 {
-                    _locationsConnection = SqlClass.CreateConnectionFromFile(tmppath);
+                    _locationsConnection = SQLiteClass3.CreateConnectionFromFile(tmppath);
                     r = true;
                 }
             }
@@ -95,7 +96,7 @@ namespace SharePodLib.Parsers.iTunesCDB
         {
             string sqlFileType = "SELECT * from file_type_m";
 
-            DataTable dt = SqlClass.ExecuteSQL(sqlFileType, this._libraryConnection);
+            DataTable dt = SQLiteClass3.ExecuteSQL(sqlFileType, this._libraryConnection);
             if (dt != null && dt.Rows.Count > 0)
             {
                 foreach (DataRow row in dt.Rows)
@@ -124,7 +125,7 @@ namespace SharePodLib.Parsers.iTunesCDB
                 List<Playlist> playLists = new List<Playlist>();
 
               
-                DataTable dt = SqlClass.ExecuteSQL(sqlPlaylists, _libraryConnection);
+                DataTable dt = SQLiteClass3.ExecuteSQL(sqlPlaylists, _libraryConnection);
                 if (dt != null && dt.Rows.Count > 0)
                 {
                     Playlist pl = null;
@@ -191,14 +192,14 @@ namespace SharePodLib.Parsers.iTunesCDB
 
                     foreach (Playlist del in deleteLists)
                     {
-                        _iPod.Playlists.RemovePlaylist(del, false, false, true);
+                        _iPod.Playlists.Remove(del, false, false, true);
                     }
 
 
                     //add new playlists
                     foreach(Playlist addpl in playLists)
                     {
-                        _iPod.Playlists.AddPlaylist(addpl, OperationType.None);
+                        _iPod.Playlists.Add(addpl, OperationType.None);
 
                     }
 
@@ -233,7 +234,7 @@ namespace SharePodLib.Parsers.iTunesCDB
           
 
             //get media items
-            DataTable dt = SqlClass.ExecuteSQL(sqlMedia, _libraryConnection);
+            DataTable dt = SQLiteClass3.ExecuteSQL(sqlMedia, _libraryConnection);
             if (dt != null && dt.Rows.Count > 0)
             {
                 foreach (DataRow row in dt.Rows)
@@ -250,7 +251,7 @@ namespace SharePodLib.Parsers.iTunesCDB
                     }
 
                     trk = new Track();
-                    trk.Initialize(_iPod);
+                    trk.InitWithoutNewTrackData(_iPod);
                     
                     //istunes version specific to ensure the type is a podcast
                     MediaType mt = (MediaType)Common.GetValue<int>(row["media_type"],-1);
@@ -328,7 +329,7 @@ namespace SharePodLib.Parsers.iTunesCDB
                     // date added to this track.
                     _trackDic[itempid] = trk;
 
-                    _iPod.Tracks.AddTrack(trk,OperationType.None);
+                    _iPod.Tracks.Add(trk,OperationType.None);
 
                 }
             }
@@ -344,7 +345,7 @@ namespace SharePodLib.Parsers.iTunesCDB
             string lcsql = "SELECT item_pid,extension,kind_id,date_added,file_size,location FROM location";
 
             // This query runs against the locations database, not the library one.
-            DataTable dt2 = SqlClass.ExecuteSQL(lcsql, _locationsConnection);
+            DataTable dt2 = SQLiteClass3.ExecuteSQL(lcsql, _locationsConnection);
             if (dt2 != null && dt2.Rows.Count > 0)
             {
                 foreach (DataRow row2 in dt2.Rows)
@@ -389,7 +390,7 @@ namespace SharePodLib.Parsers.iTunesCDB
             {
                 string lcsql = "SELECT * FROM _iTunes_Library";
 
-                DataTable dt2 =SqlClass.ExecuteSQL(lcsql, _libraryConnection);
+                DataTable dt2 =SQLiteClass3.ExecuteSQL(lcsql, _libraryConnection);
                 // Values are taken only when the table holds exactly one row. Otherwise the
                 // library settings stay as they were.
                 if (dt2 != null && dt2.Rows.Count == 1)

@@ -7,8 +7,6 @@ using System.Data;
 using System.Data.SQLite3;
 
 using quameVik.CoreFoundation;
-using SharePodLib.DataSet;
-using SharePodLib.Encryption;
 
 using SharePodLib.Parsers.Artwork;
 using SharePodLib.Parsers.iTunesDB;
@@ -103,7 +101,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 				_isLoad = true;
 				// A fresh GUID in "N" form (32 hex digits, no hyphens) gives each reload its own
 				// temp file, so repeated reloads never open or overwrite an earlier copy.
-				_localMediaLibrary = string.Format(@"{0}\tempfile{1}.sqlitedb",
+				_localMediaLibrary = string.Format(@"{0}/tempfile{1}.sqlitedb",
 												   _iPod.TempFolder, Guid.NewGuid().ToString("N"));
 
 				// The sidecars must be named as the database path plus "-shm" and "-wal", so
@@ -126,6 +124,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 					_iPod.FileSystem.DownFromPhoneByAFC(_phoneMediaLibrary_SHW, _localMediaLibrary_SHW);
 					_iPod.FileSystem.DownFromPhoneByAFC(_phoneMediaLibrary_WAL, _localMediaLibrary_WAL);
 					_libraryConnection = SQLiteClass3.CreateConnectionFromFile(_localMediaLibrary);
+					CleanAllMetadataFunction.Register(_libraryConnection);
 					// UpdateDatabase runs before any rows are read, so the header values are set
 					// even if loading tracks later fails.
 					if (blnUpdate)
@@ -347,7 +346,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 
 					foreach (Playlist pl in checklist)
 					{
-						_iPod.Playlists.ItemRemove(pl, false, false, true);
+						_iPod.Playlists.Remove(pl, false, false, true);
 					}
 
 					foreach (Playlist p in lstPlaylists)
@@ -418,7 +417,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 							}
 
 							track = new Track();
-							track.SetIPod(_iPod);
+							track.InitWithoutNewTrackData(_iPod);
 
 							track.DBId = id;
 
@@ -540,11 +539,11 @@ namespace SharePodLib.Parsers.iTunesCDB
 							// with Del status instead of None.
 							if (string.IsNullOrEmpty(location + extension))
 							{
-								_iPod.Tracks.ItemUpdateStatus(track, OperationType.Del);
+								_iPod.Tracks.Add(track, OperationType.Del);
 							}
 							else
 							{
-								_iPod.Tracks.ItemUpdateStatus(track, OperationType.None);
+								_iPod.Tracks.Add(track, OperationType.None);
 							}
 						}
 					}

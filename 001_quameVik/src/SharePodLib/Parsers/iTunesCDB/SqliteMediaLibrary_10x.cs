@@ -138,7 +138,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 
                     foreach (var pl in playlistToDel)
                     {
-                        _iPod.Playlists.Del(pl, false, false, true);
+                        _iPod.Playlists.Remove(pl, false, false, true);
                     }
 
                     // Device playlists whose id does not appear in the database result are kept.

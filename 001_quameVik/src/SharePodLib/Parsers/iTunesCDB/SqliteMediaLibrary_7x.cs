@@ -130,7 +130,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 						if (t == null)
 						{
 							t = new Track();
-							t.Init(_iPod);
+							t.InitWithoutNewTrackData(_iPod);
 							t.InCDB = false;
 							// Leading slashes are trimmed so each part joins with a single
 							// separator.
@@ -170,11 +170,11 @@ namespace SharePodLib.Parsers.iTunesCDB
 							// operation; every other row is added with None.
 							if (string.IsNullOrEmpty(fileFolderName + fileName))
 							{
-								_iPod.Tracks.AddTrack(t, OperationType.Del);
+								_iPod.Tracks.Add(t, OperationType.Del);
 							}
 							else
 							{
-								_iPod.Tracks.AddTrack(t, OperationType.None);
+								_iPod.Tracks.Add(t, OperationType.None);
 							}
 						}
 						else
@@ -358,7 +358,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 						if (t == null)
 						{
 							t = new Track();
-							t.Init(_iPod);
+							t.InitWithoutNewTrackData(_iPod);
 							t.InCDB = false;
 							t.FilePath = string.Format(@"/iTunes_Control/Music/{0}/{1}", fileName.TrimStart('/'), fileFolderName.TrimStart('/'));
 
@@ -397,11 +397,11 @@ namespace SharePodLib.Parsers.iTunesCDB
 
 							if (string.IsNullOrEmpty(fileFolderName + fileName))
 							{
-								_iPod.Tracks.AddTrack(t, OperationType.Del);
+								_iPod.Tracks.Add(t, OperationType.Del);
 							}
 							else
 							{
-								_iPod.Tracks.AddTrack(t, OperationType.None);
+								_iPod.Tracks.Add(t, OperationType.None);
 							}
 						}
 						else
@@ -612,11 +612,11 @@ namespace SharePodLib.Parsers.iTunesCDB
 					}
 					foreach (Playlist item in tmpLs)
 					{
-						_iPod.Playlists.RemovePlaylist(item, false, false, true);
+						_iPod.Playlists.Remove(item, false, false, true);
 					}
 					foreach (Playlist p in ls)
 					{
-						_iPod.Playlists.AddPlaylist(p, OperationType.None);//添加到当前歌单列表
+						_iPod.Playlists.Add(p, OperationType.None);//添加到当前歌单列表
 					}
 				}
 

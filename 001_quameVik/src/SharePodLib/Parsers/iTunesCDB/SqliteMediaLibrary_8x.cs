@@ -5,6 +5,7 @@ using SharePodLib.Parsers.iTunesDB;
 using System.Collections.Generic;
 using System.Data.SQLite3;
 using SharePodLib.DataTypes;
+using SharePodLib.Parsers.Artwork;
 using Track = SharePodLib.Parsers.iTunesDB.Track;
 
 namespace SharePodLib.Parsers.iTunesCDB
