@@ -34,7 +34,7 @@ namespace SharePodLib.Parsers.iTunesCDB
                 // keeps each playlist's rows together in stored order, and the grouping below
                 // depends on that.
                 string sql = "select pid,playlist_id,parent_id,name,item_pid,media_kind,(item_pid!=0 and media_kind!=0) as item_media_kind,is_src_remote,is_hidden from"
-                             + " (select base_container_item.base_container_pid as pid,base_container_item.base_container_pid as playlist_id,parent_pid as parent_id,clean_all_metadata(trim(description)) as name,item_pid,-1 as media_kind,sort.base_container_item_sort as sort,0 as is_src_remote,0 as is_hidden from base_container_item "
+                             + " (select base_container_item.base_container_pid as pid,base_container_item.base_container_pid as playlist_id,parent_pid as parent_id,clean_all_metadata(trim(description)) as name,base_container_item.item_pid,-1 as media_kind,sort.base_container_item_sort as sort,0 as is_src_remote,0 as is_hidden from base_container_item "
                                         + " left outer join base_container on base_container.base_container_pid=base_container_item.base_container_pid"
                                         + " left outer join base_container_store on base_container_store.base_container_pid=base_container_item.base_container_pid"
                                         + " left outer join base_container_item_sort as sort on sort.base_container_item_pid=base_container_item.base_container_item_pid"
@@ -45,7 +45,7 @@ namespace SharePodLib.Parsers.iTunesCDB
                                         + " left outer join base_container_item_sort as sort on sort.base_container_item_pid=base_container_item.base_container_item_pid"
                                         + " where base_container.media_kind!=0"
                                         + " union "
-                                        + "select base_container_item.base_container_pid as pid,base_container_item.base_container_pid as playlist_id,parent_pid as parent_id,clean_all_metadata(trim(description)) as name,item_pid,item.media_kind,sort.base_container_item_sort as sort,is_src_remote   as is_src_remote,is_hidden from base_container_item "
+                                        + "select base_container_item.base_container_pid as pid,base_container_item.base_container_pid as playlist_id,parent_pid as parent_id,clean_all_metadata(trim(description)) as name,base_container_item.item_pid,item.media_kind,sort.base_container_item_sort as sort,is_src_remote   as is_src_remote,is_hidden from base_container_item "
                                         + " left outer join base_container on base_container.base_container_pid=base_container_item.base_container_pid"
                                         + " left outer join base_container_store on base_container_store.base_container_pid=base_container_item.base_container_pid"
                                         + " left outer join base_container_item_sort as sort on sort.base_container_item_pid=base_container_item.base_container_item_pid"

@@ -38,7 +38,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 			// false.
 			bool result = false;
 			string cmdText = @"select 
-				item_pid,
+				data.item_pid,
                 data.rowid as track_id,
                 disc_number,
                 track_number,
@@ -46,7 +46,7 @@ namespace SharePodLib.Parsers.iTunesCDB
                 album_artist,
                 tracksCount,
                 disksCount,
-                album_pid,
+                data.album_pid,
                 artwork_cache_id,
                 artist,
                 album,
@@ -259,7 +259,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 			bool result = false;
 
 			string cmdText = @"select
-				item_pid,
+				data.item_pid,
 				data.rowid as track_id,
 				disc_number,
 				track_number,
@@ -267,7 +267,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 				album_artist,
 				tracksCount,
 				disksCount,
-				album_pid,
+				data.album_pid,
 				artwork_cache_id,
 				artist,
 				album,

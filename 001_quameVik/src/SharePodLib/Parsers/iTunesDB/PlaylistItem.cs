@@ -94,12 +94,14 @@ namespace SharePodLib.Parsers.iTunesDB
 		}
 
 		/// <summary>
-		/// Finds the item's track among the IPod's tracks by its id.
+		/// Finds the item's track among the IPod's tracks by its id, unless the item holds its
+		/// track already (an item the media library readers made, whose tracks have no id).
 		/// </summary>
 		internal void mGUUN4oJd3(IPod iPod)
 		{
 			_iPod = iPod;
-			_track = iPod.Tracks.FindById(_trackId);
+			if (_track == null)
+				_track = iPod.Tracks.FindById(_trackId);
 		}
 	}
 }

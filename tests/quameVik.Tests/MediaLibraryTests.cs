@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using System.Linq;
+using SharePodLib;
+using SharePodLib.Parsers;
+using SharePodLib.Parsers.iTunesDB;
+using Xunit;
+
+/// <summary>
+/// S2: the phone's SQLite media library, read by the reader MusicDatabase picks for the phone's
+/// firmware (MediaLibraryFixtures builds each range's library where that reader downloads it).
+/// </summary>
+public class MediaLibraryTests
+{
+    private static IPod Parsed(TestPhone phone, string productVersion)
+    {
+        phone.Connect();
+        MediaLibraryFixtures.Build(phone.MediaPath("/Media"), phone.Device.VersionNumber);
+        IPod iPod = IPod.Instance(phone.Device, true);
+        iPod.ITunesDB.Parse();
+        return iPod;
+    }
+
+    private static TestPhone Phone(string productVersion)
+    {
+        Dictionary<string, object> values = TestPhone.DefaultValues();
+        values["ProductVersion"] = productVersion;
+        return new TestPhone(values);
+    }
+
+    [Theory]
+    [InlineData("4.3.3")]
+    [InlineData("5.1.1")]
+    [InlineData("6.1.3")]
+    [InlineData("7.0.6")]
+    [InlineData("7.1.2")]
+    [InlineData("8.3")]
+    [InlineData("8.4")]
+    [InlineData("10.3.3")]
+    public void S2_TheMediaLibraryFillsTracksAndPlaylists(string productVersion)
+    {
+        TestHome.Ensure();
+        using (TestPhone phone = Phone(productVersion))
+        {
+            IPod iPod = Parsed(phone, productVersion);
+
+            Track[] tracks = iPod.Tracks.BindingList.OrderBy(t => t.DBId).ToArray();
+            Assert.Equal(MediaLibraryFixtures.Tracks.Select(t => new object[] { t.Pid, t.Title, t.Artist, t.Album, t.LengthMs, t.Size }),
+                tracks.Select(t => new object[] { t.DBId, t.Title, t.Artist, t.Album, t.Length.MilliSeconds, t.FileSize.ByteCount }));
+            Playlist playlist = Assert.Single(iPod.Playlists, p => p.Id == MediaLibraryFixtures.PlaylistId);
+            Assert.Equal(MediaLibraryFixtures.PlaylistName, playlist.Name);
+            Assert.Equal(MediaLibraryFixtures.PlaylistPids, playlist.Tracks.Select(t => t.DBId));
+        }
+    }
+}
