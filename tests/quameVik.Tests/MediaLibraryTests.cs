@@ -11,7 +11,7 @@ using Xunit;
 /// </summary>
 public class MediaLibraryTests
 {
-    private static IPod Parsed(TestPhone phone, string productVersion)
+    private static IPod Parsed(TestPhone phone)
     {
         phone.Connect();
         MediaLibraryFixtures.Build(phone.MediaPath("/Media"), phone.Device.VersionNumber);
@@ -41,14 +41,37 @@ public class MediaLibraryTests
         TestHome.Ensure();
         using (TestPhone phone = Phone(productVersion))
         {
-            IPod iPod = Parsed(phone, productVersion);
+            IPod iPod = Parsed(phone);
 
             Track[] tracks = iPod.Tracks.BindingList.OrderBy(t => t.DBId).ToArray();
             Assert.Equal(MediaLibraryFixtures.Tracks.Select(t => new object[] { t.Pid, t.Title, t.Artist, t.Album, t.LengthMs, t.Size }),
                 tracks.Select(t => new object[] { t.DBId, t.Title, t.Artist, t.Album, t.Length.MilliSeconds, t.FileSize.ByteCount }));
+            Assert.Equal(tracks.Select(t => "F00/F" + t.DBId + ".mp3"), tracks.Select(t => t.FilePath.Replace('\\', '/').Substring(t.FilePath.Length - 12)));
             Playlist playlist = Assert.Single(iPod.Playlists, p => p.Id == MediaLibraryFixtures.PlaylistId);
             Assert.Equal(MediaLibraryFixtures.PlaylistName, playlist.Name);
             Assert.Equal(MediaLibraryFixtures.PlaylistPids, playlist.Tracks.Select(t => t.DBId));
+        }
+    }
+
+    /// <summary>
+    /// A track with no location: below 840 the 8.x reader leaves it out, from 840 it keeps it,
+    /// marked deleted (each range's other checked rows are the ones S2's tracks and playlist leave out).
+    /// </summary>
+    [Theory]
+    [InlineData("8.3", false)]
+    [InlineData("8.4", true)]
+    public void S2_ATrackWithoutLocationIsLeftOutOrKeptAsDeleted(string productVersion, bool keptAsDeleted)
+    {
+        TestHome.Ensure();
+        using (TestPhone phone = Phone(productVersion))
+        {
+            IPod iPod = Parsed(phone);
+
+            Track skipped = iPod.Tracks.FindByDBId(MediaLibraryFixtures.SkippedPid);
+            Assert.Equal(keptAsDeleted, skipped != null);
+            if (keptAsDeleted)
+                Assert.Equal(OperationType.Del, skipped.Operation);
+            Assert.DoesNotContain(iPod.Tracks.BindingList, t => t.DBId == MediaLibraryFixtures.SkippedPid);
         }
     }
 }

@@ -134,7 +134,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 							t.InCDB = false;
 							// Leading slashes are trimmed so each part joins with a single
 							// separator.
-							t.FilePath = string.Format(@"/iTunes_Control/Music/{0}/{1}", fileName.TrimStart('/'), fileFolderName.TrimStart('/'));
+							t.FilePath = string.Format(@"/iTunes_Control/Music/{0}/{1}", fileFolderName.TrimStart('/'), fileName.TrimStart('/'));
 
 
 							t.DBId = itemDBID;
@@ -360,7 +360,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 							t = new Track();
 							t.InitWithoutNewTrackData(_iPod);
 							t.InCDB = false;
-							t.FilePath = string.Format(@"/iTunes_Control/Music/{0}/{1}", fileName.TrimStart('/'), fileFolderName.TrimStart('/'));
+							t.FilePath = string.Format(@"/iTunes_Control/Music/{0}/{1}", fileFolderName.TrimStart('/'), fileName.TrimStart('/'));
 
 
 							t.DBId = itemDBID;
