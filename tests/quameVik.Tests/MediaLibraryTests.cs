@@ -27,6 +27,11 @@ public class MediaLibraryTests
         return new TestPhone(values);
     }
 
+    /// <summary>
+    /// Each range's library also holds the row its reader checks and skips (a location of no
+    /// track, a disabled track, a playlist entry of broken packed ids, a track without location):
+    /// the three tracks and the playlist's two are all that is read.
+    /// </summary>
     [Theory]
     [InlineData("4.3.3")]
     [InlineData("5.1.1")]
