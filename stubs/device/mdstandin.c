@@ -25,29 +25,27 @@
 #include <sys/stat.h>
 #include <unistd.h>
 
-/* kAMDError values (Device/DeviceTypes.cs). */
-#define kAMDSuccess 0
-#define kAMDUndefinedError 0xe8000001
-#define kAMDInvalidArgumentError 0xe8000007
-#define kAMDNotFoundError 0xe8000008
-#define kAMDIsDirectoryError 0xe8000009
-#define kAMDPermissionError 0xe800000a
-#define kAMDNotConnectedError 0xe800000b
-#define kAMDFileExistsError 0xe8000010
-#define kAMDBusyError 0xe8000011
-#define kAMDPasswordProtectedError 0xe800001a
-#define kAMDInvalidHostIDError 0xe800001c
-#define kAMDSessionInactiveError 0xe800001e
-#define kAMDInvalidServiceError 0xe8000022
-
 /* The services the phone offers. To add one, write its handler (it reads requests from svc->peer
  * and answers there) and add a row: { "com.apple.mobile.example", example_handler, NULL, 0 }. */
 static const md_service_def services[] = {
     { "com.apple.afc", NULL, "media", 0 },
     { "com.apple.afc2", NULL, "root", 1 },
+    { "com.apple.mobile.installation_proxy", instproxy_handler, NULL, 0 },
+    { "com.apple.mobile.house_arrest", house_arrest_handler, NULL, 0 },
+    { "com.apple.springboardservices", springboard_handler, NULL, 0 },
+    { "com.apple.mobile.screenshotrd", screenshot_handler, NULL, 0 },
+    { "com.apple.mobile.mobile_image_mounter", image_mounter_handler, NULL, 0 },
+    { "com.apple.mobile.notification_proxy", NULL, NULL, 0 },
 };
 
 static pthread_mutex_t md_lock = PTHREAD_MUTEX_INITIALIZER;
+
+/* Every phone folder a subscription has handed out (AirTrafficHost finds a phone by its UDID). */
+typedef struct md_folder {
+    char *path;
+    struct md_folder *next;
+} md_folder;
+static md_folder *folders;
 
 /* ---- the phone's folder and values ---- */
 
@@ -60,23 +58,9 @@ char *md_phone_path(const md_device *dev, const char *relative)
 
 void *md_values_read(const md_device *dev)
 {
-    char *path = md_phone_path(dev, "values.plist"), *bytes = NULL;
-    plist_t root = NULL;
-    long length = 0;
-    FILE *f = fopen(path, "rb");
+    char *path = md_phone_path(dev, "values.plist");
+    plist_t root = md_plist_read(path);
     free(path);
-    if (f) {
-        fseek(f, 0, SEEK_END);
-        length = ftell(f);
-        fseek(f, 0, SEEK_SET);
-        bytes = malloc(length > 0 ? length : 1);
-        if (length > 0 && fread(bytes, 1, length, f) == (size_t)length) {
-            int bom = length > 3 && memcmp(bytes, "\xEF\xBB\xBF", 3) == 0 ? 3 : 0; /* XML written with a BOM */
-            plist_from_memory(bytes + bom, (uint32_t)(length - bom), &root);
-        }
-        free(bytes);
-        fclose(f);
-    }
     if (root && plist_get_node_type(root) != PLIST_DICT) {
         plist_free(root);
         root = NULL;
@@ -86,18 +70,9 @@ void *md_values_read(const md_device *dev)
 
 int md_values_write(const md_device *dev, void *root)
 {
-    char *path = md_phone_path(dev, "values.plist"), *tmp = md_phone_path(dev, "values.plist.new"), *xml = NULL;
-    uint32_t length = 0;
-    int ok = 0;
-    FILE *f;
-    plist_to_xml(root, &xml, &length);
-    if (xml && (f = fopen(tmp, "wb"))) {
-        ok = fwrite(xml, 1, length, f) == length;
-        ok = fclose(f) == 0 && ok && rename(tmp, path) == 0;
-    }
-    plist_to_xml_free(xml);
+    char *path = md_phone_path(dev, "values.plist");
+    int ok = md_plist_write(path, root);
     free(path);
-    free(tmp);
     return ok;
 }
 
@@ -196,6 +171,12 @@ CF_EXPORT int AMDeviceNotificationSubscribe(md_notification_callback callback, i
         sub->device = calloc(1, sizeof(md_device));
         sub->device->refs = 1;
         sub->device->folder = strdup(resolved);
+        md_folder *f = malloc(sizeof(md_folder));
+        f->path = strdup(resolved);
+        pthread_mutex_lock(&md_lock);
+        f->next = folders;
+        folders = f;
+        pthread_mutex_unlock(&md_lock);
     }
     pthread_create(&sub->thread, NULL, notify_thread, sub);
     *notification = sub;
@@ -519,20 +500,37 @@ CF_EXPORT void *AMDServiceConnectionGetSecureIOContext(void *connection)
     return NULL;
 }
 
-/* Notifications over a service socket: accepted for a started service; the phone posts none. */
+/* Notifications over the notification_proxy socket: observing and listening are accepted (the
+ * phone posts none); a notification posted to the phone is recorded in notifications.plist. */
+static int notification_service(int socket)
+{
+    md_service *svc = service_by_socket(socket);
+    return svc && strcmp(svc->name, "com.apple.mobile.notification_proxy") == 0;
+}
+
 CF_EXPORT int AMDObserveNotification(int socket, const void *notification)
 {
-    return service_by_socket(socket) ? kAMDSuccess : (int)kAMDInvalidArgumentError;
+    return notification_service(socket) ? kAMDSuccess : (int)kAMDInvalidArgumentError;
 }
 
 CF_EXPORT int AMDListenForNotifications(int socket, void *callback, void *context)
 {
-    return service_by_socket(socket) ? kAMDSuccess : (int)kAMDInvalidArgumentError;
+    return notification_service(socket) ? kAMDSuccess : (int)kAMDInvalidArgumentError;
 }
 
 CF_EXPORT int AMDPostNotification(int socket, const void *notification, int userInfo)
 {
-    return service_by_socket(socket) ? kAMDSuccess : (int)kAMDInvalidArgumentError;
+    char *name = cf_utf8_or_null(notification);
+    plist_t item;
+    if (!notification_service(socket) || !name) {
+        free(name);
+        return kAMDInvalidArgumentError;
+    }
+    item = plist_new_string(name);
+    md_record(service_by_socket(socket)->device, "notifications.plist", item);
+    plist_free(item);
+    free(name);
+    return kAMDSuccess;
 }
 
 /* ---- AFC ---- */
@@ -911,30 +909,85 @@ CF_EXPORT int AFCFlushData(void *afc, int64_t handle)
 
 /* ---- AirTrafficHost: the media-sync connection ---- */
 
+/* The phone's sync service speaks from its folder: airtraffic/inbox.plist holds the messages it
+ * has for the host (an array; each read takes the first), and airtraffic/log.plist records each
+ * call of the host ({Call, ...}), so that calls which send can record what they send. */
 typedef struct {
     void *library, *udid;
+    md_device phone; /* folder NULL: no subscribed phone has this UDID */
 } md_athost;
+
+static void athost_log(md_athost *conn, const char *call, const char *key, plist_t value)
+{
+    plist_t entry = plist_new_dict();
+    plist_dict_set_item(entry, "Call", plist_new_string(call));
+    if (key && value)
+        plist_dict_set_item(entry, key, value);
+    if (conn->phone.folder)
+        md_record(&conn->phone, "airtraffic/log.plist", entry);
+    plist_free(entry);
+}
 
 CF_EXPORT void *ATHostConnectionCreateWithLibrary(const void *library, const void *udid, int unknown)
 {
     md_athost *conn = calloc(1, sizeof(md_athost));
+    char *id = cf_utf8_or_null(udid);
+    md_folder *f;
     conn->library = CFRetain(library);
     conn->udid = CFRetain(udid);
+    pthread_mutex_lock(&md_lock);
+    for (f = folders; f && id && !conn->phone.folder; f = f->next) {
+        md_device phone = { 0, f->path, 0, 0 };
+        plist_t root = md_values_read(&phone), node = values_lookup(root, NULL, "UniqueDeviceID");
+        char *value = NULL;
+        if (node && plist_get_node_type(node) == PLIST_STRING)
+            plist_get_string_val(node, &value);
+        if (value && strcmp(value, id) == 0)
+            conn->phone.folder = strdup(f->path);
+        free(value);
+        plist_free(root);
+    }
+    pthread_mutex_unlock(&md_lock);
+    athost_log(conn, "ATHostConnectionCreateWithLibrary", "Library", to_plist(library));
+    free(id);
     return conn;
 }
 
-/* The next message from the phone's sync service; no sync service answers here, so none comes. */
+/* The next message of the phone's inbox (the caller releases it), or NULL when none is left. */
 CF_EXPORT void *ATHostConnectionReadMessage(void *connection)
 {
-    return NULL;
+    md_athost *conn = connection;
+    char *path;
+    plist_t inbox, message = NULL;
+    void *result = NULL;
+    if (!conn || !conn->phone.folder)
+        return NULL;
+    path = md_phone_path(&conn->phone, "airtraffic/inbox.plist");
+    pthread_mutex_lock(&md_lock);
+    inbox = md_plist_read(path);
+    if (inbox && plist_get_node_type(inbox) == PLIST_ARRAY && plist_array_get_size(inbox) > 0) {
+        message = plist_copy(plist_array_get_item(inbox, 0));
+        plist_array_remove_item(inbox, 0);
+        md_plist_write(path, inbox);
+    }
+    pthread_mutex_unlock(&md_lock);
+    athost_log(conn, "ATHostConnectionReadMessage", "Message", message ? plist_copy(message) : NULL);
+    if (message)
+        result = from_plist(message);
+    plist_free(message);
+    plist_free(inbox);
+    free(path);
+    return result;
 }
 
 CF_EXPORT void ATHostConnectionRelease(void *connection)
 {
     md_athost *conn = connection;
     if (conn) {
+        athost_log(conn, "ATHostConnectionRelease", NULL, NULL);
         CFRelease(conn->library);
         CFRelease(conn->udid);
+        free(conn->phone.folder);
         free(conn);
     }
 }

@@ -5,6 +5,21 @@
 
 #include "cfstandin.h"
 
+/* kAMDError values (Device/DeviceTypes.cs). */
+#define kAMDSuccess 0
+#define kAMDUndefinedError 0xe8000001
+#define kAMDInvalidArgumentError 0xe8000007
+#define kAMDNotFoundError 0xe8000008
+#define kAMDIsDirectoryError 0xe8000009
+#define kAMDPermissionError 0xe800000a
+#define kAMDNotConnectedError 0xe800000b
+#define kAMDFileExistsError 0xe8000010
+#define kAMDBusyError 0xe8000011
+#define kAMDPasswordProtectedError 0xe800001a
+#define kAMDInvalidHostIDError 0xe800001c
+#define kAMDSessionInactiveError 0xe800001e
+#define kAMDInvalidServiceError 0xe8000022
+
 /* The environment variable naming the phone's folder (README, "Stand-ins"). */
 #define MD_PHONE_ENV "QUAMEVIK_PHONE"
 
@@ -43,5 +58,19 @@ typedef struct {
 void *md_values_read(const md_device *dev);
 int md_values_write(const md_device *dev, void *root);
 char *md_phone_path(const md_device *dev, const char *relative); /* malloc'd */
+
+/* mdservices.c: the framing (4-byte big-endian length, then a plist; md_receive gives NULL at the
+ * end), a plist file read whole (NULL when missing) or written whole (XML), a plist appended to an array file of the
+ * phone's folder, and the service handlers. */
+void *md_receive(int fd);
+int md_send(int fd, void *message);
+void *md_plist_read(const char *path);
+int md_plist_write(const char *path, void *node);
+void md_record(const md_device *dev, const char *relative, void *item);
+void instproxy_handler(md_service *svc);
+void house_arrest_handler(md_service *svc);
+void springboard_handler(md_service *svc);
+void screenshot_handler(md_service *svc);
+void image_mounter_handler(md_service *svc);
 
 #endif

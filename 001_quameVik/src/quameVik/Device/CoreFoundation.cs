@@ -511,7 +511,7 @@ namespace quameVik.Device
         #region 将非托管类型转换为本地类型
         /// <summary>
         /// Returns the cached key when already set; otherwise it looks it up from the framework and
-        /// caches it.
+        /// caches it (Zero when the framework cannot be opened).
         /// </summary>
         internal static IntPtr GetStreamPropertyDataWritten()
         {
@@ -519,9 +519,7 @@ namespace quameVik.Device
             {
                 IntPtr hLib
                     = MonoMac.ObjCRuntime.Dlfcn.dlopen(iHSrm4I89vQ2Mr8trD.zIl581Hj4snAmQyjXo.RZlcAODGj7(322600), 0);
-                if (hLib == System.IntPtr.Zero)
-                    kCFStreamPropertyDataWritten = System.Runtime.InteropServices.Marshal.ReadIntPtr(kCFStreamPropertyDataWritten);
-                else
+                if (hLib != System.IntPtr.Zero)
                 {
                     kCFStreamPropertyDataWritten = MonoMac.ObjCRuntime.Dlfcn.GetIntPtr(hLib, iHSrm4I89vQ2Mr8trD.zIl581Hj4snAmQyjXo.RZlcAODGj7(322366));
                     MonoMac.ObjCRuntime.Dlfcn.dlclose(hLib);

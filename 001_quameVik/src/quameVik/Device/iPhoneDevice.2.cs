@@ -76,7 +76,7 @@ namespace quameVik.Device
                                                 }
                                                 else if (mpayload["processID"].GetType().ToString() == "System.Object[]")
                                                 {
-                                                    string[] processIDs = mpayload["processID"] as string[];
+                                                    string[] processIDs = Array.ConvertAll(mpayload["processID"] as object[], Convert.ToString);
                                                     // Each known process name sets its own bit, so the
                                                     // result is a set of flags. For example, springboard
                                                     // plus afcd gives 1 | 8 = 9. Unknown names add no
@@ -511,7 +511,7 @@ namespace quameVik.Device
                 }
                 else if (sys)
                 {
-                    options.Add("ApplicationType", "User");
+                    options.Add("ApplicationType", "System");
                 }
                 else if (beta)
                 {
@@ -522,6 +522,7 @@ namespace quameVik.Device
                     beginInstallValues.Add("AppDocumentDiskUsage");
                     beginInstallValues.Add("AppDiskUsage");
                     beginInstallValues.Add("DataContainer");
+                    beginInstallValues.Add("iTunesMetadata");
                 }
                 else
                 {

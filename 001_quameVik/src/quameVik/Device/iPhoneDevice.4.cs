@@ -574,7 +574,7 @@ namespace quameVik.Device
             try
             {
                 Dictionary<Object, Object> dictMsg = new Dictionary<object, object>();
-                dictMsg.Add("Command", "Archive");
+                dictMsg.Add("Command", "RemoveArchive");
                 dictMsg.Add("ApplicationIdentifier", bundleId);
 
                 kApplicationStatus processStatus = kApplicationStatus.None;

@@ -98,7 +98,7 @@ namespace quameVik.Device
 								}
 
 								if (error == kAMDError.kAMDSuccess) {
-										if (TryStartServiceAndGetHandle ("com.apple.file_system", ref mNotifySocket, false)) {
+										if (TryStartServiceAndGetHandle ("com.apple.mobile.notification_proxy", ref mNotifySocket, false)) {
 												// 监听同步消息
 												MobileDevice.AMDObserveNotification (mNotifySocket, CoreFoundation.StringToCFString ("PostRestoreAction"));
 
@@ -561,7 +561,7 @@ namespace quameVik.Device
 						// An open mounter socket is reused.
 						bool blnResult = (mImageMounterSocket > 0);
 						if (!blnResult) {
-								blnResult = TryStartServiceAndGetHandle ("com.apple.mobilebackup2", ref mImageMounterSocket, false);
+								blnResult = TryStartServiceAndGetHandle ("com.apple.mobile.mobile_image_mounter", ref mImageMounterSocket, false);
 						}
 						return blnResult;
 				}

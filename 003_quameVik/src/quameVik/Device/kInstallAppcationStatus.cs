@@ -32,11 +32,11 @@ namespace quameVik.Device
 		/// <summary>
 		/// 禁止安装第三方应用
 		/// </summary>
-		InstallProhibited   = -402636802,
+		InstallProhibited   = -402620393,
 		/// <summary>
 		/// 应用程序校验失败
 		/// </summary>
-		ApplicationVerificationFailed   = -402620393,//基本校验失败,本地化的 MobileInstallation 失败描述:应用程序校验失败
+		ApplicationVerificationFailed   = -402636802,//基本校验失败,本地化的 MobileInstallation 失败描述:应用程序校验失败
 		/// <summary>
 		/// 个人签名应用安装失败
 		/// </summary>
