@@ -7,7 +7,8 @@
  * dictionary under its name), media/ is what com.apple.afc shows, root/ is the root file system
  * that com.apple.afc2 shows when the values say Jailbroken (with media/ at /private/var/mobile/Media,
  * where a phone's root file system has it). Services start on a socket pair; an
- * AFC connection opened over a service's socket works on that service's folder. */
+ * AFC connection opened over a service's socket works on that service's folder; the services that
+ * answer messages are in mdservices.c. */
 #define _GNU_SOURCE
 #include "mdstandin.h"
 
@@ -39,13 +40,6 @@ static const md_service_def services[] = {
 };
 
 static pthread_mutex_t md_lock = PTHREAD_MUTEX_INITIALIZER;
-
-/* Every phone folder a subscription has handed out (AirTrafficHost finds a phone by its UDID). */
-typedef struct md_folder {
-    char *path;
-    struct md_folder *next;
-} md_folder;
-static md_folder *folders;
 
 /* ---- the phone's folder and values ---- */
 
@@ -129,12 +123,14 @@ typedef void (*md_notification_callback)(md_notification_info *info);
 
 enum { MD_CONNECTED = 1, MD_DISCONNECTED = 2, MD_UNSUBSCRIBED = 3 };
 
-typedef struct {
+typedef struct md_subscription {
     md_notification_callback callback;
     md_device *device;
     int32_t cookie, message;
     pthread_t thread;
+    struct md_subscription *next;
 } md_subscription;
+static md_subscription *subscriptions; /* the live ones (AirTrafficHost finds a phone by its UDID) */
 
 static void *notify_thread(void *arg)
 {
@@ -171,13 +167,11 @@ CF_EXPORT int AMDeviceNotificationSubscribe(md_notification_callback callback, i
         sub->device = calloc(1, sizeof(md_device));
         sub->device->refs = 1;
         sub->device->folder = strdup(resolved);
-        md_folder *f = malloc(sizeof(md_folder));
-        f->path = strdup(resolved);
-        pthread_mutex_lock(&md_lock);
-        f->next = folders;
-        folders = f;
-        pthread_mutex_unlock(&md_lock);
     }
+    pthread_mutex_lock(&md_lock);
+    sub->next = subscriptions;
+    subscriptions = sub;
+    pthread_mutex_unlock(&md_lock);
     pthread_create(&sub->thread, NULL, notify_thread, sub);
     *notification = sub;
     return kAMDSuccess;
@@ -186,9 +180,15 @@ CF_EXPORT int AMDeviceNotificationSubscribe(md_notification_callback callback, i
 /* The phone goes away with the subscription: a disconnect, then the unsubscribe message. */
 CF_EXPORT int AMDeviceNotificationUnsubscribe(void *notification)
 {
-    md_subscription *sub = notification;
+    md_subscription *sub = notification, **link;
     if (!sub)
         return kAMDInvalidArgumentError;
+    pthread_mutex_lock(&md_lock);
+    for (link = &subscriptions; *link && *link != sub; link = &(*link)->next)
+        ;
+    if (*link)
+        *link = sub->next;
+    pthread_mutex_unlock(&md_lock);
     pthread_join(sub->thread, NULL);
     sub->message = MD_DISCONNECTED;
     pthread_create(&sub->thread, NULL, notify_thread, sub);
@@ -909,7 +909,7 @@ CF_EXPORT int AFCFlushData(void *afc, int64_t handle)
 
 /* ---- AirTrafficHost: the media-sync connection ---- */
 
-/* The phone's sync service speaks from its folder: airtraffic/inbox.plist holds the messages it
+/* The phone's sync service (of the subscribed phone with this UDID) speaks from its folder: airtraffic/inbox.plist holds the messages it
  * has for the host (an array; each read takes the first), and airtraffic/log.plist records each
  * call of the host ({Call, ...}), so that calls which send can record what they send. */
 typedef struct {
@@ -932,18 +932,18 @@ CF_EXPORT void *ATHostConnectionCreateWithLibrary(const void *library, const voi
 {
     md_athost *conn = calloc(1, sizeof(md_athost));
     char *id = cf_utf8_or_null(udid);
-    md_folder *f;
+    md_subscription *sub;
     conn->library = CFRetain(library);
     conn->udid = CFRetain(udid);
     pthread_mutex_lock(&md_lock);
-    for (f = folders; f && id && !conn->phone.folder; f = f->next) {
-        md_device phone = { 0, f->path, 0, 0 };
-        plist_t root = md_values_read(&phone), node = values_lookup(root, NULL, "UniqueDeviceID");
+    for (sub = subscriptions; sub && id && !conn->phone.folder; sub = sub->next) {
+        plist_t root = sub->device ? md_values_read(sub->device) : NULL;
+        plist_t node = root ? values_lookup(root, NULL, "UniqueDeviceID") : NULL;
         char *value = NULL;
         if (node && plist_get_node_type(node) == PLIST_STRING)
             plist_get_string_val(node, &value);
         if (value && strcmp(value, id) == 0)
-            conn->phone.folder = strdup(f->path);
+            conn->phone.folder = strdup(sub->device->folder);
         free(value);
         plist_free(root);
     }

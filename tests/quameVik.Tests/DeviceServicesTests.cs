@@ -257,7 +257,10 @@ public class DeviceServicesTests
     [Fact]
     public void D10_AirTrafficMessagesSetTheSyncFlags()
     {
-        using (TestPhone phone = new TestPhone())
+        // A UDID of its own: the AirTrafficHost connection finds its phone by it.
+        var values = TestPhone.DefaultValues();
+        values["UniqueDeviceID"] = Guid.NewGuid().ToString("N");
+        using (TestPhone phone = new TestPhone(values))
         {
             NSDictionary Message(string command, NSDictionary payload) => new NSDictionary { { "Command", command }, { "MessagePayload", payload } };
             var inbox = new NSArray(
