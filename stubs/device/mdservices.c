@@ -1,7 +1,8 @@
-/* Stand-in for the phone's services that answer messages (see mdstandin.c), and for the
- * MobileDevice install calls and AirTrafficHost's message calls: each service handler runs on a
- * thread of its own at the phone's end of the socket pair, reads the requests the callers frame
- * (a 4-byte big-endian length, then a plist) and answers from the phone's folder, changing it:
+/* Stand-in for the phone's services that answer messages (see mdstandin.c) and for MobileDevice's
+ * install calls: each service handler runs on a thread of its own at the phone's end of the socket
+ * pair, reads the requests the callers frame (a 4-byte big-endian length, then a plist) and answers
+ * from the phone's folder, changing it. The folder (with mdstandin.c's notification and
+ * AirTrafficHost calls):
  *   apps/User/<bundle id>/, apps/System/<bundle id>/: an installed app: its bundle <Name>.app/ (with
  *     Info.plist), iTunesMetadata.plist when its package had one, Container/ (its data: Documents/,
  *     Library/, tmp/), which house_arrest serves over AFC;
@@ -595,7 +596,7 @@ void instproxy_handler(md_service *svc)
     } else if (strcmp(command, "Install") == 0 || strcmp(command, "Upgrade") == 0) {
         char *package = dict_string(message, "PackagePath");
         if (!install_package(svc, svc->peer, package))
-            reply(svc->peer, status("Complete", -1));
+            reply(svc->peer, status("Complete", 100));
         free(package);
     } else if (strcmp(command, "Uninstall") == 0 || strcmp(command, "Archive") == 0 ||
                strcmp(command, "RemoveArchive") == 0) {
