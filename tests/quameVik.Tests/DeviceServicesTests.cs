@@ -241,6 +241,7 @@ public class DeviceServicesTests
         {
             iPhoneDevice device = phone.Connect();
             device.StartSync();
+            device.StartSync(); // already holding the lock: nothing more is posted
             // The lock file's path and the first two notification names are hidden strings: the
             // stand-in gets their tokens.
             Assert.Equal(new[] { "#195032", "#195168" }, Recorded(phone, "notifications.plist").Select(n => n.ToString()));
