@@ -1,12 +1,13 @@
 using System.IO;
 using SharePodLib.Parsers.iTunesDB;
 using SharePodLib;
+using SharePodLib.Parsers;
 
 namespace TrackListChunks
 {
     /// <summary>
     /// Wraps a TrackList. Write emits only the list, while ComputeSize also adds the value returned
-    /// by the parent's V6i0kXp42p.
+    /// by the parent's GetHeaderSize.
     /// </summary>
     internal class TrackListChunk : BaseDatabaseElement
     {
@@ -32,7 +33,7 @@ namespace TrackListChunks
 
         internal override int ComputeSize()
         {
-            return _parent.V6i0kXp42p() + _trackList.ComputeSize();
+            return _parent.GetHeaderSize() + _trackList.ComputeSize();
         }
 
 		internal TrackList GetTracks()

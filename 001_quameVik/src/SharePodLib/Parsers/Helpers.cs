@@ -111,7 +111,7 @@ namespace SharePodLib.Parsers
             }
             else if (ext == ".bmp")
             {
-                return "PNG Image";
+                return "BMP Image";
             }
             else if (ext == ".jpg")
             {
@@ -135,6 +135,28 @@ namespace SharePodLib.Parsers
             }
         }
 
+        /// <summary>
+        /// The kind of a media file as the device lists it, from its extension.
+        /// </summary>
+        internal static string GetMediaFileType(FileInfo info)
+        {
+            switch (info.Extension.ToLower())
+            {
+                case ".mp3": return "MPEG audio file";
+                case ".m4a": return "AAC audio file";
+                case ".m4b": return "AAC audio book file";
+                case ".m4r": return "Ringtone";
+                case ".aa": return "Audible file";
+                case ".wav": return "WAV audio file";
+                case ".mp4":
+                case ".m4v": return "MPEG-4 video file";
+                case ".mov": return "QuickTime movie file";
+                case ".epub": return "Book";
+                case ".pdf": return "PDF document";
+                default: return info.Extension.TrimStart('.').ToUpper() + " file";
+            }
+        }
+
         internal static int GetFormatIdFromExtension(string extension)
         {
             // Packs the first four uppercase characters into an int, one byte each, padding
@@ -147,6 +169,15 @@ namespace SharePodLib.Parsers
                 toHex += Convert.ToString(extension[i], 16);
             }
             return Convert.ToInt32(toHex, 16);
+        }
+
+        /// <summary>
+        /// The kind of a file in a sync change record: its format id, as GetFormatIdFromExtension
+        /// packs it (".m4r" gives "M4R ").
+        /// </summary>
+        internal static int GetBlKind(string extension)
+        {
+            return GetFormatIdFromExtension(extension);
         }
 
         internal static int GetFormatIdFromFileExtension(string ext)

@@ -7,8 +7,6 @@ using System.Data;
 using System.Data.SQLite3;
 
 using quameVik.CoreFoundation;
-using SharePodLib.DataSet;
-using SharePodLib.Encryption;
 
 using SharePodLib.Parsers.Artwork;
 using SharePodLib.Parsers.iTunesDB;
@@ -103,7 +101,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 				_isLoad = true;
 				// A fresh GUID in "N" form (32 hex digits, no hyphens) gives each reload its own
 				// temp file, so repeated reloads never open or overwrite an earlier copy.
-				_localMediaLibrary = string.Format(@"{0}\tempfile{1}.sqlitedb",
+				_localMediaLibrary = string.Format(@"{0}/tempfile{1}.sqlitedb",
 												   _iPod.TempFolder, Guid.NewGuid().ToString("N"));
 
 				// The sidecars must be named as the database path plus "-shm" and "-wal", so
@@ -126,6 +124,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 					_iPod.FileSystem.DownFromPhoneByAFC(_phoneMediaLibrary_SHW, _localMediaLibrary_SHW);
 					_iPod.FileSystem.DownFromPhoneByAFC(_phoneMediaLibrary_WAL, _localMediaLibrary_WAL);
 					_libraryConnection = SQLiteClass3.CreateConnectionFromFile(_localMediaLibrary);
+					CleanAllMetadataFunction.Register(_libraryConnection);
 					// UpdateDatabase runs before any rows are read, so the header values are set
 					// even if loading tracks later fails.
 					if (blnUpdate)
@@ -241,8 +240,8 @@ namespace SharePodLib.Parsers.iTunesCDB
 			bool retVal = false;
 			try
 			{
-				// The WHERE tests on l and l1 drop rows whose left joins found no match, because
-				// comparing NULL with != is never true. In effect those joins act as inner joins.
+				// p.item_pid is a packed list of ids (see below), so the joins on it find no row;
+				// disabled tracks are left out where each id is looked up among the loaded tracks.
 				string aStrSQL = @"select 
 		r.ROWID, r.title, r.description, r.master_flag, 
 		r.smart_info, r.represented_pid, r.container_pid, r.repaired, 
@@ -255,7 +254,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 	left join item_playlist_master r on p.item_playlist_master_id=r.ROWID 
 	left join item_container i on p.item_pid=i.item_pid 
 	left join item_global_flags l on p.item_pid=l.item_global_id 
-	left join item l1 on p.item_pid=l1.item_pid WHERE l.disabled!=1 AND l1.disabled!=1 AND l1.in_my_library!=0 
+	left join item l1 on p.item_pid=l1.item_pid 
 	order by r.title, p.item_playlist_master_id;";
 
 				List<Playlist> lstPlaylists = new List<Playlist>();
@@ -347,7 +346,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 
 					foreach (Playlist pl in checklist)
 					{
-						_iPod.Playlists.ItemRemove(pl, false, false, true);
+						_iPod.Playlists.Remove(pl, false, false, true);
 					}
 
 					foreach (Playlist p in lstPlaylists)
@@ -371,7 +370,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 		{
 			bool retVal = false;
 
-			// Same effect here: g.disabled!=1 drops tracks with no item_global_flags row.
+			// g.disabled!=1 drops tracks with no item_global_flags row (NULL != 1 is never true).
 			// media_type & 42 = 0 rejects any row with bit value 2, 8 or 32 set (42 = 2 + 8 + 32).
 			string aStrSQL = @"SELECT p.ROWID, p.pid, p.url, 
 		p.artwork_count, p.avg_bit_rate, p.bit_rate, 
@@ -384,12 +383,12 @@ namespace SharePodLib.Parsers.iTunesCDB
 		p.last_played_time_for_bookmark, p.location_kind_id, p.location, p.media_kind, p.movie_flag, p.part_of_gapless_album, 
 		p.mhii_link, p.package_pid, p.pending_purge, p.pending_reset, p.play_count_recent, p.play_count_user, p.remember_bookmark, p.
 		remote_media_server_id, p.remote_service_id, p.remote_url_hash, p.sample_rate, p.sample_rate_2, p.sb_no_generate, p.sb_pid, p.series_id, p.show_composer_now, p.size, p.sort_album, p.sort_album_artist, p.sort_artist, p.sort_composer, p.sort_genre, p.sort_name, p.sort_series_name, p.start_time_ms, p.stop_time_ms, p.season_number, p.sb_no_generate_exp_date, p.sort_name_fallback, p.sync_in_my_library, p.date_released, p.keep_local, p.disable_podcast_icon_caching, p.store_extra_data, p.exclude_from_shuffle, p.download_complete, p.explicit_choice, p.explicit_choice_user_identifier, p.bookmarkable, p.audible_aax_id, p.audible_codec_info, p.audible_journal_id, p.audible_quality_setting, p.audible_time_at_cancel, p.explicit_choice_date_utc, p.upgrading_to_lower_quality_version, p.is_current_video, p.season_recommendation_type, p.needs_player_attention, p.computed_rating, p.mpeg4_frame_rate, p.mpeg4_profile_level, p.visual_width, p.visual_height, p.external_audit, p.store_item_cost, p.store_item_description, p.store_item_cost_type_id, p.store_item_cost_type_classification, p.device_store_item_cost, p.device_store_item_cost_type_id, p.device_store_item_cost_type_classification, p.store_item_treatment_type_id, p.can_be_searched_by_device, p.adam_id_quality_tier, p.has_artwork, p.derived_from_lossless_format, p.universal_pid, p.purchased_file_type, p.artwork_dominant_color, p.artwork_dominant_color_2, p.artwork_dominant_color_3, p.artwork_dominant_color_4, p.thumbnail_exists, p.voice_memo_is_raw_audio, p.group_id, p.track_count, p.db_index, CAST(p.user_rating as integer) user_rating, z.data_offset, z.PID, l.disabled disabled1, CAST(i.album_id as integer) album_id, i.artwork_count artwork_count1, i.can_be_downsampled, i.checked checked1, i.disabled disabled2, i.has_artwork has_artwork1, i.sort_album_artist sort_album_artist1, i.track_number, i.date_played, i.download_date, i.download_request_time, i.download_task_identifier, i.download_task_state, i.download_task_stop_date, i.external_guid, i.feed_url, i.file_size, i.has_been_played, i.is_compilation_id, i.is_music_show, i.keep_local_require_wifi, i.keep_local_temp, i.keep_local_user_selection, i.liked_state, i.num_times_downsampled, i.playback_position, i.playback_position_sync_id, i.playback_position_utc, i.purchase_history_token, i.residence_server_url, i.resolution, i.skip_count, i.store_item_id, i.sync_id, a1.description_text, a1.extended_data, a1.itunes_extended_data, a1.lyrics, 
-		a1.item_pid, CAST(e.subtitle_context as integer), CAST(e.chapter_data as integer), e.is_audio_book, e.store_redownload_params, ii.external_image_url, ii.thumbnail_size, ii.video_frame_at_time_ms, al.album_artist, al.album_id album_id1, al.album, al.all_compilations, al.has_album_artwork, al.item_album_id, al.season_number album_season_number, al.sort_album album_sort_album, CAST(al.sort_album_artist as integer) album_sort_album_artist, CAST(al.sort_artist as integer) album_sort_artist, CAST(an.default_synopsis as integer) default_synopsis, CAST(an.synopses_key as integer) synopses_key, an.item_pid item_pid1, A.ROWID ROWID1, A.artist_id, A.artist, A.all_compilations all_compilations1, A.album_artist_id, A.album_artist, A.always_skip_during_shuffle, A.artist_name_order, A.content_rating, A.content_rating_level, A.copyright copyright1, A.country_of_origin, A.description, A.description_escape_key, A.description_is_bad, A.display_channel_icon, A.eligible_for_new_download, A.exclude_from_iWAA, A.external_copyright, A.external_publisher_identifier, A.external_publisher_owned, A.external_studio_video, A.external_subscrn_price, A.external_url, A.fan_club_url, A.feed_url feed_url1, A.grouping_key, A.has_image, A.has_video, A.homepage_url, A.is_compilation, A.is_component, A.keep_local, A.keep_local_wifi, A.kind, A.original_release_date, A.raw_order, A.release_date, A.season_pass, A.season_support, A.season_count_server, A.subscribe, A.subscription_id, A.track_count track_count1, ar.display_version, CAST(ar.platform as integer), ar.pricing_type, ar.subscription_store_sync_status, ar.trial_duration, ar.version_string, al2.item_album_id item_album_id1, CAST(al2.subscription_store_sync_status as integer), al2.upsell_offers, au.artist artist1, au.artist_id artist_id1, au.artist_sort_name, au.copyright copyright2, au.display_version display_version1, au.eligible_for_new_download eligible_for_new_download1, au.exclude_from_iWAA exclude_from_iWAA1, au.external_copyright external_copyright2, au.external_studio_video external_studio_video1, au.external_subscrn_price external_subscrn_price1, au.external_url external_url1, au.feed_url feed_url2, au.is_compilation is_compilation1, au.keep_local keep_local1, au.keep_local_wifi keep_local_wifi1, g.category_id category_id1, g.category_id_2, g.disabled disabled3, g.genius_id genius_id1, g.genre, g.in_my_library, g.item_global_id, g.media_kind media_kind1, g.parental_advisory, g.parental_advisory_id, g.store_matched_status, g.store_matched_status_creation_tick_count, g.store_matched_status_mask, g.store_matched_status_version, g.store_saga_id, g.store_sort_index, g.subscription_saga_id, g.subscription_sort_index, CAST(ge.genius_identifier as integer), CAST(ge.genius_release_blob as integer), ge.genius_resource_version, g1.copyright copyright3, g1.store_item_id store_item_id1, g1.sync_id sync_id1, gic.data_length icon_data_length, gic.drm_key_id, gic.file_offset, gic.format_version, gic.media_type_for_display, gic.play_cost_bonus, gic.rental_play_cost_bonus, gic.resolution resolution1, gic.sensitive_content, gic.size size1, gic.status status4, hls.key_type, hls.sub_group_id, hls.variant_id, CAST(l3.disabled as integer), CAST(si.height as integer), CAST(si.offset_x_percent as integer), CAST(si.offset_y_percent as integer), CAST(si.play_cost_bonus as integer), CAST(si.rental_play_cost_bonus as integer), CAST(si.scale_factor as integer), CAST(si.size as integer), CAST(si.status as integer), CAST(si.width as integer), s.derived_kind, s.disabled disabled4, s.download_protected
+		a1.item_pid, l.title, l.year, l.length, l.is_podcast, l.composer, l.extension, ii.external_image_url, ii.thumbnail_size, ii.video_frame_at_time_ms, al.album_artist, al.album_id album_id1, al.album, al.all_compilations, al.has_album_artwork, al.item_album_id, al.season_number album_season_number, al.sort_album album_sort_album, CAST(al.sort_album_artist as integer) album_sort_album_artist, CAST(al.sort_artist as integer) album_sort_artist, CAST(an.default_synopsis as integer) default_synopsis, CAST(an.synopses_key as integer) synopses_key, an.item_pid item_pid1, A.ROWID ROWID1, A.artist_id, A.artist, A.all_compilations all_compilations1, A.album_artist_id, A.album_artist, A.always_skip_during_shuffle, A.artist_name_order, A.content_rating, A.content_rating_level, A.copyright copyright1, A.country_of_origin, A.description, A.description_escape_key, A.description_is_bad, A.display_channel_icon, A.eligible_for_new_download, A.exclude_from_iWAA, A.external_copyright, A.external_publisher_identifier, A.external_publisher_owned, A.external_studio_video, A.external_subscrn_price, A.external_url, A.fan_club_url, A.feed_url feed_url1, A.grouping_key, A.has_image, A.has_video, A.homepage_url, A.is_compilation, A.is_component, A.keep_local, A.keep_local_wifi, A.kind, A.original_release_date, A.raw_order, A.release_date, A.season_pass, A.season_support, A.season_count_server, A.subscribe, A.subscription_id, A.track_count track_count1, ar.display_version, CAST(ar.platform as integer), ar.pricing_type, ar.subscription_store_sync_status, ar.trial_duration, ar.version_string, al2.item_album_id item_album_id1, CAST(al2.subscription_store_sync_status as integer), al2.upsell_offers, au.artist artist1, au.artist_id artist_id1, au.artist_sort_name, au.copyright copyright2, au.display_version display_version1, au.eligible_for_new_download eligible_for_new_download1, au.exclude_from_iWAA exclude_from_iWAA1, au.external_copyright external_copyright2, au.external_studio_video external_studio_video1, au.external_subscrn_price external_subscrn_price1, au.external_url external_url1, au.feed_url feed_url2, au.is_compilation is_compilation1, au.keep_local keep_local1, au.keep_local_wifi keep_local_wifi1, g.category_id category_id1, g.category_id_2, g.disabled disabled3, g.genius_id genius_id1, g.genre, g.in_my_library, g.item_global_id, g.media_kind media_kind1, g.parental_advisory, g.parental_advisory_id, g.store_matched_status, g.store_matched_status_creation_tick_count, g.store_matched_status_mask, g.store_matched_status_version, g.store_saga_id, g.store_sort_index, g.subscription_saga_id, g.subscription_sort_index, CAST(ge.genius_identifier as integer), CAST(ge.genius_release_blob as integer), ge.genius_resource_version, g1.copyright copyright3, g1.store_item_id store_item_id1, g1.sync_id sync_id1, gic.data_length icon_data_length, gic.drm_key_id, gic.file_offset, gic.format_version, gic.media_type_for_display, gic.play_cost_bonus, gic.rental_play_cost_bonus, gic.resolution resolution1, gic.sensitive_content, gic.size size1, gic.status status4, hls.key_type, hls.sub_group_id, hls.variant_id, CAST(l3.disabled as integer), CAST(si.height as integer), CAST(si.offset_x_percent as integer), CAST(si.offset_y_percent as integer), CAST(si.play_cost_bonus as integer), CAST(si.rental_play_cost_bonus as integer), CAST(si.scale_factor as integer), CAST(si.size as integer), CAST(si.status as integer), CAST(si.width as integer), s.derived_kind, s.disabled disabled4, s.download_protected
 	FROM item_store p left join base_location z on p.base_location_id=CAST(z.ROWID as integer) left join item l on p.item_pid=CAST(l.item_pid as integer) left join item_album i on l.item_album_id=CAST(i.item_album_id as integer) left join item_extra a1 on l.extra_id=CAST(a1.id as integer) left join item_image ii on l.artwork_image_id=CAST(ii.item_image_id as integer) left join item_album al on l.item_album_id=CAST(al.item_album_id as integer) left join item_artist an on l.item_artist_id=CAST(an.item_artist_id as integer)  left join best_artist_sort A on l.base_item_artist_id=CAST(A.ROWID as integer) left join item_store_pending_attributes ar on p.item_pid=CAST(ar.item_pid as integer) left join item_store_album al2 on l.item_album_id=CAST(al2.item_album_id as integer) left join item_store_artist au on l.item_artist_id=CAST(au.item_artist_id as integer) left join item_global_flags g on l.item_global_id=CAST(g.item_global_id as integer) left join item_extra_genius ge on l.extra_id=CAST(ge.id as integer) left join item_gapless_info g1 on l.extra_id=CAST(g1.extra_id as integer) left join item_image_chunk gic on l.artwork_image_id=CAST(gic.item_image_id as integer) left join item_hls_info hls on l.extra_id=CAST(hls.extra_id as integer) left join item_global_flags l3 on l.item_global_id=CAST(l3.item_global_id as integer) left join item_store_si si on p.item_pid=CAST(si.item_pid as integer) left join item_derived s  on p.item_pid=s.item_pid  WHERE g.disabled!=1 AND l.disabled!=1  AND l.base_location_id!=37 AND l.media_type & 42 = 0  ORDER BY (CASE WHEN A.ROWID IS NOT NULL THEN A.artist_name_order ELSE 1 END), LOWER(CASE WHEN A.ROWID IS NOT NULL THEN A.sort_name ELSE CASE WHEN LOWER(l.title) GLOB '[a-z]*' THEN l.title ELSE ifnull(a1.location_escape_key, x'ffffffff') END END), CASE WHEN A.ROWID IS NOT NULL THEN A.sort_name ELSE CASE WHEN LOWER(l.title) GLOB '[a-z]*' THEN l.title ELSE ifnull(a1.location_escape_key, x'ffffffff') END END, p.size;";
 
 			if (_iPod.FileSystem.VersionNumber >= 600)
 			{
-				aStrSQL = aStrSQL.Replace(", i.external_image_url, i.thumbnail_size, i.video_frame_at_time_ms", string.Empty);
+				aStrSQL = aStrSQL.Replace(", ii.external_image_url, ii.thumbnail_size, ii.video_frame_at_time_ms", string.Empty);
 			}
 
 			using (DataTable dataTable = SQLiteClass3.ExecuteSQL(aStrSQL, _libraryConnection))
@@ -418,7 +417,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 							}
 
 							track = new Track();
-							track.SetIPod(_iPod);
+							track.InitWithoutNewTrackData(_iPod);
 
 							track.DBId = id;
 
@@ -540,11 +539,11 @@ namespace SharePodLib.Parsers.iTunesCDB
 							// with Del status instead of None.
 							if (string.IsNullOrEmpty(location + extension))
 							{
-								_iPod.Tracks.ItemUpdateStatus(track, OperationType.Del);
+								_iPod.Tracks.Add(track, OperationType.Del);
 							}
 							else
 							{
-								_iPod.Tracks.ItemUpdateStatus(track, OperationType.None);
+								_iPod.Tracks.Add(track, OperationType.None);
 							}
 						}
 					}

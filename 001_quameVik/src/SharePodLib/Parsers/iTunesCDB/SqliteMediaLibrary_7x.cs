@@ -38,7 +38,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 			// false.
 			bool result = false;
 			string cmdText = @"select 
-				item_pid,
+				data.item_pid,
                 data.rowid as track_id,
                 disc_number,
                 track_number,
@@ -46,7 +46,7 @@ namespace SharePodLib.Parsers.iTunesCDB
                 album_artist,
                 tracksCount,
                 disksCount,
-                album_pid,
+                data.album_pid,
                 artwork_cache_id,
                 artist,
                 album,
@@ -130,11 +130,11 @@ namespace SharePodLib.Parsers.iTunesCDB
 						if (t == null)
 						{
 							t = new Track();
-							t.Init(_iPod);
+							t.InitWithoutNewTrackData(_iPod);
 							t.InCDB = false;
 							// Leading slashes are trimmed so each part joins with a single
 							// separator.
-							t.FilePath = string.Format(@"/iTunes_Control/Music/{0}/{1}", fileName.TrimStart('/'), fileFolderName.TrimStart('/'));
+							t.FilePath = string.Format(@"/iTunes_Control/Music/{0}/{1}", fileFolderName.TrimStart('/'), fileName.TrimStart('/'));
 
 
 							t.DBId = itemDBID;
@@ -170,11 +170,11 @@ namespace SharePodLib.Parsers.iTunesCDB
 							// operation; every other row is added with None.
 							if (string.IsNullOrEmpty(fileFolderName + fileName))
 							{
-								_iPod.Tracks.AddTrack(t, OperationType.Del);
+								_iPod.Tracks.Add(t, OperationType.Del);
 							}
 							else
 							{
-								_iPod.Tracks.AddTrack(t, OperationType.None);
+								_iPod.Tracks.Add(t, OperationType.None);
 							}
 						}
 						else
@@ -259,7 +259,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 			bool result = false;
 
 			string cmdText = @"select
-				item_pid,
+				data.item_pid,
 				data.rowid as track_id,
 				disc_number,
 				track_number,
@@ -267,7 +267,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 				album_artist,
 				tracksCount,
 				disksCount,
-				album_pid,
+				data.album_pid,
 				artwork_cache_id,
 				artist,
 				album,
@@ -358,9 +358,9 @@ namespace SharePodLib.Parsers.iTunesCDB
 						if (t == null)
 						{
 							t = new Track();
-							t.Init(_iPod);
+							t.InitWithoutNewTrackData(_iPod);
 							t.InCDB = false;
-							t.FilePath = string.Format(@"/iTunes_Control/Music/{0}/{1}", fileName.TrimStart('/'), fileFolderName.TrimStart('/'));
+							t.FilePath = string.Format(@"/iTunes_Control/Music/{0}/{1}", fileFolderName.TrimStart('/'), fileName.TrimStart('/'));
 
 
 							t.DBId = itemDBID;
@@ -397,11 +397,11 @@ namespace SharePodLib.Parsers.iTunesCDB
 
 							if (string.IsNullOrEmpty(fileFolderName + fileName))
 							{
-								_iPod.Tracks.AddTrack(t, OperationType.Del);
+								_iPod.Tracks.Add(t, OperationType.Del);
 							}
 							else
 							{
-								_iPod.Tracks.AddTrack(t, OperationType.None);
+								_iPod.Tracks.Add(t, OperationType.None);
 							}
 						}
 						else
@@ -612,11 +612,11 @@ namespace SharePodLib.Parsers.iTunesCDB
 					}
 					foreach (Playlist item in tmpLs)
 					{
-						_iPod.Playlists.RemovePlaylist(item, false, false, true);
+						_iPod.Playlists.Remove(item, false, false, true);
 					}
 					foreach (Playlist p in ls)
 					{
-						_iPod.Playlists.AddPlaylist(p, OperationType.None);//添加到当前歌单列表
+						_iPod.Playlists.Add(p, OperationType.None);//添加到当前歌单列表
 					}
 				}
 
