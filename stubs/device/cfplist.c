@@ -102,7 +102,7 @@ plist_t to_plist(const void *obj)
     return NULL;
 }
 
-/* Integers come back as SInt64 numbers, as CoreFoundation's plist parser makes them. */
+/* Integers that fit in 32 bits come back as SInt32 numbers, larger ones as SInt64. */
 void *from_plist(plist_t node)
 {
     char *text = NULL;
@@ -117,9 +117,11 @@ void *from_plist(plist_t node)
     case PLIST_UINT: {
         uint64_t u = 0;
         int64_t v;
+        int32_t small;
         plist_get_uint_val(node, &u);
         v = (int64_t)u;
-        return CFNumberCreate(NULL, kCFNumberSInt64Type, &v);
+        small = (int32_t)v;
+        return small == v ? CFNumberCreate(NULL, kCFNumberSInt32Type, &small) : CFNumberCreate(NULL, kCFNumberSInt64Type, &v);
     }
     case PLIST_REAL: {
         double d = 0;

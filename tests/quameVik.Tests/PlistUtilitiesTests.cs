@@ -15,14 +15,14 @@ public class PlistUtilitiesTests
         return new Dictionary<object, object>
         {
             { "name", "Grüße 😀 <&>" },
-            { "count", 42L },
-            { "negative", -7L },
+            { "count", 42 },
+            { "negative", -7 },
             { "size", 5000000000L },
             { "ratio", 2.5 },
             { "on", true },
             { "off", false },
             { "blob", new byte[] { 0, 1, 2, 255 } },
-            { "list", new object[] { "a", 1L, new Dictionary<object, object> { { "deep", new object[] { false } } } } },
+            { "list", new object[] { "a", 1, new Dictionary<object, object> { { "deep", new object[] { false } } } } },
             { "section", new Dictionary<object, object> { { "key", "value" } } },
         };
     }
@@ -103,7 +103,7 @@ public class PlistUtilitiesTests
             CF.writeValueToConfigPlist("other", "on", true);
             CF.writeValueToConfigPlist("device", "name", "pad");
             Assert.Equal("pad", CF.getValueFromConfigPlist("device", "name"));
-            Assert.Equal(3L, CF.getValueFromConfigPlist("device", "count"));
+            Assert.Equal(3, CF.getValueFromConfigPlist("device", "count"));
             Assert.Equal(true, CF.getValueFromConfigPlist("other", "on"));
             Assert.Null(CF.getValueFromConfigPlist("device", "missing"));
         }
