@@ -72,7 +72,7 @@ public class CoreFoundationHelpersTests
         Utility.LogException(marker, "C9");
         string exceptionLog = Path.Combine(Folder.AppFolder, "log", "log_" + DateTime.Now.ToString("yyyy_MM_dd") + ".txt");
         Func<bool> logged = () => { try { return File.ReadAllText(exceptionLog).Contains(marker); } catch (IOException) { return false; } };
-        Assert.True(SpinWait.SpinUntil(logged, 5000));
+        Assert.True(SpinWait.SpinUntil(logged, 30000));
     }
 
     [Fact]

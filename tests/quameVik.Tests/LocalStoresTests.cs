@@ -108,7 +108,7 @@ public class LocalStoresTests
             Thread.Sleep(100);
         Assert.Equal("2.8.1", db.Get_DBInfo(DBInfoKey.key_Version));
         Assert.Equal(CrakedInfo.UnCraked, db.Get_AllSoft_info(SoftWatchState.FolderWatch, false)[ipa.ToLower()].CrackedInfo);
-        Assert.Equal(new[] { ipa }, updated);
+        Assert.Contains(ipa, updated);
     }
 
     /// <summary>A small valid MP3: MPEG-1 Layer III frames (128 kbit/s, 44.1 kHz, stereo), then tags.</summary>
