@@ -75,7 +75,9 @@ namespace SharePodLib
 					reader.ReadInt32();
 					int dataSets = reader.ReadInt32();
 					reader.ReadInt32();
-					_iPod.UniqueDB.Reserve(reader.ReadUInt32() - 1);
+					uint nextId = reader.ReadUInt32();
+					if (nextId > 0)
+						_iPod.UniqueDB.Reserve(nextId - 1);
 					reader.BaseStream.Seek(headerSize, SeekOrigin.Begin);
 					for (int i = 0; i < dataSets; i++)
 						ReadDataSet(reader);
