@@ -453,8 +453,7 @@ namespace SharePodLib.Parsers.Artwork
                         }
                         else if (directory.EndsWith(ConstVal_IOS.PhotoFolderSuffix, StringComparison.OrdinalIgnoreCase))
                         {
-                            // Convert.ToInt32 throws on a non-numeric name. The catch below then
-                            // ends the scan, keeping only the values found up to that row.
+                            // The digits of "100SYNCD" and "0001.JPG" are read, as for the camera.
                             int folder = Common.GetInteger(Path.GetFileName(directory));
                             int first_number = Common.GetInteger(file.Substring(4));
                             if (mLastDirectoryNumberPhoto < folder)
