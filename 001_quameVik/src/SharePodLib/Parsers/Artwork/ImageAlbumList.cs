@@ -15,6 +15,10 @@ namespace SharePodLib.Parsers.Artwork
         {
             // Identifier 4 + header size 4 + child count 4 = 12 bytes.
             _requiredHeaderSize = 12;
+            // A new list (a new ArtworkDB) is written with a 92-byte header; Read replaces these.
+            _identifier = "mhla".ToCharArray();
+            _headerSize = 0x5C;
+            _unusedHeader = new byte[_headerSize - _requiredHeaderSize];
             albums = new List<ImageAlbum>();
         }
 
@@ -67,7 +71,7 @@ namespace SharePodLib.Parsers.Artwork
         /// <summary>
         /// Uses the same filter as Write, so the size matches the bytes actually written.
         /// </summary>
-        internal override int GetSectionSize()
+        internal override int ComputeSize()
         {
             int size = _headerSize;
             for (int i = 0; i < albums.Count; i++)
@@ -75,7 +79,7 @@ namespace SharePodLib.Parsers.Artwork
                 if (!albums[i].ShouldWrite())
                     continue;
 
-                size += albums[i].GetSectionSize();
+                size += albums[i].ComputeSize();
             }
 
             return size;
