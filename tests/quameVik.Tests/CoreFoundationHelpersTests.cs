@@ -71,8 +71,17 @@ public class CoreFoundationHelpersTests
         // Exceptions go to <AppFolder>/log/log_yyyy_MM_dd.txt, written on a worker thread.
         Utility.LogException(marker, "C9");
         string exceptionLog = Path.Combine(Folder.AppFolder, "log", "log_" + DateTime.Now.ToString("yyyy_MM_dd") + ".txt");
-        Func<bool> logged = () => { try { return File.ReadAllText(exceptionLog).Contains(marker); } catch (IOException) { return false; } };
-        Assert.True(SpinWait.SpinUntil(logged, 30000));
+        // The log is read with write sharing: a plain read would make the writer's open fail, and it drops the line.
+        Func<bool> logged = () =>
+        {
+            try
+            {
+                using (var reader = new StreamReader(new FileStream(exceptionLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    return reader.ReadToEnd().Contains(marker);
+            }
+            catch (IOException) { return false; }
+        };
+        Assert.True(SpinWait.SpinUntil(logged, 10000));
     }
 
     [Fact]
