@@ -991,3 +991,43 @@ CF_EXPORT void ATHostConnectionRelease(void *connection)
         free(conn);
     }
 }
+
+/* The host's sends to the sync service: recorded in airtraffic/log.plist with what they carry; the
+ * phone's answers are what its inbox holds. Without a phone the send fails. */
+static int athost_send(void *connection, const char *call, const char *const keys[], const void *const values[], int count)
+{
+    md_athost *conn = connection;
+    plist_t entry;
+    int i;
+    if (!conn || !conn->phone.folder)
+        return (int)kAMDUndefinedError;
+    entry = plist_new_dict();
+    plist_dict_set_item(entry, "Call", plist_new_string(call));
+    for (i = 0; i < count; i++)
+        if (values[i])
+            plist_dict_set_item(entry, keys[i], to_plist(values[i]));
+    md_record(&conn->phone, "airtraffic/log.plist", entry);
+    plist_free(entry);
+    return kAMDSuccess;
+}
+
+CF_EXPORT int ATHostConnectionSendSyncRequest(void *connection, const void *dataClasses, const void *anchors, const void *hostInfo)
+{
+    const char *const keys[] = { "DataClasses", "Anchors", "HostInfo" };
+    const void *const values[] = { dataClasses, anchors, hostInfo };
+    return athost_send(connection, "ATHostConnectionSendSyncRequest", keys, values, 3);
+}
+
+CF_EXPORT int ATHostConnectionSendMetadataSyncFinished(void *connection, const void *syncTypes, const void *anchors)
+{
+    const char *const keys[] = { "SyncTypes", "Anchors" };
+    const void *const values[] = { syncTypes, anchors };
+    return athost_send(connection, "ATHostConnectionSendMetadataSyncFinished", keys, values, 2);
+}
+
+CF_EXPORT int ATHostConnectionSendAssetCompleted(void *connection, const void *assetId, const void *dataClass, const void *path)
+{
+    const char *const keys[] = { "AssetID", "DataClass", "Path" };
+    const void *const values[] = { assetId, dataClass, path };
+    return athost_send(connection, "ATHostConnectionSendAssetCompleted", keys, values, 3);
+}
