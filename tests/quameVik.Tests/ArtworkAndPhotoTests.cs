@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Data.SQLite;
 using System.Text;
+using Claunia.PropertyList;
 using quameVik.Device;
 using SharePodLib;
 using SharePodLib.Exceptions;
@@ -264,6 +265,44 @@ public class ArtworkAndPhotoTests
             Assert.Equal(added.FilePathOnPhone, back.FilePathOnPhone);
             Assert.Equal(new[] { 120, 90 }, new[] { back.Width, back.Height });
             reread.Dispose();
+        }
+    }
+
+    [Fact]
+    public void S5_SyncStopsAtTheSyncRequestWhoseHostInfoNeedsTheHiddenITunesVersion()
+    {
+        TestHome.Ensure();
+        string dir = TestHome.NewTempFolder();
+        Dictionary<string, object> values = TestPhone.DefaultValues();
+        values["ProductType"] = "iPhone5,1";
+        values["ProductVersion"] = "7.1.2";
+        // A UDID of its own: the AirTrafficHost connection finds its phone by it.
+        values["UniqueDeviceID"] = Guid.NewGuid().ToString("N");
+        using (TestPhone phone = new TestPhone(values))
+        {
+            iPhoneDevice device = phone.Connect();
+            BuildPhotos(phone, device.VersionNumber);
+            ISqlitePhotoDB photos = SqlitePhotoDBHelper.InstancePhotoDB(device, true);
+            PhotoItem added = photos.AddPhoto(DrawPicture(dir, 120, 90), photos.AddFolder("Beach"), new Size(75, 75));
+            // The phone: ready for sync, then it asks for the photo's data, then it ends the session.
+            NSDictionary Message(string command, NSDictionary payload) => new NSDictionary { { "Command", command }, { "MessagePayload", payload } };
+            NSArray inbox = new NSArray(
+                Message("DeviceFamilyChanged", new NSDictionary { { "SyncBackupKeyBagInfo", new NSDictionary() }, { "SyncMediaSyncStateInfo", new NSDictionary() } }),
+                Message("GetAppBackupAssetsMessage", new NSDictionary { { "GetAppBackupAssetsMessage",
+                    new NSDictionary { { "PhotoData", new NSArray(new NSDictionary { { "ApplicationSINF", added.UUIDString } }) } } } }),
+                Message("GetAppDeltaBackupAssetsMessage", new NSDictionary()));
+            string airtraffic = Path.Combine(phone.Folder, "airtraffic");
+            Directory.CreateDirectory(airtraffic);
+            PropertyListParser.SaveAsXml(inbox, new FileInfo(Path.Combine(airtraffic, "inbox.plist")));
+
+            // The request's host info carries the iTunes version, read from a plist whose path and key are hidden
+            // strings: the version is null, and building the host info throws before anything is sent or read.
+            Assert.False(photos.Sync());
+            Assert.Null(CoreFoundation.iTunesVersion);
+            Assert.False(File.Exists(Path.Combine(airtraffic, "log.plist")));
+            Assert.Equal(3, ((NSArray)PropertyListParser.Parse(Path.Combine(airtraffic, "inbox.plist"))).Count);
+            Assert.False(Directory.Exists(phone.MediaPath(device.iPath.PhotosSyncFolder)));
+            Assert.Equal(pChangeType.Add, added.Operation);
         }
     }
 
