@@ -57,8 +57,8 @@ namespace ElementFactories
 					}
 				default:
 					{
-						// Any kind not listed above ends here, and anything other than 52 or 100
-						// becomes a GenericElement, so element is never null.
+						// Any kind not listed above ends here and is kept as a raw record (52 and 100
+						// too), so element is never null.
 						switch (kind)
 						{
 							case 52:

@@ -1495,13 +1495,14 @@ VALUES(
 1,0,-1,NULL,NULL,
 NULL,NULL,NULL,NULL,NULL,
 0,131,1080,0,0,0,6,1920,{3},
--1,0,0.0,'{4}','{5}'
+-1,0,0.0,@{4},@{5}
 );
 ";
+                        string strFileName = string.Format("ParamFileName{0}", item.ID), strDirectory = string.Format("ParamDirectory{0}", item.ID);
                         sBuilder.AppendLine(string.Format(ssql, item.AddtionID,
-                            Z_ENT_ADDITIONALASSETATTRIBUTES, 1, item.ID,
-                            SqlClass.ReplaceSqlStr(mDevice.GetFileName(item.FilePathOnPhone)),
-                            SqlClass.ReplaceSqlStr(mDevice.GetDirectoryName(item.FilePathOnPhone).TrimStart('/'))));
+                            Z_ENT_ADDITIONALASSETATTRIBUTES, 1, item.ID, strFileName, strDirectory));
+                        listParas.Add(new SQLiteParameter(strFileName, mDevice.GetFileName(item.FilePathOnPhone)));
+                        listParas.Add(new SQLiteParameter(strDirectory, mDevice.GetDirectoryName(item.FilePathOnPhone).TrimStart('/')));
                         break;
                     }
                 case pChangeType.Del:
