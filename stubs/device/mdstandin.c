@@ -31,6 +31,7 @@
 static const md_service_def services[] = {
     { "com.apple.afc", NULL, "media", 0 },
     { "com.apple.afc2", NULL, "root", 1 },
+    { "com.apple.mobilebackup", NULL, "media", 0 },
     { "com.apple.mobile.installation_proxy", instproxy_handler, NULL, 0 },
     { "com.apple.mobile.house_arrest", house_arrest_handler, NULL, 0 },
     { "com.apple.springboardservices", springboard_handler, NULL, 0 },

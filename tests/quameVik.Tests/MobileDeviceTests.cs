@@ -213,7 +213,7 @@ public class MobileDeviceTests
             File.WriteAllBytes(zip, data);
             var progress = new List<long>();
 
-            Assert.Equal(1, device.UnzipFileToPhone(device.MobileAfcHandle, zip, "/Unzipped", e => progress.Add(e.TransSize)));
+            Assert.Equal(1, device.UnzipFileToPhoneByAFC(zip, "/Unzipped", e => progress.Add(e.TransSize)));
             Assert.Equal("Hallo", File.ReadAllText(phone.MediaPath("/Unzipped/Fotos/Grüße aus Köln.txt")));
             Assert.Equal(big, File.ReadAllBytes(phone.MediaPath("/Unzipped/写真/大きい.bin")));
             Assert.True(Directory.Exists(phone.MediaPath("/Unzipped/Fotos/Übersicht")));

@@ -83,6 +83,7 @@ namespace quameVik.Device
 										
 										SetDefaultHandle ();
 										SetHandle ();
+										TryMobileBackupOpen ();
 										mPhonePath = new iPhonePath (mVersionNumber, mJailbroken, mRegionInfo.ToLower ().Contains (".cn"));
 										// Runs at most twice. If the first pass gets no AFC
 										// socket, everything is torn down and retried once after a
