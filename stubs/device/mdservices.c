@@ -424,8 +424,8 @@ static int supports_family(const md_device *dev, plist_t info)
 }
 
 /* Installs the package at a path of the media folder (an .ipa, a zip with Payload/<Name>.app,
- * the folder such a package was unpacked to, or an .app folder) into apps/User/<its bundle id>, keeping the data of an app it replaces;
- * each step is reported to fd. 0, or the error sent. */
+ * the folder such a package was unpacked to, or an .app folder) into apps/User/<its bundle id>,
+ * keeping the data of an app it replaces; each step is reported to fd. 0, or the error sent. */
 static uint32_t install_package(md_service *svc, int fd, const char *package)
 {
     md_device *dev = svc->device;
@@ -449,7 +449,6 @@ static uint32_t install_package(md_service *svc, int fd, const char *package)
     reply(fd, status("CreatingStagingDirectory", 5));
     reply(fd, status("ExtractingPackage", 15));
     if (S_ISDIR(st.st_mode)) {
-        /* an .app folder, or the folder an .ipa was unpacked to (Payload/<Name>.app, iTunesMetadata.plist) */
         char *inner = join(source, "Payload");
         int unpacked = access(inner, F_OK) == 0;
         char *from = unpacked ? join(source, ".") : strdup(source);
