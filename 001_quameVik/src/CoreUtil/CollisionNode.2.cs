@@ -281,7 +281,7 @@ namespace CoreUtil
                     // Add this entry to any existing leaves if it intersects
                     foreach (CollisionNode child in children)
                     {
-                        if (child.WorldBounds.Contains(_entry.Bounds))
+                        if (child.WorldBounds.Intersects(_entry.Bounds))
                         {
                             child.AddStaticCollisionEntry(_entry);
                             ++count;
@@ -630,8 +630,9 @@ namespace CoreUtil
         }
         /// <summary>
         /// Moves this node's entries, flags and height onto every leaf below it, then resets this
-        /// node. Leaves receive the same list objects, not copies. The reverse lookups gain each
-        /// leaf, so their keys must already exist.
+        /// node. Leaves receive copies of the dynamic and permanent lists, merged into any they
+        /// already hold. A leaf joins a reverse lookup for each key it did not hold, so those keys
+        /// must already exist.
         /// </summary>
         void PropagateCollision(Dictionary<ulong, List<CollisionNode>> _reverseDynamicLookup, Dictionary<uint, List<CollisionNode>> _reversePermanentLookup)
         {
@@ -646,8 +647,14 @@ namespace CoreUtil
 
                         foreach (var entry in dynamicCollisionEntries)
                         {
-                            node.dynamicCollisionEntries[entry.Key] = entry.Value;
-                            _reverseDynamicLookup[entry.Key].Add(node);
+                            List<CollisionEntry> existing;
+                            if (node.dynamicCollisionEntries.TryGetValue(entry.Key, out existing))
+                                existing.AddRange(entry.Value);
+                            else
+                            {
+                                node.dynamicCollisionEntries[entry.Key] = new List<CollisionEntry>(entry.Value);
+                                _reverseDynamicLookup[entry.Key].Add(node);
+                            }
                         }
                     }
 
@@ -658,8 +665,14 @@ namespace CoreUtil
 
                         foreach (var entry in permanentCollisionEntries)
                         {
-                            node.permanentCollisionEntries[entry.Key] = entry.Value;
-                            _reversePermanentLookup[entry.Key].Add(node);
+                            List<CollisionEntry> existing;
+                            if (node.permanentCollisionEntries.TryGetValue(entry.Key, out existing))
+                                existing.AddRange(entry.Value);
+                            else
+                            {
+                                node.permanentCollisionEntries[entry.Key] = new List<CollisionEntry>(entry.Value);
+                                _reversePermanentLookup[entry.Key].Add(node);
+                            }
                         }
                     }
 
