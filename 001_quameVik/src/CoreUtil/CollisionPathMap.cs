@@ -315,11 +315,11 @@ namespace CoreUtil
             {
                 if (_pathAsCloseAsPossible)
                 {
-					// With no full path, the first pooled node that has a parent becomes the end
-					// node. The destination is pulled back to the last clear point on the line
-					// from that node's centre.
+					// With no full path, the pooled node nearest the destination that has a parent
+					// becomes the end node. The destination is pulled back to the last clear point
+					// on the line from that node's centre.
 					lastNodes = nodePool.GetAll();
-					foreach (var item in lastNodes)
+					foreach (var item in lastNodes.OrderBy(node => node.WorldBounds.Center.Distance(destPos2)))
 					{
 						if (item.AStarParent != null)
 						{
