@@ -107,6 +107,7 @@ namespace SharePodLib
         }
         public string SortAlbum
         {
+            get { return _sortAlbum; }
             set { _sortAlbum = value; }
         }
 
@@ -125,6 +126,7 @@ namespace SharePodLib
         public string ItemID
         {
             get { return _itemID; }
+            set { _itemID = value; }
         }
 
         public string PackageHash
