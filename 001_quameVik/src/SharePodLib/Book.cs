@@ -30,7 +30,7 @@ namespace SharePodLib
         /// </summary>
         private string _path;
         /// <summary>
-        /// A local extracted file, set only when a jpg cover is found inside an ePub.
+        /// A local extracted file, set when a png or jpg cover is found inside an ePub.
         /// </summary>
         private string _coverPath;
 

@@ -216,6 +216,7 @@ namespace SharePodLib
                                 // This value must be a boolean. Any other type throws and ends
                                 // parsing of this whole list.
                                 case "hasartwork": book.HasArtwork = (bool)item.Value; break;
+                                case "itemid": book.ItemID = item.Value.ToString(); break;
                                 case "name": book.Name = item.Value.ToString(); break;
                                 case "packagehash": book.PackageHash = item.Value.ToString(); break;
                                 case "path": book.Path = item.Value.ToString(); break;
@@ -382,7 +383,10 @@ namespace SharePodLib
 
                 // The png location is checked before the jpg.
                 if (File.Exists(coverPath1))
+                {
+                    book.CoverPath = coverPath1;
                     book.HasArtwork = true;
+                }
                 else if (File.Exists(coverPath2))
                 {
                     book.CoverPath = coverPath2;
