@@ -223,6 +223,7 @@ namespace SharePodLib.Parsers.Artwork
                             ArtworkItemHeader raw = new ArtworkItemHeader();
                             Bitmap newImg = ArtworkHelper.GenerateImage(fullImage, sf);
                             byte[] rawData = ArtworkHelper.GetByteData(newImg, sf);
+                            newImg.Dispose();
                             raw.SetImage(_iPod, sf, rawData, string.Empty, false);
                             rawImages.Add(raw);
                             unknownMhods.Add(raw);
@@ -270,6 +271,7 @@ namespace SharePodLib.Parsers.Artwork
 
                     Bitmap newImg = ArtworkHelper.GenerateImage(img, format);
                     byte[] rawData = ArtworkHelper.GetByteData(newImg, format);
+                    newImg.Dispose();
 
                     mhod.GetImageFormat().SetImageData(rawData);
                 }
