@@ -35,7 +35,7 @@ namespace SharePodLib.Parsers.Artwork
 
             _identifier = reader.ReadChars(4);
             _headerSize = reader.ReadInt32();
-            ValidateHeader("mhia");
+            ValidateHeader("mhba");
             _sectionSize = reader.ReadInt32();
 
             int mhodCount = reader.ReadInt32();
