@@ -234,9 +234,9 @@ namespace SharePodLib.Parsers.Artwork {
                         // Key is "media_type,location_kind_id" mapped to location. For example
                         // media_type 1, location_kind_id 3 and location 5 store "1,3" -> 5. Null
                         // columns become empty strings, giving ",". Because of the LEFT JOINs an
-                        // album yields one row per item, and a repeated key makes Add throw, which
-                        // is caught and ends in false.
-                        _specialMap.Add(string.Format("{0},{1}", mediaType, locationKindId), locationKind);
+                        // album yields one row per item, and a repeated key keeps the last
+                        // location read.
+                        _specialMap[string.Format("{0},{1}", mediaType, locationKindId)] = locationKind;
                     }
                 }
 
