@@ -797,11 +797,15 @@ namespace SharePodLib.Parsers.Artwork
                         // DCIM, XXX{file}.ext
                         if (filePath.EndsWith("DCIM", StringComparison.OrdinalIgnoreCase))
                         {
-                            int dNumber = Convert.ToInt32(Path.GetFileName(filePath));
                             // ZTITLE is read as a 4-character prefix followed by the number, so
-                            // "IMG_0020" yields 20. A non-numeric title throws here, and the catch
-                            // outside the loop then ends the whole scan.
-                            int fNumber = Convert.ToInt32(fileName.Substring(4));
+                            // "IMG_0020" yields 20. A row whose folder or title does not parse is
+                            // skipped, and later rows are still read.
+                            int dNumber;
+                            int fNumber;
+                            if (!int.TryParse(Path.GetFileName(filePath), out dNumber) || fileName.Length < 4 || !int.TryParse(fileName.Substring(4), out fNumber))
+                            {
+                                continue;
+                            }
                             // A higher directory replaces both counters, taking the file number
                             // from the row that raised it. Within the same or a lower directory,
                             // only a larger file number raises the counter.
@@ -817,8 +821,12 @@ namespace SharePodLib.Parsers.Artwork
                         }
                         else if (filePath.EndsWith("DCIM100APPLE", StringComparison.OrdinalIgnoreCase))
                         {
-                            int dNumber = Convert.ToInt32(Path.GetFileName(filePath));
-                            int fNumber = Convert.ToInt32(fileName.Substring(4));
+                            int dNumber;
+                            int fNumber;
+                            if (!int.TryParse(Path.GetFileName(filePath), out dNumber) || fileName.Length < 4 || !int.TryParse(fileName.Substring(4), out fNumber))
+                            {
+                                continue;
+                            }
                             if (mLastDirectoryNumberPhoto < dNumber)
                             {
                                 mLastDirectoryNumberPhoto = dNumber;
@@ -1464,7 +1472,7 @@ VALUES(
                         SQLiteParameter p2 = new SQLiteParameter();
                         p2.DbType = DbType.Binary;
                         p2.ParameterName = strMIALocation;
-                        p2.Value = ((item.Latitude > 0) || (item.Longitude > 0)) ? (object)item.ToLocationData() : DBNull.Value;
+                        p2.Value = ((item.Latitude != 0) || (item.Longitude != 0)) ? (object)item.ToLocationData() : DBNull.Value;
                         listParas.Add(p2);
                         SQLiteParameter p1 = new SQLiteParameter();
                         p1.DbType = DbType.Binary;

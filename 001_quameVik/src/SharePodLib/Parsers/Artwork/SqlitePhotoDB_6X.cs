@@ -322,10 +322,14 @@ namespace SharePodLib.Parsers.Artwork
 						if (value.EndsWith(EncryptedStrings.Get(260074), StringComparison.OrdinalIgnoreCase))
 						{
 							// The folder name and the title after its first four characters must
-							// both parse as integers. A failure throws, and the catch ends the
-							// loop, so later rows are skipped.
-							int num = Convert.ToInt32(Path.GetFileName(value));
-							int num2 = Convert.ToInt32(value2.Substring(4));
+							// both parse as integers. A row that fails is skipped, and later rows
+							// are still read.
+							int num;
+							int num2;
+							if (!int.TryParse(Path.GetFileName(value), out num) || value2.Length < 4 || !int.TryParse(value2.Substring(4), out num2))
+							{
+								continue;
+							}
 							// A higher folder number takes this row's file number. Example: folder
 							// 100, file 50, then folder 101, file 3, gives 101 and 3. Otherwise
 							// the file number can only grow.
@@ -341,8 +345,12 @@ namespace SharePodLib.Parsers.Artwork
 						}
 						else if (value.EndsWith(EncryptedStrings.Get(260088), StringComparison.OrdinalIgnoreCase))
 						{
-							int num3 = Convert.ToInt32(Path.GetFileName(value));
-							int num4 = Convert.ToInt32(value2.Substring(4));
+							int num3;
+							int num4;
+							if (!int.TryParse(Path.GetFileName(value), out num3) || value2.Length < 4 || !int.TryParse(value2.Substring(4), out num4))
+							{
+								continue;
+							}
 							if (this.mLastDirectoryNumberPhoto < num3)
 							{
 								this.mLastDirectoryNumberPhoto = num3;
@@ -605,9 +613,9 @@ namespace SharePodLib.Parsers.Artwork
 				}
 				// The current time, in phone time, goes in as the added date.
 				long num2 = this.ConvertToPhoneTime(DateTime.Now);
-				// Location is written only when latitude or longitude is positive. A point with
-				// both at or below zero is stored without location.
-				if (item.Latitude > 0.0 || item.Longitude > 0.0)
+				// Location is written only when latitude or longitude is non-zero. A point with
+				// both at zero is stored without location.
+				if (item.Latitude != 0.0 || item.Longitude != 0.0)
 				{
 					string text3 = string.Format(EncryptedStrings.Get(263958), item.ID);
 					text2 = EncryptedStrings.Get(263996);
