@@ -211,9 +211,15 @@ namespace SharePodLib.Parsers
                         TrackList = trackListContainer.GetTracks();
 
 
-                        // A null list sends the loop round again with error_flag set.
+                        // A null list sends the loop round once more with error_flag set.
                         if (TrackList == null)
                         {
+                            if (error_flag)
+                            {
+                                TrackList = new TrackList();
+                                break;
+                            }
+
                             error_flag = true;
 
                             continue;
@@ -224,6 +230,12 @@ namespace SharePodLib.Parsers
 
                         if (PlaylistList == null)
                         {
+                            if (error_flag)
+                            {
+                                PlaylistList = new PlaylistList();
+                                break;
+                            }
+
                             error_flag = true;
 
                             continue;
@@ -356,9 +368,9 @@ namespace SharePodLib.Parsers
             }
             catch (Exception ex)
             {
-                // Every exception is logged and swallowed, so callers get no sign that the save
-                // failed.
+                // Every exception is logged and passed on to the caller.
                 Common.LogException(ex.ToString(), "MusicDatabase->Save");
+                throw;
             }
         }
 
