@@ -365,9 +365,13 @@ namespace SharePodLib.Parsers.iTunesCDB
 
                     //filetype
                     long fileid = Common.GetValue<long>(row2["kind_id"], 0);
-                    // The indexer throws for a kind_id that ParseFileTable did not load, so that
-                    // table must be parsed first.
-                    trk.FileTypeDescription = _fileDic[fileid];
+                    // A kind_id that ParseFileTable did not load leaves the description unset, so
+                    // that table must be parsed first.
+                    string fileDescr;
+                    if (_fileDic.TryGetValue(fileid, out fileDescr))
+                    {
+                        trk.FileTypeDescription = fileDescr;
+                    }
 
                     //file path
                     string ext = Common.GetValue<string>(row2["extension"], string.Empty);
