@@ -138,7 +138,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 
                         // A new playlist starts whenever s_pk differs from the previous row, so
                         // the rows of one playlist must arrive together. Rows with s_pk 0 are
-                        // added to the playlist before them.
+                        // added to the playlist before them, if any.
                         if (pk != 0 && playlinstID != pk)
                         {
                             playlinstID = pk;
@@ -159,7 +159,7 @@ namespace SharePodLib.Parsers.iTunesCDB
                         // have added them. Entries whose track is not found are dropped, and a
                         // null item_pid gives trackid 0.
                         Track trk = _iPod.Tracks.FindByDBId(trackid);
-                        if (trk != null)
+                        if (trk != null && pl != null)
                         {
                             pl.AddTrack(trk);
                         }

@@ -271,7 +271,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 							// Rows arrive ordered by title and then master id, so all rows of one
 							// master id are adjacent. A new Playlist starts only when the id
 							// changes, which gives one Playlist per id. Rows whose master id is 0
-							// join the playlist currently open.
+							// join the playlist currently open, if any.
 							foreach (DataRow dr in dataTable.Rows)
 							{
 								long pMasterId = Common.GetValue<long>(dr["item_playlist_master_id"], 0);
@@ -302,7 +302,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 								// three ids at offsets 0, 8 and 16. A blob whose length is not a
 								// multiple of 8 is skipped whole. BitConverter reads in machine
 								// byte order.
-								if (bytItemPid != null && (bytItemPid.Length % 8 == 0))
+								if (playlist != null && bytItemPid != null && (bytItemPid.Length % 8 == 0))
 								{
 									for (int i = 0; i < bytItemPid.Length; i += 8)
 									{

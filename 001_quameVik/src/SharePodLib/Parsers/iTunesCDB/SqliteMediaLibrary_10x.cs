@@ -61,8 +61,7 @@ namespace SharePodLib.Parsers.iTunesCDB
                     Playlist p = null;
                     // A new playlist starts whenever playlist_id is nonzero and differs from the
                     // previous row's. A row with id 0 adds its track to the current playlist. If
-                    // no playlist is open yet, p is null, p.Add throws, and the catch ends
-                    // loading.
+                    // no playlist is open yet, the track is skipped.
                     long pre = 0;
 
                     foreach (DataRow p_row in playlist.Rows)
@@ -104,7 +103,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 
                         SharePodLib.Parsers.iTunesDB.Track track = _iPod.Tracks.FindByDBId(item_pid);
                         // Items with no matching track are left out of the playlist.
-                        if (track != null)
+                        if (track != null && p != null)
                         {
                             p.Add(track, -1, true);
                         }

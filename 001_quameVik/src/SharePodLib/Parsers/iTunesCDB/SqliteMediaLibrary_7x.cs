@@ -529,7 +529,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 						long listID = Common.GetValue<long>(dr["list_id"], 0);
 
 						// A row with list_id 0, or one repeating the previous list_id, adds its
-						// items to the current playlist instead of starting a new one.
+						// items to the current playlist, if any, instead of starting a new one.
 						if (listID!=0 && lastListID != listID)
 						{
 							lastListID = listID;
@@ -553,7 +553,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 						// ids, read at offsets 0 and 8. A blob whose length is not a multiple of 8
 						// contributes no tracks.
 						byte[] data = Common.GetValue<byte[]>(dr["item_pid"], null);
-						if (data != null && data.Length % 8 == 0)
+						if (pl != null && data != null && data.Length % 8 == 0)
 						{
 							for (int offset = 0; offset < data.Length; offset += 8)
 							{

@@ -46,7 +46,7 @@ namespace SharePodLib.Parsers.iTunesCDB
                         long PlaylistPID = Common.GetValue<long>(r[ColumnName_ContainerPersidInt64], 0);
 
                         // Rows with a zero id start no playlist and add their member to the
-                        // current one.
+                        // current one, if any.
                         if (PlaylistPID != 0 && playlistPid != PlaylistPID)
                         {
                             playlistPid = PlaylistPID;
@@ -76,7 +76,7 @@ namespace SharePodLib.Parsers.iTunesCDB
                         }
                         Track mt = this._iPod.Tracks.FindByDBId(MemberItemPID);
                         // Members with no matching track are dropped silently.
-                        if (mt != null)
+                        if (mt != null && plist != null)
                         {
                             plist.Add(mt, -1, true);
                         }
