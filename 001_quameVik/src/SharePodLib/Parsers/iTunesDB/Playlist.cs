@@ -412,6 +412,10 @@ long totalLength = 0;
 
 foreach (Track track in Tracks)
 {
+if (track == null)
+{
+continue;
+}
 byteCount += track.FileSize.ByteCount;
 totalLength += track.Length.Seconds;
 }
