@@ -111,7 +111,7 @@ namespace quameVik.CoreFoundation
 				byte[] arrayModify = EncryptDES(arrayBuffer, key, iv);
 				
 				//3)写入到文件
-				using (FileStream fileStream = new FileStream(strFileEncryptOnPC, FileMode.OpenOrCreate, FileAccess.Write))
+				using (FileStream fileStream = new FileStream(strFileEncryptOnPC, FileMode.Create, FileAccess.Write))
 				{
 					fileStream.Write(arrayModify, 0, arrayModify.Length);
 				}
