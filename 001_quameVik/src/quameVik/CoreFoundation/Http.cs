@@ -114,6 +114,7 @@ namespace quameVik.CoreFoundation
 			bool isSuccess = false;
 			try {
 				CoreUtil.LocalizationExtensions.DeleteFile (file);
+				m_uRecived = 0;
 				using (new NSAutoreleasePool ()) {
 					NSMutableUrlRequest request = new NSMutableUrlRequest (NSUrl.FromString (url));
 					// Declared before the handler so the closure can cancel it; a callback that
