@@ -632,11 +632,11 @@ namespace quameVik.CoreFoundation
         }
 
         /// <summary>
-        /// Uses the hash from the base object instead of deriving one from the code.
+        /// Derives the hash from the code, so instances that are equal share a hash.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return languageID == null ? 0 : languageID.GetHashCode();
         }
 
         /// <summary>
