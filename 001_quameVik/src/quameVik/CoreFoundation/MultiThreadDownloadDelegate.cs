@@ -107,7 +107,7 @@ namespace quameVik.CoreFoundation
 				}
 				
 				// Only the response while in kReceivingContentLength sets name, size and start
-				// time. Later responses record just the Range header.
+				// time. Later responses record just the Content-Range header.
 				if (this.mThreadInfo.LoadingStatus == NSDownloadStatus.kReceivingContentLength) {
 					if (String.IsNullOrEmpty(this.nsloadingItem.FileName)) {
 						this.mThreadInfo.FileName = rp.SuggestedFilename;
@@ -118,8 +118,8 @@ namespace quameVik.CoreFoundation
 					// Elapsed is now minus this, in seconds of the day; a start of 3600.5 and a
 					// chunk at 3610.0 give 9.5.
 					this.mThreadInfo.StartSecond = DateTime.Now.TimeOfDay.TotalSeconds;
-				} else if (rp.AllHeaderFields.ContainsKey((NSString)"Range")) {
-					this.mThreadInfo.RangeKey = rp.AllHeaderFields["Range"].ToString();
+				} else if (rp.AllHeaderFields.ContainsKey((NSString)"Content-Range")) {
+					this.mThreadInfo.RangeKey = rp.AllHeaderFields["Content-Range"].ToString();
 				} else {
 					//不包含这个参数的情况，暂时没有遇到过
 					this.mThreadInfo.RangeKey = String.Empty;
