@@ -410,14 +410,18 @@ namespace quameVik.CoreFoundation
         }
         /// <summary>
         /// A smaller Sort compares as greater, so an ascending sort puts larger Sort values first.
-        /// Every other pair, including equal Sort values, reports 0. This is not a full ordering,
-        /// so the relative order of such items is not fixed.
+        /// A larger Sort compares as smaller, and equal Sort values report 0, so the relative
+        /// order of items with equal Sort is not fixed.
         /// </summary>
         public int CompareTo(MultiThreadDownloadItemInfo other)
         {
             if (this.Sort < other.Sort)
             {
                 return 1;
+            }
+            else if (this.Sort > other.Sort)
+            {
+                return -1;
             }
             else
             {
