@@ -78,7 +78,7 @@ namespace quameVik.CoreFoundation
                 NSError error = new NSError();
                 // Invalid JSON, or JSON that is not an object, gives null here and leaves every
                 // field empty.
-                NSMutableDictionary jsonObject = NSJsonSerialization.Deserialize(data, NSJsonReadingOptions.AllowFragments, error) as NSMutableDictionary;
+                NSMutableDictionary jsonObject = NSJsonSerialization.Deserialize(data, NSJsonReadingOptions.MutableContainers | NSJsonReadingOptions.AllowFragments, error) as NSMutableDictionary;
                 if (jsonObject != null)
                 {
                     NSObject obj = null;
