@@ -21,6 +21,11 @@ namespace MonoMac.Foundation
 		{
 		}
 
+		public string LocalizedDescription
+		{
+			get { return ToString(); }
+		}
+
 		public override string ToString()
 		{
 			return string.Format("{0} ({1})", domain, code);

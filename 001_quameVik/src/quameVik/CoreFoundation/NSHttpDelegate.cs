@@ -38,21 +38,28 @@ namespace quameVik.CoreFoundation
 		public void WaitOne(int millisecondsTimeout)
 		{
 			_millisecondsTimeout = millisecondsTimeout;
-			threadWaitEvent.WaitOne(millisecondsTimeout);
+			var ev = threadWaitEvent;
+			if (ev != null)
+				ev.WaitOne(millisecondsTimeout);
 		}
 		public void Conitunes()
 		{
 			// Resets the event first so an earlier Set does not end this wait at once.
-			threadWaitEvent.Reset();
-			threadWaitEvent.WaitOne(_millisecondsTimeout);
+			var ev = threadWaitEvent;
+			if (ev == null)
+				return;
+			ev.Reset();
+			if (threadWaitEvent == null)
+				return;
+			ev.WaitOne(_millisecondsTimeout);
 		}
   
 		private void CancelWait()
 		{
 			// Sets the event once and drops it, so later calls do nothing.
-			if (threadWaitEvent != null) {
-				threadWaitEvent.Set();
-				threadWaitEvent = null;
+			var ev = Interlocked.Exchange(ref threadWaitEvent, null);
+			if (ev != null) {
+				ev.Set();
 			}
 		}
 		public NSHttpDownloadEventArgs DownloadEventArg {
@@ -85,13 +92,18 @@ namespace quameVik.CoreFoundation
 		public override void FinishedLoading(NSUrlConnection connection)
 		{
 			try {
-				if (this.fname.Length > 0) {
+				if (code != 200) {
+					httpEventArg.DownloadStatus = NSHttpDownloadStatus.kFailedWithError;
+					httpEventArg.ErrorMsg = "HTTP status " + code;
+				} else if (this.fname.Length > 0) {
 					// The file is saved under a temporary name and then moved, so fname appears
 					// only once the whole body is written. If fname already exists, File.Move
 					// throws and the status becomes kFailedWithError.
 					string tempFile = fname + ".download";
 					NSError writeError;
 					receiveData.Save(tempFile, NSDataWritingOptions.FileProtectionComplete, out writeError);
+					if (writeError != null)
+						throw new IOException(writeError.LocalizedDescription);
 					if (File.Exists(tempFile)) {
 						File.Move(tempFile, this.fname);
 						httpEventArg.DownloadStatus = NSHttpDownloadStatus.kFinishedloadingSuccess;
@@ -103,12 +115,15 @@ namespace quameVik.CoreFoundation
 					httpEventArg.DownloadStatus = NSHttpDownloadStatus.kFinishedloadingSuccess;
 					httpEventArg.ErrorMsg = "";
 				}
-				CancelWait();
 			} catch (Exception exc) {
 				Console.WriteLine(exc.ToString());
 				httpEventArg.ErrorMsg = exc.ToString();
 				httpEventArg.DownloadStatus = NSHttpDownloadStatus.kFailedWithError;
+				if (this.fname.Length > 0) {
+					try { File.Delete(fname + ".download"); } catch (Exception) { }
+				}
 			}
+			CancelWait();
 			if (OnHttpDownloadHandler != null)
 				OnHttpDownloadHandler(httpEventArg);
 		}
