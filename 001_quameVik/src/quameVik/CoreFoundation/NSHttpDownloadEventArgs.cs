@@ -24,6 +24,9 @@ namespace quameVik.CoreFoundation
 			set;
 		}
 		public string ErrorMsg {
+			get {
+				return errorMsg;
+			}
 			set {
 				errorMsg = value;
 			}
@@ -34,6 +37,9 @@ namespace quameVik.CoreFoundation
 			get;
 		}
 		public int StatusCode {
+			get {
+				return statusCode;
+			}
 			set {
 				statusCode = value;
 			}
