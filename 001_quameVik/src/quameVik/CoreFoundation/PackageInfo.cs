@@ -611,7 +611,10 @@ namespace quameVik.CoreFoundation
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			if (this.Identifier.Length > 0) {
+				return StringComparer.CurrentCultureIgnoreCase.GetHashCode(this.Identifier);
+			}
+			return StringComparer.CurrentCultureIgnoreCase.GetHashCode(this.PackagePath);
 		}
 
 		/// <summary>
