@@ -35,9 +35,11 @@ namespace quameVik.CoreFoundation
 			catch (Exception ex)
 			{
 				Console.WriteLine(ex.ToString());
-				// Parses the whole string instead. With dots present this throws out of the
-				// method.
-				vercode = Convert.ToInt64(strVersion);
+				// Parses the whole string instead. An unparsable string yields zero.
+				if (!long.TryParse(strVersion, out vercode))
+				{
+					vercode = 0L;
+				}
 			}
 			if (vercode == 0L)
 			{
