@@ -24,7 +24,7 @@ enum cf_number_type {
 
 #define kCFStringEncodingUTF8 0x08000100u
 
-typedef struct { int location; int length; } CFRange;
+typedef struct { long location; long length; } CFRange; /* CFIndex fields */
 
 /* refs < 0 marks an object that is never freed (booleans, constant strings). */
 typedef struct { uint32_t type; int32_t refs; } cf_obj;

@@ -62,13 +62,13 @@ namespace quameVik.Device
         [StructLayout(LayoutKind.Sequential)]
         internal struct CFRange
         {
-            public int location;
-            public int length;
+            public System.IntPtr location;
+            public System.IntPtr length;
 
             public CFRange(int location, int length)
             {
-                this.location = location;
-                this.length = length;
+                this.location = new System.IntPtr(location);
+                this.length = new System.IntPtr(length);
             }
         }
 
@@ -481,9 +481,17 @@ namespace quameVik.Device
                 else if (type == typeof(System.Byte[]))
                 {
                     System.Byte[] bVal = objVal as System.Byte[];
-                    System.IntPtr iBuffer = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(bVal, 0);
                     hCFObj = CFDataCreateMutable(kCFAllocatorDefault, (UInt32)bVal.Length);//In use of the CFRelease function to free this memory.
-                    CFDataAppendBytes(hCFObj, iBuffer, (UInt32)bVal.Length);
+                    GCHandle hPin = GCHandle.Alloc(bVal, GCHandleType.Pinned);
+                    try
+                    {
+                        System.IntPtr iBuffer = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(bVal, 0);
+                        CFDataAppendBytes(hCFObj, iBuffer, (UInt32)bVal.Length);
+                    }
+                    finally
+                    {
+                        hPin.Free();
+                    }
                 }
                 else if (type == typeof(object[]))
                 {
@@ -742,8 +750,16 @@ namespace quameVik.Device
                 byte[] numArray = System.Text.Encoding.UTF8.GetBytes(values);
                 int length = numArray.Length;
                 IntPtr pstrBuffer = CFDataCreateMutable(System.IntPtr.Zero, (UInt32)length);
-                IntPtr iBuffer = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(numArray, 0);
-                CFDataAppendBytes(pstrBuffer, iBuffer, (UInt32)length);
+                GCHandle hPin = GCHandle.Alloc(numArray, GCHandleType.Pinned);
+                try
+                {
+                    IntPtr iBuffer = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(numArray, 0);
+                    CFDataAppendBytes(pstrBuffer, iBuffer, (UInt32)length);
+                }
+                finally
+                {
+                    hPin.Free();
+                }
                 result = CFStringCreateFromExternalRepresentation(System.IntPtr.Zero, pstrBuffer, CFStringEncoding.kCFStringEncodingUTF8);
             }
             return result;
@@ -826,8 +842,16 @@ namespace quameVik.Device
             }
 
             IntPtr pstrBuffer = CFDataCreateMutable(kCFAllocatorDefault, (UInt32)inBytes.Length);
-            IntPtr iBuffer = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(inBytes, 0);
-            CFDataAppendBytes(pstrBuffer, iBuffer, (UInt32)inBytes.Length);
+            GCHandle hPin = GCHandle.Alloc(inBytes, GCHandleType.Pinned);
+            try
+            {
+                IntPtr iBuffer = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(inBytes, 0);
+                CFDataAppendBytes(pstrBuffer, iBuffer, (UInt32)inBytes.Length);
+            }
+            finally
+            {
+                hPin.Free();
+            }
 
             IntPtr nsErrorString = System.IntPtr.Zero;
             IntPtr hcfDictionary = CFPropertyListCreateFromXMLDataLastError(kCFAllocatorDefault, pstrBuffer, CFPropertyListMutabilityOptions.kCFPropertyListImmutable, ref nsErrorString);
