@@ -160,7 +160,7 @@ namespace quameVik.Device
                 {
                     iPhoneDevice dev = result[0] as iPhoneDevice;
                     int cookie = Convert.ToInt32(result[1]);
-                    if (ConnectionChanged != null)
+                    if (ConnectionChanged != null && dev != null && dev.ConnectError == (int)kAMDError.kAMDSuccess)
                     {
                         ConnectionChanged.Invoke(this, new ConnectionChangedEventArgs(dev, cookie, DeviceAction.kConnected));
                     }
@@ -252,7 +252,7 @@ namespace quameVik.Device
 				return;
 			g_ListenerRunning = true;
 
-            if (DirectoryExists(@"/System/Library/PrivateFrameworks/MobileDevice.framework/Frameworks/CoreFoundation.framework/Resources/Info.plist"))
+            if (File.Exists(@"/System/Library/PrivateFrameworks/MobileDevice.framework/Frameworks/CoreFoundation.framework/Resources/Info.plist"))
             {
                 try
                 {
