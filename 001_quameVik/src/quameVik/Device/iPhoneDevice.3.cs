@@ -38,8 +38,11 @@ namespace quameVik.Device
                     }
                     return false;
                 }
-            } else if (SourceFileType != Resources.Resources.AppPackageExtension && SourceFileType != Resources.Resources.IPA && SourceFileType != Resources.Resources.IPCC && inCallback != null) {
-                inCallback (this, new InstallApplicationEventArgs (InstallapplicationProgress.InstallFailed, InstallFailureType.FileNoMatch, Resources.Resources.ResourceManager.GetString ("FileNoMatch")));
+            } else if (SourceFileType != Resources.Resources.AppPackageExtension && SourceFileType != Resources.Resources.IPA && SourceFileType != Resources.Resources.IPCC && SourceFileType != Resources.Resources.KupPackageExtension) {
+                if (inCallback != null) {
+                    inCallback (this, new InstallApplicationEventArgs (InstallapplicationProgress.InstallFailed, InstallFailureType.FileNoMatch, Resources.Resources.ResourceManager.GetString ("FileNoMatch")));
+                }
+                return false;
             }
             ret = true;
             return ret;
@@ -216,7 +219,8 @@ namespace quameVik.Device
                                     callback (e);
                                 }
                             }
-                        } catch (Exception) {
+                        } catch (Exception ex) {
+                            LastErrMsg = "Error: backup did not complete. " + ex.Message;
                         }
                         list.Clear ();
                         list = null;
