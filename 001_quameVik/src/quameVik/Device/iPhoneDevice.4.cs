@@ -497,11 +497,9 @@ namespace quameVik.Device
                                 {
                                     TalkingStatusEventArgs eStatus = new TalkingStatusEventArgs(strBundleId, result, intPercentComplete, String.Empty, operation);
 
-                                    if (!eStatus.Cancel)
-                                    {
-                                        statusCallback(eStatus);
-                                    }
-                                    else
+                                    statusCallback(eStatus);
+
+                                    if (eStatus.Cancel)
                                     {
                                         break;
                                     }

@@ -670,11 +670,9 @@ namespace quameVik.Device
                                         Console.WriteLine("[APP] 应用安装 - 状态信息转换出错: " + ex.Message);
                                     }
                                     TalkingStatusEventArgs e = new TalkingStatusEventArgs(tipStatus, nPercentComplete, appId, command_status, appPath);
-                                    if (!e.Cancel)
-                                    {
-                                        statusCallback(e);
-                                    }
-                                    else
+                                    statusCallback(e);
+
+                                    if (e.Cancel)
                                     {
                                         isOk = false;
                                         break;
