@@ -322,8 +322,11 @@ namespace quameVik.Device
             }
             catch (Exception ex)
             {
-                // After an exception, result keeps whatever value it held when the exception was
-                // thrown.
+                // After an exception, a result that still reads None is reported as Unknow.
+                if (result == InstallFailureType.None)
+                {
+                    result = InstallFailureType.Unknow;
+                }
                 quameVik.CoreFoundation.Common.LogException(ex.ToString(), cbpg0kWoWsqTC7ElVkJ.jYWIqoWZxFPvVqRKML6.aQFpr6X529(196394));
             }
 			finally
