@@ -446,6 +446,10 @@ namespace quameVik.Device
 					}
 					ok = !e.Cancel;
 				}
+				catch (IOException)
+				{
+					ok = false;
+				}
 				finally
 				{
 					target.Close();

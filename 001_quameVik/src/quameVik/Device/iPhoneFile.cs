@@ -230,14 +230,18 @@ namespace quameVik.Device
 				System.Buffer.BlockCopy(buffer, offset, buff, 0, count);
 			}
 			uint size = (uint)count;
-			MobileDevice.AFCFileRefWrite(m_afcHandle, m_fileHandle, buff, size);
+			kAMDError result = MobileDevice.AFCFileRefWrite(m_afcHandle, m_fileHandle, buff, size);
+			if (result != kAMDError.kAMDSuccess)
+			{
+				throw new System.IO.IOException("Write failed: " + result);
+			}
 		}
 
 		public override bool CanRead
 		{
 			get
 			{
-				return m_mode == FileMode.Read;
+				return m_mode == FileMode.Read || m_mode == FileMode.ReadWrite;
 			}
 		}
 
@@ -254,7 +258,7 @@ namespace quameVik.Device
 		{
 			get
 			{
-                return m_mode == FileMode.Write;
+                return m_mode == FileMode.Write || m_mode == FileMode.ReadWrite;
 			}
 		}
 
