@@ -542,7 +542,7 @@ namespace IPodSync
         //ITDB上传内容的户籍结构（plist）
         public bool PreparePlists()
         {
-            // This stays false unless both the media and the ringtone plists are written.
+            // This stays false unless the media, ringtone and voice memo plists are all written.
             bool bReturn = false;
 
             //创建字典
@@ -568,18 +568,19 @@ namespace IPodSync
             string tmpXmlFile2 = pod.CreateTempPath();
             string tmpXmlFile3 = pod.CreateTempPath();
             string tmpUploadTest = pod.CreateTempPath();
-            // The && stops early, so the ringtone plist is written only if the media plist
-            // succeeds. On failure the method returns false and DicUploadPlists keeps whatever it
+            // The && stops early, so each plist is written only if the ones before it succeed.
+            // On failure the method returns false and DicUploadPlists keeps whatever it
             // held before.
             if (quameVik.Device.CoreFoundation.CreatePlist(tracksHukou, tmpXmlFile1) &&
-                quameVik.Device.CoreFoundation.CreatePlist(ringtoneHukou, tmpXmlFile2))
+                quameVik.Device.CoreFoundation.CreatePlist(ringtoneHukou, tmpXmlFile2) &&
+                quameVik.Device.CoreFoundation.CreatePlist(voicememoHukou, tmpXmlFile3))
             {
                 // The message type becomes upper-case hex, left-padded to 8 digits; a value of 26
                 // gives "0000001A". The same number is written as MessageType inside the plist.
                 string deviceMsgType1 = Convert.ToString(pod.FileSystem.ATHostMessage.Media, 16).ToUpper().PadLeft(8, '0');
                 string deviceMsgType2 = Convert.ToString(pod.FileSystem.ATHostMessage.Ringtone, 16).ToUpper().PadLeft(8, '0');
-                string deviceMsgType3 = Convert.ToString(pod.FileSystem.ATHostMessage.Ringtone, 16).ToUpper().PadLeft(8, '0');
-                // Media and ringtone plists go to separate sync folders on the device.
+                string deviceMsgType3 = Convert.ToString(pod.FileSystem.ATHostMessage.VoiceMemo, 16).ToUpper().PadLeft(8, '0');
+                // Media, ringtone and voice memo plists go to separate sync folders on the device.
                 string deviceFileName1 = pod.FileSystem.iPath.iTunesControlSyncMediaFolder + String.Format("5420000{0}.plist", deviceMsgType1);
                 string deviceFileName2 = pod.FileSystem.iPath.iTunesControlRingtonesSyncFolder + String.Format("5420000{0}.plist", deviceMsgType2);
                 string deviceFileName3 = pod.FileSystem.iPath.RecordingsSyncFolder + String.Format("5420000{0}.plist", deviceMsgType3);
@@ -591,6 +592,7 @@ namespace IPodSync
                 pod.DicUploadPlists.Clear();
                 pod.DicUploadPlists.Add(deviceFileName1, tmpXmlFile1);
                 pod.DicUploadPlists.Add(deviceFileName2, tmpXmlFile2);
+                pod.DicUploadPlists.Add(deviceFileName3, tmpXmlFile3);
                 pod.DicUploadPlists.Add(deviceUploadTestFile, tmpUploadTest);
 
                 bReturn = true;
