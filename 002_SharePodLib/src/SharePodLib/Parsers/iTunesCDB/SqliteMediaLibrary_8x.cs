@@ -62,7 +62,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 
 		protected override bool Get_Tracks()
 		{
-			// Versions 840 and above use the 8.4 reader, which also selects outgoing_sync_id.
+			// Versions 840 and above use the 8.4 reader.
 			if (_iPod.FileSystem.VersionNumber >=840)
 				return Get_Tracks_84();
 			return Get_Tracks_8X();
@@ -71,7 +71,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 		protected bool Get_Tracks_8X()
 		{
 			bool rtn = false;
-			string strCommand =@"SELECT item_pid,base_location_id,location,media_type,artwork_cache_id,has_artwork FROM item;";
+			string strCommand =@"SELECT item_pid,outgoing_sync_id,base_location_id,location,media_type,artwork_cache_id,has_artwork FROM item;";
 			DataTable dt = SQLiteClass3.ExecuteSQL(strCommand, _libraryConnection);
 			if (dt != null && dt.Rows.Count > 0)
 			{
@@ -240,7 +240,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 						it.Title = CoreFoundation.Common.GetValue(dr["title"], string.Empty);
 						it.DiscCount = CoreFoundation.Common.GetValue(dr["disc_count"], 0);
 						it.TrackCount = CoreFoundation.Common.GetValue(dr["track_count"], 0);
-						string artwork_cache_id = CoreFoundation.Common.GetValue(dr["com_apple_MediaServices_persistentID"], string.Empty);
+						string artwork_cache_id = CoreFoundation.Common.GetValue(dr["artwork_cache_id"], string.Empty);
 						it.ArtworkIdLink = (uint)CoreFoundation.Common.GetDigit(artwork_cache_id);
 						it.DateAdded = new IPodDateTime(CoreFoundation.Common.GetValue(dr["date_added"], 0u));
 						it.FileSize = new IPodTrackSize(CoreFoundation.Common.GetValue(dr["file_size"], 0u));
