@@ -109,6 +109,32 @@ public class ArtworkAndPhotoTests
         }
     }
 
+    [Fact]
+    public void S4_AnArtworkDBWithAnAlbumIsReadWholeAndArtworkIsAdded()
+    {
+        TestHome.Ensure();
+        string dir = TestHome.NewTempFolder();
+        using (TestPhone phone = Phone("iPhone1,2", "2.2.1"))
+        {
+            iPhoneDevice device = phone.Connect();
+            string folder = phone.MediaPath(device.iPath.iTunesControlFolder + "/Artwork");
+            Directory.CreateDirectory(folder);
+            // mhfd, then the album list only (mhsd type 2): mhla holding one mhba without strings or items.
+            using (BinaryWriter w = new BinaryWriter(File.Create(Path.Combine(folder, "ArtworkDB"))))
+            {
+                w.Write("mhfd".ToCharArray()); w.Write(32); w.Write(0); w.Write(0); w.Write(2); w.Write(1); w.Write(0); w.Write(100);
+                w.Write("mhsd".ToCharArray()); w.Write(16); w.Write(60); w.Write(2);
+                w.Write("mhla".ToCharArray()); w.Write(12); w.Write(1);
+                w.Write("mhba".ToCharArray()); w.Write(32); w.Write(32); w.Write(new byte[24]);
+            }
+            IPod iPod = IPod.Instance(device, true);
+            Assert.True(iPod.ArtworkDB.IsCompatible);
+            Track track = new Track(iPod);
+            track.SetArtwork(DrawPicture(dir, 300, 300));
+            Assert.Equal(100u, track.ArtworkIdLink);
+        }
+    }
+
     private const string AssetColumns = "Z_PK INTEGER PRIMARY KEY, Z_ENT, Z_OPT, ZAUDIOTYPE, ZDEPTHSTATE, ZDISCRETIONARY, ZDURATION, ZFLAGS, ZHEIGHT, " +
         "ZIMPORTEDBY, ZIMPORTSESSIONID, ZKIND, ZMEDIAGROUPUUID, ZORIENTATION, ZRATING, ZTHUMBNAILGROUP, ZTRASHEDSTATE, ZUNIFORMTYPEIDENTIFIER, " +
         "ZVIDEODEINTERLACESTATE, ZVIDEOFRAMERATE, ZVIDEOTYPE, ZVISIBILITYSTATE, ZWIDTH, ZADDITIONALATTRIBUTES, ZADDEDDATE, ZMODIFICATIONDATE, " +
@@ -254,8 +280,17 @@ public class ArtworkAndPhotoTests
             AlbumItem beach = photos.AddFolder("Beach");
             PhotoItem added = photos.AddPhoto(DrawPicture(dir, 120, 90), beach, new Size(75, 75));
             Assert.Equal(new[] { 120, 90 }, new[] { added.Width, added.Height });
+            // Taken in the southern and western hemispheres: both coordinates negative.
+            added.Latitude = -33.9;
+            added.Longitude = -58.4;
             photos.RemovePhoto(photos.GetItems(trip)[1]);
             Assert.True(photos.Save());
+            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + phone.MediaPath("/PhotoData/Photos.sqlite")))
+            using (SQLiteCommand command = new SQLiteCommand("SELECT COUNT(*) FROM GenericAsset WHERE ZMEDIALOCATIONDATA IS NOT NULL", conn))
+            {
+                conn.Open();
+                Assert.Equal(1L, (long)command.ExecuteScalar());
+            }
 
             ISqlitePhotoDB reread = SqlitePhotoDBHelper.InstancePhotoDB(device, true);
             Assert.NotSame(photos, reread);
@@ -265,6 +300,32 @@ public class ArtworkAndPhotoTests
             Assert.Equal(added.FilePathOnPhone, back.FilePathOnPhone);
             Assert.Equal(new[] { 120, 90 }, new[] { back.Width, back.Height });
             reread.Dispose();
+        }
+    }
+
+    [Fact]
+    public void S5_The4xPhotoLibraryLoadsWithAnAlbumOfTwoPhotos()
+    {
+        TestHome.Ensure();
+        using (TestPhone phone = Phone("iPhone3,1", "4.3.3"))
+        {
+            iPhoneDevice device = phone.Connect();
+            string db = phone.MediaPath("/PhotoData/Photos.sqlite");
+            Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(db), "Thumbnails"));
+            File.WriteAllBytes(phone.MediaPath("/PhotoData/Thumbnails/79x79.ithmb"), new byte[16]);
+            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + db))
+            using (SQLiteCommand command = new SQLiteCommand("CREATE TABLE album (album_pid, media_type, location, location_kind_id); " +
+                "CREATE TABLE item (album_pid, image_library_key); CREATE TABLE image_library (key, relative_path); " +
+                "INSERT INTO album VALUES (1, 1, 5, 3); INSERT INTO item VALUES (1, 1), (1, 2); " +
+                "INSERT INTO image_library VALUES (1, 'DCIM/100APPLE/IMG_0001.JPG'), (2, 'DCIM/100APPLE/IMG_0002.JPG')", conn))
+            {
+                conn.Open();
+                command.ExecuteNonQuery();
+            }
+            // The LEFT JOINs give the album once per photo: one key, read twice.
+            ISqlitePhotoDB photos = SqlitePhotoDBHelper.Create(device);
+            Assert.True(photos.Reload());
+            photos.Dispose();
         }
     }
 

@@ -54,7 +54,7 @@ public class BooksAndRingtonesTests
     }
 
     /// <summary>An ePub with its metadata (OPS/appledata.xml, a plist) and a cover.</summary>
-    private static string WriteEpub(string dir)
+    private static string WriteEpub(string dir, string coverEntry = "OPS/images/cover.jpg")
     {
         string epub = Path.Combine(dir, "river.epub");
         NSDictionary meta = Dict("title", "The River", "creator", "Cleo", "genre", "Travel", "date", " 2011 ",
@@ -63,7 +63,7 @@ public class BooksAndRingtonesTests
         {
             using (StreamWriter writer = new StreamWriter(zip.CreateEntry("OPS/appledata.xml").Open()))
                 writer.Write(meta.ToXmlPropertyList());
-            using (Stream cover = zip.CreateEntry("OPS/images/cover.jpg").Open())
+            using (Stream cover = zip.CreateEntry(coverEntry).Open())
                 cover.Write(new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 }, 0, 4);
         }
         return epub;
@@ -85,6 +85,9 @@ public class BooksAndRingtonesTests
             PutOnPhone(phone, paths.BooksPlist, Dict("tracks", books).ToXmlPropertyList());
             PutOnPhone(phone, paths.BooksFolder + "/tales.epub", "epub");
             PutOnPhone(phone, paths.BooksFolder + "/manual.pdf", "pdf");
+            PutOnPhone(phone, paths.BooksPurchasesPlist, Dict("tracks", new NSArray(
+                Dict("Name", "Bought", "Path", "bought.epub", "HasArtwork", false, "PersistentID", "B1", "ItemID", "777"))).ToXmlPropertyList());
+            PutOnPhone(phone, paths.BooksPurchasesFolder + "/bought.epub", "epub");
 
             iPod.BookPlist.LoadBookPlist();
             Track track = Add(iPod, new NewTrack { FilePath = WriteEpub(dir), Title = "river" });
@@ -104,6 +107,13 @@ public class BooksAndRingtonesTests
             Assert.Matches(@"^[A-Z]{4}\.epub$", added["Path"].ToString());
             Assert.Equal(new[] { "Cleo", "Travel", "True" }, new[] { added["Artist"].ToString(), added["Genre"].ToString(), added["HasArtwork"].ToString() });
             Assert.False(entries[1].ContainsKey("Artist"));
+            // A purchased book keeps its ItemID through load and save.
+            NSDictionary bought = (NSDictionary)((NSArray)((NSDictionary)PropertyListParser.Parse(iPod.DicUploadFiles[paths.BooksPurchasesPlist]))["tracks"])[0];
+            Assert.Equal("777", bought["ItemID"].ToString());
+
+            // A cover at images/cover.png is the track's artwork too.
+            Track png = Add(iPod, new NewTrack { FilePath = WriteEpub(TestHome.NewTempFolder(), "images/cover.png"), Title = "river" });
+            Assert.Equal("cover.png", Path.GetFileName(png.ArworkOnPC));
         }
     }
 

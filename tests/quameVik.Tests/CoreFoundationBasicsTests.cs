@@ -39,6 +39,8 @@ public class CoreFoundationBasicsTests
         Assert.True(VersionFormation.FormatVersion("10.0") > VersionFormation.FormatVersion("9.3.5"));
         Assert.Equal(VersionFormation.FormatVersion("8,1"), VersionFormation.FormatVersion("8.1b"));
         Assert.Equal(1000000000000L, VersionFormation.FormatVersion("0"));
+        // A part without digits makes the whole string unparsable: the value of "1".
+        Assert.Equal(1000000000000L, VersionFormation.FormatVersion("1.beta"));
 
         Assert.True(Language.IsValidLanguageID("eng"));
         Assert.False(Language.IsValidLanguageID("en1"));

@@ -156,6 +156,20 @@ public class DeviceServicesTests
             Assert.Equal(InstallFailureType.DeviceTypeNotConform, Assert.Single(failures).InstallFailureType);
             Assert.DoesNotContain("com.example.pad", device.GetInstalledApplications(ApplicationType.User, true).Keys);
             Assert.Single(completed);
+
+            // A file of no package type: only FileNoMatch is reported, no transfer follows.
+            var events = new List<InstallApplicationEventArgs>();
+            string txt = Path.Combine(TestHome.NewTempFolder(), "x.txt");
+            File.WriteAllText(txt, "text");
+            Assert.False(device.InstallApplication(txt, ref id, (s, e) => events.Add(e), null, null, null));
+            Assert.Equal(InstallFailureType.FileNoMatch, Assert.Single(events).InstallFailureType);
+
+            // A status callback that cancels ends the status loop at the first status (never Complete).
+            statuses.Clear();
+            string memo = BuildIpa("com.example.memo", "Memo", new Dictionary<string, object> { { "UIDeviceFamily", new object[] { 1 } } });
+            device.InstallApplication(memo, ref id, null, null, null, null, e => { statuses.Add(e.Status); e.Cancel = true; });
+            Assert.Equal(kApplicationStatus.CreatingStagingDirectory, Assert.Single(statuses));
+            Assert.Single(completed);
         }
     }
 
@@ -186,6 +200,12 @@ public class DeviceServicesTests
             Assert.True(device.InstProxy_Uninstall("com.example.older", "Older", e => statuses.Add(e.Status)));
             Assert.Equal(new[] { kApplicationStatus.UninstallingApplication, kApplicationStatus.Complete }, statuses.ToArray());
             Assert.False(Directory.Exists(Path.Combine(phone.Folder, "apps/User/com.example.older")));
+
+            // A status callback that cancels stops at the first status, and the command reports failure.
+            statuses.Clear();
+            AddApp(phone, "apps/User", "com.example.oldest", "Oldest");
+            Assert.False(device.InstProxy_Uninstall("com.example.oldest", "Oldest", e => { statuses.Add(e.Status); e.Cancel = true; }));
+            Assert.Equal(kApplicationStatus.UninstallingApplication, Assert.Single(statuses));
 
             Assert.Equal(new[] { "com.example.kept" }, device.LookupArchive().Keys);
             Assert.True(device.RemoveArchive("com.example.kept"));

@@ -98,6 +98,27 @@ public class HttpAndDownloadTests : IDisposable
         Assert.False(File.Exists(file + ".download"));
     }
 
+    [Fact]
+    public void Http_AsyncDownloadOfAMissingFileFailsAndWritesNoFile()
+    {
+        string file = Path.Combine(dir, "missing.bin");
+        ManualResetEventSlim done = new ManualResetEventSlim();
+        NSHttpDownloadStatus status = NSHttpDownloadStatus.kUnknow;
+        // The server answers 404.
+        Assert.True(Http.GetInstance().DownLoadFileForAsync(server.BaseUrl + "missing.bin", file, (sender, e) =>
+        {
+            if (e.FinishedStatus == NSHttpDownloadStatus.kFinishedloadingSuccess || e.FinishedStatus == NSHttpDownloadStatus.kFailedWithError)
+            {
+                status = e.FinishedStatus;
+                done.Set();
+            }
+        }));
+        Assert.True(done.Wait(TimeSpan.FromSeconds(15)));
+        Assert.Equal(NSHttpDownloadStatus.kFailedWithError, status);
+        Assert.False(File.Exists(file));
+        Assert.False(File.Exists(file + ".download"));
+    }
+
     private MultiThreadDownloadItemInfo Task(string url, string name, string source = null)
     {
         return new MultiThreadDownloadItemInfo

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Data.SQLite;
 using System.Linq;
 using SharePodLib;
 using SharePodLib.Parsers;
@@ -11,10 +12,19 @@ using Xunit;
 /// </summary>
 public class MediaLibraryTests
 {
-    private static IPod Parsed(TestPhone phone)
+    /// <summary>sql, if given, is run on the library file of that index before the parse.</summary>
+    private static IPod Parsed(TestPhone phone, int file = 0, string sql = null)
     {
         phone.Connect();
-        MediaLibraryFixtures.Build(phone.MediaPath("/Media"), phone.Device.VersionNumber);
+        string[] files = MediaLibraryFixtures.Build(phone.MediaPath("/Media"), phone.Device.VersionNumber);
+        if (sql != null)
+        {
+            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + files[file]))
+            {
+                conn.Open();
+                new SQLiteCommand(sql, conn).ExecuteNonQuery();
+            }
+        }
         IPod iPod = IPod.Instance(phone.Device, true);
         iPod.ITunesDB.Parse();
         return iPod;
@@ -54,6 +64,27 @@ public class MediaLibraryTests
             Assert.Equal(tracks.Select(t => "F00/F" + t.DBId + ".mp3"), tracks.Select(t => t.FilePath.Replace('\\', '/').Substring(t.FilePath.Length - 12)));
             Playlist playlist = Assert.Single(iPod.Playlists, p => p.Id == MediaLibraryFixtures.PlaylistId);
             Assert.Equal(MediaLibraryFixtures.PlaylistName, playlist.Name);
+            Assert.Equal(MediaLibraryFixtures.PlaylistPids, playlist.Tracks.Select(t => t.DBId));
+        }
+    }
+
+    /// <summary>
+    /// A row the reader cannot place: 4.x a location whose kind is not in the file-kind table; from
+    /// 800 a playlist entry of no playlist (id 0) sorted first, naming a loaded track. The playlists
+    /// still load.
+    /// </summary>
+    [Theory]
+    [InlineData("4.3.3", 1, "UPDATE location SET kind_id = 2 WHERE item_pid = 103")]
+    [InlineData("8.3", 0, "INSERT INTO base_container_item (base_container_item_pid, base_container_pid, item_pid) VALUES (8999, 0, 101)")]
+    [InlineData("10.3.3", 0, "INSERT INTO base_container_item (base_container_item_pid, base_container_pid, item_pid) VALUES (8999, 0, 101)")]
+    public void S2_ARowTheReaderCannotPlaceLeavesThePlaylistsLoaded(string productVersion, int file, string sql)
+    {
+        TestHome.Ensure();
+        using (TestPhone phone = Phone(productVersion))
+        {
+            IPod iPod = Parsed(phone, file, sql);
+
+            Playlist playlist = Assert.Single(iPod.Playlists, p => p.Id == MediaLibraryFixtures.PlaylistId);
             Assert.Equal(MediaLibraryFixtures.PlaylistPids, playlist.Tracks.Select(t => t.DBId));
         }
     }

@@ -142,6 +142,9 @@ public class MobileDeviceTests
                 file.SetLength(2);
             Assert.Equal(new byte[] { 1, 2 }, File.ReadAllBytes(phone.MediaPath("/Books/new.bin")));
             Assert.Throws<IOException>(() => iPhoneFile.OpenByAFC(device, "/Books/missing.bin", FileAccess.Read));
+            // OpenRead's stream (opened read-write) can be wrapped in a reader.
+            using (StreamReader reader = new StreamReader(iPhoneFile.OpenRead(device, device.MobileAfcHandle, "/Books/Grüße.txt")))
+                Assert.Equal("beta", reader.ReadToEnd());
 
             // Copies both ways.
             string work = TestHome.NewTempFolder();

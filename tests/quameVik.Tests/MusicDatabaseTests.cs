@@ -153,6 +153,9 @@ public class MusicDatabaseTests
             foreach (AlbumListItem album in iPod.AlbumList)
                 Assert.Fail("no album loads after the failure");
             Assert.Throws<UnsupportedITunesVersionException>(() => iPod.AssertIsWritable());
+            // Saving it fails to the caller and leaves the file as it was.
+            Assert.Throws<UnsupportedITunesVersionException>(() => iPod.ITunesDB.Save());
+            Assert.Equal(database, File.ReadAllBytes(phone.MediaPath(phone.Device.iPath.iTunesDB)));
         }
     }
 
