@@ -22,7 +22,7 @@ namespace ElementFactories
 				case 15:
 				case 16:
 					{
-						element = new KyK2PmtVRUB5RVNukUA.qf9HZGtwb7DeNcxKin9();
+						element = new BaseRecords.RawRecord();
 						break;
 					}
 				case 0:
@@ -63,17 +63,17 @@ namespace ElementFactories
 						{
 							case 52:
 								{
-									element = new KyK2PmtVRUB5RVNukUA.qf9HZGtwb7DeNcxKin9();
+									element = new BaseRecords.RawRecord();
 									break;
 								}
 							case 100:
 								{
-									element = new KyK2PmtVRUB5RVNukUA.qf9HZGtwb7DeNcxKin9();
+									element = new BaseRecords.RawRecord();
 									break;
 								}
 							default:
 								{
-									element = new KyK2PmtVRUB5RVNukUA.qf9HZGtwb7DeNcxKin9();
+									element = new BaseRecords.RawRecord();
 									break;
 								}
 						}

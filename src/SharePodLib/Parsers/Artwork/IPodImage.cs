@@ -93,13 +93,13 @@ namespace SharePodLib.Parsers.Artwork
                 }
                 else if (mhod.GetElementKind() == 6)
                 {
-                    finalM = new KyK2PmtVRUB5RVNukUA.qf9HZGtwb7DeNcxKin9();
+                    finalM = new BaseRecords.RawRecord();
                 }
                 else
                 {
                     // Any other type is kept as a raw record and still written back, so the child
                     // count is preserved.
-                    finalM = new KyK2PmtVRUB5RVNukUA.qf9HZGtwb7DeNcxKin9();
+                    finalM = new BaseRecords.RawRecord();
                 }
 
                 finalM.CopyFrom(mhod);
