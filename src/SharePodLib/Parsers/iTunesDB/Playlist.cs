@@ -34,7 +34,7 @@ protected bool _isDirty;
 
 private bool _isSourceRemote = false;
 
-private SharePodLib.Databinding.DataBoundList<Track> MiHU3Cf2yl;
+private SharePodLib.Databinding.DataBoundList<Track> _boundTracks;
 
 #endregion
 
@@ -68,8 +68,8 @@ _playlistItems = new List<PlaylistItem>();
 // With the defaults this is 108 - 48 = 60 bytes. IsHide writes index 28 and Kind writes index 34,
 // so both need at least 35 bytes here.
 _unusedHeader = new byte[_headerSize - _requiredHeaderSize];
-MiHU3Cf2yl = new SharePodLib.Databinding.DataBoundList<Track>();
-MiHU3Cf2yl.AllowRemove = true;
+_boundTracks = new SharePodLib.Databinding.DataBoundList<Track>();
+_boundTracks.AllowRemove = true;
 }
 #endregion
 
@@ -97,7 +97,7 @@ _unknown3 = reader.ReadInt16();
 _podcastFlag = reader.ReadInt16();
 _unknown4 = reader.ReadInt32();
 
-// Any nonzero flag triggers this call, while IsMaster and PvPUlmDEIs test for exactly 1. Id is
+// Any nonzero flag triggers this call, while IsMaster and AssertTracksCanChange test for exactly 1. Id is
 // already read at this point, so this call must stay after the id field.
 if (_masterFlag != 0)
 {
@@ -112,7 +112,7 @@ for (int i = 0; i < numberOfMhods; i++)
 {
 BaseRecord element = ElementFactory.Create(iPod, reader);
 
-// Types 50 and 51 mark the list as sorted, and PvPUlmDEIs then refuses to add or remove tracks.
+// Types 50 and 51 mark the list as sorted, and AssertTracksCanChange then refuses to add or remove tracks.
 if (element.GetElementKind() == 51 || element.GetElementKind() == 50) // Sort order mhod
 {
 _hasSortMhod = true;
@@ -368,10 +368,10 @@ get { return _playlistItems[index].Track; }
 /// <summary>
 /// PlaylistItem at the given position
 /// </summary>
-/// <param name="a">A number between 0 and TrackCount - 1</param>
-internal PlaylistItem CtEUdGlMNN(int a)
+/// <param name="index">A number between 0 and TrackCount - 1</param>
+internal PlaylistItem GetPlaylistItem(int index)
 {
-return _playlistItems[a];
+return _playlistItems[index];
 }
 
 /// <summary>
@@ -388,24 +388,24 @@ set { _playlistId = value; }
 #region Tracklist functions
 
 /// <exclude />
-internal void jCQUXC2AdW(IPod a)
+internal void ResolveTracks(IPod iPod)
 {
-_iPod = a;
+_iPod = iPod;
 
 for (int i = 0; i < _playlistItems.Count; i++)
 {
-this._playlistItems[i].mGUUN4oJd3(a);
+this._playlistItems[i].ResolveTrack(iPod);
 
 // Null tracks and tracks already in the bound list are skipped, so the bound list holds each track
 // once.
-if (_playlistItems[i].Track != null && !MiHU3Cf2yl.Contains(_playlistItems[i].Track)) {
-MiHU3Cf2yl.Add(_playlistItems[i].Track);
+if (_playlistItems[i].Track != null && !_boundTracks.Contains(_playlistItems[i].Track)) {
+_boundTracks.Add(_playlistItems[i].Track);
 }
 }
 }
 
 /// <exclude />
-internal void KnkUStgbXl()
+internal void UpdateTotals()
 {
 long byteCount = 0;
 long totalLength = 0;
@@ -425,11 +425,11 @@ this._totalSize = Helpers.GetFileSizeString((long)byteCount, 0);
 }
 
 /// <exclude />
-private DataElement FindStringMhod(int a)
+private DataElement FindStringMhod(int kind)
 {
 for (int i = 0; i < _dataObjects.Count; i++)
 {
-if ((object)_dataObjects[i] is DataElement && _dataObjects[i].GetElementKind() == a)
+if ((object)_dataObjects[i] is DataElement && _dataObjects[i].GetElementKind() == kind)
 {
 return (DataElement)(object)_dataObjects[i];
 }
@@ -439,7 +439,7 @@ return null;
 }
 
 /// <exclude />
-internal int cf527XT9sw()
+internal int GetPlaylistItemCount()
 {
 return _playlistItems.Count;
 }
@@ -456,11 +456,11 @@ yield break;
 }
 }
 
-internal IEnumerable<PlaylistItem> cLdUgXbvuE()
+internal IEnumerable<PlaylistItem> GetPlaylistItems()
 {
-foreach(PlaylistItem a in _playlistItems)
+foreach(PlaylistItem item in _playlistItems)
 {
-yield return a;
+yield return item;
 }
 }
 
@@ -474,7 +474,7 @@ return true;
 return false;
 }
 
-internal void rxPUvssk0J(PlaylistItem _playlistItem, int position)
+internal void AddPlaylistItem(PlaylistItem _playlistItem, int position)
 {
 if (position < 0)
 {
@@ -512,7 +512,7 @@ internal virtual void Add(Track track, int position, bool skipChecks)
 {
 if (!skipChecks)
 {
-PvPUlmDEIs();
+AssertTracksCanChange();
 }
 
 // Checks run before this test, so a protected list throws even for a track it already holds. A
@@ -533,7 +533,7 @@ track.PodcastFlag = true;
 }
 
 // Change events are raised only for this one change and are switched off again afterwards.
-MiHU3Cf2yl.RaiseListChangedEvents = true;
+_boundTracks.RaiseListChangedEvents = true;
 
 if (position < 0)
 {
@@ -541,18 +541,18 @@ if (position < 0)
 // index itself, and no other item is renumbered.
 playlistItem.PlaylistPosition = _playlistItems.Count + 1;
 _playlistItems.Add(playlistItem);
-MiHU3Cf2yl.Add(track);
+_boundTracks.Add(track);
 }
 else
 {
 playlistItem.PlaylistPosition = position;
 _playlistItems.Insert(position, playlistItem);
-MiHU3Cf2yl.Insert(position, track);
+_boundTracks.Insert(position, track);
 }
 
-MiHU3Cf2yl.RaiseListChangedEvents = false;
+_boundTracks.RaiseListChangedEvents = false;
 
-KnkUStgbXl();
+UpdateTotals();
 _isDirty = true;
 
 if (Operation == OperationType.Null)
@@ -565,7 +565,7 @@ internal void RemoveTrack(Track _track, bool skipChecks)
 {
 if (!skipChecks)
 {
-PvPUlmDEIs();
+AssertTracksCanChange();
 }
 
 foreach (PlaylistItem playlistItem in _playlistItems)
@@ -579,11 +579,11 @@ break;
 }
 }
 
-MiHU3Cf2yl.RaiseListChangedEvents = true;
-MiHU3Cf2yl.Remove(_track);
-MiHU3Cf2yl.RaiseListChangedEvents = false;
+_boundTracks.RaiseListChangedEvents = true;
+_boundTracks.Remove(_track);
+_boundTracks.RaiseListChangedEvents = false;
 
-KnkUStgbXl();
+UpdateTotals();
 _isDirty = true;
 
 if (Operation == OperationType.Null)
@@ -592,7 +592,7 @@ Operation = OperationType.Mod;
 }
 }
 
-internal void xclUCCal98(PlaylistItem _playlistItem)
+internal void RemovePlaylistItem(PlaylistItem _playlistItem)
 {
 _playlistItems.Remove(_playlistItem);
 
@@ -603,7 +603,7 @@ Operation = OperationType.Mod;
 }
 
 /// <exclude />
-internal void PvPUlmDEIs()
+internal void AssertTracksCanChange()
 {
 // The sort check comes first, so a sorted master list reports the sort reason.
 if (_hasSortMhod)

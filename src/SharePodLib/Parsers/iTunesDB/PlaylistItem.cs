@@ -97,7 +97,7 @@ namespace SharePodLib.Parsers.iTunesDB
 		/// Finds the item's track among the IPod's tracks by its id, unless the item holds its
 		/// track already (an item the media library readers made, whose tracks have no id).
 		/// </summary>
-		internal void mGUUN4oJd3(IPod iPod)
+		internal void ResolveTrack(IPod iPod)
 		{
 			_iPod = iPod;
 			if (_track == null)

@@ -137,7 +137,7 @@ namespace SharePodLib.Parsers.iTunesDB
 			foreach (Playlist playlist in _playlists)
 			{
 				if (_iPod != null)
-					playlist.jCQUXC2AdW(_iPod);
+					playlist.ResolveTracks(_iPod);
 				playlist.Operation = OperationType.Null;
 			}
 		}
