@@ -361,9 +361,9 @@ namespace quameVik.CoreFoundation
         /// <summary>
         /// 更新dbinfo中的数据库版本
         /// </summary>
-        private bool update_DBINFO_version(Version a)
+        private bool update_DBINFO_version(Version version)
         {
-            return this.update_DBInfo(DBInfoKey.key_Version, a.ToString(2));
+            return this.update_DBInfo(DBInfoKey.key_Version, version.ToString(2));
         }
 
         /// <summary>
