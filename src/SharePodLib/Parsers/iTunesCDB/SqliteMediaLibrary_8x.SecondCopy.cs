@@ -132,7 +132,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 						// ID mapping has already been stored above.
 						if (string.IsNullOrEmpty(relativePath+location_id))
 							continue;
-						_iPod.Tracks.Q4BEJ5rBSX(it,OperationType.None);
+						_iPod.Tracks.Add(it,OperationType.None);
 					}
 					else
 					{
@@ -263,10 +263,10 @@ namespace SharePodLib.Parsers.iTunesCDB
 						// marked with OperationType.Del.
 						if (string.IsNullOrEmpty(relativePath + location_id))
 						{
-						_iPod.Tracks.Q4BEJ5rBSX(it, OperationType.Del);
+						_iPod.Tracks.Add(it, OperationType.Del);
 						}
 						else
-						_iPod.Tracks.Q4BEJ5rBSX(it, OperationType.None);
+						_iPod.Tracks.Add(it, OperationType.None);
 					}
 					// Fills the path for tracks that were already loaded without one.
 					if (string.IsNullOrEmpty(it.FilePath))

@@ -3,7 +3,7 @@ using System.Reflection;
 using MonoMac.ObjCRuntime;
 using y4SyK5Tbn8LUqOXin9;
 
-namespace urvX0qp24JX9hZsHNf
+namespace ObjCHandles
 {
 	[DefaultMember("Item")]
 	internal class NativeString : INativeObject, IDisposable
