@@ -421,7 +421,7 @@ totalLength += track.Length.Seconds;
 }
 
 this._totalTime = Helpers.GetTimeString(totalLength);
-this._totalSize = Helpers.GetFileSizeString((long)byteCount, 0);
+this._totalSize = Helpers.GetFileSizeString(byteCount, 0);
 }
 
 /// <exclude />
@@ -429,9 +429,9 @@ private DataElement FindStringMhod(int kind)
 {
 for (int i = 0; i < _dataObjects.Count; i++)
 {
-if ((object)_dataObjects[i] is DataElement && _dataObjects[i].GetElementKind() == kind)
+if (_dataObjects[i] is DataElement && _dataObjects[i].GetElementKind() == kind)
 {
-return (DataElement)(object)_dataObjects[i];
+return (DataElement)_dataObjects[i];
 }
 }
 
