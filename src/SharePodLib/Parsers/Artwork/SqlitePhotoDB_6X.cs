@@ -444,29 +444,29 @@ namespace SharePodLib.Parsers.Artwork
 		/// </summary>
 		protected override void SQLAlbum(AlbumItem pFolder, StringBuilder sBuilder, StringBuilder sBuilderDel, List<SQLiteParameter> listParas)
 		{
-			int num = 0;
-			int num2 = 0;
+			int photoCount = 0;
+			int videoCount = 0;
 			// Asset IDs missing from mPhotoItems count as neither photo nor video, but they still
 			// count in Assets.Count.
-			foreach (int item in pFolder.Assets)
+			foreach (int assetId in pFolder.Assets)
 			{
 				foreach (PhotoItem photoItem in this.mPhotoItems)
 				{
-					if (photoItem.ID == item)
+					if (photoItem.ID == assetId)
 					{
 						if (photoItem.Type == pItemType.MOV || photoItem.Type == pItemType.MP4 || photoItem.Type == pItemType.M4V)
 						{
-							num2++;
+							videoCount++;
 						}
 						else
 						{
-							num++;
+							photoCount++;
 						}
 						break;
 					}
 				}
 			}
-			int num3 = 0;
+			int orderKey = 0;
 			pChangeType operation = pFolder.Operation;		
 			if (operation != pChangeType.Add)
 			{
@@ -474,30 +474,30 @@ namespace SharePodLib.Parsers.Artwork
 				{
 					if (operation == pChangeType.Mod)
 					{
-						int num4 = 0;
+						int keyAssetId = 0;
 						if (pFolder.Assets.Count > 0)
 						{
 							// The key asset is the last member, or the first member for CameraAsc.
 							if (pFolder.Kind != pAlbumKind.CameraAsc)
 							{
-								num4 = pFolder.Assets[pFolder.Assets.Count - 1];
+								keyAssetId = pFolder.Assets[pFolder.Assets.Count - 1];
 							}
 							else
 							{
-								num4 = pFolder.Assets[0];
+								keyAssetId = pFolder.Assets[0];
 							}
 						}
-						string text = EncryptedStrings.Get(272630);
+						string albumSql = EncryptedStrings.Get(272630);
 						// OPT rises before formatting, so the statement writes the new value.
 						// pFolder keeps the change even if the statement never runs.
 						pFolder.OPT++;
-						sBuilder.AppendLine(string.Format(text, new object[]
+						sBuilder.AppendLine(string.Format(albumSql, new object[]
 						{
                             pFolder.OPT,
                             pFolder.Assets.Count,
-                            num,
-                            num2,
-                            num4,
+                            photoCount,
+                            videoCount,
+                            keyAssetId,
                             this.Z_ENT_ASSET,
                             SqlClass.ReplaceSqlStr(pFolder.Title),
                             pFolder.ID
@@ -505,11 +505,11 @@ namespace SharePodLib.Parsers.Artwork
 						// Memberships are deleted and then written again in full. Here the order
 						// key rises before each use, so three assets get 2048, 3072 and 4096.
 						sBuilderDel.AppendLine(string.Format(EncryptedStrings.Get(272368), pFolder.ID));
-						num3 = 1024;
-						foreach (int item2 in pFolder.Assets)
+						orderKey = 1024;
+						foreach (int assetId in pFolder.Assets)
 						{
-							num3 += 1024;
-							sBuilder.AppendLine(string.Format(EncryptedStrings.Get(272464), pFolder.ID, item2, num3));
+							orderKey += 1024;
+							sBuilder.AppendLine(string.Format(EncryptedStrings.Get(272464), pFolder.ID, assetId, orderKey));
 						}
 					}
 				}
@@ -522,64 +522,64 @@ namespace SharePodLib.Parsers.Artwork
 			}
 			else
 			{
-				string text2 = string.Format(EncryptedStrings.Get(261994), pFolder.ID);
-				string text3;
+				string uuidParam = string.Format(EncryptedStrings.Get(261994), pFolder.ID);
+				string albumSql;
 				// An empty album uses a statement with no key-asset values.
 				if (pFolder.Assets.Count == 0)
 				{
-					text3 = EncryptedStrings.Get(262018);
-					sBuilder.AppendLine(string.Format(text3, new object[]
+					albumSql = EncryptedStrings.Get(262018);
+					sBuilder.AppendLine(string.Format(albumSql, new object[]
 					{
                         pFolder.ID,
                         this.Z_ENT_ALBUM,
                         1,
                         pFolder.Assets.Count,
-                        num,
-                        num2,
+                        photoCount,
+                        videoCount,
                         (int)pFolder.Kind,
                         0,
                         1,
                         SqlClass.ReplaceSqlStr(pFolder.Title),
-                        text2
+                        uuidParam
 					}));
 				}
 				else
 				{
-					text3 = EncryptedStrings.Get(271700);
-					sBuilder.AppendLine(string.Format(text3, new object[]
+					albumSql = EncryptedStrings.Get(271700);
+					sBuilder.AppendLine(string.Format(albumSql, new object[]
 					{
                         pFolder.ID,
                         this.Z_ENT_ALBUM,
                         1,
                         pFolder.Assets.Count,
-                        num,
-                        num2,
+                        photoCount,
+                        videoCount,
                         (int)pFolder.Kind,
                         0,
                         1,
                         pFolder.Assets[pFolder.Assets.Count - 1],
                         this.Z_ENT_ASSET,
                         SqlClass.ReplaceSqlStr(pFolder.Title),
-                        text2
+                        uuidParam
 					}));
 				}
-				string text4 = EncryptedStrings.Get(272188);
+				string albumListSql = EncryptedStrings.Get(272188);
 				// Each added album moves this position 1024 past the last, so positions stay
 				// unique within one load.
 				this.mMaxFOK_X_Albums += 1024;
-				sBuilder.AppendLine(string.Format(text4, pFolder.ID, this.mMax_X_AlbumLists, this.mMaxFOK_X_Albums));
+				sBuilder.AppendLine(string.Format(albumListSql, pFolder.ID, this.mMax_X_AlbumLists, this.mMaxFOK_X_Albums));
 				SQLiteParameter sQLiteParameter = new SQLiteParameter();
 				sQLiteParameter.DbType = DbType.Binary;
-				sQLiteParameter.ParameterName = text2;
+				sQLiteParameter.ParameterName = uuidParam;
 				sQLiteParameter.Value = pFolder.ZUUID;
 				listParas.Add(sQLiteParameter);
 				sBuilderDel.AppendLine(string.Format(EncryptedStrings.Get(272368), pFolder.ID));
 				// Added albums start at 1024, so three assets get 1024, 2048 and 3072.
-				num3 = 1024;
-				foreach (int item3 in pFolder.Assets)
+				orderKey = 1024;
+				foreach (int assetId in pFolder.Assets)
 				{
-					sBuilder.AppendLine(string.Format(EncryptedStrings.Get(272464), pFolder.ID, item3, num3));
-					num3 += 1024;
+					sBuilder.AppendLine(string.Format(EncryptedStrings.Get(272464), pFolder.ID, assetId, orderKey));
+					orderKey += 1024;
 				}
 			}
 		}
