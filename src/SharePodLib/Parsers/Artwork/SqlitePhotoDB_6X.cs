@@ -604,22 +604,22 @@ namespace SharePodLib.Parsers.Artwork
 			{
 				// Parameter names come from the item ID, so several assets can share one listParas
 				// without clashing.
-				string text = string.Format(EncryptedStrings.Get(263936), item.ID);
-				string text2 = string.Empty;
-				int num = 0;
+				string uuidParam = string.Format(EncryptedStrings.Get(263936), item.ID);
+				string assetSql = string.Empty;
+				int isVideo = 0;
 				if (item.Type == pItemType.MOV || item.Type == pItemType.M4V || item.Type == pItemType.MP4)
 				{
-					num = 1;
+					isVideo = 1;
 				}
 				// The current time, in phone time, goes in as the added date.
-				long num2 = this.ConvertToPhoneTime(DateTime.Now);
+				long addedDate = this.ConvertToPhoneTime(DateTime.Now);
 				// Location is written only when latitude or longitude is non-zero. A point with
 				// both at zero is stored without location.
 				if (item.Latitude != 0.0 || item.Longitude != 0.0)
 				{
-					string text3 = string.Format(EncryptedStrings.Get(263958), item.ID);
-					text2 = EncryptedStrings.Get(263996);
-					sBuilder.AppendLine(string.Format(text2, new object[]
+					string locationParam = string.Format(EncryptedStrings.Get(263958), item.ID);
+					assetSql = EncryptedStrings.Get(263996);
+					sBuilder.AppendLine(string.Format(assetSql, new object[]
 					{
                         item.ID,
                         this.Z_ENT_ASSET,
@@ -627,7 +627,7 @@ namespace SharePodLib.Parsers.Artwork
                         1,
                         0,
                         item.Height,
-                        num,
+                        isVideo,
                         item.Orientation,
                         (int)item.AssetType,
                         item.ThumbIndex,
@@ -635,7 +635,7 @@ namespace SharePodLib.Parsers.Artwork
                         item.AddtionID,
                         this.ConvertToPhoneTime(item.CreateDate),
                         this.ConvertToPhoneTime(item.ModifyDate),
-                        num2,
+                        addedDate,
                         SqlClass.ReplaceSqlStr(this.mDevice.GetDirectoryName(item.FilePathOnPhone).TrimStart(new char[]
 						{
 							'/'
@@ -643,19 +643,19 @@ namespace SharePodLib.Parsers.Artwork
                         SqlClass.ReplaceSqlStr(this.mDevice.GetFileName(item.FilePathOnPhone)),
                         SqlClass.ReplaceSqlStr(this.mDevice.GetFileNameWithoutExtension(item.FilePathOnPhone)),
                         this.GetItemTypeString(item.Type),
-                        text,
-                        text3
+                        uuidParam,
+                        locationParam
 					}));
 					SQLiteParameter sQLiteParameter = new SQLiteParameter();
 					sQLiteParameter.DbType = DbType.Binary;
-					sQLiteParameter.ParameterName = text3;
+					sQLiteParameter.ParameterName = locationParam;
 					sQLiteParameter.Value = item.ToLocationData();
 					listParas.Add(sQLiteParameter);
 				}
 				else
 				{
-					text2 = EncryptedStrings.Get(273102);
-					sBuilder.AppendLine(string.Format(text2, new object[]
+					assetSql = EncryptedStrings.Get(273102);
+					sBuilder.AppendLine(string.Format(assetSql, new object[]
 					{
                         item.ID,
                         this.Z_ENT_ASSET,
@@ -663,7 +663,7 @@ namespace SharePodLib.Parsers.Artwork
                         1,
                         0,
                         item.Height,
-                        num,
+                        isVideo,
                         item.Orientation,
                         (int)item.AssetType,
                         item.ThumbIndex,
@@ -671,7 +671,7 @@ namespace SharePodLib.Parsers.Artwork
                         item.AddtionID,
                         this.ConvertToPhoneTime(item.CreateDate),
                         this.ConvertToPhoneTime(item.ModifyDate),
-                        num2,
+                        addedDate,
                         SqlClass.ReplaceSqlStr(this.mDevice.GetDirectoryName(item.FilePathOnPhone).TrimStart(new char[]
 						{
 							'/'
@@ -679,18 +679,18 @@ namespace SharePodLib.Parsers.Artwork
                         SqlClass.ReplaceSqlStr(this.mDevice.GetFileName(item.FilePathOnPhone)),
                         SqlClass.ReplaceSqlStr(this.mDevice.GetFileNameWithoutExtension(item.FilePathOnPhone)),
                         this.GetItemTypeString(item.Type),
-                        text
+                        uuidParam
 					}));
 				}
 				SQLiteParameter sQLiteParameter2 = new SQLiteParameter();
 				sQLiteParameter2.DbType = DbType.Binary;
-				sQLiteParameter2.ParameterName = text;
+				sQLiteParameter2.ParameterName = uuidParam;
 				sQLiteParameter2.Value = item.ZUUID;
 				listParas.Add(sQLiteParameter2);
 				// The additional-attributes row points back to the asset through item.ID and
 				// Z_ENT_ASSET. The stored folder path has its leading slashes trimmed.
-				string arg = EncryptedStrings.Get(273824);
-				sBuilder.AppendLine(string.Format(arg, new object[]
+				string attributesSql = EncryptedStrings.Get(273824);
+				sBuilder.AppendLine(string.Format(attributesSql, new object[]
 				{
                     item.AddtionID,
                     this.Z_ENT_ADDITIONALASSETATTRIBUTES,
