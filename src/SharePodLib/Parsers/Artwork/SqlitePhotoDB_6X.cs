@@ -317,48 +317,48 @@ namespace SharePodLib.Parsers.Artwork
 				{
 					foreach (DataRow row in dataTable.Rows)
 					{
-						string value = Common.GetValue<string>(row[EncryptedStrings.Get(260050)], string.Empty);
-						string value2 = Common.GetValue<string>(row[EncryptedStrings.Get(259018)], string.Empty);
-						if (value.EndsWith(EncryptedStrings.Get(260074), StringComparison.OrdinalIgnoreCase))
+						string directory = Common.GetValue<string>(row[EncryptedStrings.Get(260050)], string.Empty);
+						string title = Common.GetValue<string>(row[EncryptedStrings.Get(259018)], string.Empty);
+						if (directory.EndsWith(EncryptedStrings.Get(260074), StringComparison.OrdinalIgnoreCase))
 						{
 							// The folder name and the title after its first four characters must
 							// both parse as integers. A row that fails is skipped, and later rows
 							// are still read.
-							int num;
-							int num2;
-							if (!int.TryParse(Path.GetFileName(value), out num) || value2.Length < 4 || !int.TryParse(value2.Substring(4), out num2))
+							int dirNumber;
+							int fileNumber;
+							if (!int.TryParse(Path.GetFileName(directory), out dirNumber) || title.Length < 4 || !int.TryParse(title.Substring(4), out fileNumber))
 							{
 								continue;
 							}
 							// A higher folder number takes this row's file number. Example: folder
 							// 100, file 50, then folder 101, file 3, gives 101 and 3. Otherwise
 							// the file number can only grow.
-							if (this.mLastDirectoryNumberCamera < num)
+							if (this.mLastDirectoryNumberCamera < dirNumber)
 							{
-								this.mLastDirectoryNumberCamera = num;
-								this.mLastFileNumberCamera = num2;
+								this.mLastDirectoryNumberCamera = dirNumber;
+								this.mLastFileNumberCamera = fileNumber;
 							}
-							else if (num2 > this.mLastFileNumberCamera)
+							else if (fileNumber > this.mLastFileNumberCamera)
 							{
-								this.mLastFileNumberCamera = num2;
+								this.mLastFileNumberCamera = fileNumber;
 							}
 						}
-						else if (value.EndsWith(EncryptedStrings.Get(260088), StringComparison.OrdinalIgnoreCase))
+						else if (directory.EndsWith(EncryptedStrings.Get(260088), StringComparison.OrdinalIgnoreCase))
 						{
-							int num3;
-							int num4;
-							if (!int.TryParse(Path.GetFileName(value), out num3) || value2.Length < 4 || !int.TryParse(value2.Substring(4), out num4))
+							int dirNumber;
+							int fileNumber;
+							if (!int.TryParse(Path.GetFileName(directory), out dirNumber) || title.Length < 4 || !int.TryParse(title.Substring(4), out fileNumber))
 							{
 								continue;
 							}
-							if (this.mLastDirectoryNumberPhoto < num3)
+							if (this.mLastDirectoryNumberPhoto < dirNumber)
 							{
-								this.mLastDirectoryNumberPhoto = num3;
-								this.mLastFileNumberPhoto = num4;
+								this.mLastDirectoryNumberPhoto = dirNumber;
+								this.mLastFileNumberPhoto = fileNumber;
 							}
-							else if (num4 > this.mLastFileNumberPhoto)
+							else if (fileNumber > this.mLastFileNumberPhoto)
 							{
-								this.mLastFileNumberPhoto = num4;
+								this.mLastFileNumberPhoto = fileNumber;
 							}
 						}
 					}
@@ -383,12 +383,12 @@ namespace SharePodLib.Parsers.Artwork
 					this.mPhotoItems.Clear();
 					foreach (DataRow row in dataTable.Rows)
 					{
-						string value = Common.GetValue<string>(row[EncryptedStrings.Get(261266)], string.Empty);
-						string value2 = Common.GetValue<string>(row[EncryptedStrings.Get(260050)], string.Empty);
+						string fileName = Common.GetValue<string>(row[EncryptedStrings.Get(261266)], string.Empty);
+						string directory = Common.GetValue<string>(row[EncryptedStrings.Get(260050)], string.Empty);
 						// Rows with an empty file name are skipped.
-						if (value.Length != 0)
+						if (fileName.Length != 0)
 						{
-							PhotoItem photoItem = new PhotoItem(string.Format(EncryptedStrings.Get(210372), value2, value));
+							PhotoItem photoItem = new PhotoItem(string.Format(EncryptedStrings.Get(210372), directory, fileName));
 							photoItem.ID = Common.GetValue<int>(row[EncryptedStrings.Get(258978)], 0);
 							photoItem.ENT = pNameENT.GenericAsset;
 							photoItem.CreateDate = this.ConvertToPcTime(Common.GetValue<long>(row[EncryptedStrings.Get(261288)], 0L));
