@@ -184,75 +184,75 @@ namespace SharePodLib.Parsers.Artwork
 					return;
 				}
 				this.mAlbumList.Clear();
-				AlbumItem albumItem = null;
-				AlbumItem albumItem2 = null;
-				int num = 0;
+				AlbumItem libraryAlbum = null;
+				AlbumItem album = null;
+				int lastAlbumId = 0;
 				foreach (DataRow row in list)
 				{
-					int value = Common.GetValue<int>(row[EncryptedStrings.Get(258978)], 0);
+					int albumId = Common.GetValue<int>(row[EncryptedStrings.Get(258978)], 0);
 					// Rows must come grouped by album ID. A new album starts only when the ID
-					// differs from the previous row, and num starts at 0, so a row with ID 0 never
-					// opens one.
-					if (value != num)
+					// differs from the previous row, and lastAlbumId starts at 0, so a row with ID
+					// 0 never opens one.
+					if (albumId != lastAlbumId)
 					{
-						albumItem2 = new AlbumItem();
-						albumItem2.ID = value;
-						albumItem2.ENT = pNameENT.Album;
+						album = new AlbumItem();
+						album.ID = albumId;
+						album.ENT = pNameENT.Album;
 						// A missing kind is read as 2.
-						albumItem2.Kind = (pAlbumKind)Common.GetValue<int>(row[EncryptedStrings.Get(258990)], 2);
-						albumItem2.OPT = Common.GetValue<int>(row[EncryptedStrings.Get(259004)], 0);
-						albumItem2.Title = Common.GetValue<string>(row[EncryptedStrings.Get(259018)], string.Empty);
-						albumItem2.Count = Common.GetValue<int>(row[EncryptedStrings.Get(259034)], 0);
-						albumItem2.ZUUID = Common.GetValue<byte[]>(row[EncryptedStrings.Get(259062)], null);
-						if (albumItem2.Kind == pAlbumKind.AlbumPC)
+						album.Kind = (pAlbumKind)Common.GetValue<int>(row[EncryptedStrings.Get(258990)], 2);
+						album.OPT = Common.GetValue<int>(row[EncryptedStrings.Get(259004)], 0);
+						album.Title = Common.GetValue<string>(row[EncryptedStrings.Get(259018)], string.Empty);
+						album.Count = Common.GetValue<int>(row[EncryptedStrings.Get(259034)], 0);
+						album.ZUUID = Common.GetValue<byte[]>(row[EncryptedStrings.Get(259062)], null);
+						if (album.Kind == pAlbumKind.AlbumPC)
 						{
 							// Only AlbumPC albums move mMaxUUID here. LoadItems moves it only for
 							// PhotoData assets.
-							if (albumItem2.UUID > this.mMaxUUID)
+							if (album.UUID > this.mMaxUUID)
 							{
-								this.mMaxUUID = albumItem2.UUID;
+								this.mMaxUUID = album.UUID;
 							}
 						}
-						num = value;
-						this.mAlbumList.Add(albumItem2);
+						lastAlbumId = albumId;
+						this.mAlbumList.Add(album);
 					}
 					// This runs for every row, not only the first row of an album. If several
 					// albums share one of these kinds, the last one read is kept.
-					switch (albumItem2.Kind)
+					switch (album.Kind)
 					{
 						case pAlbumKind.CameraDesc:
-							this.mCameraDesc = albumItem2;
+							this.mCameraDesc = album;
 							break;
 						case pAlbumKind.CameraAsc:
-							this.mCameraAsc = albumItem2;
+							this.mCameraAsc = album;
 							break;
 						case pAlbumKind.AlbumLib:
-							albumItem2.IsMaster = true;
-							albumItem = albumItem2;
+							album.IsMaster = true;
+							libraryAlbum = album;
 							break;
 					}
 					// A null asset column leaves that album with no assets.
 					if (row[EncryptedStrings.Get(269542)] is DBNull == false)
 					{
-						int value2 = Common.GetValue<int>(row[EncryptedStrings.Get(269542)], 0);
-						albumItem2.Assets.Add(value2);
+						int assetId = Common.GetValue<int>(row[EncryptedStrings.Get(269542)], 0);
+						album.Assets.Add(assetId);
 					}
 				}
-				if (albumItem != null)
+				if (libraryAlbum != null)
 				{
-					if (albumItem.UUID == 0)
+					if (libraryAlbum.UUID == 0)
 					{
-						albumItem.ZUUID = this.CreateUUID(100);
+						libraryAlbum.ZUUID = this.CreateUUID(100);
 					}
 					// If the library album has no members, every PhotoData item is added to it,
 					// skipping duplicates.
-					if (albumItem.Assets.Count == 0)
+					if (libraryAlbum.Assets.Count == 0)
 					{
 						foreach (PhotoItem photoItem in this.mPhotoItems)
 						{
-							if (photoItem.AssetType == pAssetType.PhotoData && !albumItem.Assets.Contains(photoItem.ID))
+							if (photoItem.AssetType == pAssetType.PhotoData && !libraryAlbum.Assets.Contains(photoItem.ID))
 							{
-								albumItem.Assets.Add(photoItem.ID);
+								libraryAlbum.Assets.Add(photoItem.ID);
 							}
 						}
 					}
