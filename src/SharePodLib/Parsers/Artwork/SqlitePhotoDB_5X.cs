@@ -706,7 +706,7 @@ namespace SharePodLib.Parsers.Artwork
                     // starts mMaxUUID at 102, above that value.
                     if (master.UUID == 0)
                     {
-                        master.ZUUID = CreateUUID(100);
+                        master.ZUUID = CreateUUID(pUUIDLibrary._100);
                     }
                     // The library album gets its members from mPhotoItems when the table lists
                     // none, so LoadItems must run before LoadAlbums.

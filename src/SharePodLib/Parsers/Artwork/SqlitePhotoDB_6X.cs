@@ -242,7 +242,7 @@ namespace SharePodLib.Parsers.Artwork
 				{
 					if (libraryAlbum.UUID == 0)
 					{
-						libraryAlbum.ZUUID = this.CreateUUID(100);
+						libraryAlbum.ZUUID = this.CreateUUID(pUUIDLibrary._100);
 					}
 					// If the library album has no members, every PhotoData item is added to it,
 					// skipping duplicates.

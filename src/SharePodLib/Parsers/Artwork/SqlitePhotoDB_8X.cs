@@ -327,7 +327,7 @@ namespace SharePodLib.Parsers.Artwork
                     // A library album without a UUID gets one generated.
                     if (mainalbum.UUID == 0)
                     {
-                        mainalbum.ZUUID = CreateUUID(100);
+                        mainalbum.ZUUID = CreateUUID(pUUIDLibrary._100);
                     }
                     // When the library album lists no assets, it is filled with every PhotoData
                     // item loaded.
