@@ -666,7 +666,7 @@ namespace SharePodLib.Parsers.Artwork
                         album.ID = pk;
                         album.ENT = pNameENT.Album;
                         // A missing Z_ENT is read as kind 2.
-                        album.Kind = (pAlbumKind)Common.GetValue<int>(dr["Z_ENT"], 2);
+                        album.Kind = (pAlbumKind)Common.GetValue<int>(dr["Z_ENT"], (int)pAlbumKind.AlbumPC);
                         album.OPT = Common.GetValue<int>(dr["Z_OPT"], 0);
                         album.Title = Common.GetValue<string>(dr["ZTITLE"], string.Empty);
                         album.Count = Common.GetValue<int>(dr["ZCOUNTCONTAINEDASSETS"], 0);

@@ -199,7 +199,7 @@ namespace SharePodLib.Parsers.Artwork
 						album.ID = albumId;
 						album.ENT = pNameENT.Album;
 						// A missing kind is read as 2.
-						album.Kind = (pAlbumKind)Common.GetValue<int>(row[EncryptedStrings.Get(258990)], 2);
+						album.Kind = (pAlbumKind)Common.GetValue<int>(row[EncryptedStrings.Get(258990)], (int)pAlbumKind.AlbumPC);
 						album.OPT = Common.GetValue<int>(row[EncryptedStrings.Get(259004)], 0);
 						album.Title = Common.GetValue<string>(row[EncryptedStrings.Get(259018)], string.Empty);
 						album.Count = Common.GetValue<int>(row[EncryptedStrings.Get(259034)], 0);

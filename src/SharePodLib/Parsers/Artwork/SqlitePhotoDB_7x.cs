@@ -64,7 +64,7 @@ namespace SharePodLib.Parsers.Artwork
                         _item = new AlbumItem();
                         _item.ID = _currentAlbumnID;
                         _item.ENT = pNameENT.Album;
-                        _item.Kind = (pAlbumKind)quameVik.CoreFoundation.Common.GetValue<int>(_row[COLUMN__ZKIND], 2);
+                        _item.Kind = (pAlbumKind)quameVik.CoreFoundation.Common.GetValue<int>(_row[COLUMN__ZKIND], (int)pAlbumKind.AlbumPC);
                         _item.OPT = quameVik.CoreFoundation.Common.GetValue<int>(_row[COLUMN_ZCACHEDINDEXOPT], 0);
                         _item.Title = quameVik.CoreFoundation.Common.GetValue<string>(_row["ZTITLE"], string.Empty);
                         _item.Count = quameVik.CoreFoundation.Common.GetValue<int>(_row["ZCACHEDCOUNT"], 0);
