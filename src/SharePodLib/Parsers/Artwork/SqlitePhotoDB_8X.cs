@@ -60,11 +60,11 @@ namespace SharePodLib.Parsers.Artwork
                 {
                     foreach (DataRow row in table.Rows)
                     {
-                        int groupId = Common.GetValue<int>(row[ConstVal_IOS.ColId], 0);
+                        int assetId = Common.GetValue<int>(row[ConstVal_IOS.ColId], 0);
                         // The same asset ID may already be present from the album rows.
-                        if (!mCameraDesc.Assets.Contains(groupId))
+                        if (!mCameraDesc.Assets.Contains(assetId))
                         {
-                            mCameraDesc.Assets.Add(groupId);
+                            mCameraDesc.Assets.Add(assetId);
                         }
                     }
                 }
@@ -517,16 +517,16 @@ namespace SharePodLib.Parsers.Artwork
                     PhotoItem photoItem = null;
                     foreach (DataRow row in table.Rows)
                     {
-                        string itemid = Common.GetValue<string>(row[ConstVal_IOS.ColFilename], string.Empty);
-                        if (string.IsNullOrEmpty(itemid))
+                        string fileName = Common.GetValue<string>(row[ConstVal_IOS.ColFilename], string.Empty);
+                        if (string.IsNullOrEmpty(fileName))
                         {
                             continue;
                         }
-                        string sqliteCommand_item = Common.GetValue<string>(row[ConstVal_IOS.ColDirectory], string.Empty);
-                        if (itemid.Length == 0)
+                        string directory = Common.GetValue<string>(row[ConstVal_IOS.ColDirectory], string.Empty);
+                        if (fileName.Length == 0)
                             continue;
 
-                        photoItem = new PhotoItem(string.Format(@"/{0}/{1}", sqliteCommand_item, itemid));
+                        photoItem = new PhotoItem(string.Format(@"/{0}/{1}", directory, fileName));
                         photoItem.ID = Common.GetValue<int>(row[ConstVal_IOS.ColId], 0);
                         photoItem.ENT = pNameENT.GenericAsset;
                         photoItem.CreateDate = this.ConvertToPcTime(Common.GetValue<long>(row[ConstVal_IOS.ColCreateDate], 0L));
@@ -556,12 +556,12 @@ namespace SharePodLib.Parsers.Artwork
                         photoItem.Hidden = Common.GetValue<int>(row[ConstVal_IOS.ColHidden], 0) == 1;
                         if (live)
                         {
-                            string videoid = Common.GetValue<string>(row[ConstVal_IOS.ColVideoFilename], string.Empty);
+                            string videoFileName = Common.GetValue<string>(row[ConstVal_IOS.ColVideoFilename], string.Empty);
                             // A paired video is recorded only when its name has the expected video
                             // extension. It is assumed to be in the same directory as the photo.
-                            if (videoid.EndsWith(ConstVal_IOS.VideoExtension, StringComparison.OrdinalIgnoreCase))
+                            if (videoFileName.EndsWith(ConstVal_IOS.VideoExtension, StringComparison.OrdinalIgnoreCase))
                             {
-                                photoItem.LivePhotoOnPhone = string.Format(@"/{0}/{1}", sqliteCommand_item, videoid);
+                                photoItem.LivePhotoOnPhone = string.Format(@"/{0}/{1}", directory, videoFileName);
                             }
                         }
                         // The selfie column is read only at 900 and above.
