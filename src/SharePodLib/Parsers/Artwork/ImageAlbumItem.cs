@@ -17,7 +17,7 @@ namespace SharePodLib.Parsers.Artwork
         private List<ImageAlbum> albumInfos = new List<ImageAlbum>();
 
 
-        private uint dbId;
+        private uint imageId;
         private IPodImage img = null;
 
         internal ImageAlbumItem()
@@ -28,7 +28,7 @@ namespace SharePodLib.Parsers.Artwork
 
         internal uint GetIrivaId()
         {
-            return dbId;
+            return imageId;
         }
 
         internal void SetImage(IPodImage value)
@@ -45,7 +45,7 @@ namespace SharePodLib.Parsers.Artwork
             ValidateHeader("mhia");
             _sectionSize = reader.ReadInt32();
             unkn1 = reader.ReadInt32();
-            dbId = reader.ReadUInt32();
+            imageId = reader.ReadUInt32();
 
             ReadToHeaderEnd(reader);
         }
@@ -57,7 +57,7 @@ namespace SharePodLib.Parsers.Artwork
             writer.Write(_headerSize);
             writer.Write(_sectionSize);
             writer.Write(unkn1);
-            writer.Write(dbId);
+            writer.Write(imageId);
             writer.Write(_unusedHeader);
         }
 
