@@ -103,9 +103,9 @@ namespace SharePodLib.Parsers.Artwork
             {
                 size += mhod.ComputeSize();
             }
-            foreach (ImageAlbumItem album in albumItems)
+            foreach (ImageAlbumItem item in albumItems)
             {
-                size += album.ComputeSize();
+                size += item.ComputeSize();
             }
 
             return size;
@@ -117,10 +117,10 @@ namespace SharePodLib.Parsers.Artwork
         /// </summary>
         internal void ConvertIdToImage(ImageList imageList)
         {
-            foreach (ImageAlbumItem album in albumItems)
+            foreach (ImageAlbumItem item in albumItems)
             {
-                IPodImage img = imageList.GetImageForIrivaId(album.GetIrivaId());
-                album.SetImage(img);
+                IPodImage img = imageList.GetImageForIrivaId(item.GetIrivaId());
+                item.SetImage(img);
             }
         }
     }

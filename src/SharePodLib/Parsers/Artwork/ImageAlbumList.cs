@@ -35,9 +35,9 @@ namespace SharePodLib.Parsers.Artwork
 
             for (int i = 0; i < childCount; i++)
             {
-                ImageAlbum img = new ImageAlbum();
-                img.Read(iPod, reader);
-                albums.Add(img);
+                ImageAlbum album = new ImageAlbum();
+                album.Read(iPod, reader);
+                albums.Add(album);
             }
         }
 
