@@ -171,7 +171,7 @@ namespace SharePodLib.Parsers.Artwork
 		}
 
 		/// <summary>
-		/// FormatType.Both is set only until line 174 overwrites it with the argument, and
+		/// FormatType.Both is set only until the argument overwrites it below, and
 		/// LookupFormat does not read it.
 		/// </summary>
 		public SupportedArtworkFormat(uint formatId, FormatType formatType)
