@@ -1171,14 +1171,14 @@ namespace SharePodLib.Parsers.Artwork
                     // All deletions commit in a first transaction, before the inserts. Album
                     // membership is rebuilt by deleting every _X_Albums_X_Assets row of an album
                     // here and re-inserting its rows in the second batch.
-                    pTrans = (SQLiteTransaction)mConn.BeginTransaction();
+                    pTrans = mConn.BeginTransaction();
                     SQLite3Class.ExecuteNoneQuery(sql, mConn, null, pTrans, ref strError);
                     pTrans.Commit();
                 }
                 sql = sBuilder.ToString();
                 if (sql.Length > 0)
                 {
-                    pTrans = (SQLiteTransaction)mConn.BeginTransaction();
+                    pTrans = mConn.BeginTransaction();
                     SQLite3Class.ExecuteNoneQuery(sql, mConn, listParas.ToArray(), pTrans, ref strError);
                     pTrans.Commit();
                 }
