@@ -14,7 +14,7 @@ namespace ObjCHandles
 				throw new System.ArgumentNullException ("x857gxBvLU7yBwe2nOu");
 
 			// The length passed is str.Length, counted in UTF-16 code units.
-			handle = quameVik.Device.CoreFoundation.iaQBNjtS1 (System.IntPtr.Zero, str, str.Length);
+			handle = quameVik.Device.CoreFoundation.CFStringCreateWithCharacters (System.IntPtr.Zero, str, str.Length);
 			// With the cache set, GetLength, GetCharAt and the string conversion make no native
 			// calls.
 			cachedString = str;
@@ -28,7 +28,7 @@ namespace ObjCHandles
 		{
 			this.handle = handle;
 			if (owns == false)
-				quameVik.Device.CoreFoundation.xaLdp3ItU(handle);
+				quameVik.Device.CoreFoundation.CFRetain(handle);
 		}
 
 		~ NativeString ()
@@ -43,7 +43,7 @@ namespace ObjCHandles
 		{
 			if (cachedString != null)
 				return cachedString.Length;
-			return quameVik.Device.CoreFoundation.aASRGRxo3(handle);
+			return quameVik.Device.CoreFoundation.CFStringGetLength(handle);
 		}
 
 		[System.Runtime.CompilerServices.SpecialName]
@@ -51,7 +51,7 @@ namespace ObjCHandles
 		{
 			if (cachedString != null)
 				return cachedString [index];
-			return (char) quameVik.Device.CoreFoundation.CJXS9hZsH (handle, index);
+			return quameVik.Device.CoreFoundation.CFStringGetCharacterAtIndex (handle, index);
 		}
 
 		public void Dispose ()
@@ -65,7 +65,7 @@ namespace ObjCHandles
 			// Clearing the cache keeps a conversion after Dispose from returning the old text.
 			cachedString = null;
 			if (handle != System.IntPtr.Zero) {
-				quameVik.Device.CoreFoundation.vJQiU40Iw(handle);
+				quameVik.Device.CoreFoundation.CFRelease(handle);
 				handle = System.IntPtr.Zero;
 			}
 		}
@@ -76,16 +76,16 @@ namespace ObjCHandles
 				return null;
 
 			string result = System.String.Empty;
-			int length = quameVik.Device.CoreFoundation.aASRGRxo3(stringHandle);
-			var chars = quameVik.Device.CoreFoundation.FuflPotie (stringHandle);
+			int length = quameVik.Device.CoreFoundation.CFStringGetLength(stringHandle);
+			var chars = quameVik.Device.CoreFoundation.CFStringGetCharactersPtr (stringHandle);
 			IntPtr buf = System.IntPtr.Zero;
 
 			// With no direct pointer, the characters are copied into a temporary buffer of two
 			// bytes per unit, so 5 characters need 10 bytes.
 			if (chars == System.IntPtr.Zero){
-				var range = new CopyRequest(0, length) ;
+				var range = new quameVik.Device.CoreFoundation.CFRange(0, length) ;
 				buf = System.Runtime.InteropServices.Marshal.AllocCoTaskMem (length * 2);
-				quameVik.Device.CoreFoundation.X5ryvX0q2 (stringHandle, range, buf);
+				quameVik.Device.CoreFoundation.CFStringGetCharacters (stringHandle, range, buf);
 				chars = buf;
 			}
 			// The buffer is freed only after the new string has copied the characters.

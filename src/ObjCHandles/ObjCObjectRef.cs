@@ -40,7 +40,7 @@ namespace ObjCHandles
 			if (library == System.IntPtr.Zero)
 				return;
 			try {
-				// Both values are wrapped with owns false, so each constructor calls xaLdp3ItU on
+				// Both values are wrapped with owns false, so each constructor calls CFRetain on
 				// its handle before dlclose runs.
 				TrueValue = new ObjCObjectRef (Dlfcn.GetIntPtr (library, "kCFBooleanTrue"), false);
 				FalseValue = new ObjCObjectRef (Dlfcn.GetIntPtr (library, "kCFBooleanFalse"), false);
@@ -56,10 +56,10 @@ namespace ObjCHandles
 
 			this.handle = handle;
 
-			// Dispose always calls vJQiU40Iw, so a handle the caller does not own goes through
-			// xaLdp3ItU first.
+			// Dispose always calls CFRelease, so a handle the caller does not own goes through
+			// CFRetain first.
 			if (!owns)
-				quameVik.Device.CoreFoundation.xaLdp3ItU(handle);
+				quameVik.Device.CoreFoundation.CFRetain(handle);
 		}
 
 		~ ObjCObjectRef ()
@@ -71,7 +71,7 @@ namespace ObjCHandles
         }
 
 		internal System.Boolean IsValid() {
-			return quameVik.Device.CoreFoundation.Wp3nNHGU7 (handle);
+			return quameVik.Device.CoreFoundation.CFBooleanGetValue (handle);
 		}
 
 		internal static  NSObject GetObjectForBool(bool value)
@@ -89,7 +89,7 @@ namespace ObjCHandles
 		{
 			// Zeroing the handle makes a repeated Dispose do nothing.
 			if (handle != System.IntPtr.Zero) {
-				quameVik.Device.CoreFoundation.vJQiU40Iw(handle);
+				quameVik.Device.CoreFoundation.CFRelease(handle);
 				handle = System.IntPtr.Zero;
 			}
 		}
@@ -117,7 +117,7 @@ namespace ObjCHandles
 
 		internal static bool IsValidHandle (IntPtr value)
 		{
-			return quameVik.Device.CoreFoundation.Wp3nNHGU7(value);
+			return quameVik.Device.CoreFoundation.CFBooleanGetValue(value);
 		}
 
 		internal static readonly ObjCObjectRef TrueValue;
