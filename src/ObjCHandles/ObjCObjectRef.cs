@@ -70,7 +70,7 @@ namespace ObjCHandles
 		public System.IntPtr Handle { get { return handle; }
         }
 
-		internal System.Boolean IsValid() {
+		internal System.Boolean GetValue() {
 			return quameVik.Device.CoreFoundation.CFBooleanGetValue (handle);
 		}
 
@@ -95,12 +95,12 @@ namespace ObjCHandles
 		}
 
 		/// <summary>
-		/// This reports IsValid for the handle, not the true or false value it wraps, and a null
+		/// This reports the true or false value the handle wraps (CFBooleanGetValue), and a null
 		/// reference throws.
 		/// </summary>
 		public static implicit operator bool (ObjCObjectRef value)
 		{
-			return value.IsValid();
+			return value.GetValue();
 		}
 
 		public static explicit operator ObjCObjectRef (bool value)
@@ -115,7 +115,7 @@ namespace ObjCHandles
 			return TrueValue;
 		}
 
-		internal static bool IsValidHandle (IntPtr value)
+		internal static bool GetValue (IntPtr value)
 		{
 			return quameVik.Device.CoreFoundation.CFBooleanGetValue(value);
 		}
