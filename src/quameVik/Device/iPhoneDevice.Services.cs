@@ -948,7 +948,7 @@ namespace quameVik.Device
                 return;
             }
 
-            // Leaves springboardservices open in mSpringboardSocket. mDeviceKeys is filled from vAU8KiYoQF
+            // Leaves springboardservices open in mSpringboardSocket. mDeviceKeys is filled from GetDeviceValue
             // only when that returns a value.
             if (this.StartSpringboardservices())
             {
