@@ -153,8 +153,8 @@ namespace quameVik.Device
             }
 
             string strDir = null;
-            List<string> alFiles = new List<string>();
             List<string> alDirs = new List<string>();
+            List<string> alFiles = new List<string>();
 
             // One event object is reused for every callback. Setting Cancel on it stops the whole
             // tree, because each recursive call returns false up the chain.
@@ -182,31 +182,31 @@ namespace quameVik.Device
                     // empty when its own delete runs last.
                     if (this.IsDirectory(fh, strFilePath))
                     {
-                        alFiles.Add(strFilePath);
+                        alDirs.Add(strFilePath);
                     }
                     else
                     {
-                        alDirs.Add(strFilePath);
+                        alFiles.Add(strFilePath);
                     }
                 }
             } while (strDir != null);
             MobileDevice.AFCDirectoryClose(fh, directory_handle);
 
-            foreach (var strDir2 in alDirs)
+            foreach (var strFile in alFiles)
             {
                 if (callback != null)
                 {
-                    e.FilePath = strDir2;
+                    e.FilePath = strFile;
                     callback(e);
                     // A cancel leaves the entries already deleted removed. Nothing is restored.
                     if (e.Cancel) return false;
                 }
-                this.DeleteFile(fh, strDir2);
+                this.DeleteFile(fh, strFile);
             }
 
-            foreach (var strDir3 in alFiles)
+            foreach (var strSubDir in alDirs)
             {
-                if (!this.DeleteDirectory(fh, strDir3, callback)) return false;
+                if (!this.DeleteDirectory(fh, strSubDir, callback)) return false;
             }
 
             if (callback != null)
