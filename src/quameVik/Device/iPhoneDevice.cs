@@ -263,7 +263,7 @@ namespace quameVik.Device
 
             bool ret = false;
             string key = string.Empty;
-            string lockdownCertificate = string.Empty;
+            string value = string.Empty;
             string info = string.Empty;
             IntPtr kvDicts = IntPtr.Zero;
 
@@ -291,25 +291,25 @@ namespace quameVik.Device
                     IntPtr pValue = IntPtr.Zero;
                     MobileDevice.AFCKeyValueRead(kvDicts, ref pKey, ref pValue);
                     key = Marshal.PtrToStringAnsi(pKey);
-                    lockdownCertificate = Marshal.PtrToStringAnsi(pValue);
+                    value = Marshal.PtrToStringAnsi(pValue);
                     if (string.IsNullOrEmpty(key)) break;
                     // Builds the detail string as ";key-value" pairs, for example
                     // ";st_ifmt-S_IFDIR", which is then passed to iPhoneFileInfo.
-                    info = string.Format("{0};{1}-{2}", info, key, lockdownCertificate);
+                    info = string.Format("{0};{1}-{2}", info, key, value);
                     if (key == "st_ifmt")
                     {
-                        if (lockdownCertificate == "S_IFDIR")
+                        if (value == "S_IFDIR")
                         {
                             ret = true;
                         }
-                        else if (lockdownCertificate == "S_IFLNK")
+                        else if (value == "S_IFLNK")
                         {
-                            IntPtr dictDT = IntPtr.Zero;
-                            err = MobileDevice.AFCDirectoryOpen(afcHandle, pPath, ref dictDT);
+                            IntPtr dirHandle = IntPtr.Zero;
+                            err = MobileDevice.AFCDirectoryOpen(afcHandle, pPath, ref dirHandle);
                             if (err == kAMDError.kAMDSuccess)
                             {
                                 ret = true;
-                                MobileDevice.AFCDirectoryClose(afcHandle, dictDT);
+                                MobileDevice.AFCDirectoryClose(afcHandle, dirHandle);
                             }
                             else
                             {
@@ -345,22 +345,22 @@ namespace quameVik.Device
                     // plus one. A key of "st_ifmt" advances the offset by 8.
                     index = (uint)(index + (key.Length + 1));
                     pArray = IntPtr.Add(kvDicts, (int)index);
-                    lockdownCertificate = Marshal.PtrToStringAnsi(pArray);
-                    index = (uint)(index + (lockdownCertificate.Length + 1));
-                    info = string.Format("{0};{1}-{2}", info, key, lockdownCertificate);
+                    value = Marshal.PtrToStringAnsi(pArray);
+                    index = (uint)(index + (value.Length + 1));
+                    info = string.Format("{0};{1}-{2}", info, key, value);
                     if (key == "st_ifmt")
                     {
-                        if (lockdownCertificate == "S_IFDIR")
+                        if (value == "S_IFDIR")
                         {
                             ret = true;
                         }
-                        else if (lockdownCertificate == "S_IFLNK")
+                        else if (value == "S_IFLNK")
                         {
-                            IntPtr dictDT = IntPtr.Zero;
-                            if (MobileDevice.AFCDirectoryOpen(afcHandle, pPath, ref dictDT) == kAMDError.kAMDSuccess)
+                            IntPtr dirHandle = IntPtr.Zero;
+                            if (MobileDevice.AFCDirectoryOpen(afcHandle, pPath, ref dirHandle) == kAMDError.kAMDSuccess)
                             {
                                 ret = true;
-                                MobileDevice.AFCDirectoryClose(afcHandle, dictDT);
+                                MobileDevice.AFCDirectoryClose(afcHandle, dirHandle);
                             }
                             else
                             {
