@@ -89,7 +89,7 @@ namespace ObjCHandles
 				chars = buf;
 			}
 			// The buffer is freed only after the new string has copied the characters.
-			result = new string ((char *) (System.IntPtr) chars, 0, length);
+			result = new string ((char *) chars, 0, length);
 			if (buf != System.IntPtr.Zero)
 				System.Runtime.InteropServices.Marshal.FreeCoTaskMem (buf);
 			return result;

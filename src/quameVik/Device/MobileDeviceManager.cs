@@ -88,7 +88,7 @@ namespace quameVik.Device
 				else if (a.msg == ConnectNotificationMessage.Disconnected)
 				{
 					iPhoneDevice dev = DeviceWithDeviceRef(a.dev);
-					OnRemoveDevice(dev, (int)a.cookie);
+					OnRemoveDevice(dev, a.cookie);
 					if (m_backgroundWorkers.ContainsKey(a.dev))
 					{
 						m_backgroundWorkers.Remove(a.dev);
@@ -123,7 +123,7 @@ namespace quameVik.Device
                     {
                         dev = new iPhoneDevice(info.dev, m_hasRecoveryAPI, m_hasDFUMethods, mode, m_hasWifiSupport);
                     }
-                    if (dev.ConnectError == (int)kAMDError.kAMDSuccess)
+                    if (dev.ConnectError == kAMDError.kAMDSuccess)
                     {
                         m_iphoneArray.Add(dev);
                         break;
@@ -160,7 +160,7 @@ namespace quameVik.Device
                 {
                     iPhoneDevice dev = result[0] as iPhoneDevice;
                     int cookie = Convert.ToInt32(result[1]);
-                    if (ConnectionChanged != null && dev != null && dev.ConnectError == (int)kAMDError.kAMDSuccess)
+                    if (ConnectionChanged != null && dev != null && dev.ConnectError == kAMDError.kAMDSuccess)
                     {
                         ConnectionChanged.Invoke(this, new ConnectionChangedEventArgs(dev, cookie, DeviceAction.kConnected));
                     }

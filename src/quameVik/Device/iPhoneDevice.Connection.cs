@@ -243,7 +243,7 @@ namespace quameVik.Device
 												// mSocketInfos. A missing key throws, the exception
 												// is swallowed, and the opened handle is returned
 												// without being registered.
-												MobileDevice.AFCConnectionSetSecureContext (handle, (System.IntPtr)mSocketInfos [inSocket].SslContext);
+												MobileDevice.AFCConnectionSetSecureContext (handle, mSocketInfos [inSocket].SslContext);
 										}
 										if (blnInclude) {
 												// 添加到 handle 列表，以后统一释放连接

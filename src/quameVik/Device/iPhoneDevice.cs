@@ -661,7 +661,7 @@ namespace quameVik.Device
                                 }
 
                                 size = s.Read(buffer, 0, buffer.Length);
-                                imgFileSize = (long)(imgFileSize + size);
+                                imgFileSize = imgFileSize + size;
                             }
 
                             // The final check compares all bytes read against the device file
@@ -880,7 +880,7 @@ namespace quameVik.Device
                                     }
 
                                     size = s.Read(buffer, 0, buffer.Length);
-                                    imgFileSize = (long)(imgFileSize + size);
+                                    imgFileSize = imgFileSize + size;
 
                                 }
 

@@ -69,11 +69,11 @@ namespace quameVik.Device
 				// A missing or empty size reads as 0, but a non-numeric one throws.
 				if (this.m_size == null)
 				{
-					return (long)0;
+					return 0L;
 				}
 				if (this.m_size.Length == 0)
 				{
-					return (long)0;
+					return 0L;
 				}
 				return Convert.ToInt64(this.m_size);
 			}
@@ -88,8 +88,8 @@ namespace quameVik.Device
 			this.m_strAttributes = string.Empty;
             this.m_isDirectory = false;
             this.m_type = string.Empty;
-            this.m_birthtime = (long)0;
-            this.m_mtime = (long)0;
+            this.m_birthtime = 0L;
+            this.m_mtime = 0L;
 		}
 
 		/// <summary>
