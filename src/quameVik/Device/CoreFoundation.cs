@@ -1294,8 +1294,7 @@ namespace quameVik.Device
         /// </summary>
         public static bool CheckiTunesVersion()
         {
-            bool bRet = true;
-            return bRet;
+            return true;
         }
 
         public static string AirTrafficHostDllPath

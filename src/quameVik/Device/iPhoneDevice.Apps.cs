@@ -13,7 +13,6 @@ namespace quameVik.Device
     {
         private bool CheckInstallPackage (ref string inPackagePath, ref string tmpPackageDir, InstallApplicationEventHandler inCallback)
         {
-            bool ret = false;
             string SourceFileType = Path.GetExtension (inPackagePath).ToLower ();
             // Only zip-type packages are unpacked; other accepted extensions go on unchanged.
             if (SourceFileType == Resources.Resources.ZipPackageExtension || SourceFileType == Resources.Resources.ZipSuffix) {
@@ -44,8 +43,7 @@ namespace quameVik.Device
                 }
                 return false;
             }
-            ret = true;
-            return ret;
+            return true;
         }
 
         private string[] GetAFCDirectoryTree (IntPtr afc, string paraDir, bool recursive)

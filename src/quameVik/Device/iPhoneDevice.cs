@@ -842,9 +842,7 @@ namespace quameVik.Device
                                         eTrans.LastTransSize = size;
                                         eTrans.TransSize = s.Position;
 
-                                        DateTime dtSend1 = DateTime.Now;
-                                        TimeSpan ts = dtSend1.Subtract(dtSend);
-                                        if (ts.TotalMilliseconds > 500)
+                                        if (DateTime.Now.Subtract(dtSend).TotalMilliseconds > 500)
                                         {
                                             dtSend = DateTime.Now;
                                             progressCallback(eTrans);

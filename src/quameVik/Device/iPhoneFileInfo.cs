@@ -101,10 +101,9 @@ namespace quameVik.Device
 			this.m_isDirectory = isDirectory;
 			this.m_strAttributes = attributes;
 			string[] strItem = attributes.Split(new char[] { ';' });
-			string[] array = strItem;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < strItem.Length; i++)
 			{
-				string item = array[i];
+				string item = strItem[i];
 				string[] arrValue = item.Split(new char[] { '=' });
 				// Pairs without exactly one '=' are skipped, including values that themselves
 				// contain '='.
@@ -112,8 +111,7 @@ namespace quameVik.Device
 				{
 					// Keys are lowercased first, so they match only lowercase map keys.
 					string text = arrValue[0].ToString().ToLower();
-					string text2 = text;
-					if (text2 != null)
+					if (text != null)
 					{
 						// The static map is built on first use and shared by all instances.
 						if (iPhoneFileInfo._switchMap == null)
