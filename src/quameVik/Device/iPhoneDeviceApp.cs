@@ -606,7 +606,7 @@ namespace quameVik.Device
             return string.Equals(full, root, StringComparison.OrdinalIgnoreCase)
                 || full.StartsWith(root + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
         }
-        bool RunInstallationProxyCommand(string appPath, string documentPath, string appId, string versionNum, TalkingStatusEventHandler statusCallback)
+        bool RunInstallationProxyCommand(string commandName, string packagePath, string appName, string appIdentifier, TalkingStatusEventHandler statusCallback)
         {
             bool isOk = false;
 
@@ -621,14 +621,14 @@ namespace quameVik.Device
                 }
 
                 Dictionary<object, object> command = new Dictionary<object, object>();
-                command.Add(CoreFoundation.AFC_COMMAND, appPath);
-                if (!string.IsNullOrEmpty(versionNum))
+                command.Add(CoreFoundation.AFC_COMMAND, commandName);
+                if (!string.IsNullOrEmpty(appIdentifier))
                 {
-                    command.Add(CoreFoundation.AFC_APPLICATION_IDENTIFIER, versionNum);
+                    command.Add(CoreFoundation.AFC_APPLICATION_IDENTIFIER, appIdentifier);
                 }
-                if (!string.IsNullOrEmpty(documentPath))
+                if (!string.IsNullOrEmpty(packagePath))
                 {
-                    command.Add(CoreFoundation.AFC_PACKAGE_PATH, documentPath);
+                    command.Add(CoreFoundation.AFC_PACKAGE_PATH, packagePath);
                 }
 
                 if (send_message_managed(npService, command))
@@ -647,15 +647,15 @@ namespace quameVik.Device
                             }
                             if (dict.ContainsKey(CoreFoundation.AFC_STATUS))
                             {
-                                string a_Status = Convert.ToString(dict[CoreFoundation.AFC_STATUS]);
+                                string status = Convert.ToString(dict[CoreFoundation.AFC_STATUS]);
 
                                 kPackageCommandStatus command_status = kPackageCommandStatus.CreatingStagingDirectory;
 
-                                Console.WriteLine(a_Status);
+                                Console.WriteLine(status);
 
                                 if (statusCallback != null)
                                 {
-                                    if (a_Status == "Complete")
+                                    if (status == "Complete")
                                     {
                                         nPercentComplete = 100;
                                         command_status = kPackageCommandStatus.kSuccess;
@@ -663,13 +663,13 @@ namespace quameVik.Device
                                     kApplicationStatus tipStatus = kApplicationStatus.Error;
                                     try
                                     {
-                                        tipStatus = (kApplicationStatus)Enum.Parse(typeof(kApplicationStatus), a_Status);
+                                        tipStatus = (kApplicationStatus)Enum.Parse(typeof(kApplicationStatus), status);
                                     }
                                     catch (Exception ex)
                                     {
                                         Console.WriteLine("[APP] 应用安装 - 状态信息转换出错: " + ex.Message);
                                     }
-                                    TalkingStatusEventArgs e = new TalkingStatusEventArgs(tipStatus, nPercentComplete, appId, command_status, appPath);
+                                    TalkingStatusEventArgs e = new TalkingStatusEventArgs(tipStatus, nPercentComplete, appName, command_status, commandName);
                                     statusCallback(e);
 
                                     if (e.Cancel)
@@ -679,7 +679,7 @@ namespace quameVik.Device
                                     }
                                 }
 
-                                if (a_Status == "Complete")
+                                if (status == "Complete")
                                 {
                                     isOk = true;
                                     break;
@@ -699,7 +699,7 @@ namespace quameVik.Device
                                     {
                                         Console.WriteLine("[APP] 应用安装 - 状态信息转换出错: " + ex.Message + Convert.ToString(dict[CoreFoundation.AFC_ERROR_DESCRIPTION]));
                                     }
-                                    statusCallback(new TalkingStatusEventArgs(tipStatus, nPercentComplete, appId, kPackageCommandStatus.kFailure));
+                                    statusCallback(new TalkingStatusEventArgs(tipStatus, nPercentComplete, appName, kPackageCommandStatus.kFailure));
                                 }
                                 isOk = false;
                                 break;
