@@ -842,9 +842,9 @@ namespace quameVik.Device
 										// Zero means not loaded, so a device reporting 0 is
 										// queried on every read.
 										if (mKeyTypeSupportVersion == 0) {
-												var objFairPlayDeviceType = GetDeviceValue (DeviceInfoKey.FairPlayGuid, "KeyTypeSupportVersion");
-												if (objFairPlayDeviceType != null) {
-														mKeyTypeSupportVersion = Convert.ToInt32 (objFairPlayDeviceType);
+												var objKeyTypeSupportVersion = GetDeviceValue (DeviceInfoKey.FairPlayGuid, "KeyTypeSupportVersion");
+												if (objKeyTypeSupportVersion != null) {
+														mKeyTypeSupportVersion = Convert.ToInt32 (objKeyTypeSupportVersion);
 												}
 										}
 								} catch (Exception) {

@@ -461,7 +461,7 @@ namespace quameVik.Device
         /// <summary>
         /// Installs the specified application.
         /// </summary>
-        private void InstallApplication(string fileOnPC, string backupPath, InstallApplicationEventHandler progressCallback, DataTransferEventHandler progressCallback2)
+        private void InstallApplication(string fileOnPC, string backupPath, InstallApplicationEventHandler progressCallback, DataTransferEventHandler transferCallback)
         {
             // Only .ipa files that contain a "payload/" entry are handled. Any other input returns
             // without reporting progress.
@@ -496,10 +496,10 @@ namespace quameVik.Device
 
                 if (System.IO.File.Exists(strPlist))
                 {
-                    var arrSC = CoreFoundation.ReadPlist_managed(strPlist) as Dictionary<object, object>;
-                    if (arrSC != null && arrSC.ContainsKey("appIdentifier"))
+                    var dictMetadata = CoreFoundation.ReadPlist_managed(strPlist) as Dictionary<object, object>;
+                    if (dictMetadata != null && dictMetadata.ContainsKey("appIdentifier"))
                     {
-                        string appIdentifier = Convert.ToString(arrSC["appIdentifier"]);
+                        string appIdentifier = Convert.ToString(dictMetadata["appIdentifier"]);
                         // The container handle is requested twice at most, three seconds apart. If
                         // both attempts fail, or the plist has no appIdentifier, the method ends
                         // without reporting a failure.
@@ -511,7 +511,7 @@ namespace quameVik.Device
                         }
                         if (pAFC != IntPtr.Zero)
                         {
-                            UnzipContainerToPhone(pAFC, fileOnPC, "/", progressCallback2, false);
+                            UnzipContainerToPhone(pAFC, fileOnPC, "/", transferCallback, false);
                         }
                     }
                 }
