@@ -49,11 +49,11 @@ namespace quameVik.Device
 		/// 不同链接的回调
 		/// </summary>
 		/// <param name="a"></param>
-		void MobileDeviceManagerNotification(ref AMDeviceNotificationCallBackInfo a)
+		void MobileDeviceManagerNotification(ref AMDeviceNotificationCallBackInfo info)
 		{
 			try
 			{
-				if(a.msg == ConnectNotificationMessage.Connected)  
+				if(info.msg == ConnectNotificationMessage.Connected)  
 				{                    
 					ConnectMode mode = ConnectMode.USB;
 
@@ -63,7 +63,7 @@ namespace quameVik.Device
 					{
 						try 
 						{
-                            mode = (ConnectMode)MobileDevice.AMDeviceGetInterfaceType(a.dev);
+                            mode = (ConnectMode)MobileDevice.AMDeviceGetInterfaceType(info.dev);
 							if (mode == ConnectMode.WIFI)
 							{
 								return;
@@ -82,16 +82,16 @@ namespace quameVik.Device
 					BackgroundWorker tmpWorker = new BackgroundWorker();
 					tmpWorker.DoWork += new DoWorkEventHandler(tmpWorker_DoWork);       
 					tmpWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(tmpWorker_RunWorkerCompleted);
-					tmpWorker.RunWorkerAsync(new object[] { a , mode });
-					m_backgroundWorkers[a.dev] = tmpWorker;	//添加到字典列表
+					tmpWorker.RunWorkerAsync(new object[] { info , mode });
+					m_backgroundWorkers[info.dev] = tmpWorker;	//添加到字典列表
 				}
-				else if (a.msg == ConnectNotificationMessage.Disconnected)
+				else if (info.msg == ConnectNotificationMessage.Disconnected)
 				{
-					iPhoneDevice dev = DeviceWithDeviceRef(a.dev);
-					OnRemoveDevice(dev, a.cookie);
-					if (m_backgroundWorkers.ContainsKey(a.dev))
+					iPhoneDevice dev = DeviceWithDeviceRef(info.dev);
+					OnRemoveDevice(dev, info.cookie);
+					if (m_backgroundWorkers.ContainsKey(info.dev))
 					{
-						m_backgroundWorkers.Remove(a.dev);
+						m_backgroundWorkers.Remove(info.dev);
 					}
 				}
 				else
@@ -99,8 +99,8 @@ namespace quameVik.Device
                     m_notificationRef = System.IntPtr.Zero;
 				}
 			}
-			catch (Exception ex123) {
-				Common.Log(ex123, "Viewer");
+			catch (Exception ex) {
+				Common.Log(ex, "Viewer");
 			}
 		}
 
@@ -185,27 +185,27 @@ namespace quameVik.Device
 			}
 		}
 		 
-		private void OnRecoveryConnected(ref AMRecoveryDevice a )
+		private void OnRecoveryConnected(ref AMRecoveryDevice device )
 		{
 			if(RecoveryConnectionChanged != null){
-				RecoveryConnectionChanged(this, new RecoveryConnectionChangedEventArgs(new iPhoneRecoveryDevice(a), DeviceAction.kConnected));
+				RecoveryConnectionChanged(this, new RecoveryConnectionChangedEventArgs(new iPhoneRecoveryDevice(device), DeviceAction.kConnected));
 			}
 		}
 
-	    private void OnRecoveryDisconnected(ref AMRecoveryDevice a )
+	    private void OnRecoveryDisconnected(ref AMRecoveryDevice device )
 		{
 			if(RecoveryConnectionChanged != null){
-				RecoveryConnectionChanged(this, new RecoveryConnectionChangedEventArgs(new iPhoneRecoveryDevice(a), DeviceAction.kDisConnected));
+				RecoveryConnectionChanged(this, new RecoveryConnectionChangedEventArgs(new iPhoneRecoveryDevice(device), DeviceAction.kDisConnected));
 			}
 		}
 
 
-		private void OnDfuConnected(ref AMDFUModeDevice a)
+		private void OnDfuConnected(ref AMDFUModeDevice device)
 		{
 			 
 		}
 
-		private void OnDfuDisconnected(ref AMDFUModeDevice a)
+		private void OnDfuDisconnected(ref AMDFUModeDevice device)
 		{
 		}
 
@@ -271,8 +271,8 @@ namespace quameVik.Device
                     m_recoveryDisconnectCallback = new RecoveryNotificationCallback(OnRecoveryDisconnected);
                     m_dfuConnectCallback = new DfuNotificationCallback(OnDfuConnected);
                     m_dfuDisconnectCallback = new DfuNotificationCallback(OnDfuDisconnected);
-                    IntPtr obj1 = System.IntPtr.Zero;
-                    kAMDError res = MobileDevice.AMDeviceNotificationSubscribe(m_notificationCallback, 0, 1, 0, ref obj1);
+                    IntPtr notification = System.IntPtr.Zero;
+                    kAMDError res = MobileDevice.AMDeviceNotificationSubscribe(m_notificationCallback, 0, 1, 0, ref notification);
                     // A failed subscription is only reported; recovery registration is still
                     // attempted.
                     if (res != kAMDError.kAMDSuccess)
@@ -281,9 +281,9 @@ namespace quameVik.Device
                         if (callback != null)
                             callback(this, new ListenEventArgs(string.Format(Localizer.GetString("MSG_NotificationSubscribeFailed"), res.ToString())));
                     }
-                    IntPtr obj2 = System.IntPtr.Zero;
+                    IntPtr restoreNotification = System.IntPtr.Zero;
                     res = MobileDevice.AMRestoreRegisterForDeviceNotifications(
-                        m_dfuConnectCallback, m_recoveryConnectCallback, m_dfuDisconnectCallback, m_recoveryDisconnectCallback, 0, ref obj2);
+                        m_dfuConnectCallback, m_recoveryConnectCallback, m_dfuDisconnectCallback, m_recoveryDisconnectCallback, 0, ref restoreNotification);
                     if (res != kAMDError.kAMDSuccess)
                     {
                         m_recoveryConnectCallback = null;
@@ -292,13 +292,13 @@ namespace quameVik.Device
                             callback(this, new ListenEventArgs(string.Format(Localizer.GetString("MSG_RegisterFailed"), res.ToString())));
                     }
                     // Only the device notification ref is kept; Dispose unsubscribes with it.
-                    m_notificationRef = obj1;
+                    m_notificationRef = notification;
                 }
-                catch (Exception ex123 )
+                catch (Exception ex )
                 {
                     if (callback != null)
                     {
-                        callback(this, new ListenEventArgs(ex123.Message));
+                        callback(this, new ListenEventArgs(ex.Message));
                     }
                 }
             }
