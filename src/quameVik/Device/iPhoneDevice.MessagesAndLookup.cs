@@ -81,41 +81,41 @@ namespace quameVik.Device
                                                     // result is a set of flags. For example, springboard
                                                     // plus afcd gives 1 | 8 = 9. Unknown names add no
                                                     // bit.
-                                                    foreach (string data1 in processIDs)
+                                                    foreach (string processName in processIDs)
                                                     {
-                                                        if (data1 == "springboard")
+                                                        if (processName == "springboard")
                                                         {
                                                             processID = processID | 1;
                                                         }
-                                                        else if (data1 == "installcoordination_proxy")
+                                                        else if (processName == "installcoordination_proxy")
                                                         {
                                                             processID = processID | 2;
                                                         }
-                                                        else if (data1 == "backboardd")
+                                                        else if (processName == "backboardd")
                                                         {
                                                             processID = processID | 4;
                                                         }
-                                                        else if (data1 == "afcd")
+                                                        else if (processName == "afcd")
                                                         {
                                                             processID = processID | 8;
                                                         }
-                                                        else if (data1 == "mediaserverd")
+                                                        else if (processName == "mediaserverd")
                                                         {
                                                             processID = processID | 16;
                                                         }
-                                                        else if (data1 == "lockdown")
+                                                        else if (processName == "lockdown")
                                                         {
                                                             processID = processID | 32;
                                                         }
-                                                        else if (data1 == "mobile_installation_proxy")
+                                                        else if (processName == "mobile_installation_proxy")
                                                         {
                                                             processID = processID | 64;
                                                         }
-                                                        else if (data1 == "file_relay_proxy")
+                                                        else if (processName == "file_relay_proxy")
                                                         {
                                                             processID = processID | 128;
                                                         }
-                                                        else if (data1 == "purplebuddy")
+                                                        else if (processName == "purplebuddy")
                                                         {
                                                             processID = processID | 256;
                                                         }
@@ -170,15 +170,15 @@ namespace quameVik.Device
                                 case 2:
                                     {
                                         mpayload = dict["MessagePayload"] as Dictionary<object, object>;
-                                        Dictionary<object, object> asserts = mpayload["GetAppBackupAssetsMessage"] as Dictionary<object, object>;
+                                        Dictionary<object, object> assets = mpayload["GetAppBackupAssetsMessage"] as Dictionary<object, object>;
                                         // The previous asset map is cleared first, so it only ever
                                         // reflects the latest manifest.
                                         mATHostMessage.DictAssetID.Clear();
                                         try
                                         {
-                                            if (asserts != null)
+                                            if (assets != null)
                                             {
-                                                foreach (KeyValuePair<object, object> kv in asserts)
+                                                foreach (KeyValuePair<object, object> kv in assets)
                                                 {
                                                     foreach (Dictionary<object, object> dc in kv.Value as object[])
                                                     {
