@@ -610,13 +610,13 @@ namespace quameVik.Device
 
         public bool Rename (IntPtr afcHandle, string sourceName, string destName)
         {
-            IntPtr strPtr1 = CoreFoundation.StringToHeap (sourceName, System.Text.Encoding.UTF8);
-            IntPtr strPtr2 = CoreFoundation.StringToHeap (destName, System.Text.Encoding.UTF8);
+            IntPtr pSourceName = CoreFoundation.StringToHeap (sourceName, System.Text.Encoding.UTF8);
+            IntPtr pDestName = CoreFoundation.StringToHeap (destName, System.Text.Encoding.UTF8);
             kAMDError status = kAMDError.kAMDSuccess;
-            status = MobileDevice.AFCRenamePath (afcHandle, strPtr1, strPtr2);
+            status = MobileDevice.AFCRenamePath (afcHandle, pSourceName, pDestName);
             // The UTF-8 copies are freed only after the rename call has returned.
-            CoreFoundation.FreeCoTaskMem (strPtr1);
-            CoreFoundation.FreeCoTaskMem (strPtr2);
+            CoreFoundation.FreeCoTaskMem (pSourceName);
+            CoreFoundation.FreeCoTaskMem (pDestName);
             return status == kAMDError.kAMDSuccess;
         }
 

@@ -271,7 +271,7 @@ namespace quameVik.Device
                         return result;
                     }
 
-                    IntPtr pInstallURL = mSocketInfos[iSocket].Connection;
+                    IntPtr pInstallConnection = mSocketInfos[iSocket].Connection;
                     if (talkingStatus != null)
                     {
                         pTalkingStatusFun = Marshal.GetFunctionPointerForDelegate(talkingStatus);
@@ -283,7 +283,7 @@ namespace quameVik.Device
                         installApplication(this, new InstallApplicationEventArgs(InstallapplicationProgress.OnInstall));
                     }
 
-                    ret = MobileDevice.AMDeviceSecureInstallApplication(pInstallURL, mDeviceRef, pRelativeURL, pUrlDic, talkingFun, pTalkingStatusFun);
+                    ret = MobileDevice.AMDeviceSecureInstallApplication(pInstallConnection, mDeviceRef, pRelativeURL, pUrlDic, talkingFun, pTalkingStatusFun);
 
                     if (ret == 0)
                     {
