@@ -6,11 +6,11 @@ namespace quameVik.Device
 	{
 		string m_strSn ;
 		byte[] m_deviceInfo;
-		string m_guid;
+		string m_serialNumber;
 		internal iPhoneRecoveryDevice(AMRecoveryDevice device)
 		{
 			m_strSn = string.Empty;
-			m_guid = string.Empty;
+			m_serialNumber = string.Empty;
             m_deviceInfo = device.data;
 		}
 
@@ -23,19 +23,19 @@ namespace quameVik.Device
 		}
 	
 		/// <summary>
-		/// Fetched once and cached in m_guid. Empty means either not fetched yet or the lookup
+		/// Fetched once and cached in m_serialNumber. Empty means either not fetched yet or the lookup
 		/// failed, so a failed lookup is tried again on the next access.
 		/// </summary>
 		public string SerialNumber 
 		{ 
 			get
 			{
-				if (m_guid.Length  == 0)
+				if (m_serialNumber.Length  == 0)
 				{
-					IntPtr cfnumber = IntPtr.Zero;
+					IntPtr cfSerialNumber = IntPtr.Zero;
 					try
 					{
-                          cfnumber = MobileDevice.AMDeviceCopyValue(this.RecoveryDevice);						
+                          cfSerialNumber = MobileDevice.AMDeviceCopyValue(this.RecoveryDevice);						
 					}
 					catch(Exception )
 					{
@@ -43,17 +43,17 @@ namespace quameVik.Device
 					}
 					finally
 					{
-						if(cfnumber != IntPtr.Zero)
+						if(cfSerialNumber != IntPtr.Zero)
 						{
-							m_guid = Convert.ToString(CoreFoundation.CFStringToManagedString(cfnumber));
+							m_serialNumber = Convert.ToString(CoreFoundation.CFStringToManagedString(cfSerialNumber));
 						}
 						else
 						{
-							m_guid = string.Empty;
+							m_serialNumber = string.Empty;
 						}
 					}
 				}
-				return m_guid;
+				return m_serialNumber;
 			}
 		}
 
