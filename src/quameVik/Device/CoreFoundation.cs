@@ -935,16 +935,16 @@ namespace quameVik.Device
             bool bResult = false;
             try
             {
-                NSMutableDictionary foo = new NSMutableDictionary();
+                NSMutableDictionary nsDict = new NSMutableDictionary();
                 foreach (KeyValuePair<object, object> kp in dict)
                 {
                     if (kp.Value != null)
-                        foo.Add(new NSString(kp.Key.ToString()), new NSObject(CFTypeFromManagedType(kp.Value)));
+                        nsDict.Add(new NSString(kp.Key.ToString()), new NSObject(CFTypeFromManagedType(kp.Value)));
                     else
-                        foo.Add(new NSString(kp.Key.ToString()), new NSObject());
+                        nsDict.Add(new NSString(kp.Key.ToString()), new NSObject());
                 }
-                foo.WriteToFile(fileOnPC, true);
-                foo.Dispose();
+                nsDict.WriteToFile(fileOnPC, true);
+                nsDict.Dispose();
                 bResult = true;
             }
             catch(Exception ex)
