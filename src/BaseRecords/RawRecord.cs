@@ -25,8 +25,7 @@ writer.Write(_data);
 }
 internal override int ComputeSize()
 {
-int size = _headerSize + _data.Length;
-return size;
+return _headerSize + _data.Length;
 }
 }
 }
