@@ -36,13 +36,13 @@ namespace ArtworkRecords {
       return _imageFormat;
     }
 
-    internal void SetImage(IPod iPod, SupportedArtworkFormat format, byte[] imageData, string imagePath, bool flag) {
+    internal void SetImage(IPod iPod, SupportedArtworkFormat format, byte[] imageData, string imagePath, bool isFullResolution) {
       _iPod = iPod;
       // Padding is 24 - 16 = 8 zero bytes, the header part beyond its required size.
       _unusedHeader = new byte[this._headerSize - this._requiredHeaderSize];
-      // This replaces the constructor's format object, which was built with false, so flag sets
-      // this argument anew.
-      _imageFormat = new IPodImageFormat(flag);
+      // This replaces the constructor's format object, which was built with false, so
+      // isFullResolution sets this argument anew.
+      _imageFormat = new IPodImageFormat(isFullResolution);
       _imageFormat.SetImage(_iPod, format, imageData, imagePath);
     }
   }
