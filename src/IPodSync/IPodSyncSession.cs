@@ -141,7 +141,7 @@ namespace IPodSync
 
             // Each case adds distinct keys, so Add cannot throw on a repeat. VideoPodcast and
             // iTunesU set two flags each. Types not listed, such as TVAndMusic, get no kind flag.
-            switch ((MediaType)tr.MediaType)
+            switch (tr.MediaType)
             {
                 case MediaType.Audio:
                 case MediaType.VoiceMemo:
@@ -306,7 +306,7 @@ namespace IPodSync
                     // Besides the common keys, video-like types get a one-element MovieProperties
                     // list plus the fixed flag set under "unknown". Ringtones get their guid
                     // instead, and all other types get neither.
-                    switch ((MediaType)tr.MediaType)
+                    switch (tr.MediaType)
                     {
                         case MediaType.TVShow:
                         case MediaType.Video:

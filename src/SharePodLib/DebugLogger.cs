@@ -22,7 +22,7 @@ namespace SharePodLib
 		{
 			_lockObj = new object();
 			_traceListener = new Logging.LogTraceListener(_lockObj);
-			System.Diagnostics.Trace.Listeners.Add((System.Diagnostics.TraceListener)_traceListener);
+			System.Diagnostics.Trace.Listeners.Add(_traceListener);
 		}
 		
 		public static void LogException(Exception ex)

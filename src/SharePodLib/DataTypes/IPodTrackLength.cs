@@ -31,7 +31,7 @@ namespace SharePodLib.DataTypes
 			get
 			{
 				// Integer division drops the remainder, e.g. 61999 ms gives 61 seconds.
-				return (int)(_trackLengthInMSecs / 1000);
+				return _trackLengthInMSecs / 1000;
 			}
 		}
 		
