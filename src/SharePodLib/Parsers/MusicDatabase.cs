@@ -137,7 +137,7 @@ namespace SharePodLib.Parsers
         public override void Parse()
         {
 
-            string taglib_file_path = string.Empty;
+            string templatePath = string.Empty;
 
             bool error_flag = false;
 
@@ -155,12 +155,12 @@ namespace SharePodLib.Parsers
                     if (this.IPod.FileSystem.VersionNumber >= 400)
                     {
 
-                        // From here on taglib_file_path is non-empty. It is passed to ReadDatabase
-                        // and later makes Parse_ArtworkDB receive true.
-                        taglib_file_path = Folder.GetTempFilePath();
+                        // From here on templatePath is non-empty. It is passed to ReadDatabase
+                        // and later makes ReloadMediaLibrary receive true.
+                        templatePath = Folder.GetTempFilePath();
 
                         // first we must write the template database into temp
-                        using (FileStream outputStream = new FileStream(taglib_file_path, FileMode.Create))
+                        using (FileStream outputStream = new FileStream(templatePath, FileMode.Create))
                         {
                             byte[] array = iPodDB.Properties.Resources.iTunesCDB;
                             outputStream.Write(array, 0, array.Length);
@@ -183,7 +183,7 @@ namespace SharePodLib.Parsers
                 }
 
                 //read iTunesDBRoot
-                this.ReadDatabase(iTunesDBRoot, taglib_file_path);
+                this.ReadDatabase(iTunesDBRoot, templatePath);
 
                 
 
@@ -245,7 +245,7 @@ namespace SharePodLib.Parsers
 
                         ArtistList = iTunesDBRoot.GetArtistList();
 
-                        Parse_ArtworkDB(!string.IsNullOrEmpty(taglib_file_path));
+                        ReloadMediaLibrary(!string.IsNullOrEmpty(templatePath));
 
                         PlaylistList.RestoreChanges();
 
@@ -272,7 +272,7 @@ namespace SharePodLib.Parsers
             
         }
 
-        private void Parse_ArtworkDB(bool IsTaggingLibSharp)
+        private void ReloadMediaLibrary(bool fromTemplate)
         {
             // Below 400 there is no SQLite media library to reload.
             if ( this.IPod.FileSystem.VersionNumber < 400)
@@ -286,7 +286,7 @@ namespace SharePodLib.Parsers
                 // the IPod.
                 SqliteMedia sm = new SqliteMedia(this.IPod);
 
-                sm.Reload(IsTaggingLibSharp);
+                sm.Reload(fromTemplate);
             }
             else if (this.IPod.FileSystem.VersionNumber < 700)
             {
@@ -298,7 +298,7 @@ namespace SharePodLib.Parsers
                     this.IPod.MediaLibrary = new SqliteMediaLibrary(this.IPod);
                 }
 
-                this.IPod.MediaLibrary.Reload(IsTaggingLibSharp);
+                this.IPod.MediaLibrary.Reload(fromTemplate);
             }
             else if ( this.IPod.FileSystem.VersionNumber < 800)
             {
@@ -307,7 +307,7 @@ namespace SharePodLib.Parsers
                     this.IPod.MediaLibrary = new SqliteMediaLibrary_7x(this.IPod);
                 }
 
-                this.IPod.MediaLibrary.Reload(IsTaggingLibSharp);
+                this.IPod.MediaLibrary.Reload(fromTemplate);
             }
             else if (this.IPod.FileSystem.VersionNumber < 1000)
             {
@@ -316,7 +316,7 @@ namespace SharePodLib.Parsers
                     this.IPod.MediaLibrary = new SqliteMediaLibrary_10x(this.IPod);
                 }
 
-                this.IPod.MediaLibrary.Reload(IsTaggingLibSharp);
+                this.IPod.MediaLibrary.Reload(fromTemplate);
             }
             else 
             {
@@ -326,7 +326,7 @@ namespace SharePodLib.Parsers
                     this.IPod.MediaLibrary = new SqliteMediaLibrary_10x(this.IPod);
                 }
 
-                this.IPod.MediaLibrary.Reload(IsTaggingLibSharp);
+                this.IPod.MediaLibrary.Reload(fromTemplate);
             }
 
         }
