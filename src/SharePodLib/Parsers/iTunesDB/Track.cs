@@ -380,12 +380,12 @@ namespace SharePodLib.Parsers.iTunesDB
         /// </summary>
         internal override int ComputeSize()
         {
-            int length = _headerSize;
+            int size = _headerSize;
 
             for (int j = 0; j < childList.Count; ++j)
-                length += childList[j].ComputeSize();
+                size += childList[j].ComputeSize();
 
-            return length;
+            return size;
         }
         #endregion
 
@@ -906,13 +906,13 @@ namespace SharePodLib.Parsers.iTunesDB
         /// <summary>
         /// Updates/Sets a hmod value or creates it if it doesnt exist
         /// </summary>
-        /// <param name="position">Type of the mhod</param>
+        /// <param name="type">Type of the mhod</param>
         /// <param name="data">Data to set</param>
-        private void SetNullableString(int position, string data)
+        private void SetNullableString(int type, string data)
         {
             // Null or empty data removes an existing string and never creates one. New strings are
             // DataElement records with the given type.
-            DataElement mhod = GetChildNodeByType(position);
+            DataElement mhod = GetChildNodeByType(type);
             if (mhod != null)
             {
                 if (String.IsNullOrEmpty(data))
@@ -929,7 +929,7 @@ namespace SharePodLib.Parsers.iTunesDB
                 if (String.IsNullOrEmpty(data))
                     return;
 
-                DataElement newMhod = new DataElement(position);
+                DataElement newMhod = new DataElement(type);
                 newMhod.Data = data;
                 childList.Add(newMhod);
             }
