@@ -57,7 +57,7 @@ namespace SharePodLib.Parsers.iTunesDB
         #region Checkmark Booleans
         private bool isChecked;
         private byte appRating;
-        private short bmp;
+        private short bpm;
         private short artworkCount;
         private byte[] visual;
         private byte artworkFlags;
@@ -254,7 +254,7 @@ namespace SharePodLib.Parsers.iTunesDB
             dbId = reader.ReadInt64();
             isChecked = reader.ReadBoolean();
             appRating = reader.ReadByte();
-            bmp = reader.ReadInt16();
+            bpm = reader.ReadInt16();
             artworkCount = reader.ReadInt16();
             visual = reader.ReadBytes(0x26);
             artworkFlags = reader.ReadByte();
@@ -335,7 +335,7 @@ namespace SharePodLib.Parsers.iTunesDB
             writer.Write(dbId);
             writer.Write(isChecked);
             writer.Write(appRating);
-            writer.Write(bmp);
+            writer.Write(bpm);
             writer.Write(artworkCount);
             writer.Write(visual);
             writer.Write(artworkFlags);
@@ -765,8 +765,8 @@ namespace SharePodLib.Parsers.iTunesDB
         /// </summary>
         public short BPM
         {
-            get { return bmp; }
-            set { bmp = value; }
+            get { return bpm; }
+            set { bpm = value; }
         }
 
         /// <summary>
