@@ -576,8 +576,7 @@ namespace SharePodLib.Parsers.iTunesDB
         {
             get 
             {
-                string genre = GetNullableString(5);
-                return genre;
+                return GetNullableString(5);
             }
             set
             {
