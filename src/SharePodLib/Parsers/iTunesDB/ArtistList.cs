@@ -41,9 +41,9 @@ namespace SharePodLib.Parsers.iTunesDB
             this.ValidateHeader("mhla");
             // The child count sits inside the header, so it must be read before ReadToHeaderEnd
             // moves past the header.
-            int childrenPlaylist2 = reader.ReadInt32();
+            int artistCount = reader.ReadInt32();
             this.ReadToHeaderEnd(reader);
-            for (int i = 0; i < childrenPlaylist2; i++)
+            for (int i = 0; i < artistCount; i++)
             {
                 ArtistListItem e = new ArtistListItem();
                 e.Read(iPod, reader);
@@ -56,14 +56,14 @@ namespace SharePodLib.Parsers.iTunesDB
             // The count written must equal the number of items emitted below. Both count only
             // artists with albums, so artists without albums stay in memory but are left out of
             // the output.
-            int childrenPlaylist2 = 0;
+            int artistCount = 0;
             foreach (ArtistListItem item in _artists)
                 if (item.HasAlbums())
-                    childrenPlaylist2++;
+                    artistCount++;
 
             writer.Write(this._identifier);
             writer.Write(this._headerSize);
-            writer.Write((int)childrenPlaylist2);
+            writer.Write(artistCount);
             writer.Write(this._unusedHeader);
 
             for (int i = 0; i < this._artists.Count; ++i)
@@ -239,7 +239,7 @@ namespace SharePodLib.Parsers.iTunesDB
             this._headerSize = reader.ReadInt32();
             this.ValidateHeader("mhia");
             this._sectionSize = reader.ReadInt32();
-            int childrenPlaylist = reader.ReadInt32();
+            int childCount = reader.ReadInt32();
             this._sortIndex = reader.ReadInt32();
             this._pid = reader.ReadInt64();
             this._type = reader.ReadInt32();
@@ -251,10 +251,10 @@ namespace SharePodLib.Parsers.iTunesDB
             if (_sortIndex > _iPod.SortIndex)
                 _iPod.SortIndex = _sortIndex;
 
-            for (int i = 0; i < childrenPlaylist; i++)
+            for (int i = 0; i < childCount; i++)
             {
-                BaseRecord x = ElementFactory.Create(iPod, reader);
-                _childrenElements.Add(x);
+                BaseRecord child = ElementFactory.Create(iPod, reader);
+                _childrenElements.Add(child);
             }
         }
 
