@@ -564,17 +564,17 @@ namespace SharePodLib.Parsers.iTunesDB
                     }
 
                     //ok - we get all data - now do MD5 hash
-                    byte[] blabla = MD5Hash(datastream.ToArray());
+                    byte[] digest = MD5Hash(datastream.ToArray());
                     // The first 8 digest bytes are reversed, so on a little-endian machine they
                     // read as a big-endian long. Example: digest 01 02 03 04 05 06 07 08 gives
                     // 0x0102030405060708.
                     byte[] temp=new byte[8];
                     for(int i=0;i<temp.Length;i++)
-                        temp[i]=blabla[temp.Length-1-i];
+                        temp[i]=digest[temp.Length-1-i];
 
                     result = BitConverter.ToInt64(temp,0);
                     datastream.Clear();
-                    blabla = null;
+                    digest = null;
                     myBytes = null;
                     temp = null;
                 }
