@@ -362,8 +362,8 @@ namespace SharePodLib.Parsers.iTunesDB
 
             for (int pos = 0; pos < dataCount;pos++ )
             {
-                BaseRecord obj = ElementFactory.Create(iPod, reader);
-                children.Add(obj);
+                BaseRecord child = ElementFactory.Create(iPod, reader);
+                children.Add(child);
             }
         }
 
