@@ -21,7 +21,7 @@ namespace SharePodLib
         /// <summary>
         /// 临时文件目录
         /// </summary>
-        private string mTmpFolderPath;
+        private string mTmpPlistPath;
 
         /// <summary>
         /// 铃声列表
@@ -45,14 +45,14 @@ namespace SharePodLib
         /// <param name="ipod"></param>
         public RingtoneManager(IPod ipod)
         {
-            mTmpFolderPath = string.Empty;
+            mTmpPlistPath = string.Empty;
             mRingtoneList = new List<Ringtone>();
             mRingtoneGUIDList = new List<string>();
 
             mIPod = ipod;
             // The temp path names a single file: LoadRingtonePlist downloads into it and
             // SaveRingtonePlist writes over it.
-            mTmpFolderPath = System.IO.Path.Combine(mIPod.TempFolder, "_ipodringtone_");
+            mTmpPlistPath = System.IO.Path.Combine(mIPod.TempFolder, "_ipodringtone_");
         }
 
         #region 属性
@@ -147,12 +147,12 @@ namespace SharePodLib
                     return;
                 }
 
-                if (!mIPod.FileSystem.DownFromPhone(mIPod.MobileAfcHandle, mIPod.FileSystem.iPath.RingtonesPlist, mTmpFolderPath))
+                if (!mIPod.FileSystem.DownFromPhone(mIPod.MobileAfcHandle, mIPod.FileSystem.iPath.RingtonesPlist, mTmpPlistPath))
                 {
                     return;
                 }
 
-                Dictionary<object, object> _dictDepth1 = CoreFoundation.ManagedPropertyListFromXMLData(mTmpFolderPath) as Dictionary<object, object>;
+                Dictionary<object, object> _dictDepth1 = CoreFoundation.ManagedPropertyListFromXMLData(mTmpPlistPath) as Dictionary<object, object>;
                 if (_dictDepth1 == null || !_dictDepth1.ContainsKey("Ringtones") || _dictDepth1["Ringtones"] == null)
                 {
                     return;
@@ -352,13 +352,13 @@ namespace SharePodLib
             Dictionary<object, object> _dictDepth1 = new Dictionary<object, object>();
             _dictDepth1.Add("Ringtones", _dictRing);
 
-            quameVik.Device.CoreFoundation.CreatePlist(_dictDepth1, mTmpFolderPath);
+            quameVik.Device.CoreFoundation.CreatePlist(_dictDepth1, mTmpPlistPath);
 
             // The upload is staged only if the plist file exists; it is keyed by device path, so a
             // later save replaces the earlier entry.
-            if (System.IO.File.Exists(mTmpFolderPath))
+            if (System.IO.File.Exists(mTmpPlistPath))
             {
-                mIPod.DicUploadFiles[mIPod.FileSystem.iPath.RingtonesPlist] = mTmpFolderPath;
+                mIPod.DicUploadFiles[mIPod.FileSystem.iPath.RingtonesPlist] = mTmpPlistPath;
             }
         }
         #endregion 方法
