@@ -193,11 +193,11 @@ namespace SharePodLib
                 if (!_iPod.FileSystem.DownFromPhone(_iPod.MobileAfcHandle, path, localPath))
                     return;
 
-                Dictionary<object, object> dictMusic = quameVik.Device.CoreFoundation.ManagedPropertyListFromXMLData(localPath) as Dictionary<object, object>;
+                Dictionary<object, object> dictPlist = quameVik.Device.CoreFoundation.ManagedPropertyListFromXMLData(localPath) as Dictionary<object, object>;
 
-                if (dictMusic != null && dictMusic.ContainsKey("tracks"))
+                if (dictPlist != null && dictPlist.ContainsKey("tracks"))
                 {
-                    Array tracks = (Array)dictMusic["tracks"];
+                    Array tracks = (Array)dictPlist["tracks"];
 
                     for (int i = 0; i < tracks.Length; i++)
                     {
@@ -254,8 +254,8 @@ namespace SharePodLib
         /// </summary>
         private void CreateBookPlist(bool purchased, string devicePath, string localPath)
         {
-            List<object> playlist = new List<object>();
-            Dictionary<object, object> dictMusic;
+            List<object> entries = new List<object>();
+            Dictionary<object, object> dictPlist;
 
             foreach (Book book in _bookList)
             {
@@ -284,13 +284,13 @@ namespace SharePodLib
                         dictEntry.Add("UniqueID", book.UniqueID);
                     }
                 }
-                playlist.Add(dictEntry);
+                entries.Add(dictEntry);
             }
-            dictMusic = new Dictionary<object, object>();
-            dictMusic.Add("tracks", playlist);
+            dictPlist = new Dictionary<object, object>();
+            dictPlist.Add("tracks", entries);
             // The indexer below replaces an earlier entry for the same device path, so repeated
             // saves queue one upload per list.
-            quameVik.Device.CoreFoundation.WritePlist(dictMusic, localPath);
+            quameVik.Device.CoreFoundation.WritePlist(dictPlist, localPath);
 
             // Update Files to write
             if (File.Exists(_bookPlistPath))
@@ -308,12 +308,12 @@ namespace SharePodLib
 
             try
             {
-                Dictionary<object, object> dictMusic = null;
+                Dictionary<object, object> dictPlist = null;
 
                 if(File.Exists(appleDataPath))
-                    dictMusic = quameVik.Device.CoreFoundation.ManagedPropertyListFromXMLData(appleDataPath) as Dictionary<object, object>;
+                    dictPlist = quameVik.Device.CoreFoundation.ManagedPropertyListFromXMLData(appleDataPath) as Dictionary<object, object>;
  
-                book = ReadPlist(dictMusic, epubTempFolder, fileName);
+                book = ReadPlist(dictPlist, epubTempFolder, fileName);
             }
             catch(Exception)
             { }
