@@ -98,7 +98,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 					if (it == null)
 					{
 						it = new Track();
-						it.eMINF3tAZG(_iPod);
+						it.InitWithoutNewTrackData(_iPod);
 						it.InCDB = false;
 						// Only leading slashes are trimmed from both parts. For example, base "/x"
 						// and location "/y.mp3" give "/x/y.mp3".
@@ -229,7 +229,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 					if (it == null)
 					{
 						it = new Track();
-						it.eMINF3tAZG(_iPod);
+						it.InitWithoutNewTrackData(_iPod);
 						it.InCDB = false;
 						// Only leading slashes are trimmed from both parts, so trailing slashes on
 						// the base location are kept.
