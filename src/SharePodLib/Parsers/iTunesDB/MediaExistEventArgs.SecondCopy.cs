@@ -9,7 +9,7 @@ namespace SharePodLib.Parsers.iTunesDB
 	{
 		private bool addnew;
 
-		private Track mrek;
+		private Track track;
 
 		public bool AddNew
 		{
@@ -18,7 +18,7 @@ namespace SharePodLib.Parsers.iTunesDB
 
 		public Track Track
 		{
-			set { mrek = value; }
+			set { track = value; }
 		}
 	}
 }
