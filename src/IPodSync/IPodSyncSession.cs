@@ -99,16 +99,16 @@ namespace IPodSync
             // lookup leaves the key out. The same applies to ArtistPID below.
             if (tr.Album.Length > 0)
             {
-                AlbumListItem alil1 = pod.AlbumList.GetAlbum(tr);
-                if (alil1 != null)
-                    DicTrackInforProperties.Add("AlbumPID", alil1.Pid);
+                AlbumListItem album = pod.AlbumList.GetAlbum(tr);
+                if (album != null)
+                    DicTrackInforProperties.Add("AlbumPID", album.Pid);
             }
 
             if (tr.Artist.Length > 0)
             {
-                ArtistListItem alil2 = pod.ArtistList.GetArtist(tr);
-                if (alil2 != null)
-                    DicTrackInforProperties.Add("ArtistPID", alil2.Pid);
+                ArtistListItem artist = pod.ArtistList.GetArtist(tr);
+                if (artist != null)
+                    DicTrackInforProperties.Add("ArtistPID", artist.Pid);
             }
 
             // The title, artist, album, album artist and composer go out under two key spellings
