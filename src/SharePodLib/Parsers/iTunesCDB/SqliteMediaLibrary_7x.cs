@@ -101,7 +101,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 					
 					string fileFolderName = Common.GetValue<string>(dr["folder_name"], string.Empty);
 					string fileName = Common.GetValue<string>(dr["file_name"], string.Empty);
-					int ci = Common.GetValue<int>(dr["category"],-1);
+					int category = Common.GetValue<int>(dr["category"],-1);
 					
 
 					Track t = null;
@@ -185,7 +185,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 
 					// Category codes map to media types. An unlisted code is cast straight to
 					// MediaType, so a null category gives (MediaType)(-1).
-					switch (ci)
+					switch (category)
 					{
 						case 2:
 							//AudiBook
@@ -236,7 +236,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 							t.MediaType = MediaType.iTunesU; 
 						break;
 						default:
-							t.MediaType = (MediaType)ci;
+							t.MediaType = (MediaType)category;
 							break;
 					}
 
@@ -336,7 +336,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 					// The 7X query selects podcast as the constant 0.
 					bool podcastFlag = Common.GetValue<bool>(dr["podcast"], false);
 
-					int ci = Common.GetValue<int>(dr["category"], -1);
+					int category = Common.GetValue<int>(dr["category"], -1);
 
 					Track t = null;
 
@@ -410,7 +410,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 						}
 					}
 
-					switch (ci)
+					switch (category)
 					{
 						case 2:
 							//AudiBook
@@ -456,7 +456,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 							t.MediaType = MediaType.iTunesU;
 							break;
 						default:
-							t.MediaType = (MediaType)ci;
+							t.MediaType = (MediaType)category;
 							break;
 					}
 
