@@ -97,7 +97,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 				foreach (DataRow dr in tracksTable.Rows)
 				{
 					long itemDBID = Common.GetValue<long>(dr["item_pid"], 0);
-					long itemDBID2 = Common.GetValue<long>(dr["track_id"], 0);
+					long rowId = Common.GetValue<long>(dr["track_id"], 0);
 					
 					string fileFolderName = Common.GetValue<string>(dr["folder_name"], string.Empty);
 					string fileName = Common.GetValue<string>(dr["file_name"], string.Empty);
@@ -109,11 +109,11 @@ namespace SharePodLib.Parsers.iTunesCDB
 					// Maps every item_pid to its rowid, even when the rowid is 0. Get_Playlists
 					// reads this map to turn stored item_pids into the ids tracks are keyed by,
 					// and ignores entries of 0.
-					mDictItemPID_SyncID[itemDBID] = itemDBID2;
+					mDictItemPID_SyncID[itemDBID] = rowId;
 					// A nonzero rowid becomes the lookup key; otherwise the item_pid is used.
-					if (itemDBID2!=0)
+					if (rowId!=0)
 					{
-						itemDBID = itemDBID2;
+						itemDBID = rowId;
 					}
 
 					t = _iPod.Tracks.FindByDBId( itemDBID);
@@ -326,7 +326,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 				foreach (DataRow dr in tracksTable.Rows)
 				{
 					long itemDBID = Common.GetValue<long>(dr["item_pid"], 0);
-					long itemDBID2 = Common.GetValue<long>(dr["track_id"], 0);
+					long rowId = Common.GetValue<long>(dr["track_id"], 0);
 
 					string fileFolderName = Common.GetValue<string>(dr["folder_name"], string.Empty);
 					string fileName = Common.GetValue<string>(dr["file_name"], string.Empty);
@@ -340,10 +340,10 @@ namespace SharePodLib.Parsers.iTunesCDB
 
 					Track t = null;
 
-					mDictItemPID_SyncID[itemDBID] = itemDBID2;
-					if (itemDBID2 != 0)
+					mDictItemPID_SyncID[itemDBID] = rowId;
+					if (rowId != 0)
 					{
-						itemDBID = itemDBID2;
+						itemDBID = rowId;
 					}
 
 					t = _iPod.Tracks.FindByDBId(itemDBID);
