@@ -34,11 +34,11 @@ namespace SharePodLib.Parsers.iTunesCDB
             try
             {
                 string sql = "select *  from artwork_properties";
-                DataTable tracks = SQLiteClass3.ExecuteSQL(sql, _libraryConnection);
+                DataTable artworks = SQLiteClass3.ExecuteSQL(sql, _libraryConnection);
 
-                if (tracks != null && tracks.Rows.Count > 0)
+                if (artworks != null && artworks.Rows.Count > 0)
                 {
-                    foreach (DataRow theRow in tracks.Rows)
+                    foreach (DataRow theRow in artworks.Rows)
                     {
                         string rowid = theRow["artwork_id"].ToString();
                         string sFilePath = theRow["file_path"].ToString();
@@ -55,14 +55,14 @@ namespace SharePodLib.Parsers.iTunesCDB
                             FormatID = FormatID.OriginImage
                         };
 
-                        var p = new List<ArtworkInfo>
+                        var infos = new List<ArtworkInfo>
                         {
                             info
                         };
 
                         // Assigning through the indexer replaces an entry with the same id instead
                         // of throwing, so a duplicate artwork_id keeps the later row.
-                        _dictInfos[info.CacheID] = p;
+                        _dictInfos[info.CacheID] = infos;
                     }
                 }
 
