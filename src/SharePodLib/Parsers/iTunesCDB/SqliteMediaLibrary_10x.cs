@@ -54,8 +54,8 @@ namespace SharePodLib.Parsers.iTunesCDB
 
                 List<Playlist> listTemp = new List<Playlist>();
 
-                DataTable playlist = SQLiteClass3.ExecuteSQL(sql, _libraryConnection);
-                if (playlist != null && playlist.Rows.Count > 0)
+                DataTable playlistResults = SQLiteClass3.ExecuteSQL(sql, _libraryConnection);
+                if (playlistResults != null && playlistResults.Rows.Count > 0)
                 {
                     ret = true;
                     Playlist p = null;
@@ -64,7 +64,7 @@ namespace SharePodLib.Parsers.iTunesCDB
                     // no playlist is open yet, the track is skipped.
                     long pre = 0;
 
-                    foreach (DataRow p_row in playlist.Rows)
+                    foreach (DataRow p_row in playlistResults.Rows)
                     {
                         long playlist_id = quameVik.CoreFoundation.Common.GetValue<long>(p_row["playlist_id"]);
 
