@@ -64,8 +64,7 @@ namespace SharePodLib.Databinding
         {
             // The cast holds only while Items is backed by a List<T>; otherwise it throws
             // InvalidCastException.
-            List<T> helper = (List<T>)this.Items;
-            return helper.FindAll(match);
+            return ((List<T>)this.Items).FindAll(match);
         }
     }
 }
