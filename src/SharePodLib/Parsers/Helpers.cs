@@ -182,10 +182,9 @@ namespace SharePodLib.Parsers
 
         internal static int GetFormatIdFromFileExtension(string ext)
         {
-            var ext0 = ext.ToLower();
             // The match ignores case. Only ".gif" maps to 301, and every other extension maps to
             // 502.
-            switch (ext0)
+            switch (ext.ToLower())
             {
                 case ".gif":
                     return 301;
