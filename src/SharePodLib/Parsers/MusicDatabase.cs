@@ -112,17 +112,17 @@ namespace SharePodLib.Parsers
 
 			this.IPod = iPod;
 
-            iPhoneDevice driveUtil = this.IPod.FileSystem;
+            iPhoneDevice device = this.IPod.FileSystem;
 
             // FileSystem.VersionNumber 300 and up uses the iTunesCDB path. Parse picks the root
             // class from a ".cdb" ending, so the path and the root type must agree.
             if (this.IPod.FileSystem.VersionNumber >= 300)
             {
-                this._databasePathOnPhone = driveUtil.iPath.iTunesCDB;
+                this._databasePathOnPhone = device.iPath.iTunesCDB;
             }
             else
             {
-                this._databasePathOnPhone = driveUtil.iPath.iTunesDB;
+                this._databasePathOnPhone = device.iPath.iTunesDB;
             }
 
             // The .bak and .SharePod names are built from the chosen path, so they follow the same
