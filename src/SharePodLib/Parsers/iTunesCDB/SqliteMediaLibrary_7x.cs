@@ -596,16 +596,16 @@ namespace SharePodLib.Parsers.iTunesCDB
 					List<Playlist> tmpLs = new List<Playlist>();
 					foreach (Playlist item in _iPod.Playlists)
 					{
-						bool f = false;
+						bool found = false;
 						foreach (Playlist item2 in ls)
 						{							
 							if (item2.Id == item.Id)
 							{
-								f = true;
+								found = true;
 								break;
 							}
 						}
-						if (f)
+						if (found)
 						{
 							tmpLs.Add(item);
 						}
