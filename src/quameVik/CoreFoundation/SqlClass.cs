@@ -72,7 +72,6 @@ namespace quameVik.CoreFoundation
 			Console.WriteLine(sql);
 			SqliteDataAdapter sqliteDataAdapter = null;
 			DataTable dataTable = new DataTable();
-			DataTable result;
 			try
 			{
 				// Only the exact lowercase "commit;" is removed. Other casings are passed through
@@ -85,8 +84,7 @@ namespace quameVik.CoreFoundation
 			{
 				errMsg = ex.Message;
 				dataTable = null;
-				result = dataTable;
-				return result;
+				return dataTable;
 			}
 			finally
 			{
@@ -95,8 +93,7 @@ namespace quameVik.CoreFoundation
 					sqliteDataAdapter.Dispose();
 				}
 			}
-			result = dataTable;
-			return result;
+			return dataTable;
 		}
 
 		/// <summary>
@@ -143,9 +140,8 @@ namespace quameVik.CoreFoundation
 		public static int ExecuteNoneQuery(string sql, DbConnection conn, DbParameter[] paras, DbTransaction transaction, ref string errMsg)
 		{
 			Console.WriteLine("execute ExecuteNonequery: sql: {0}", sql);
-			int num = 0;
+			int rowsAffected = 0;
 			DbCommand sqliteCommand = null;
-			int result;
 			try
 			{
 				sql = sql.Replace("commit;", string.Empty);
@@ -162,14 +158,13 @@ namespace quameVik.CoreFoundation
 				{
 					sqliteCommand.Transaction = transaction;
 				}
-				num = sqliteCommand.ExecuteNonQuery();
+				rowsAffected = sqliteCommand.ExecuteNonQuery();
 			}
 			catch (Exception ex)
 			{
-				num = -1;
+				rowsAffected = -1;
 				errMsg = ex.Message;
-				result = num;
-				return result;
+				return rowsAffected;
 			}
 			finally
 			{
@@ -178,8 +173,7 @@ namespace quameVik.CoreFoundation
 					sqliteCommand.Dispose();
 				}
 			}
-			result = num;
-			return result;
+			return rowsAffected;
 		}
 	}
 }
