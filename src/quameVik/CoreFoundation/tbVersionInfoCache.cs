@@ -34,8 +34,7 @@ namespace quameVik.CoreFoundation
 		{
 			if (tbVersionInfoCache.instance == null)
 			{
-				object objLock = tbVersionInfoCache.m_objLock;
-				lock (objLock)
+				lock (tbVersionInfoCache.m_objLock)
 				{
 					if (tbVersionInfoCache.instance == null)
 					{
@@ -128,8 +127,7 @@ namespace quameVik.CoreFoundation
 		/// </summary>
 		public void AddCacheData(tbVersionInfo info)
 		{
-			object objLock = tbVersionInfoCache.m_objLock;
-			lock (objLock)
+			lock (tbVersionInfoCache.m_objLock)
 			{
 				try
 				{
@@ -160,8 +158,7 @@ namespace quameVik.CoreFoundation
 		/// </summary>
 		public bool RemoveCacheData(string key)
 		{
-			object objLock = tbVersionInfoCache.m_objLock;
-			lock (objLock)
+			lock (tbVersionInfoCache.m_objLock)
 			{
 				try
 				{
@@ -188,8 +185,7 @@ namespace quameVik.CoreFoundation
 		/// </summary>
 		public void Save()
 		{
-			object objLock = tbVersionInfoCache.m_objLock;
-			lock (objLock)
+			lock (tbVersionInfoCache.m_objLock)
 			{
 				try
 				{
