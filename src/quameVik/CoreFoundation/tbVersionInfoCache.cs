@@ -12,10 +12,10 @@ namespace quameVik.CoreFoundation
 	{
 		private tbVersionInfoCache(string fileLog)
 		{
-			this.constpc = string.Empty;
+			this.cacheFilePath = string.Empty;
 			this.UPLOADTIMEKEY = "UPLOADTIMEKEY";
 			this.SOFTUSESTATEKEY = "SOFTUSESTATEKEY";
-			this.constpc = fileLog;
+			this.cacheFilePath = fileLog;
 			this.Init();
 		}
 
@@ -52,11 +52,11 @@ namespace quameVik.CoreFoundation
 		/// </summary>
 		private void Init()
 		{
-			if (System.IO.File.Exists(this.constpc))
+			if (System.IO.File.Exists(this.cacheFilePath))
 			{
 				try
 				{
-					DataTable data = Common.Deserialize<DataTable>(this.constpc);
+					DataTable data = Common.Deserialize<DataTable>(this.cacheFilePath);
 					if (data != null && data.Rows.Count > 0 && data.Columns.Contains("Soft91Status"))
 					{
 						if (!data.Columns.Contains("SoftFunctionMapping"))
@@ -191,7 +191,7 @@ namespace quameVik.CoreFoundation
 				{
 					if (this.cacheDataTable != null)
 					{
-						Common.Serialize<DataTable>(this.constpc, this.cacheDataTable);
+						Common.Serialize<DataTable>(this.cacheFilePath, this.cacheDataTable);
 					}
 				}
 				catch
@@ -209,7 +209,7 @@ namespace quameVik.CoreFoundation
 			}
 			// Files from before SoftFunctionMapping lack that column, so FunctionMapping keeps its
 			// default.
-			bool constPCAdd = data.Columns.Contains("SoftFunctionMapping");
+			bool hasFunctionMapping = data.Columns.Contains("SoftFunctionMapping");
 			foreach (DataRow row in data.Rows)
 			{
 				tbVersionInfo info = new tbVersionInfo();
@@ -224,7 +224,7 @@ namespace quameVik.CoreFoundation
 				info.startTime = Common.GetValue<DateTime>(row["startTime"], DateTime.MinValue);
 				info.runTimes = Common.GetValue<int>(row["runTimes"], 0);
 				info.Soft91Status = Common.GetValue<int>(row["Soft91Status"], 0);
-				if (constPCAdd)
+				if (hasFunctionMapping)
 				{
 					info.FunctionMapping = Common.GetValue<string>(row["SoftFunctionMapping"], string.Empty);
 				}
@@ -235,7 +235,7 @@ namespace quameVik.CoreFoundation
 
 		private DataTable cacheDataTable;
 
-		private string constpc;
+		private string cacheFilePath;
 
 		private static tbVersionInfoCache instance = null;
 
