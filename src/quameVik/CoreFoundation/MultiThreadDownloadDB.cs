@@ -252,15 +252,15 @@ namespace quameVik.CoreFoundation
         /// <returns>数据库版本号</returns>
         private Version get_DBInfo_Version()
         {
-            Version intValue = new Version("1.0");
-            string strSql = this.Get_DBInfo(DBInfoKey.key_Version);
-            if (strSql.Length > 0)
+            Version version = new Version("1.0");
+            string storedValue = this.Get_DBInfo(DBInfoKey.key_Version);
+            if (storedValue.Length > 0)
             {
                 // A stored value that Version cannot parse throws here. CreateConnection catches
                 // and logs it.
-                intValue = new Version(strSql);
+                version = new Version(storedValue);
             }
-            return intValue;
+            return version;
         }
 
         /// <summary>
@@ -294,11 +294,11 @@ namespace quameVik.CoreFoundation
         /// <summary>
         /// 添加dbinfo中的数据库版本到数据库中
         /// </summary>
-        private bool add_DBINFO_version(Version a, SqliteConnection conn)
+        private bool add_DBINFO_version(Version version, SqliteConnection conn)
         {
             // ToString(2) keeps only major.minor, e.g. "2.2", which is the form the upgrade switch
             // compares against.
-            return this.set_DBInfo(DBInfoKey.key_Version, a.ToString(2), conn);
+            return this.set_DBInfo(DBInfoKey.key_Version, version.ToString(2), conn);
         }
 
         /// <summary>
