@@ -17,7 +17,7 @@ namespace quameVik.CoreFoundation
         /// tasks run as batches of 30, 30 and 5.
         /// </summary>
         private readonly int BreakPointOffsetIndex = 30;
-        private readonly string DBConnectStr = Folder.DocumentFolder + "//MultiDownloadDB.db"; /////断点基址数据库路径
+        private readonly string DBFilePath = Folder.DocumentFolder + "//MultiDownloadDB.db"; /////断点基址数据库路径
         private SqliteConnection _DbConnection = null;/////sql sqlce 连接对象
         /// <summary>
         /// The target schema version that CheckDataMaintance upgrades older files to.
@@ -128,9 +128,9 @@ namespace quameVik.CoreFoundation
 
             try
             {
-                if (!File.Exists(DBConnectStr))
+                if (!File.Exists(DBFilePath))
                 {
-                    this.Create_db(DBConnectStr);
+                    this.Create_db(DBFilePath);
                 }
 
                 // Closes any earlier connection before replacing it, so a second call does not
@@ -140,14 +140,14 @@ namespace quameVik.CoreFoundation
                     _DbConnection.Close();
                 }
 
-                _DbConnection = SqlClass.CreateConnectionFromFile(DBConnectStr);
+                _DbConnection = SqlClass.CreateConnectionFromFile(DBFilePath);
 
                 // If the task table is missing, the tables are created again on the same file
                 // through a second connection, so the program can keep running.
                 if (_DbConnection != null && (!check_database_table_exists("BreakPointItems")))
                 {
                     ////未找到，系统可能被破坏，需重新创建数据库，以便保障程序正常运行
-                    this.Create_db(DBConnectStr);
+                    this.Create_db(DBFilePath);
                 }
 
                 // Runs after the tables are known to exist, so the version check reads DBInfo from
@@ -402,8 +402,8 @@ namespace quameVik.CoreFoundation
                 itemInfo.Status = (NSTaskState)(int)Common.GetValue<long>(dataRow["Status"], 0);
                 // Times are stored as whole seconds since DateTime.MinValue, so a stored 0 comes
                 // back as DateTime.MinValue.
-                itemInfo.CreatedTime = I2StringDate(Common.GetValue<long>(dataRow["CreatedTime"], 0));
-                itemInfo.CompletedTime = I2StringDate(Common.GetValue<long>(dataRow["CompletedTime"], 0));
+                itemInfo.CreatedTime = SecondsToDate(Common.GetValue<long>(dataRow["CreatedTime"], 0));
+                itemInfo.CompletedTime = SecondsToDate(Common.GetValue<long>(dataRow["CompletedTime"], 0));
                 itemInfo.Sort = Common.GetValue<long>(dataRow["Sort"], 0);
                 itemInfo.AppName = Common.GetValue<string>(dataRow["AppName"], string.Empty);
                 itemInfo.FileName = Common.GetValue<string>(dataRow["FileName"], string.Empty);
@@ -655,8 +655,8 @@ namespace quameVik.CoreFoundation
                     .AppendFormat(" , Class ={0} ", Convert.ToInt32(task.Class))
                     .AppendFormat(" , Type ={0} ", Convert.ToInt32(task.Type))
                     .AppendFormat(" , Status ={0} ", Convert.ToInt32(task.Status))
-                    .AppendFormat(" , CreatedTime ={0} ", StringDate2I(task.CreatedTime))
-                    .AppendFormat(" , CompletedTime ={0} ", StringDate2I(task.CompletedTime))
+                    .AppendFormat(" , CreatedTime ={0} ", DateToSeconds(task.CreatedTime))
+                    .AppendFormat(" , CompletedTime ={0} ", DateToSeconds(task.CompletedTime))
                     .AppendFormat(" , Sort = {0} ", task.Sort)
                     .AppendFormat(" , FileName ='{0}' ", SqlClass.FormateSqlString(task.FileName))
                     .AppendFormat(" , AppName ='{0}' ", SqlClass.FormateSqlString(task.AppName))
@@ -731,10 +731,10 @@ namespace quameVik.CoreFoundation
                 sbSql_parameter.AppendFormat(", {0} ", Convert.ToInt32((task.Status != NSTaskState.All) ? task.Status : NSTaskState.Waiting));
 
                 sbInsertSql.Append(" ,CreatedTime ");
-                sbSql_parameter.AppendFormat(", {0} ", StringDate2I(task.CreatedTime));
+                sbSql_parameter.AppendFormat(", {0} ", DateToSeconds(task.CreatedTime));
 
                 sbInsertSql.Append(" ,CompletedTime ");
-                sbSql_parameter.AppendFormat(", {0} ", StringDate2I(task.CompletedTime));
+                sbSql_parameter.AppendFormat(", {0} ", DateToSeconds(task.CompletedTime));
 
                 sbInsertSql.Append(" ,Sort ");
                 sbSql_parameter.AppendFormat(", {0} ", Convert.ToInt32(task.Sort));
@@ -781,15 +781,14 @@ namespace quameVik.CoreFoundation
         /// <summary>
         /// Fractions of a second are dropped. For example, 0001-01-02 00:00:00 becomes 86400.
         /// </summary>
-        private long StringDate2I(DateTime date)
+        private long DateToSeconds(DateTime date)
         {
             return (long)(date - DateTime.MinValue).TotalSeconds;
         }
 
-        private DateTime I2StringDate(long second)
+        private DateTime SecondsToDate(long second)
         {
-            DateTime date = DateTime.MinValue;
-            return date.AddSeconds(second);
+            return DateTime.MinValue.AddSeconds(second);
         }
 
         #endregion
