@@ -665,7 +665,7 @@ namespace quameVik.CoreFoundation
 			}
 		}
 
-		private void inHook(MultiThreadDownloadItemInfo info)
+		private void executeStateChangedCallback(MultiThreadDownloadItemInfo info)
 		{
 			if (DownloadCompletedEvent != null)
 			{
@@ -705,7 +705,7 @@ namespace quameVik.CoreFoundation
 			info.CreatedTime = DateTime.Now;
 			info.Status = NSTaskState.Download;
 
-			inHook(info);
+			executeStateChangedCallback(info);
 
 			// Without received bytes or segments there is nothing to resume from, so the size is
 			// requested first.
@@ -752,7 +752,7 @@ namespace quameVik.CoreFoundation
 				info.ReceivingBytes = info.TotalBytes;
 				info.LoadingStatus = NSDownloadStatus.kSuccess;
 
-				inHook(info);
+				executeStateChangedCallback(info);
 				executeFinishedCallback(info);
 			}
 			catch (Exception ex)
@@ -929,7 +929,7 @@ namespace quameVik.CoreFoundation
 			info.CompletedTime = DateTime.Now;
 			info.Speed = string.Empty;
 			info.BytesWritten = 0;
-			inHook(info);
+			executeStateChangedCallback(info);
 			dowloadProgressHandler(info);
 		}
 
@@ -944,7 +944,7 @@ namespace quameVik.CoreFoundation
 			closeFileStream();
 
 			deleteFile(info);
-			inHook(info);
+			executeStateChangedCallback(info);
 			info.BytesWritten = 0;
 			info.ReceivingBytes = 0;
 			dowloadProgressHandler(info);
@@ -982,7 +982,7 @@ namespace quameVik.CoreFoundation
 			cancelHook();
 			closeFileStream();
 			deleteFile(info);
-			inHook(info);
+			executeStateChangedCallback(info);
 		}
 	}
 }
