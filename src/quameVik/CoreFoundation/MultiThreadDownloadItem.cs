@@ -54,7 +54,7 @@ namespace quameVik.CoreFoundation
 		/// The delegate passes a request as sender. Its URL is stored in FileUrl so later requests
 		/// use it, and it is re-sent with the same method and headers.
 		/// </summary>
-		private void mDownloadCompletedEventHandler(object sender, EventArgs e)
+		private void resendRequestHandler(object sender, EventArgs e)
 		{
 			NSUrlRequest request = sender as NSUrlRequest;
 			iteminfo.FileUrl = request.Url.ToString();
@@ -69,7 +69,7 @@ namespace quameVik.CoreFoundation
 			this.syncRoot = new object();
 			this.delegater = new MultiThreadDownloadDelegate();
 			this.delegater.commonHandler += this.loadingEventHandler;
-			this.delegater.connectionHandler += new EventHandler(mDownloadCompletedEventHandler);
+			this.delegater.connectionHandler += new EventHandler(resendRequestHandler);
 		}
 
 		/// <summary>
@@ -407,13 +407,13 @@ namespace quameVik.CoreFoundation
 			{
 				try
 				{
-					bool tag = true;
+					bool isValidated = true;
 					if (this.m_configstream == null)
 					{
-						tag = validateConfigFile(info);
+						isValidated = validateConfigFile(info);
 					}
 
-					if (tag)
+					if (isValidated)
 					{
 						// Config layout: three Int64 header values (TotalBytes, Position,
 						// ReceivingBytes), then per segment positionLength, fromPosition,
