@@ -902,7 +902,7 @@ namespace quameVik.CoreFoundation
 					}
 					if (m_GetProgressTimer == null)
 					{
-						m_GetProgressTimer = new System.Timers.Timer((double )1000);//实例化Timer类，设置间隔时间为；（单位：毫秒）；   
+						m_GetProgressTimer = new System.Timers.Timer(1000);//实例化Timer类，设置间隔时间为；（单位：毫秒）；   
 						// Removing before adding keeps the handler attached only once.
 						m_GetProgressTimer.Elapsed -= new System.Timers.ElapsedEventHandler(GetProgressTimer_Elapsed);
 						m_GetProgressTimer.Elapsed += new System.Timers.ElapsedEventHandler(GetProgressTimer_Elapsed);
