@@ -182,9 +182,9 @@ namespace quameVik.CoreFoundation
             byte[] result = null;
             if (!string.IsNullOrEmpty(strData))
             {
-                int num = Convert.ToInt32(Math.Floor((double)(((double)strData.Length) / 2.0)));
-                result = new byte[num];
-                for (int i = 0; i <= (num - 1); i++)
+                int byteCount = Convert.ToInt32(Math.Floor(strData.Length / 2.0));
+                result = new byte[byteCount];
+                for (int i = 0; i <= (byteCount - 1); i++)
                 {
                     result[i] = Convert.ToByte(strData.Substring(i * 2, 2), 0x10);
                     Console.WriteLine((int)result[i]);
