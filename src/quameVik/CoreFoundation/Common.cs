@@ -707,7 +707,7 @@ namespace quameVik.CoreFoundation
 				using (FileStream fileStream = new FileStream(file, FileMode.Open, FileAccess.Read))
 				{
 					//获得整个文件流的字节数组 
-					byte[] array = new byte[fileStream.Length - (long)1 + (long)1];
+					byte[] array = new byte[fileStream.Length];
 					fileStream.Read(array, 0, (int)fileStream.Length);
 
 					if (array != null && array.Length > 0)
@@ -752,7 +752,7 @@ namespace quameVik.CoreFoundation
 
 				MemoryStream stream = new MemoryStream();
 				iFormatter.Serialize(stream, tObj);
-				byte[] array = new byte[stream.Length - (long)1 + (long)1];
+				byte[] array = new byte[stream.Length];
 				stream.Seek(0, SeekOrigin.Begin);
 				stream.Read(array, 0, array.Length);
 				stream.Close();
