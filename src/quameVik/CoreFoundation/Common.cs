@@ -48,9 +48,7 @@ namespace quameVik.CoreFoundation
 				blnIsPad = true;
 			}
 			
-			string strSKU = GetTuiAppSKU(blnIsPad);
-			
-			return strSKU;
+			return GetTuiAppSKU(blnIsPad);
 		}
 
 		#endregion
@@ -613,16 +611,12 @@ namespace quameVik.CoreFoundation
 		public static long ConvertToPhoneTime(DateTime pcTime)
 		{
 			DateTime fromTime = DateTime.Parse("1970-01-01 0:00:00");
-			long lngTimeStamp = ConvertToPhoneTime(pcTime, fromTime);
-			
-			return lngTimeStamp;
+			return ConvertToPhoneTime(pcTime, fromTime);
 			
 		}
 		public static long ConvertToPhoneTime(DateTime pcTime, DateTime fromTime)
 		{
-			long lngTimeStamp = (long)(pcTime - fromTime).TotalSeconds;
-			
-			return lngTimeStamp;
+			return (long)(pcTime - fromTime).TotalSeconds;
 			
 		}
 		
@@ -641,9 +635,7 @@ namespace quameVik.CoreFoundation
 		/// </summary>
 		public static DateTime ConvertToPcTime(long value, DateTime fromTime)
 		{
-			DateTime time2 = fromTime.AddSeconds(value);
-			
-			return time2;
+			return fromTime.AddSeconds(value);
 		}
 		
 		#endregion
