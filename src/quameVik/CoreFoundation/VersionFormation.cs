@@ -52,10 +52,9 @@ namespace quameVik.CoreFoundation
 		private static string getNumbers(string str)
 		{
 			StringBuilder number = new StringBuilder();
-			string text = str;
-			for (int i = 0; i < text.Length; i++)
+			for (int i = 0; i < str.Length; i++)
 			{
-				char chr = text[i];
+				char chr = str[i];
 				if (char.IsNumber(chr))
 				{
 					number.Append(chr);
