@@ -476,8 +476,7 @@ namespace quameVik.CoreFoundation
 		/// <param name="progress">Progress.</param>
 		public bool DownLoadFileForAsync(string url, string file, ProgressChangedEventHandler progress = null)
 		{
-			var result =  DownfileIn(url, file, progress);
-			return result;
+			return DownfileIn(url, file, progress);
 		}
 		#endregion
 	}

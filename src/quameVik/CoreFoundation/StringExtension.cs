@@ -10,8 +10,7 @@ namespace quameVik.CoreFoundation
 		{
 			// Matches are deleted, not turned into spaces. A lone \v is not matched.
 			Regex my_Reg = new Regex(@" |　|&#8195|\f|\f|\n|\r|\r\n|\t|\v&nbsp;|&nbsp; |&nbsp;");
-			string result = my_Reg.Replace(intput, delegate(Match m){return string.Empty; });
-			return result;
+			return my_Reg.Replace(intput, delegate(Match m){return string.Empty; });
 		}
 	}
 }
