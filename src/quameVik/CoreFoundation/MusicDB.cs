@@ -870,13 +870,13 @@ namespace quameVik.CoreFoundation
                 string infoSelect = @",play_count";
                 string waveSelect = @",music_wave";
 
-                // {0} is the select list, {1} the extra column held in strWhere, and {2} the WHERE
+                // {0} is the select list, {1} the extra column held in extraColumn, and {2} the WHERE
                 // clause with an optional limit.
                 string strSQL = @"{0}{1} from MusicInfo_Audio{2}";
 
                 StringBuilder strField = new StringBuilder(1024);
 
-                string strWhere = string.Empty;
+                string extraColumn = string.Empty;
 
                 // 生成WHERE条件语句
                 StringBuilder strWhereB = new StringBuilder(@" where ");
@@ -967,7 +967,7 @@ namespace quameVik.CoreFoundation
                 // 如果加载文件信息,播放次数信息标志位true
                 if (state == MusicState.Info_Show)
                 {
-                    strWhere = @",play_count";
+                    extraColumn = @",play_count";
                 }
 
                 if (!string.IsNullOrEmpty(category))
@@ -995,7 +995,7 @@ namespace quameVik.CoreFoundation
                     strWhereB.Append(string.Format(@"limit 0,{0}", count));
                 }
 
-                string exeSQL = string.Format(strSQL, strField.ToString(), strWhere, strWhereB.ToString());
+                string exeSQL = string.Format(strSQL, strField.ToString(), extraColumn, strWhereB.ToString());
 
                 DataTable dt = null; 
                 // isNewConn runs the query on a separate connection that is disposed here.
