@@ -779,7 +779,7 @@ namespace quameVik.CoreFoundation
                 // becomes O''Neil.
                 string path = file_path.Replace(@"'", @"''");
 
-                int count = SqlClass.ExecuteNoneQuery(string.Format(strSQL, path), conn, null, null, ref error);
+                SqlClass.ExecuteNoneQuery(string.Format(strSQL, path), conn, null, null, ref error);
 
                 // Returns true whenever no error was reported, even if no row matched the path.
                 result = string.IsNullOrEmpty(error) ? true : false;

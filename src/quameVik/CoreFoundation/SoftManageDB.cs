@@ -886,7 +886,7 @@ namespace quameVik.CoreFoundation
                     if (cmdcnt == 100)
                     {
                         trans = conncmd.BeginTransaction();
-                        int iValue = SqlClass.ExecuteNoneQuery(sb.ToString(), conncmd, null, trans, ref strErr);
+                        SqlClass.ExecuteNoneQuery(sb.ToString(), conncmd, null, trans, ref strErr);
                         trans.Commit();
                         if (strErr.Length > 0)
                         {
@@ -900,7 +900,7 @@ namespace quameVik.CoreFoundation
                 if (cmdcnt > 0)
                 {
                     trans = conncmd.BeginTransaction();
-                    int iValue = SqlClass.ExecuteNoneQuery(sb.ToString(), conncmd, null, trans, ref strErr);
+                    SqlClass.ExecuteNoneQuery(sb.ToString(), conncmd, null, trans, ref strErr);
                     trans.Commit();
                     if (strErr.Length > 0)
                     {
