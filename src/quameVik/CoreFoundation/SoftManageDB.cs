@@ -580,7 +580,7 @@ namespace quameVik.CoreFoundation
         /// anything else becomes 0. GetUIDeviceFamilyfrom_C_UIDeviceFamily reads 1 and 2 back as
         /// the same members and reads 3 as iPhoneAndiPad.
         /// </summary>
-        private int GetPackageTypeIntfromC_PackageType(UIDeviceFamily type)
+        private int GetUIDeviceFamilyIntfromC_UIDeviceFamily(UIDeviceFamily type)
         {
             int ivalue = 0;
             switch (type)
@@ -679,7 +679,7 @@ namespace quameVik.CoreFoundation
                         SqlClass.ReplaceSqlStr(package.ItemId),
                         SqlClass.ReplaceSqlStr(package.Price),
                         SqlClass.ReplaceSqlStr(package.MinimumOSVersion),
-                        GetPackageTypeIntfromC_PackageType(package.UIDeviceFamily),
+                        GetUIDeviceFamilyIntfromC_UIDeviceFamily(package.UIDeviceFamily),
                         Convert.ToInt32(package.PackageType),
                         SqlClass.ReplaceSqlStr(package.PurchaseDate.ToString("yyyy-MM-dd HH:mm:ss")),
                         SqlClass.ReplaceSqlStr(package.PinyinSort),
@@ -785,7 +785,7 @@ namespace quameVik.CoreFoundation
                         SqlClass.ReplaceSqlStr(package.ItemId),
                         SqlClass.ReplaceSqlStr(package.Price),
                         SqlClass.ReplaceSqlStr(package.MinimumOSVersion),
-                        GetPackageTypeIntfromC_PackageType(package.UIDeviceFamily),
+                        GetUIDeviceFamilyIntfromC_UIDeviceFamily(package.UIDeviceFamily),
                         Convert.ToInt32(package.PackageType),
                         SqlClass.ReplaceSqlStr(package.PurchaseDate.ToString("yyyy-MM-dd HH:mm:ss")),
                         SqlClass.ReplaceSqlStr(package.PinyinSort),
