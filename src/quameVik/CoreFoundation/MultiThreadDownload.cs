@@ -194,11 +194,11 @@ namespace quameVik.CoreFoundation
 		/// </summary>
 		private void Item_Finished(object sender, MultiThreadDownloadItemInfo item)
 		{
-			MultiThreadDownloadItem m_item = sender as MultiThreadDownloadItem;
+			MultiThreadDownloadItem finishedItem = sender as MultiThreadDownloadItem;
 			m_currentDownloadItem = null;
-			if (this.m_queued.Contains(m_item))
+			if (this.m_queued.Contains(finishedItem))
 			{
-				this.m_queued.Remove(m_item);
+				this.m_queued.Remove(finishedItem);
 			}
 			if (this.Finishedloading != null)
 			{
@@ -489,31 +489,31 @@ namespace quameVik.CoreFoundation
 			}
 			MultiThreadDownloadItem dowItem = null;
 			bool isExist = false;
-			MultiThreadDownloadItemInfo m_itemInfo = dataManager.Get_Task(itemInfo);
-			if (m_itemInfo == null)
+			MultiThreadDownloadItemInfo storedInfo = dataManager.Get_Task(itemInfo);
+			if (storedInfo == null)
 			{
 				dowItem = AddNewTaskItemInfo(itemInfo);
 			}
 			else
 			{
-				dowItem = GetTaskInfo(m_itemInfo);
+				dowItem = GetTaskInfo(storedInfo);
 				if (dowItem == null)
 				{
-					dowItem = CreateDownloadItem(m_itemInfo);
+					dowItem = CreateDownloadItem(storedInfo);
 				}
-				m_itemInfo.SavePath = itemInfo.SavePath;
-				m_itemInfo.FileUrl = itemInfo.FileUrl;
-				m_itemInfo.ReferUrl = itemInfo.ReferUrl;
-				m_itemInfo.SourceUrl = itemInfo.SourceUrl;
-				m_itemInfo.version = itemInfo.version;
-                m_itemInfo.Tag = itemInfo.Tag;
-                m_itemInfo.Iconfile = itemInfo.Iconfile;
-                m_itemInfo.FileName = itemInfo.FileName;
-                m_itemInfo.AppName = itemInfo.AppName;
-				isExist = File.Exists(m_itemInfo.FilePath) || File.Exists(m_itemInfo.TempPath);
+				storedInfo.SavePath = itemInfo.SavePath;
+				storedInfo.FileUrl = itemInfo.FileUrl;
+				storedInfo.ReferUrl = itemInfo.ReferUrl;
+				storedInfo.SourceUrl = itemInfo.SourceUrl;
+				storedInfo.version = itemInfo.version;
+                storedInfo.Tag = itemInfo.Tag;
+                storedInfo.Iconfile = itemInfo.Iconfile;
+                storedInfo.FileName = itemInfo.FileName;
+                storedInfo.AppName = itemInfo.AppName;
+				isExist = File.Exists(storedInfo.FilePath) || File.Exists(storedInfo.TempPath);
 				if (!isUpdate && isExist != false)//任务已经存在
 				{
-					dowItem = DoApplyNewDownloadAction(dowItem, m_itemInfo);
+					dowItem = DoApplyNewDownloadAction(dowItem, storedInfo);
 				}
 				else
 				{
