@@ -20,7 +20,7 @@ namespace quameVik.CoreFoundation
 			this.offset = -1L;
 			// This overwrites the empty default, so a null filterName stays null.
 			this.filterName = filterName;
-			this.vagueMath = vagueMath;
+			this.vagueMatch = vagueMath;
 			this.keepExistingPath = keepExistingPath;
 			this.parentDirIsPayload = parentDirIsPayload;
 		}
@@ -53,7 +53,7 @@ namespace quameVik.CoreFoundation
 		{
 			get
 			{
-				return this.vagueMath;
+				return this.vagueMatch;
 			}
 		}
 
@@ -89,7 +89,7 @@ namespace quameVik.CoreFoundation
 
 		private string entryName;
 
-		private bool vagueMath;
+		private bool vagueMatch;
 
 		private bool keepExistingPath;
 
