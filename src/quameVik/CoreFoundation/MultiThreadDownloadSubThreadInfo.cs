@@ -51,10 +51,10 @@ namespace quameVik.CoreFoundation
 			get {
 				// Both URLs must be non-null here, since Encoding.GetBytes throws on a null
 				// string.
-				long tValue = Encoding.UTF8.GetBytes(fileUrl).LongLength + Encoding.UTF8.GetBytes(referUrl).LongLength + sizeof(long) * 6;
+				long computedLength = Encoding.UTF8.GetBytes(fileUrl).LongLength + Encoding.UTF8.GetBytes(referUrl).LongLength + sizeof(long) * 6;
 				// Zero means unset, so the computed size is returned, and assigning 0 restores it.
 				// Example: a 20-byte fileUrl and an empty referUrl give 20 + 0 + 48 = 68.
-				return _positionLength == 0 ? tValue : _positionLength;
+				return _positionLength == 0 ? computedLength : _positionLength;
 			}
 			set { _positionLength = value; } 
 		}
