@@ -20,7 +20,7 @@ namespace quameVik.CoreFoundation
 		}
 		public MultiThreadDownloadDelegate()
 		{
-			this.connectionHandler = new EventHandler(delegate(object a, EventArgs b){});
+			this.connectionHandler = new EventHandler(delegate(object sender, EventArgs e){});
 			this.mThreadInfo = new MultiThreadDownloadItemInfo();
 		}
 		
