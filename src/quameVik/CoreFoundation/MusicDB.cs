@@ -489,7 +489,7 @@ namespace quameVik.CoreFoundation
                 string sql = string.Format(strSQL, Convert.ToInt32(key), SqlClass.ReplaceSqlStr(value));
                 SqlClass.ExecuteNoneQuery(sql, conn, null, null, ref error);
 
-                result = string.IsNullOrEmpty(error) ? true : false;
+                result = string.IsNullOrEmpty(error);
 
             }
             catch
@@ -531,7 +531,7 @@ namespace quameVik.CoreFoundation
                 string sql = string.Format(strSQL, SqlClass.ReplaceSqlStr(value), Convert.ToInt32(key));
                 SqlClass.ExecuteNoneQuery(sql, conn, null, null, ref error);
 
-                result = string.IsNullOrEmpty(error) ? true : false;
+                result = string.IsNullOrEmpty(error);
             }
             catch
             {
@@ -740,7 +740,7 @@ namespace quameVik.CoreFoundation
             strFeild = null;
             strExSql = null;
             strInsert = null;
-            return string.IsNullOrEmpty(error) ? true : false;
+            return string.IsNullOrEmpty(error);
         }
 
         /// <summary>
@@ -782,7 +782,7 @@ namespace quameVik.CoreFoundation
                 SqlClass.ExecuteNoneQuery(string.Format(strSQL, path), conn, null, null, ref error);
 
                 // Returns true whenever no error was reported, even if no row matched the path.
-                result = string.IsNullOrEmpty(error) ? true : false;
+                result = string.IsNullOrEmpty(error);
             }
             catch
             {
@@ -1074,7 +1074,7 @@ namespace quameVik.CoreFoundation
                                 info.VideoHeight = Common.GetValue(row["video_height"], 0);                                  //视频高度
                                 
                                 // Only the stored value 1 counts as true.
-                                info.WaveAnalysis = Common.GetValue(row["is_wave_analysi"], 0) == 1 ? true : false;          //是否分析声波
+                                info.WaveAnalysis = Common.GetValue(row["is_wave_analysi"], 0) == 1;                         //是否分析声波
                                 info.LrcPath = Common.GetValue(row["lrc_path"], string.Empty);                               //播放lrc中的歌词路径
                             }
 

@@ -392,7 +392,7 @@ namespace quameVik.CoreFoundation
                 string strcmd = @"INSERT INTO quameVik_info (key, Value) VALUES ({0}, '{1}')";
                 string strsql = string.Format(strcmd, Convert.ToInt32(key.ToString("d")), strValue);
                 SqlClass.ExecuteNoneQuery(strsql, newConn, null, null, ref strErr);
-                success = strErr.Length == 0 ? true : false;
+                success = strErr.Length == 0;
             }
             catch { }
             return success;
@@ -419,7 +419,7 @@ namespace quameVik.CoreFoundation
                 string strsql = string.Format(strcmd, strValue, Convert.ToInt32(key.ToString("d")));
                 SqlClass.ExecuteNoneQuery(strsql, conn, null, null, ref strErr);
 
-                success = strErr.Length == 0 ? true : false;
+                success = strErr.Length == 0;
             }
             catch { }
             return success;
@@ -720,7 +720,7 @@ namespace quameVik.CoreFoundation
                     }
                 }
 
-                success = strErr.Length == 0 ? true : false;
+                success = strErr.Length == 0;
             }
             catch
             {
@@ -824,7 +824,7 @@ namespace quameVik.CoreFoundation
                     }
                 }
 
-                success = strErr.Length == 0 ? true : false;
+                success = strErr.Length == 0;
             }
             catch
             {
@@ -908,7 +908,7 @@ namespace quameVik.CoreFoundation
                         Common.LogException("sqlerror:" + strErr + "\r\n" + sb.ToString());
                     }
                 }
-                success = strErr.Length == 0 ? true : false;
+                success = strErr.Length == 0;
             }
             catch (Exception e)
             {
@@ -1022,7 +1022,7 @@ namespace quameVik.CoreFoundation
                     SqlClass.ExecuteNoneQuery(sb.ToString(), conncmd, null, trans, ref strErr);
                     trans.Commit();
                 }
-                success = strErr.Length == 0 ? true : false;
+                success = strErr.Length == 0;
             }
             catch (Exception e)
             {
@@ -1081,7 +1081,7 @@ namespace quameVik.CoreFoundation
                     SqlClass.ExecuteNoneQuery(sb.ToString(), conncmd, null, trans, ref strErr);
                     trans.Commit();
                 }
-                success = strErr.Length == 0 ? true : false;
+                success = strErr.Length == 0;
             }
             catch
             {
