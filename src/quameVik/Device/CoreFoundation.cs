@@ -178,6 +178,9 @@ namespace quameVik.Device
         internal static extern System.IntPtr CFDataCreateMutable(System.IntPtr p0, uint p1);
         [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation", EntryPoint = "CFDataAppendBytes")]
         internal static extern void CFDataAppendBytes(System.IntPtr p0, System.IntPtr p1, uint p2);
+        /// <summary>The marshaller pins the array for the length of the call.</summary>
+        [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation", EntryPoint = "CFDataAppendBytes")]
+        internal static extern void CFDataAppendBytes(System.IntPtr p0, byte[] p1, uint p2);
         [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation", EntryPoint = "CFStringCreateFromExternalRepresentation")]
         internal static extern System.IntPtr CFStringCreateFromExternalRepresentation(System.IntPtr p0, System.IntPtr p1, CFStringEncoding p2);
         [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation", EntryPoint = "CFPropertyListCreateFromXMLData")]
@@ -482,16 +485,7 @@ namespace quameVik.Device
                 {
                     System.Byte[] bVal = objVal as System.Byte[];
                     hCFObj = CFDataCreateMutable(kCFAllocatorDefault, (UInt32)bVal.Length);//In use of the CFRelease function to free this memory.
-                    GCHandle hPin = GCHandle.Alloc(bVal, GCHandleType.Pinned);
-                    try
-                    {
-                        System.IntPtr iBuffer = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(bVal, 0);
-                        CFDataAppendBytes(hCFObj, iBuffer, (UInt32)bVal.Length);
-                    }
-                    finally
-                    {
-                        hPin.Free();
-                    }
+                    CFDataAppendBytes(hCFObj, bVal, (UInt32)bVal.Length);
                 }
                 else if (type == typeof(object[]))
                 {
@@ -750,16 +744,7 @@ namespace quameVik.Device
                 byte[] numArray = System.Text.Encoding.UTF8.GetBytes(values);
                 int length = numArray.Length;
                 IntPtr pstrBuffer = CFDataCreateMutable(System.IntPtr.Zero, (UInt32)length);
-                GCHandle hPin = GCHandle.Alloc(numArray, GCHandleType.Pinned);
-                try
-                {
-                    IntPtr iBuffer = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(numArray, 0);
-                    CFDataAppendBytes(pstrBuffer, iBuffer, (UInt32)length);
-                }
-                finally
-                {
-                    hPin.Free();
-                }
+                CFDataAppendBytes(pstrBuffer, numArray, (UInt32)length);
                 result = CFStringCreateFromExternalRepresentation(System.IntPtr.Zero, pstrBuffer, CFStringEncoding.kCFStringEncodingUTF8);
             }
             return result;
@@ -842,16 +827,7 @@ namespace quameVik.Device
             }
 
             IntPtr pstrBuffer = CFDataCreateMutable(kCFAllocatorDefault, (UInt32)inBytes.Length);
-            GCHandle hPin = GCHandle.Alloc(inBytes, GCHandleType.Pinned);
-            try
-            {
-                IntPtr iBuffer = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(inBytes, 0);
-                CFDataAppendBytes(pstrBuffer, iBuffer, (UInt32)inBytes.Length);
-            }
-            finally
-            {
-                hPin.Free();
-            }
+            CFDataAppendBytes(pstrBuffer, inBytes, (UInt32)inBytes.Length);
 
             IntPtr nsErrorString = System.IntPtr.Zero;
             IntPtr hcfDictionary = CFPropertyListCreateFromXMLDataLastError(kCFAllocatorDefault, pstrBuffer, CFPropertyListMutabilityOptions.kCFPropertyListImmutable, ref nsErrorString);
