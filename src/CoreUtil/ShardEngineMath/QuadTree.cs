@@ -75,12 +75,10 @@ namespace CoreUtil.ShardEngineMath
             }
             else
             {
-                // When the capacity grows, the list is not cleared. Setting Capacity keeps the
-                // existing items, so stale results from the previous query remain.
+                // Cleared on every query, so no result of the previous query remains.
                 if (m_results.Capacity < maxResults)
                     m_results.Capacity = maxResults;
-                else
-                    m_results.Clear();
+                m_results.Clear();
             }
         }
 
