@@ -48,8 +48,8 @@ namespace SharePodLib.Parsers.Artwork {
                     actives.Add(tempIndentifier, ipfd);
                     ipfd.Reload();
                 }
+                return actives[tempIndentifier];
             }
-            return actives[tempIndentifier];
         }
 
         /// <summary>
