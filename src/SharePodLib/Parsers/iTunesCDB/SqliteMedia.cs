@@ -447,13 +447,14 @@ namespace SharePodLib.Parsers.iTunesCDB
                 
             
                 // ParseFileTable, ParseTracks and ParseLocations have no handler of their own. An
-                // exception there reaches the catch below, which skips the remaining steps and
+                // exception there reaches the catch below, which skips the remaining steps, runs
                 // Dispose and returns false.
                 Dispose();
                 r = true;
             }
             catch
             {
+                Dispose();
             }
             return r;
         }

@@ -89,8 +89,8 @@ namespace SharePodLib.Parsers.iTunesCDB
 
 		/// <summary>
 		/// Returns true only when the main database was copied and every step returned without
-		/// throwing. Get_Tracks has no handler of its own, so an exception there ends here and
-		/// yields false. Rows already added to _iPod stay added.
+		/// throwing. Get_Tracks has no handler of its own, so an exception there ends here,
+		/// closes the connection and yields false. Rows already added to _iPod stay added.
 		/// </summary>
 		public bool Reload(bool blnUpdate)
 		{
@@ -143,7 +143,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 			}
 			catch
 			{
-
+				CloseConnection();
 			}
 			return retVal;
 		}
