@@ -696,12 +696,15 @@ namespace quameVik.CoreFoundation
                     {
                         trans = conncmd.BeginTransaction();
                         SqlClass.ExecuteNoneQuery(sb.ToString(), conncmd, null, trans, ref strErr);
-                        trans.Commit();
                         if (strErr.Length > 0)
                         {
                             trans.Rollback();
                             Common.LogException("sqlerror:" + strErr + "\r\n" + sb.ToString());
                             strErr = string.Empty;
+                        }
+                        else
+                        {
+                            trans.Commit();
                         }
                         cmdcnt = 0;
                         sb.Length = 0;
@@ -711,12 +714,15 @@ namespace quameVik.CoreFoundation
                 {
                     trans = conncmd.BeginTransaction();
                     SqlClass.ExecuteNoneQuery(sb.ToString(), conncmd, null, trans, ref strErr);
-                    trans.Commit();
                     if (strErr.Length > 0)
                     {
                         trans.Rollback();
                         Common.LogException("sqlerror:" + strErr + "\r\n" + sb.ToString());
                         strErr = string.Empty;
+                    }
+                    else
+                    {
+                        trans.Commit();
                     }
                 }
 
@@ -802,11 +808,14 @@ namespace quameVik.CoreFoundation
                     {
                         trans = conncmd.BeginTransaction();
                         SqlClass.ExecuteNoneQuery(sb.ToString(), conncmd, null, trans, ref strErr);
-                        trans.Commit();
                         if (strErr.Length > 0)
                         {
                             trans.Rollback();
                             Common.LogException("sqlerror:" + strErr + "\r\n" + sb.ToString());
+                        }
+                        else
+                        {
+                            trans.Commit();
                         }
                         cmdcnt = 0;
                         sb.Length = 0;
@@ -816,11 +825,14 @@ namespace quameVik.CoreFoundation
                 {
                     trans = conncmd.BeginTransaction();
                     SqlClass.ExecuteNoneQuery(sb.ToString(), conncmd, null, trans, ref strErr);
-                    trans.Commit();
                     if (strErr.Length > 0)
                     {
                         trans.Rollback();
                         Common.LogException("sqlerror:" + strErr + "\r\n" + sb.ToString());
+                    }
+                    else
+                    {
+                        trans.Commit();
                     }
                 }
 
@@ -887,11 +899,14 @@ namespace quameVik.CoreFoundation
                     {
                         trans = conncmd.BeginTransaction();
                         SqlClass.ExecuteNoneQuery(sb.ToString(), conncmd, null, trans, ref strErr);
-                        trans.Commit();
                         if (strErr.Length > 0)
                         {
                             trans.Rollback();
                             Common.LogException("sqlerror:" + strErr + "\r\n" + sb.ToString());
+                        }
+                        else
+                        {
+                            trans.Commit();
                         }
                         cmdcnt = 0;
                         sb.Length = 0;
@@ -901,11 +916,14 @@ namespace quameVik.CoreFoundation
                 {
                     trans = conncmd.BeginTransaction();
                     SqlClass.ExecuteNoneQuery(sb.ToString(), conncmd, null, trans, ref strErr);
-                    trans.Commit();
                     if (strErr.Length > 0)
                     {
                         trans.Rollback();
                         Common.LogException("sqlerror:" + strErr + "\r\n" + sb.ToString());
+                    }
+                    else
+                    {
+                        trans.Commit();
                     }
                 }
                 success = strErr.Length == 0;
