@@ -215,7 +215,7 @@ namespace quameVik.CoreFoundation
             {
                 SqliteConnection conn = SqlClass.CreateConnectionFromFile(dbFile);
                 isSuccess = this.add_DBInfoTable(conn);
-                isSuccess = isSuccess && this.add_MultiThreadDownloadTable(conn);
+                isSuccess = this.add_MultiThreadDownloadTable(conn) && isSuccess;
                 // The version row is written along with the tables so a fresh file reports the
                 // current version. Its result is not checked.
                 this.add_DBINFO_version(_dbVerion, conn);
