@@ -16,8 +16,9 @@ public class CoreFoundationBasicsTests
         Assert.Equal("st", Strings.Mid("test.dist", 2, 2));
         Assert.Equal(6, Strings.InStr("test.dist", "DIST"));
         Assert.Equal(0, Strings.InStr("test.dist", "zip"));
-        Assert.Equal(7, Strings.InStrRev("test.dist", "S", -1));
-        Assert.Equal(2, Strings.InStrRev("test.dist", "s", 4));
+        Assert.Equal(8, Strings.InStrRev("test.dist", "S", -1));
+        Assert.Equal(3, Strings.InStrRev("test.dist", "s", 4));
+        Assert.Equal(1, Strings.InStrRev("stop", "s", -1));
     }
 
     [Fact]

@@ -122,9 +122,8 @@ namespace quameVik.CoreFoundation
             if (result == -1)
                 return 0;
             
-            // Zero-based unlike InStr, so 0 comes back both for a match at the start and for no
-            // match.
-            return result;
+            // One-based as InStr counts, so 0 means no match.
+            return result + 1;
         }
 	}
 }
