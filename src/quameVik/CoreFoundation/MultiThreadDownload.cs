@@ -196,9 +196,12 @@ namespace quameVik.CoreFoundation
 		{
 			MultiThreadDownloadItem finishedItem = sender as MultiThreadDownloadItem;
 			m_currentDownloadItem = null;
-			if (this.m_queued.Contains(finishedItem))
+			lock (lockObj)
 			{
-				this.m_queued.Remove(finishedItem);
+				if (this.m_queued.Contains(finishedItem))
+				{
+					this.m_queued.Remove(finishedItem);
+				}
 			}
 			if (this.Finishedloading != null)
 			{
@@ -228,13 +231,16 @@ namespace quameVik.CoreFoundation
 		{
 			item.ItemInfo.Status = NSTaskState.Waiting;
 			item.ItemInfo.LoadingStatus = NSDownloadStatus.kWaitting;
-			if (!m_queued.Contains(item))
+			lock (lockObj)
 			{
-				this.m_queued.Add(item);
-			}
-			if (this.m_paused.Contains(item))
-			{
-				this.m_paused.Remove(item);
+				if (!m_queued.Contains(item))
+				{
+					this.m_queued.Add(item);
+				}
+				if (this.m_paused.Contains(item))
+				{
+					this.m_paused.Remove(item);
+				}
 			}
 		}
 
@@ -250,13 +256,16 @@ namespace quameVik.CoreFoundation
 		{
 			item.ItemInfo.Status = NSTaskState.Stop;
 			item.ItemInfo.LoadingStatus = NSDownloadStatus.kStoploading;
-			if (!this.m_paused.Contains(item))
+			lock (lockObj)
 			{
-				this.m_paused.Add (item);
-			}
-			if (this.m_queued.Contains(item))
-			{
-				this.m_queued.Remove(item);
+				if (!this.m_paused.Contains(item))
+				{
+					this.m_paused.Add (item);
+				}
+				if (this.m_queued.Contains(item))
+				{
+					this.m_queued.Remove(item);
+				}
 			}
 		}
 
@@ -563,10 +572,13 @@ namespace quameVik.CoreFoundation
 			{
 				Stop(itemInfos[i]);
 			}
-			m_queued.RemoveAll(delegate(MultiThreadDownloadItem obj) 
+			lock (lockObj)
 			{
-				return obj.ItemInfo.Cancel;
-			});
+				m_queued.RemoveAll(delegate(MultiThreadDownloadItem obj) 
+				{
+					return obj.ItemInfo.Cancel;
+				});
+			}
 		}
 
 		/// <summary>
@@ -578,13 +590,16 @@ namespace quameVik.CoreFoundation
 			m_currentDownloadItem = null;
 			item.ItemInfo.IsDelete = true;
 			item.ItemInfo.Cancel = true;
-			if (this.m_queued.Contains(item))
+			lock (lockObj)
 			{
-				this.m_queued.Remove(item);
-			}
-			if (this.m_paused.Contains(item))
-			{
-				this.m_paused.Remove(item);
+				if (this.m_queued.Contains(item))
+				{
+					this.m_queued.Remove(item);
+				}
+				if (this.m_paused.Contains(item))
+				{
+					this.m_paused.Remove(item);
+				}
 			}
 			item.deleteDownloadTask(item.ItemInfo);
 			DoTaskDeleteEvent(item);
