@@ -212,6 +212,14 @@ public class DeviceServicesTests
             Assert.False(Directory.Exists(Path.Combine(phone.Folder, "archives/com.example.kept")));
             Assert.Null(device.LookupArchive());
             Assert.False(device.RemoveArchive("com.example.kept"));
+
+            // Removing the older store client apps leaves the user's other apps.
+            AddApp(phone, "apps/User", "com.tui.old", "OldClient");
+            AddApp(phone, "apps/User", "com.example.keeper", "Keeper");
+            device.GetInstalledApplications(ApplicationType.User, true);
+            device.UninstallHistoryTuiApp("com.tui.new");
+            Assert.False(Directory.Exists(Path.Combine(phone.Folder, "apps/User/com.tui.old")));
+            Assert.Contains("com.example.keeper", device.GetInstalledApplications(ApplicationType.User, true).Keys);
         }
     }
 

@@ -463,7 +463,7 @@ namespace quameVik.Device
 								List<string> list = new List<string> ();
 								foreach (var pkg in mInstalledApps) {
 										string pkgKey = pkg.Key;
-										if (pkg.Value.TuiType != tbTuiType.Redirect || pkgKey.StartsWith (FILE_SHARING_TUI_PRIFILE)) {
+										if (pkg.Value.TuiType != tbTuiType.Redirect && pkgKey.StartsWith (FILE_SHARING_TUI_PRIFILE)) {
 												// The given sku itself is never uninstalled.
 												if (pkgKey.CompareTo (sku) != 0) {
 														list.Add (pkg.Key);
