@@ -958,25 +958,21 @@ void image_mounter_handler(md_service *svc)
                 reply(svc->peer, status("Complete", -1));
             else
                 reply(svc->peer, error_reply("ReceiveBytesFailed", "The image did not arrive whole", 0));
-        } else if (command && strcmp(command, "LookupImage") == 0) {
-            /* Present when an image of this type came with this signature. */
+        } else if (command && strcmp(command, "MountImage") == 0) {
+            /* Mounted when an image of this type came with this signature. */
             size_t length = 0;
             char *image, *bytes = NULL, *sent = NULL;
             uint64_t sent_length = 0;
-            plist_t answer = status("Complete", -1), list = plist_new_array();
             asprintf(&image, "%s.signature", path);
             bytes = read_file(image, &length);
             if (signature && plist_get_node_type(signature) == PLIST_DATA)
                 plist_get_data_val(signature, &sent, &sent_length);
             free(image);
             asprintf(&image, "%s.dmg", path);
-            if (bytes && access(image, F_OK) == 0)
-                plist_array_append_item(list, plist_new_data(bytes, length));
-            plist_dict_set_item(answer, "ImagePresent",
-                                plist_new_bool(bytes && access(image, F_OK) == 0 && sent && sent_length == length &&
-                                               memcmp(sent, bytes, length) == 0));
-            plist_dict_set_item(answer, "ImageSignature", list);
-            reply(svc->peer, answer);
+            if (bytes && access(image, F_OK) == 0 && sent && sent_length == length && memcmp(sent, bytes, length) == 0)
+                reply(svc->peer, status("Complete", -1));
+            else
+                reply(svc->peer, error_reply("ImageMountFailed", "No image of this type came with this signature", 0));
             free(image);
             free(bytes);
             free(sent);

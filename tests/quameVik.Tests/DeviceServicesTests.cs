@@ -343,7 +343,7 @@ public class DeviceServicesTests
             Assert.True(device.SendMobileImageMounter(Path.Combine(work, "DeveloperDiskImage.dmg"), Path.Combine(work, "DeveloperDiskImage.dmg.signature")));
             Assert.Equal(image, File.ReadAllBytes(Path.Combine(phone.Folder, "image_mounter/Developer.dmg")));
             var requests = Recorded(phone, "image_mounter/requests.plist").Cast<NSDictionary>().ToArray();
-            Assert.Equal(new[] { "ReceiveBytes", "LookupImage", "Goodbye" }, requests.Select(r => r["Command"].ToString()));
+            Assert.Equal(new[] { "ReceiveBytes", "MountImage", "Goodbye" }, requests.Select(r => r["Command"].ToString()));
             // The image's path on the phone and the key it goes under are hidden strings.
             Assert.Equal("#176404#195954DeveloperDiskImage.dmg", requests[1]["#196012"].ToString());
 

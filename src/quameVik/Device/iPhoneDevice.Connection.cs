@@ -607,7 +607,7 @@ namespace quameVik.Device
 						bool flag = false;
 						try {
 								Dictionary<object, object> dictMessage = new Dictionary<object, object> ();
-								dictMessage.Add ("Command", "LookupImage");
+								dictMessage.Add ("Command", "MountImage");
 								dictMessage.Add (cbpg0kWoWsqTC7ElVkJ.jYWIqoWZxFPvVqRKML6.aQFpr6X529 (196012), toDevImagePath);
 								dictMessage.Add ("ImageSignature", byteImageSignature);
 								dictMessage.Add ("ImageType", "Developer");
