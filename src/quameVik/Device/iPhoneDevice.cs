@@ -681,7 +681,7 @@ namespace quameVik.Device
                             if (file != null)
                             {
                                 file.Close();
-                                this.DeleteFile(afcHandle, folderOnPhone);
+                                this.DeleteFile(afcHandle, fileRemote);
                             }
                         }
 
