@@ -558,6 +558,8 @@ namespace quameVik.Device
 
                 while (true)
                 {
+                    // A cancel ends the extraction, so no later entry is written.
+                    if (eTrans.Cancel) break;
                     theEntry = s.GetNextEntry();
                     if (theEntry == null) break;
 
