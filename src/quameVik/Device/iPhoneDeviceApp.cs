@@ -574,7 +574,7 @@ namespace quameVik.Device
                             string name = Convert.ToString(child["Name"]);
                             if (name.ToLowerInvariant().Contains(appName) && Convert.ToString(child["Path"]).ToLowerInvariant() != appName)
                             {
-                                name = path + Strings.Mid(name, Strings.InStr(name, appName) + appName.Length, 0);
+                                name = path + Strings.Mid(name, Strings.InStr(name, appName) - 1 + appName.Length, 0);
                                 string itPath = dir + "/" + Convert.ToString(child["Path"]);
                                 if (!IsWithinFolder(dir + "/", itPath) || !IsWithinFolder(path, name))
                                 {
