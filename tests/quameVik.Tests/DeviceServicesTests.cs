@@ -207,6 +207,14 @@ public class DeviceServicesTests
             Assert.False(device.InstProxy_Uninstall("com.example.oldest", "Oldest", e => { statuses.Add(e.Status); e.Cancel = true; }));
             Assert.Equal(kApplicationStatus.UninstallingApplication, Assert.Single(statuses));
 
+            // A connection whose every receive fails gives no message, and the receive returns.
+            using (FileStream notASocket = File.Create(Path.Combine(TestHome.NewTempFolder(), "not-a-socket")))
+            {
+                var receive = System.Threading.Tasks.Task.Run(() => device.receive_message(notASocket.SafeFileHandle.DangerousGetHandle().ToInt32()));
+                Assert.True(receive.Wait(TimeSpan.FromSeconds(10)));
+                Assert.Null(receive.Result);
+            }
+
             Assert.Equal(new[] { "com.example.kept" }, device.LookupArchive().Keys);
             Assert.True(device.RemoveArchive("com.example.kept"));
             Assert.False(Directory.Exists(Path.Combine(phone.Folder, "archives/com.example.kept")));

@@ -136,10 +136,12 @@ namespace quameVik.Device
 
             if (mConnectMode == ConnectMode.USB)
             {
+                // Only a call interrupted by a signal (EINTR, 4) is tried again; any other error
+                // ends the receive.
                 do
                 {
                     nRet = NativeMethods.UsbRecv(sock, ref piSize, 4, 0);
-                } while (nRet < 0);
+                } while (nRet < 0 && Marshal.GetLastWin32Error() == 4);
 
                 if (nRet != 4)
                 {
