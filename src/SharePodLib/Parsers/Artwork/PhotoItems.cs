@@ -587,7 +587,6 @@ namespace SharePodLib.Parsers.Artwork {
                 // released. Each download goes to a new GUID-named file, so an earlier copy is
                 // never overwritten.
                 CloseFileStream();
-                mExistLocalFile = true;
 
                 string tempFolder = Folder.TempFolder + mDevice.Identifier;
                 mLocalTempFile = string.Format("{0}/{1}",
@@ -601,6 +600,9 @@ namespace SharePodLib.Parsers.Artwork {
                     // The stream stays open read-write for later record reads until
                     // CloseFileStream.
                     mFileStreamOfPC = new FileStream(mLocalTempFile, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                    // Set only once the copy is open, so a download or open that throws is tried
+                    // again on the next read and is never uploaded by Save.
+                    mExistLocalFile = true;
                 }
             }
             catch {
