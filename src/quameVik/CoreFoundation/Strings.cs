@@ -92,9 +92,7 @@ namespace quameVik.CoreFoundation
         /// </summary>
         public static int InStrRev(string checkString, string matchString)
         {
-            if (String.IsNullOrEmpty(checkString) || String.IsNullOrEmpty(matchString))
-                return 0;
-            return checkString.LastIndexOf(matchString, StringComparison.InvariantCultureIgnoreCase) + 1;
+            return InStrRev(checkString, matchString, -1);
         }
 
         /// <summary>
