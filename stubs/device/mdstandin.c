@@ -206,6 +206,10 @@ CF_EXPORT int AMRestoreRegisterForDeviceNotifications(void *dfuConnect, void *re
     return kAMDSuccess;
 }
 
+CF_EXPORT void AMRestoreUnregisterForDeviceNotifications(void)
+{
+}
+
 CF_EXPORT int AMDeviceGetInterfaceType(void *device)
 {
     return 1; /* USB */

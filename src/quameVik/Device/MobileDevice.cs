@@ -20,6 +20,8 @@ namespace quameVik.Device
 		[DllImport(FrameworkPath, CallingConvention = CallingConvention.Cdecl)]
 		internal static extern kAMDError AMRestoreRegisterForDeviceNotifications(DfuNotificationCallback dfuConnect, RecoveryNotificationCallback recoveryConnect, DfuNotificationCallback dfuDisconnect, RecoveryNotificationCallback recoveryDisconnect, int unknown, ref IntPtr user_info);
 		[DllImport(FrameworkPath, CallingConvention = CallingConvention.Cdecl)]
+		internal static extern void AMRestoreUnregisterForDeviceNotifications();
+		[DllImport(FrameworkPath, CallingConvention = CallingConvention.Cdecl)]
 		internal static extern int AMDeviceGetInterfaceType(IntPtr device);
 		[DllImport(FrameworkPath, CallingConvention = CallingConvention.Cdecl)]
 		internal static extern kAMDError AMDeviceConnect(IntPtr device);

@@ -318,8 +318,9 @@ namespace quameVik.Device
 		}
 
 		/// <summary>
-		/// Unsubscribes, then empties the list without calling Disconnect on the devices.
-		/// ConnectedDevices is null afterwards, and g_ListenerRunning stays set.
+		/// Unsubscribes and unregisters the recovery and DFU callbacks before they are released,
+		/// then empties the list without calling Disconnect on the devices. ConnectedDevices is
+		/// null afterwards, and g_ListenerRunning stays set.
 		/// </summary>
 		protected virtual void Dispose(bool disposing)
 		{
@@ -328,6 +329,10 @@ namespace quameVik.Device
             {
                 MobileDevice.AMDeviceNotificationUnsubscribe(m_notificationRef);
                 m_notificationRef = IntPtr.Zero;
+            }
+            if (m_recoveryConnectCallback != null)
+            {
+                MobileDevice.AMRestoreUnregisterForDeviceNotifications();
             }
 
             if (m_iphoneArray != null)
