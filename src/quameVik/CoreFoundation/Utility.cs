@@ -1410,11 +1410,11 @@ namespace quameVik.CoreFoundation
         /// <param name="timer"></param>
         public static void WaitSeconds(double timer)
         {
-            double t = DateAndTime.Timer; //S
+            DateTime t = DateTime.UtcNow;
             do
             {
                 Thread.Sleep(50);
-            } while (!(DateAndTime.Timer - t > timer));
+            } while (!((DateTime.UtcNow - t).TotalSeconds > timer));
         }
         /// <summary>
         /// 获取字符串
