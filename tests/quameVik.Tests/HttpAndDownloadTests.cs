@@ -68,6 +68,10 @@ public class HttpAndDownloadTests : IDisposable
         Assert.Equal("a=1&b=二", http.HttpPostData(server.BaseUrl + "echo", "a=1&b=二"));
         byte[] body = Content(5000);
         Assert.Equal(body, http.HttpPostData(server.BaseUrl + "echo", body));
+
+        // A server that stalls mid-answer for 20 s: the post's 15-second timeout ends it with the error text.
+        string stalled = server.Add("stalled.txt", Encoding.UTF8.GetBytes(new string('x', 100)), 10);
+        Assert.NotEqual(new string('x', 100), http.HttpPostData(stalled, "a=1"));
     }
 
     [Fact]

@@ -352,7 +352,7 @@ namespace quameVik.CoreFoundation
 			try {
 				NSUrl nsUrl = NSUrl.FromString (url);
 				// The NSMutableUrlRequest timeout argument is in seconds.
-				NSMutableUrlRequest request = new NSMutableUrlRequest (nsUrl, NSUrlRequestCachePolicy.ReloadIgnoringLocalCacheData, 15000);
+				NSMutableUrlRequest request = new NSMutableUrlRequest (nsUrl, NSUrlRequestCachePolicy.ReloadIgnoringLocalCacheData, 15);
 				request.HttpMethod = "POST";
 				request [@"User-Agent"] = @"Mozilla/5.0 (iPad; U; CPU iPhone OS 4_3_3 like Mac OS X; en-us) AppleWebKit/533.17.9 (KHTML, like Gecko) Version/5.0.2 Mobile/8J2 Safari/6533.18.5";
 				// The body is the UTF-8 bytes of postdata.
@@ -389,7 +389,7 @@ namespace quameVik.CoreFoundation
 			try {
 				using (var pool = new NSAutoreleasePool ()) {
 					NSUrl nsUrl = NSUrl.FromString (url);
-					NSMutableUrlRequest request = new NSMutableUrlRequest (nsUrl, NSUrlRequestCachePolicy.ReloadIgnoringLocalCacheData, 15000);
+					NSMutableUrlRequest request = new NSMutableUrlRequest (nsUrl, NSUrlRequestCachePolicy.ReloadIgnoringLocalCacheData, 15);
 					request.HttpMethod = "POST";
 					request.Body = NSData.FromArray (bytdata);
 					NSUrlResponse response = new NSUrlResponse ();
