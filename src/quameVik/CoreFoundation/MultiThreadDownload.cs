@@ -632,7 +632,13 @@ namespace quameVik.CoreFoundation
 
 		public void Dispose ()
 		{
-			// Stop runs first because it walks m_queued, which is nulled below.
+			// Stop runs first because it walks m_queued, which is nulled below. The timer goes
+			// first of all, so no tick reads the lists once they are gone.
+			if (downTimer != null)
+			{
+				downTimer.Stop();
+				downTimer.Dispose();
+			}
 			Stop();
 			if (this.m_queued != null)
 			{
