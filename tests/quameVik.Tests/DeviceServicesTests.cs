@@ -94,7 +94,7 @@ public class DeviceServicesTests
                 { "MinimumOSVersion", "11.0" }, { "CFBundleIconFiles", new object[] { "AppIcon60x60" } },
             });
             File.WriteAllBytes(Path.Combine(notes, "Notes.app", "AppIcon60x60@2x.png"), icon);
-            var metadata = new NSDictionary { { "itemId", 123456 }, { "apple-id", "zoe@example.com" }, { "genre", "Productivity" }, { "genreId", 6007 } };
+            var metadata = new NSDictionary { { "itemId", 123456 }, { "apple-id", "zoe@example.com" }, { "genre", "Productivity" }, { "genreId", 6007 }, { "bundleVersion", "2.1.0" } };
             PropertyListParser.SaveAsXml(metadata, new FileInfo(Path.Combine(notes, "iTunesMetadata.plist")));
             AddApp(phone, "apps/User", "com.example.game", "Game");
             AddApp(phone, "apps/System", "com.apple.mobilesafari", "MobileSafari");
@@ -112,7 +112,7 @@ public class DeviceServicesTests
             Assert.Equal(ApplicationType.System, Assert.Single(device.GetInstalledApplications(ApplicationType.System)).Value.ApplicationType);
             Assert.Equal(3, device.GetInstalledApplications(ApplicationType.Any).Count);
 
-            // The details come from each app's iTunesMetadata.
+            // The details come from each app's iTunesMetadata; a dotted bundleVersion stops none of them.
             info = device.GetInstalledApplicationsDetail(ApplicationType.User)["com.example.notes"];
             Assert.Equal("123456", info.ItemId);
             Assert.Equal("zoe@example.com", info.AppleId);

@@ -338,7 +338,7 @@ namespace quameVik.Device
                         }
                         if (subDict2.ContainsKey("bundleVersion"))
                         {
-                            info.VersionId = Convert.ToInt32(subDict2["bundleVersion"]);
+                            info.VersionId = Common.GetValue(subDict2["bundleVersion"], 0);
                         }
                         if (subDict2.ContainsKey("genreId"))
                         {
@@ -521,7 +521,7 @@ namespace quameVik.Device
 
                     if (metadataDict.ContainsKey("bundleVersion"))
                     {
-                        info.VersionId = Convert.ToInt32(metadataDict["bundleVersion"]);
+                        info.VersionId = Common.GetValue(metadataDict["bundleVersion"], 0);
                     }
                     if (metadataDict.ContainsKey("genreId"))
                     {
