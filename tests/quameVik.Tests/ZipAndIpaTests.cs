@@ -43,6 +43,10 @@ public class ZipAndIpaTests
         Assert.Equal(1, Utility.unzip(zip, some, filters, new List<string>(), true, false, true));
         Assert.Equal("one", File.ReadAllText(Path.Combine(some, "一.txt")));
         Assert.False(File.Exists(Path.Combine(some, "two.txt")));
+        // A vague filter naming a folder extracts each of its files.
+        string folderZip = MakeZip(dir, "folder.zip", "歌曲/一.txt=one", "歌曲/二.txt=two");
+        Assert.Equal(2, Utility.unzip(folderZip, Path.Combine(dir, "folder"), new[] { "歌曲" }, false, false, true, null));
+        Assert.Equal("one", File.ReadAllText(Path.Combine(dir, "folder", "一.txt")));
 
         var events = new List<bool>();
         Assert.Equal(2, Utility.unzip(zip, Path.Combine(dir, "ev"), new[] { "一.txt", "two.txt" }, false, true, true, e => events.Add(e.MustUnzip)));

@@ -884,6 +884,9 @@ namespace quameVik.CoreFoundation
 
 
             List<string> indexUnzipedFilterExists = new List<string>();
+            // One entry per matched zip entry, so a vague filter that matches several entries
+            // (a folder's files) extracts all of them.
+            List<UnzipInfo> listMatches = new List<UnzipInfo>();
             unzipTo = unzipTo.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 
             //转换全部为小写
@@ -915,6 +918,10 @@ namespace quameVik.CoreFoundation
 
                         filter.Offset = ze.Offset;
                         filter.EntryName = zeName;
+                        UnzipInfo match = new UnzipInfo(filter.FilterName, filter.VagueMatch, filter.KeepExistingPath);
+                        match.Offset = ze.Offset;
+                        match.EntryName = zeName;
+                        listMatches.Add(match);
 
 
                         if (!indexUnzipedFilterExists.Contains(filter.FilterName))
@@ -988,7 +995,7 @@ namespace quameVik.CoreFoundation
 
                 try
                 {
-                    foreach (UnzipInfo filter in listInfoFilters)
+                    foreach (UnzipInfo filter in listMatches)
                     {
                         if (filter.Offset < 0)
                         {
