@@ -338,7 +338,8 @@ namespace quameVik.CoreFoundation
             {
                 case "2.0":
                     {
-                        strSql = "ALTER TABLE BreakPointItems ADD Tag varchar(512) ;";
+                        // A 2.0 file lacks both columns, and the version is raised past 2.1 below.
+                        strSql = "ALTER TABLE BreakPointItems ADD Tag varchar(512) ; ALTER TABLE BreakPointItems ADD Ver varchar(512) ;";
                         break;
                     }
                 case "2.1":
