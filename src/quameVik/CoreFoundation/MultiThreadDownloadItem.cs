@@ -907,6 +907,9 @@ namespace quameVik.CoreFoundation
 						m_GetProgressTimer.Elapsed -= new System.Timers.ElapsedEventHandler(GetProgressTimer_Elapsed);
 						m_GetProgressTimer.Elapsed += new System.Timers.ElapsedEventHandler(GetProgressTimer_Elapsed);
 					}
+					// Idle ticks count from each start or resume, so an earlier idle pause does
+					// not pause the resumed task on its first tick without bytes.
+					this.counterTimeOutLoadingData = 0;
 					m_GetProgressTimer.Start(); 
 				}
 				#endregion
