@@ -51,6 +51,8 @@ public class LocalStoresTests
         string dir = TestHome.NewTempFolder();
         string first = Path.Combine(dir, "First.ipa"), second = Path.Combine(dir, "Second.ipa"), third = Path.Combine(dir, "Third.ipa");
         Assert.True(db.Insert_soft_info(new List<PackageInfo> { Package(first, "com.example.first", UIDeviceFamily.iPad), Package(second, "com.example.second", UIDeviceFamily.iPhoneAndiPad), Package(third, "com.example.third", UIDeviceFamily.Unknow) }));
+        // A write that throws (here on a null entry) is reported as failed.
+        Assert.False(db.Insert_soft_info(new List<PackageInfo> { null }));
 
         Dictionary<string, PackageInfo> added = db.Get_AllSoft_info(SoftWatchState.UserAdd, false);
         PackageInfo found = added[first.ToLower()];

@@ -700,6 +700,7 @@ namespace quameVik.CoreFoundation
                         {
                             trans.Rollback();
                             Common.LogException("sqlerror:" + strErr + "\r\n" + sb.ToString());
+                            success = false;
                             strErr = string.Empty;
                         }
                         else
@@ -718,6 +719,7 @@ namespace quameVik.CoreFoundation
                     {
                         trans.Rollback();
                         Common.LogException("sqlerror:" + strErr + "\r\n" + sb.ToString());
+                        success = false;
                         strErr = string.Empty;
                     }
                     else
@@ -726,11 +728,11 @@ namespace quameVik.CoreFoundation
                     }
                 }
 
-                success = strErr.Length == 0;
+                success = success && strErr.Length == 0;
             }
             catch
             {
-
+                success = false;
             }
             if (trans != null)
             {
@@ -812,6 +814,8 @@ namespace quameVik.CoreFoundation
                         {
                             trans.Rollback();
                             Common.LogException("sqlerror:" + strErr + "\r\n" + sb.ToString());
+                            success = false;
+                            strErr = string.Empty;
                         }
                         else
                         {
@@ -836,11 +840,11 @@ namespace quameVik.CoreFoundation
                     }
                 }
 
-                success = strErr.Length == 0;
+                success = success && strErr.Length == 0;
             }
             catch
             {
-
+                success = false;
             }
             if (trans != null)
             {
@@ -880,7 +884,7 @@ namespace quameVik.CoreFoundation
         /// </summary>
         public bool Update_SoftInfo_Status(SoftWatchState state, List<string> lstPaths)
         {
-            bool success = false;
+            bool success = true;
             SqliteTransaction trans = null;
             SqliteConnection conncmd = SqlClass.CreateConnectionFromFile(strDataBasePath);
             try
@@ -903,6 +907,8 @@ namespace quameVik.CoreFoundation
                         {
                             trans.Rollback();
                             Common.LogException("sqlerror:" + strErr + "\r\n" + sb.ToString());
+                            success = false;
+                            strErr = string.Empty;
                         }
                         else
                         {
@@ -926,11 +932,12 @@ namespace quameVik.CoreFoundation
                         trans.Commit();
                     }
                 }
-                success = strErr.Length == 0;
+                success = success && strErr.Length == 0;
             }
             catch (Exception e)
             {
                 Common.LogException(e.ToString() + "\r\n" + string.Join("\r\n", lstPaths.ToArray()), "Update_SoftInfo_Status");
+                success = false;
             }
             if (trans != null)
             {
@@ -1045,6 +1052,7 @@ namespace quameVik.CoreFoundation
             catch (Exception e)
             {
                 Console.WriteLine("Insert_SKU_ITEM:" + e.Message);
+                success = false;
             }
             if (trans != null)
             {
@@ -1103,7 +1111,7 @@ namespace quameVik.CoreFoundation
             }
             catch
             {
-
+                success = false;
             }
             if (trans != null)
             {
