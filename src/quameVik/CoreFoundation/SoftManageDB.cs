@@ -28,6 +28,10 @@ namespace quameVik.CoreFoundation
 
         private SqliteConnection conn;
 
+        // The crack check thread queries and stamps the version through conn while other callers
+        // query it, so those reads and the version update hold this lock.
+        private readonly object connLock = new object();
+
         private Version DBVersion = new Version("2.8.1");
 
         private EventHandler<PackageUpdatedArgs> m_UpdatedCrackHandler;
@@ -362,7 +366,11 @@ namespace quameVik.CoreFoundation
                 // ToString("d") gives the enum's numeric value, so the key column holds an
                 // integer, not the member name.
                 string sql = string.Format("SELECT Value FROM quameVik_info WHERE key = {0}", Convert.ToInt32(key.ToString("d")));
-                DataTable dataTable = SqlClass.ExecuteSQL(sql, conn);
+                DataTable dataTable = null;
+                lock (connLock)
+                {
+                    dataTable = SqlClass.ExecuteSQL(sql, conn);
+                }
                 if (dataTable != null && dataTable.Rows.Count > 0)
                 {
                     strValue = dataTable.Rows[0][0].ToString();
@@ -417,7 +425,10 @@ namespace quameVik.CoreFoundation
                 string strErr = string.Empty;
                 string strcmd = @"UPDATE quameVik_info SET Value = '{0}' WHERE key = {1}";
                 string strsql = string.Format(strcmd, strValue, Convert.ToInt32(key.ToString("d")));
-                SqlClass.ExecuteNoneQuery(strsql, conn, null, null, ref strErr);
+                lock (connLock)
+                {
+                    SqlClass.ExecuteNoneQuery(strsql, conn, null, null, ref strErr);
+                }
 
                 success = strErr.Length == 0;
             }
@@ -454,7 +465,11 @@ namespace quameVik.CoreFoundation
             }
 
             string strsql = string.Format("SELECT c_TypeName FROM {0} WHERE c_TypeId = {1}", table, SqlClass.ReplaceSqlStr(genreid));
-            DataTable dtInfo = SqlClass.ExecuteSQL(strsql, conn);
+            DataTable dtInfo = null;
+            lock (connLock)
+            {
+                dtInfo = SqlClass.ExecuteSQL(strsql, conn);
+            }
             if (dtInfo != null && dtInfo.Rows.Count > 0)
             {
                 strGenre = Common.GetValue(dtInfo.Rows[0][0], string.Empty);
@@ -569,7 +584,11 @@ namespace quameVik.CoreFoundation
             // Each selected flag appended its value plus a comma. The trailing comma is trimmed
             // before the list is closed.
             strsql = strsql.TrimEnd(",".ToCharArray()) + ")";
-            DataTable dtInfo = SqlClass.ExecuteSQL(strsql, conn);
+            DataTable dtInfo = null;
+            lock (connLock)
+            {
+                dtInfo = SqlClass.ExecuteSQL(strsql, conn);
+            }
             packagelist = GetPackageInfoData(dtInfo);
 
             return packagelist;
@@ -966,7 +985,11 @@ namespace quameVik.CoreFoundation
             try
             {
                 string strsql = string.Format("Select * from SKU_ITEM WHERE sku='{0}'", SqlClass.ReplaceSqlStr(strIdentify));
-                DataTable dtInfo = SqlClass.ExecuteSQL(strsql, conn);
+                DataTable dtInfo = null;
+                lock (connLock)
+                {
+                    dtInfo = SqlClass.ExecuteSQL(strsql, conn);
+                }
                 if (dtInfo != null && dtInfo.Rows.Count > 0)
                 {
                     package = new PackageInfo();
