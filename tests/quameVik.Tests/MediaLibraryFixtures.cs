@@ -196,8 +196,8 @@ public static class MediaLibraryFixtures
         foreach (FixtureTrack t in Tracks.Concat(new[] { new FixtureTrack { Pid = SkippedPid, Title = "Disabled" } }))
         {
             int disabled = t.Pid == SkippedPid ? 1 : 0;
-            Insert(conn, "item_store", "item_pid pid media_kind location date_added date_modified disc_number sample_rate bit_rate bpm comment",
-                t.Pid, t.Pid, 8, "iTunes_Control/Music/F00", 3500000000u, 3500000000u, 1, 44100, 256, 120, "");
+            Insert(conn, "item_store", "item_pid pid media_kind location date_added date_modified disc_number sample_rate bit_rate bpm comment track_count",
+                t.Pid, t.Pid, 8, "iTunes_Control/Music/F00", 3500000000u, 3500000000u, 1, 44100, 256, 120, "", 3);
             Insert(conn, "item", "item_pid disabled item_album_id base_item_artist_id item_global_id base_location_id media_type in_my_library title year length is_podcast composer extension",
                 t.Pid, disabled, t.Pid, t.Pid, t.Pid, 0L, 1, 1, t.Title, 2010, t.LengthMs, 0, "", "F" + t.Pid + ".mp3");
             Insert(conn, "item_album", "item_album_id track_number file_size album album_artist", t.Pid, (int)(t.Pid - 100), t.Size, t.Album, t.Artist);

@@ -62,6 +62,7 @@ public class MediaLibraryTests
             Assert.Equal(MediaLibraryFixtures.Tracks.Select(t => new object[] { t.Pid, t.Title, t.Artist, t.Album, t.LengthMs, t.Size }),
                 tracks.Select(t => new object[] { t.DBId, t.Title, t.Artist, t.Album, t.Length.MilliSeconds, t.FileSize.ByteCount }));
             Assert.Equal(tracks.Select(t => "F00/F" + t.DBId + ".mp3"), tracks.Select(t => t.FilePath.Replace('\\', '/').Substring(t.FilePath.Length - 12)));
+            Assert.All(tracks, t => Assert.Equal(3, t.TrackCount));
             Playlist playlist = Assert.Single(iPod.Playlists, p => p.Id == MediaLibraryFixtures.PlaylistId);
             Assert.Equal(MediaLibraryFixtures.PlaylistName, playlist.Name);
             Assert.Equal(MediaLibraryFixtures.PlaylistPids, playlist.Tracks.Select(t => t.DBId));

@@ -428,7 +428,7 @@ namespace SharePodLib.Parsers.iTunesCDB
 							track.Title = Common.GetValue<string>(dr["title"], string.Empty);
 
 							track.DiscCount = Common.GetValue<int>(dr["track_count1"], 0);
-							track.TrackCount = Common.GetValue<int>(dr["track_number"], 0);
+							track.TrackCount = Common.GetValue<int>(dr["track_count"], 0);
 
 							track.ArtworkIdLink = Common.GetValue<uint>(dr["album_id"], 0);
 
