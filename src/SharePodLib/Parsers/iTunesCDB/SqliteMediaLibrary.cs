@@ -201,10 +201,9 @@ namespace SharePodLib.Parsers.iTunesCDB
 									artworkfileinfo.OriginY = Common.GetValue<int>(dr["horizontal_padding"], 0);
 								}
 
-								// The test uses the start offset but stores the end. Offset 1000,
-								// Length 200 and ExtraLength 24 store 1224. A later row at offset
-								// 1100 is then not greater and changes nothing.
-								if (artworkfileinfo.Offset > _maxOffset)
+								// The highest end is kept. Offset 1000, Length 200 and ExtraLength
+								// 24 end at 1224; a later row at offset 1100 ending at 1400 raises it.
+								if (artworkfileinfo.Offset + artworkfileinfo.Length + artworkfileinfo.ExtraLength > _maxOffset)
 								{
 									_maxOffset = artworkfileinfo.Offset + artworkfileinfo.Length + artworkfileinfo.ExtraLength;
 								}
