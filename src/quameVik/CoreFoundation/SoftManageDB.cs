@@ -328,6 +328,17 @@ namespace quameVik.CoreFoundation
             }
         }
 
+        /// <summary>
+        /// A read of the shared connection, under connLock.
+        /// </summary>
+        private DataTable ExecuteSharedSQL(string sql)
+        {
+            lock (connLock)
+            {
+                return SqlClass.ExecuteSQL(sql, conn);
+            }
+        }
+
         private bool IsExistSKU_ITEMTable()
         {
             string strErr = string.Empty;
@@ -366,11 +377,7 @@ namespace quameVik.CoreFoundation
                 // ToString("d") gives the enum's numeric value, so the key column holds an
                 // integer, not the member name.
                 string sql = string.Format("SELECT Value FROM quameVik_info WHERE key = {0}", Convert.ToInt32(key.ToString("d")));
-                DataTable dataTable = null;
-                lock (connLock)
-                {
-                    dataTable = SqlClass.ExecuteSQL(sql, conn);
-                }
+                DataTable dataTable = ExecuteSharedSQL(sql);
                 if (dataTable != null && dataTable.Rows.Count > 0)
                 {
                     strValue = dataTable.Rows[0][0].ToString();
@@ -465,11 +472,7 @@ namespace quameVik.CoreFoundation
             }
 
             string strsql = string.Format("SELECT c_TypeName FROM {0} WHERE c_TypeId = {1}", table, SqlClass.ReplaceSqlStr(genreid));
-            DataTable dtInfo = null;
-            lock (connLock)
-            {
-                dtInfo = SqlClass.ExecuteSQL(strsql, conn);
-            }
+            DataTable dtInfo = ExecuteSharedSQL(strsql);
             if (dtInfo != null && dtInfo.Rows.Count > 0)
             {
                 strGenre = Common.GetValue(dtInfo.Rows[0][0], string.Empty);
@@ -584,11 +587,7 @@ namespace quameVik.CoreFoundation
             // Each selected flag appended its value plus a comma. The trailing comma is trimmed
             // before the list is closed.
             strsql = strsql.TrimEnd(",".ToCharArray()) + ")";
-            DataTable dtInfo = null;
-            lock (connLock)
-            {
-                dtInfo = SqlClass.ExecuteSQL(strsql, conn);
-            }
+            DataTable dtInfo = ExecuteSharedSQL(strsql);
             packagelist = GetPackageInfoData(dtInfo);
 
             return packagelist;
@@ -985,11 +984,7 @@ namespace quameVik.CoreFoundation
             try
             {
                 string strsql = string.Format("Select * from SKU_ITEM WHERE sku='{0}'", SqlClass.ReplaceSqlStr(strIdentify));
-                DataTable dtInfo = null;
-                lock (connLock)
-                {
-                    dtInfo = SqlClass.ExecuteSQL(strsql, conn);
-                }
+                DataTable dtInfo = ExecuteSharedSQL(strsql);
                 if (dtInfo != null && dtInfo.Rows.Count > 0)
                 {
                     package = new PackageInfo();
